@@ -1,6 +1,6 @@
 /*
- * Builds layer bit masks from named layer indices: MaskIn sets one bit, and MaskOut clears up to
- * four bits from a given mask.
+ * Builds layer bit masks from named layer indices: MaskIn sets one bit, MaskAdd sets one bit in a
+ * given mask, and MaskOut clears up to four bits from a given mask.
  */
 using UnityEngine;
 
@@ -26,6 +26,10 @@ public class LayerModel {
     public static int MaskIn(Presets id) {
         // e.g. Player (8) gives 256.
         return 1<<(int)id;
+    }
+
+    public static int MaskAdd(int mask, Presets id) {
+        return mask | MaskIn(id);
     }
 
     public static int MaskOut(int mask, Presets id) {

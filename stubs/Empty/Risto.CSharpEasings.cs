@@ -1,0 +1,11 @@
+// Stand-in for the namespace Risto.CSharpEasings (outside library, not rebuilt): src imports it but uses none of its
+// members, so the namespace is declared empty.
+namespace Risto.CSharpEasings
+{
+    /// <summary>
+    /// A namespace only exists once it holds a type; this placeholder is that type and is never used.
+    /// </summary>
+    internal static class NamespacePlaceholder
+    {
+    }
+}

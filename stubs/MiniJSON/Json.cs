@@ -1,0 +1,68 @@
+// Stand-in for the MiniJSON library (outside library), built on System.Text.Json: Deserialize turns
+// JSON text into plain objects as MiniJSON's callers expect (object -> Dictionary<string, object>,
+// array -> List<object>, string, whole number -> long, other number -> double, bool, null). Text that
+// is not valid JSON gives null.
+using System.Collections.Generic;
+using System.Text.Json;
+
+namespace MiniJSON
+{
+    public static class Json
+    {
+        public static object Deserialize(string json)
+        {
+            if (json == null)
+            {
+                return null;
+            }
+            try
+            {
+                using (JsonDocument document = JsonDocument.Parse(json))
+                {
+                    return ToObject(document.RootElement);
+                }
+            }
+            catch (JsonException)
+            {
+                return null;
+            }
+        }
+
+        private static object ToObject(JsonElement element)
+        {
+            switch (element.ValueKind)
+            {
+                case JsonValueKind.Object:
+                    var dict = new Dictionary<string, object>();
+                    foreach (JsonProperty property in element.EnumerateObject())
+                    {
+                        dict[property.Name] = ToObject(property.Value);
+                    }
+                    return dict;
+                case JsonValueKind.Array:
+                    var list = new List<object>();
+                    foreach (JsonElement item in element.EnumerateArray())
+                    {
+                        list.Add(ToObject(item));
+                    }
+                    return list;
+                case JsonValueKind.String:
+                    return element.GetString();
+                case JsonValueKind.Number:
+                    long whole;
+                    string raw = element.GetRawText();
+                    if (raw.IndexOfAny(new[] { '.', 'e', 'E' }) < 0 && element.TryGetInt64(out whole))
+                    {
+                        return whole;
+                    }
+                    return element.GetDouble();
+                case JsonValueKind.True:
+                    return true;
+                case JsonValueKind.False:
+                    return false;
+                default:
+                    return null;
+            }
+        }
+    }
+}
