@@ -73,7 +73,7 @@ public class AlertDialog : MonoBehaviour
   // ---------------------------------------------------------------------------
   // PUBLIC
   // ---------------------------------------------------------------------------
-  public void show(bool animated)
+  public void show(bool animated = true)
   {
     gameObject.SetActive(true);
     if (shown) return;
@@ -101,7 +101,7 @@ public class AlertDialog : MonoBehaviour
     startFuses(0);
   }
 
-  public void hide(bool animated)
+  public void hide(bool animated = true)
   {
     if (!shown) return;
     shown = false;

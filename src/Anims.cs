@@ -21,7 +21,7 @@ public class Anims : MonoBehaviour {
     ExpSCurve,
     CustomCurve
   }
-  public enum SlideDir {  None = -1, Left, Right, Up, Down, Top, Bottom, Center };
+  public enum SlideDir {  None = -1, Left, Right, Up, Down, Top, Bottom, Center, Vertical };
 
   private static float defaultAnimTime = 0.3f;
   public static SlideDir flip (SlideDir dir) {

@@ -86,6 +86,7 @@ public class CommonEndGameDialog : MonoBehaviour {
 						}
 						this.DialogTransform.localScale = Vector3.Lerp(Vector3.one, Vector3.one * scale, pct);
 					},
+					null,
 					() => {
 						// Restores full scale once hidden, because a non-animated Show never sets
 						// the scale.

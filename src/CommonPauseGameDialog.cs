@@ -81,6 +81,7 @@ public class CommonPauseGameDialog : MonoBehaviour {
 						}
 						this.DialogTransform.localScale = Vector3.Lerp(Vector3.one, Vector3.one * scale, pct);
 					},
+					null,
 					() => {
 						// Resets the scale after the fade, since the non-animated Show leaves the
 						// scale as it is.

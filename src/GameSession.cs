@@ -15,6 +15,11 @@ public class GameSession {
         Complete
     }
 
+    public const int        REASON_TIMEOUT = 0;
+    public const int        REASON_NO_MOVES = 1;
+    public const int        REASON_MANUAL = 2;
+    public const int        REASON_COMPLETE = 3;
+
     public static bool      appInForeground = true;
 
     private static          GameSession _activeGame;

@@ -49,7 +49,7 @@ public class LoadingScreenView : MonoBehaviour {
 	static public void Show(string text, bool animated) {
 		if (Instance != null) { Instance.showInstance(text, animated); }
 	}
-	static public float Hide(bool animated) {
+	static public float Hide(bool animated = true) {
 		if (Instance != null) { return Instance.hideInstance(animated); }
 		return 0f;
 	}

@@ -384,7 +384,7 @@ public class ScoreSummaryViewTMPro : MonoBehaviour
         }
         else
         {
-            TransitionView.LoadScene(fromScene: true, AppModel.HomeScene, Colors.black());
+            TransitionView.LoadScene(animated: true, AppModel.HomeScene, Colors.black());
         }
     }
     public virtual void setColors(Color colorText, Color colorBG)

@@ -1,0 +1,172 @@
+// Helpers for the scene builders: objects, UI pieces, prefabs and blank art, made as a scene file would
+// hold them. A builder registered through Register makes its root objects under an inactive holder and
+// they all go live together when it returns, so fields are wired before Awake and OnEnable run and every
+// object of the scene is there for them, as when Unity loads a scene. Prefabs are kept inactive under
+// one hidden DontDestroyOnLoad root named "Prefabs", like assets that live for the whole run.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class Build
+{
+    static Transform s_Staging;
+    static GameObject s_Prefabs;
+
+    public static void Register(string sceneName, Action builder)
+    {
+        SceneManager.RegisterScene(sceneName, () => Stage(builder));
+    }
+
+    static void Stage(Action builder)
+    {
+        GameObject holder = new GameObject("(loading)");
+        holder.SetActive(false);
+        Transform previous = s_Staging;
+        s_Staging = holder.transform;
+        try
+        {
+            builder();
+        }
+        finally
+        {
+            s_Staging = previous;
+            List<Transform> roots = new List<Transform>(holder.transform.m_Children);
+            foreach (Transform root in roots)
+            {
+                root.SetParentRaw(previous);
+            }
+            UnityEngine.Object.DestroyImmediate(holder);
+            foreach (Transform root in roots)
+            {
+                if (root.gameObject.activeInHierarchy)
+                {
+                    Lifecycle.Activate(root.gameObject);
+                }
+            }
+        }
+    }
+
+    // An object under parent (a scene root when null) with the given components.
+    public static GameObject Go(string name, Transform parent = null, params Type[] components)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent != null ? parent : s_Staging, false);
+        AddAll(go, components);
+        return go;
+    }
+
+    // A UI object: a RectTransform first, then the components.
+    public static GameObject Ui(string name, Transform parent, params Type[] components)
+    {
+        GameObject go = new GameObject(name);
+        go.AddComponent<RectTransform>();
+        go.transform.SetParent(parent != null ? parent : s_Staging, false);
+        ((RectTransform)go.transform).anchoredPosition = Vector2.zero;
+        AddAll(go, components);
+        return go;
+    }
+
+    static void AddAll(GameObject go, Type[] components)
+    {
+        if (components == null)
+        {
+            return;
+        }
+        foreach (Type t in components)
+        {
+            if (t == typeof(RectTransform) && go.transform is RectTransform)
+            {
+                continue;
+            }
+            go.AddComponent(t);
+        }
+    }
+
+    public static T Add<T>(GameObject go) where T : Component
+    {
+        return go.AddComponent<T>();
+    }
+
+    // A screen-space overlay canvas filling the screen, as a root object.
+    public static Canvas Canvas(string name)
+    {
+        GameObject go = Ui(name, null, typeof(Canvas), typeof(CanvasScaler), typeof(GraphicRaycaster));
+        RectTransform rt = (RectTransform)go.transform;
+        rt.anchorMin = Vector2.zero;
+        rt.anchorMax = Vector2.one;
+        rt.sizeDelta = Vector2.zero;
+        rt.anchoredPosition = Vector2.zero;
+        Canvas canvas = go.GetComponent<Canvas>();
+        canvas.renderMode = RenderMode.ScreenSpaceOverlay;
+        return canvas;
+    }
+
+    // Image + Button (the image as its target graphic) and, with a label, a child "Text".
+    public static Button Button(string name, Transform parent, string label = null)
+    {
+        GameObject go = Ui(name, parent, typeof(Image), typeof(Button));
+        Button button = go.GetComponent<Button>();
+        button.targetGraphic = go.GetComponent<Image>();
+        if (label != null)
+        {
+            Text("Text", go.transform, label);
+        }
+        return button;
+    }
+
+    public static Text Text(string name, Transform parent, string text = "")
+    {
+        Text t = Ui(name, parent, typeof(Text)).GetComponent<Text>();
+        t.text = text;
+        return t;
+    }
+
+    public static Image Image(string name, Transform parent)
+    {
+        return Ui(name, parent, typeof(Image)).GetComponent<Image>();
+    }
+
+    // A prefab: built under the inactive "Prefabs" root, so it never wakes; its instances do. Pass
+    // typeof(RectTransform) for a UI prefab. Children go under prefab.transform with Go/Ui.
+    public static GameObject Prefab(string name, params Type[] components)
+    {
+        if (s_Prefabs == null)
+        {
+            s_Prefabs = new GameObject("Prefabs");
+            s_Prefabs.SetActive(false);
+            UnityEngine.Object.DontDestroyOnLoad(s_Prefabs);
+        }
+        GameObject go = new GameObject(name);
+        if (components != null && Array.IndexOf(components, typeof(RectTransform)) >= 0)
+        {
+            go.AddComponent<RectTransform>();
+        }
+        go.transform.SetParent(s_Prefabs.transform, false);
+        RectTransform rt = go.transform as RectTransform;
+        if (rt != null)
+        {
+            rt.anchoredPosition = Vector2.zero;
+        }
+        AddAll(go, components);
+        return go;
+    }
+
+    public static Sprite BlankSprite(string name)
+    {
+        Sprite sprite = new Sprite();
+        sprite.name = name;
+        return sprite;
+    }
+
+    // An AudioSource holding a blank clip of that name.
+    public static AudioSource Audio(GameObject owner, string clipName)
+    {
+        AudioSource source = owner.AddComponent<AudioSource>();
+        AudioClip clip = new AudioClip();
+        clip.name = clipName;
+        source.clip = clip;
+        return source;
+    }
+}

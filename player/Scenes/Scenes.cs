@@ -1,0 +1,11 @@
+// The player's scene builders: one per scene name a title uses (see DESIGN.md, "Layout").
+
+public static class Scenes
+{
+    // Registers every scene builder with the engine stand-in. Each builder goes through
+    // Build.Register(sceneName, builder), so the scene's fields are wired before Awake runs.
+    // The builders themselves are written by the lead.
+    public static void RegisterAll()
+    {
+    }
+}
