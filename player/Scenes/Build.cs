@@ -160,13 +160,14 @@ public static class Build
         return sprite;
     }
 
-    // An AudioSource holding a blank clip of that name.
+    // An AudioSource holding a blank clip of that name, played only when the game plays it.
     public static AudioSource Audio(GameObject owner, string clipName)
     {
         AudioSource source = owner.AddComponent<AudioSource>();
         AudioClip clip = new AudioClip();
         clip.name = clipName;
         source.clip = clip;
+        source.playOnAwake = false;
         return source;
     }
 }

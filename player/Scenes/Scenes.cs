@@ -4,8 +4,8 @@ public static class Scenes
 {
     // Registers every scene builder with the engine stand-in. Each builder goes through
     // Build.Register(sceneName, builder), so the scene's fields are wired before Awake runs.
-    // The builders themselves are written by the lead.
     public static void RegisterAll()
     {
+        HomeScenes.Register();
     }
 }

@@ -1,0 +1,307 @@
+// Home scene builders: the boot objects every home scene holds (main camera, event system, the Skillz
+// delegate, GlobalContext, a canvas with the home panel, the sound settings panel and its audio model,
+// the transition wipe and the loading overlay) plus the title's home controller and decorations where
+// src has them. Scene names come from AppModel's tables (index 0 of a title's scene list). Art is blank.
+using System;
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public static class HomeScenes
+{
+    // The titles that have a game in src, each with the builder of its home scene; titles sharing a
+    // scene name ("homeScene") share the plain builder.
+    static readonly Dictionary<AppModel.GameConfig, Action> s_Titles = new Dictionary<AppModel.GameConfig, Action>
+    {
+        { AppModel.GameConfig.Bubble, Bubble },
+        { AppModel.GameConfig.CubeCube, Cube },
+        { AppModel.GameConfig.CubeArena, Plain },
+        { AppModel.GameConfig.Golf, Golf },
+        { AppModel.GameConfig.Pipe, Plain },
+        { AppModel.GameConfig.ThreeSQ, Plain },
+        { AppModel.GameConfig.TwoSQ, Plain },
+        { AppModel.GameConfig.Backgammon, Backgammon },
+        { AppModel.GameConfig.MatchGame, Match },
+        { AppModel.GameConfig.MergeGame, Plain },
+        { AppModel.GameConfig.Marble, Plain },
+        { AppModel.GameConfig.Sweeper, Plain },
+        { AppModel.GameConfig.Chessy, Plain },
+        { AppModel.GameConfig.ChessBlitz, Plain },
+    };
+
+    public static void Register()
+    {
+        foreach (KeyValuePair<AppModel.GameConfig, Action> title in s_Titles)
+        {
+            Build.Register(AppModel.SceneList(title.Key)[0], title.Value);
+        }
+    }
+
+    // ---- the boot objects ----
+
+    // Builds the boot objects around a home panel and returns it; the title's content goes under it,
+    // below the settings panel, the wipe and the loading overlay.
+    static Transform Boot(out HomeAudioModel audioModel, out AudioPanel audioPanel)
+    {
+        GameObject camera = Build.Go("Main Camera", null, typeof(Camera));
+        camera.tag = "MainCamera";
+        camera.GetComponent<Camera>().orthographic = true;
+        camera.transform.position = new Vector3(0, 0, -10);
+        Build.Go("EventSystem", null, typeof(EventSystem));
+        Build.Go("SkillzDelegate", null, typeof(TetherSkillzDelegateCommon));
+        Build.Go("GlobalContext", null, typeof(GlobalContext));
+
+        GameObject audio = Build.Go("HomeAudio");
+        audioModel = audio.AddComponent<HomeAudioModel>();
+        audioModel.bubbleReveal = Build.Audio(audio, "bubbleReveal");
+        audioModel.cubeSpin = Build.Audio(audio, "cubeSpin");
+        audioModel.cubeSpinDone = Build.Audio(audio, "cubeSpinDone");
+        audioModel.buttonShow = Build.Audio(audio, "buttonShow");
+        audioModel.buttonTap = Build.Audio(audio, "buttonTap");
+        audioModel.music = Build.Audio(audio, "music");
+        audioModel.music.loop = true;
+        audioModel.timeOfDay = Build.Audio(audio, "timeOfDay");
+        audioModel.timeOfDayNight = Build.Audio(audio, "timeOfDayNight");
+
+        Canvas canvas = Build.Canvas("Canvas");
+        Transform home = Stretch(Build.Ui("Home", canvas.transform).transform);
+        audioPanel = SoundPanel(canvas.transform, audioModel);
+        Button sound = Build.Button("Sound", home, "Sound");
+        AudioPanel panel = audioPanel;
+        panel.panelToggleBtn = sound;
+        sound.onClick.AddListener(panel.show);
+
+        GameObject wipe = Build.Ui("Transition", canvas.transform, typeof(CanvasGroup), typeof(Image), typeof(TransitionView));
+        Stretch(wipe.transform);
+        TransitionView transition = wipe.GetComponent<TransitionView>();
+        transition.canvasGroup = wipe.GetComponent<CanvasGroup>();
+        transition.image = wipe.GetComponent<Image>();
+
+        GameObject loading = Build.Ui("Loading", canvas.transform, typeof(CanvasGroup), typeof(LoadingScreenView));
+        Stretch(loading.transform);
+        LoadingScreenView loadingView = loading.GetComponent<LoadingScreenView>();
+        loadingView.canvasGroup = loading.GetComponent<CanvasGroup>();
+        loadingView.label = Build.Text("Label", loading.transform);
+        loadingView.icon = Build.Image("Icon", loading.transform);
+        return home;
+    }
+
+    // The sound settings panel, closed, with its buttons and sliders wired to AudioPanel's actions.
+    static AudioPanel SoundPanel(Transform canvas, AudioModel musicModel)
+    {
+        GameObject go = Build.Ui("AudioPanel", canvas, typeof(AudioPanel));
+        Stretch(go.transform);
+        AudioPanel panel = go.GetComponent<AudioPanel>();
+        panel.musicAudioModel = musicModel;
+        panel.panelWindow = Build.Ui("Window", go.transform, typeof(CanvasGroup));
+        Transform window = panel.panelWindow.transform;
+        panel.masterToggleOnImage = Build.Image("MasterOn", window);
+        panel.masterToggleOffImage = Build.Image("MasterOff", window);
+
+        panel.audioToggleBtn = Build.Button("AudioToggle", window, "Sound FX");
+        panel.audioToggleBtn.onClick.AddListener(panel.toggleAudio);
+        panel.audioOnImage = Build.Image("AudioOn", panel.audioToggleBtn.transform);
+        panel.audioOffImage = Build.Image("AudioOff", panel.audioToggleBtn.transform);
+        panel.audioSlider = Slider("AudioSlider", window, out panel.audioSliderFill, out panel.audioSliderBG);
+        panel.audioSlider.onValueChanged.AddListener(panel.setVolumeAudio);
+
+        panel.musicToggleBtn = Build.Button("MusicToggle", window, "Music");
+        panel.musicToggleBtn.onClick.AddListener(panel.toggleMusic);
+        panel.musicOnImage = Build.Image("MusicOn", panel.musicToggleBtn.transform);
+        panel.musicOffImage = Build.Image("MusicOff", panel.musicToggleBtn.transform);
+        panel.musicSlider = Slider("MusicSlider", window, out panel.musicSliderFill, out panel.musicSliderBG);
+        panel.musicSlider.onValueChanged.AddListener(panel.setVolumeMusic);
+        panel.trackToggleBtn = Build.Button("TrackToggle", window);
+        panel.trackToggleBtn.onClick.AddListener(panel.toggleMusicTrack);
+        panel.trackLabel = Build.Ui("TrackLabel", window, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+
+        panel.hapticToggleBtn = Build.Button("HapticToggle", window);
+        panel.hapticToggleBtn.onClick.AddListener(panel.toggleHaptic);
+        panel.hapticOn = Build.Ui("HapticOn", panel.hapticToggleBtn.transform, typeof(Image));
+        panel.hapticOff = Build.Ui("HapticOff", panel.hapticToggleBtn.transform, typeof(Image));
+        panel.tm_hapticLabel = Build.Ui("HapticLabel", window, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+
+        Build.Button("Close", window, "Close").onClick.AddListener(panel.hide);
+        go.SetActive(false);
+        return panel;
+    }
+
+    static Slider Slider(string name, Transform parent, out Image fill, out Image background)
+    {
+        Slider slider = Build.Ui(name, parent, typeof(Slider)).GetComponent<Slider>();
+        background = Build.Image("Background", slider.transform);
+        fill = Build.Image("Fill", slider.transform);
+        return slider;
+    }
+
+    static Transform Stretch(Transform t)
+    {
+        RectTransform rt = (RectTransform)t;
+        rt.anchorMin = Vector2.zero;
+        rt.anchorMax = Vector2.one;
+        rt.sizeDelta = Vector2.zero;
+        rt.anchoredPosition = Vector2.zero;
+        return t;
+    }
+
+    // The title's name as the home screen shows it, fading in over a backdrop.
+    static void NameIntro(Transform home)
+    {
+        GameObject intro = Build.Ui("NameIntro", home, typeof(HomeNameIntro));
+        HomeNameIntro nameIntro = intro.GetComponent<HomeNameIntro>();
+        nameIntro.overlayBG = Build.Image("OverlayBG", intro.transform);
+        nameIntro.overlayFG = Build.Image("OverlayFG", intro.transform);
+        Build.Text("Title", nameIntro.overlayFG.transform, AppModel.AppTitle(AppModel.ActiveConfig));
+        nameIntro.overlayColorBG = Colors.black();
+        nameIntro.overlayColorFG = Colors.white();
+    }
+
+    // A flying cube as the cube animators spawn it: image, face label and mover.
+    static GameObject FlyingCube(string name)
+    {
+        GameObject cube = Build.Prefab(name, typeof(RectTransform), typeof(Image), typeof(HomeCubeMover));
+        HomeCubeMover mover = cube.GetComponent<HomeCubeMover>();
+        mover.boundTop = 800;
+        mover.boundBot = -800;
+        mover.trail = Build.Go("Trail", cube.transform, typeof(TrailRenderer)).GetComponent<TrailRenderer>();
+        return cube;
+    }
+
+    // ---- titles ----
+
+    static void Plain()
+    {
+        Transform home = Boot(out HomeAudioModel audioModel, out AudioPanel audioPanel);
+        NameIntro(home);
+    }
+
+    static GameObject s_BubbleCube;
+
+    static void Bubble()
+    {
+        Transform home = Boot(out HomeAudioModel audioModel, out AudioPanel audioPanel);
+        GameObject go = Build.Ui("HomeController", home, typeof(HomeScreenBubbleController));
+        HomeScreenBubbleController controller = go.GetComponent<HomeScreenBubbleController>();
+        controller.audioModel = audioModel;
+        controller.audioPanel = audioPanel;
+        controller.colorBubbleCamera = Colors.blue();
+        controller.colorBubbleTransition = Colors.blue();
+        controller.soloPanel = Build.Ui("SoloPanel", home);
+        controller.multiplayerPanel = Build.Ui("MultiplayerPanel", home);
+        Build.Button("Practice", controller.multiplayerPanel.transform, "Practice").onClick.AddListener(controller.PlayGame);
+        Build.Button("Multiplayer", controller.multiplayerPanel.transform, "Play").onClick.AddListener(controller.PlayMultiplayer);
+
+        controller.panelBubble = Build.Ui("PanelBubble", home, typeof(HomeBubbleSpinner));
+        HomeBubbleSpinner spinner = controller.panelBubble.GetComponent<HomeBubbleSpinner>();
+        spinner.audioModel = audioModel;
+        spinner.imageBG = Build.Image("ImageBG", spinner.transform).transform;
+        spinner.imageFG = Build.Image("ImageFG", spinner.transform).transform;
+        spinner.images = new Image[] { spinner.imageBG.GetComponent<Image>(), spinner.imageFG.GetComponent<Image>() };
+
+        GameObject welcome = Build.Ui("BubbleWelcome", home, typeof(Animator), typeof(BubbleWelcomeView));
+        controller.bubbleWelcome = welcome.GetComponent<BubbleWelcomeView>();
+        controller.bubbleWelcome.animator = welcome.GetComponent<Animator>();
+        welcome.SetActive(false);
+
+        if (s_BubbleCube == null)
+        {
+            s_BubbleCube = FlyingCube("HomeBubbleCube");
+            Build.Go("Bubble", s_BubbleCube.transform, typeof(TrailRenderer), typeof(HomeBubble))
+                .GetComponent<HomeBubble>().colorTrail = s_BubbleCube.GetComponentInChildren<TrailRenderer>(true);
+        }
+        GameObject flyBy = Build.Ui("FlyBy", home, typeof(HomeBubbleAnimator), typeof(ImageSorter));
+        Stretch(flyBy.transform);
+        HomeBubbleAnimator animator = flyBy.GetComponent<HomeBubbleAnimator>();
+        animator.cubePrefabList = new GameObject[] { s_BubbleCube };
+        animator.cubeChannel = flyBy.transform;
+        NameIntro(home);
+    }
+
+    static GameObject s_NumberCube;
+
+    static void Cube()
+    {
+        Transform home = Boot(out HomeAudioModel audioModel, out AudioPanel audioPanel);
+        if (s_NumberCube == null)
+        {
+            s_NumberCube = FlyingCube("HomeNumberCube");
+            HomeCubeNumbers numbers = s_NumberCube.AddComponent<HomeCubeNumbers>();
+            numbers.background = s_NumberCube.GetComponent<Image>();
+            numbers.faceLabel = Build.Text("Face", s_NumberCube.transform);
+        }
+        GameObject flyBy = Build.Ui("FlyBy", home, typeof(HomeCubeAnimator), typeof(ImageSorter));
+        Stretch(flyBy.transform);
+        HomeCubeAnimator animator = flyBy.GetComponent<HomeCubeAnimator>();
+        animator.cubePrefab = s_NumberCube;
+        animator.cubeChannel = flyBy.transform;
+        NameIntro(home);
+    }
+
+    static GameObject s_GolfBall;
+
+    static void Golf()
+    {
+        Transform home = Boot(out HomeAudioModel audioModel, out AudioPanel audioPanel);
+        if (s_GolfBall == null)
+        {
+            s_GolfBall = Build.Prefab("HomeGolfBall", typeof(SpriteRenderer), typeof(CircleCollider2D), typeof(Rigidbody2D));
+            GolfBallDecoy decoy = Build.Go("Decoy", s_GolfBall.transform, typeof(GolfBallDecoy)).GetComponent<GolfBallDecoy>();
+            decoy.sprite = s_GolfBall.GetComponent<SpriteRenderer>();
+            decoy.colors = new Color[] { Colors.white(), Colors.yellowLt(), Colors.red(), Colors.blue(), Colors.green(), Colors.orange(), Colors.purple() };
+            decoy.trails = new GameObject[decoy.colors.Length];
+            for (int i = 0; i < decoy.trails.Length; i++)
+            {
+                decoy.trails[i] = Build.Go("Trail" + i, decoy.transform, typeof(TrailRenderer));
+                decoy.trails[i].SetActive(i == 0);
+            }
+        }
+        GameObject shooterGo = Build.Go("Shooter", null, typeof(GolfHomeShooter));
+        GolfHomeShooter shooter = shooterGo.GetComponent<GolfHomeShooter>();
+        shooter.ballPrefabList = new GameObject[] { s_GolfBall };
+        shooter.ballParent = shooterGo.transform;
+        shooter.ballTee = Build.Go("Tee", shooterGo.transform).transform;
+        shooter.shotDelay = new Vector2(1, 2);
+        shooter.shotPower = new Vector2(400, 600);
+        shooter.shotAngle = new Vector2(30, 60);
+
+        GameObject selectorGo = Build.Ui("BallSelector", home, typeof(HomeGolfBallSelector));
+        HomeGolfBallSelector selector = selectorGo.GetComponent<HomeGolfBallSelector>();
+        selector.shooter = shooter;
+        selector.startedAwake = true;
+        selector.ballSelections = new Transform[selector.ballIndexMax + 1];
+        for (int i = 0; i < selector.ballSelections.Length; i++)
+        {
+            Button ball = Build.Button("Ball" + i, selectorGo.transform);
+            int index = i;
+            ball.onClick.AddListener(() => selector.selectBall(index));
+            selector.ballSelections[i] = ball.transform;
+        }
+        selector.selectIcon = Build.Image("SelectIcon", selectorGo.transform).transform;
+        Build.Button("Balls", home, "Balls").onClick.AddListener(() => selector.togglePanel(true));
+        NameIntro(home);
+    }
+
+    static void Backgammon()
+    {
+        Transform home = Boot(out HomeAudioModel audioModel, out AudioPanel audioPanel);
+        GameObject intro = Build.Ui("CheckerIntro", home, typeof(HomeBackgammonAnimator));
+        HomeBackgammonAnimator animator = intro.GetComponent<HomeBackgammonAnimator>();
+        animator.checkR = Build.Image("CheckR", intro.transform);
+        animator.checkB = Build.Image("CheckB", intro.transform);
+        animator.parentFX = Build.Ui("FX", intro.transform, typeof(ParticleSystem));
+        NameIntro(home);
+    }
+
+    static void Match()
+    {
+        Transform home = Boot(out HomeAudioModel audioModel, out AudioPanel audioPanel);
+        GameObject tile = Build.Ui("BouncyTile", home, typeof(Image), typeof(MatchHomeBouncyMover));
+        MatchHomeBouncyMover mover = tile.GetComponent<MatchHomeBouncyMover>();
+        mover.gravity = -600f;
+        mover.landAnimWidthCurve = AnimationCurve.Linear(0, 0, 1, 1);
+        mover.landAnimHeightCurve = AnimationCurve.Linear(0, 0, 1, 1);
+        NameIntro(home);
+    }
+}
