@@ -43,10 +43,7 @@ public static class Program
             return 1;
         }
 
-        Scenes.RegisterAll();
-        AppModel.ActiveConfig = config;
-        SceneManager.LoadScene(AppModel.HomeScene);
-        Engine.RunFrames(5);
+        Boot(config);
 
         string line;
         while (!Commands.Stopped && !Application.QuitRequested && (line = Console.ReadLine()) != null)
@@ -60,5 +57,14 @@ public static class Program
             Commands.Run(line);
         }
         return 0;
+    }
+
+    // Makes the title active and loads its home scene, as the device does at launch.
+    public static void Boot(AppModel.GameConfig config)
+    {
+        Scenes.RegisterAll();
+        AppModel.ActiveConfig = config;
+        SceneManager.LoadScene(AppModel.HomeScene);
+        Engine.RunFrames(5);
     }
 }

@@ -17,8 +17,15 @@ public abstract class EngineTest : IDisposable
     protected EngineTest()
     {
         Engine.Reset();
+        SkillzCrossPlatform.Reset();
         PlayerPrefs.DeleteAll();
         Debug.Lines.Clear();
+    }
+
+    // Whether the game asked for that scene (whether or not a builder is registered for it).
+    protected static bool SceneRequested(string scene)
+    {
+        return Debug.Lines.Exists(l => l.Contains("'" + scene + "'"));
     }
 
     public void Dispose()

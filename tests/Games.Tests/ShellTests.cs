@@ -1,0 +1,234 @@
+// The shell every title shares, driven as the player drives it: start, tournament, signals, the
+// sound panel, the pause and end-game dialogs and the timed controller.
+using System;
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class ShellTests : EngineTest
+{
+    [Fact]
+    public void EveryTitleBootsItsHomeSceneAndPracticeAsksForTheGameScene()
+    {
+        foreach (AppModel.GameConfig title in new[] { AppModel.GameConfig.Bubble, AppModel.GameConfig.CubeCube,
+            AppModel.GameConfig.Golf, AppModel.GameConfig.Pipe, AppModel.GameConfig.Backgammon, AppModel.GameConfig.MatchGame,
+            AppModel.GameConfig.MergeGame, AppModel.GameConfig.Sweeper, AppModel.GameConfig.TwoSQ })
+        {
+            Engine.Reset();
+            Debug.Lines.Clear();
+            Program.Boot(title);
+            Engine.RunSeconds(3);
+            Assert.Equal(AppModel.HomeScene, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.DoesNotContain(Debug.Lines, l => l.StartsWith("Error"));
+            Assert.NotNull(TransitionView.Instance);
+
+            Commands.Run("play");
+            Assert.True(SceneRequested(AppModel.GameScene(title)), title + " asked for no game scene");
+        }
+    }
+
+    [Fact]
+    public void BubbleHomeStartsMusicAndItsPracticeButtonWipesToTheGame()
+    {
+        Program.Boot(AppModel.GameConfig.Bubble);
+        HomeAudioModel audio = UnityEngine.Object.FindObjectOfType<HomeAudioModel>();
+        Assert.True(audio.music.isPlaying);
+        Assert.Equal(1, Facebook.Unity.FB.ActivateAppCount);
+
+        Commands.Run("press Canvas/Home/MultiplayerPanel/Practice");
+        Assert.False(audio.music.isPlaying);
+        Assert.True(TransitionView.Instance.gameObject.activeSelf);
+        Assert.False(SceneRequested("bubbleCubeGameScene"));
+        Engine.RunSeconds(0.5f);
+        Assert.True(SceneRequested("bubbleCubeGameScene"));
+    }
+
+    [Fact]
+    public void MultiplayerStartsAMatchWithTheRulesAndAsksForTheGameScene()
+    {
+        SkillzCrossPlatform.Rules["RoundTime"] = "120";
+        Program.Boot(AppModel.GameConfig.Golf);
+        Commands.Run("multiplayer");
+
+        Assert.True(MultiplayerModel.IsMatchInProgress());
+        Assert.NotNull(TetherSkillzDelegateCommon.lastMatchInfo);
+        Assert.True(SceneRequested("golfCubeGameScene"));
+        Dictionary<string, string> rules = MultiplayerModel.GetMatchRules();
+        Assert.Equal("120", rules["RoundTime"]);
+
+        float[] draws = { MultiplayerModel.Random.Value(), MultiplayerModel.Random.Value(), MultiplayerModel.Random.Range(0, 1000) };
+        MultiplayerModel.ReportScore(42);
+        Assert.False(MultiplayerModel.IsMatchInProgress());
+        Assert.Equal(42f, SkillzCrossPlatform.FinalScore);
+
+        Engine.Reset();
+        SkillzCrossPlatform.Reset();
+        Program.Boot(AppModel.GameConfig.Golf);
+        Commands.Run("multiplayer");
+        Assert.Equal(draws, new[] { MultiplayerModel.Random.Value(), MultiplayerModel.Random.Value(), MultiplayerModel.Random.Range(0, 1000) });
+    }
+
+    [Fact]
+    public void SignalsAreQueuedUntilRegisteredAndInvokingEarlierThrows()
+    {
+        Program.Boot(AppModel.GameConfig.Bubble);
+        GameObject go = new GameObject("CountDown", typeof(RectTransform));
+        go.AddComponent<TextMeshProUGUI>();
+        CountDownView countDown = go.AddComponent<CountDownView>();
+        countDown.Label = go.GetComponent<TMP_Text>();
+        countDown.audioModel = go.AddComponent<BubbleAudioModel>();
+        Engine.Step();
+
+        Assert.Throws<ApplicationException>(() => GlobalContext.Invoke<TimerCountdownSignal>(3));
+        GlobalContext.RegisterSignals(new BubbleSignalContext());
+        GlobalContext.Invoke<TimerCountdownSignal>(3);
+        Assert.Equal("3", countDown.Label.text);
+        GlobalContext.Invoke<TimerCountdownSignal>(9);
+        Assert.Equal("3", countDown.Label.text);
+
+        GlobalContext.UnbindSignals(countDown);
+        GlobalContext.Invoke<TimerCountdownSignal>(2);
+        Assert.Equal("3", countDown.Label.text);
+    }
+
+    [Fact]
+    public void SoundPanelWritesTheSettingsAndRedrawsFromThem()
+    {
+        Program.Boot(AppModel.GameConfig.Pipe);
+        AudioPanel panel = Commands.Find("Canvas/AudioPanel").GetComponent<AudioPanel>();
+        Assert.False(panel.gameObject.activeSelf);
+        Commands.Run("press Canvas/Home/Sound");
+        Assert.True(panel.gameObject.activeSelf);
+
+        Commands.Run("press Canvas/AudioPanel/Window/AudioToggle");
+        Assert.False(AudioModel.audioEnabled);
+        Assert.Equal(0, PlayerPrefs.GetInt("AudioEnabled", 1));
+        Assert.False(panel.audioOnImage.enabled);
+        Assert.True(panel.audioOffImage.enabled);
+        Assert.Equal(panel.colorSliderDisabled, panel.audioToggleBtn.image.color);
+
+        panel.musicSlider.value = 0.3f;
+        Assert.Equal(0.3f, AudioModel.musicVolume, 3);
+        Assert.Equal(30, PlayerPrefs.GetInt("MusicVolume"));
+
+        Commands.Run("press Canvas/AudioPanel/Window/HapticToggle");
+        Assert.Equal("Haptic feedback OFF", panel.tm_hapticLabel.text);
+        Assert.False(panel.hapticOn.activeSelf);
+
+        Commands.Run("press Canvas/AudioPanel/Window/Close");
+        Engine.RunSeconds(0.3f);
+        Assert.False(panel.gameObject.activeSelf);
+
+        AudioModel.loadSettings();
+        Assert.False(AudioModel.audioEnabled);
+        Assert.False(AudioModel.hapticEnabled);
+        AudioModel.enableAudio(true);
+        AudioModel.enableHaptic(true);
+    }
+
+    [Fact]
+    public void PauseAndEndGameDialogsFollowTheSignalButtons()
+    {
+        Program.Boot(AppModel.GameConfig.Sweeper);
+        GlobalContext.RegisterSignals(new SignalContextCommon());
+        Transform canvas = GameObject.Find("Canvas").transform;
+        CommonPauseGameDialog pause = Dialog<CommonPauseGameDialog>("PauseDialog", canvas);
+        CommonEndGameDialog end = Dialog<CommonEndGameDialog>("EndDialog", canvas);
+        SignalButton("Pause", canvas, "PauseGameSignal");
+        SignalButton("Resume", pause.DialogTransform, "ResumeGameSignal");
+        SignalButton("Quit", canvas, "RequestEndGameSignal");
+        Engine.Step();
+        Assert.Equal(0f, pause.CanvasGroup.alpha);
+
+        Commands.Run("press Canvas/Pause");
+        Assert.Equal(1f, pause.CanvasGroup.alpha);
+        Assert.True(pause.CanvasGroup.blocksRaycasts);
+
+        Commands.Run("press Canvas/PauseDialog/Dialog/Resume");
+        Assert.False(pause.CanvasGroup.interactable);
+        Engine.RunSeconds(0.3f);
+        Assert.Equal(0f, pause.CanvasGroup.alpha, 3);
+        Assert.Equal(Vector3.one, pause.DialogTransform.localScale);
+
+        Commands.Run("press Canvas/Quit");
+        Engine.RunSeconds(0.3f);
+        Assert.Equal(1f, end.CanvasGroup.alpha, 3);
+        Assert.Equal(0f, pause.CanvasGroup.alpha, 3);
+    }
+
+    static T Dialog<T>(string name, Transform parent) where T : MonoBehaviour
+    {
+        GameObject go = new GameObject(name, typeof(RectTransform), typeof(CanvasGroup));
+        go.transform.SetParent(parent, false);
+        GameObject dialog = new GameObject("Dialog", typeof(RectTransform));
+        dialog.transform.SetParent(go.transform, false);
+        T view = go.AddComponent<T>();
+        typeof(T).GetField("CanvasGroup").SetValue(view, go.GetComponent<CanvasGroup>());
+        typeof(T).GetField("DialogTransform").SetValue(view, dialog.transform);
+        return view;
+    }
+
+    static void SignalButton(string name, Transform parent, string signal)
+    {
+        GameObject go = new GameObject(name, typeof(RectTransform), typeof(Image), typeof(Button));
+        go.transform.SetParent(parent, false);
+        go.AddComponent<SignalButton>().InvokeOnClick = signal;
+    }
+
+    // A game's clock as the game controllers run it: round time, then start.
+    class ClockController : TimedGameController
+    {
+        public bool timedOut;
+
+        public void begin(float roundTime)
+        {
+            setRoundTime(roundTime);
+            timerReset();
+            timerStart();
+            inputStart();
+        }
+
+        public float now { get { return timeNow; } }
+
+        protected override void timeout()
+        {
+            timedOut = true;
+        }
+    }
+
+    [Fact]
+    public void TimedControllerRunsDownAfterItsGraceBufferTimesOutAndPausesInTheBackground()
+    {
+        GameObject go = new GameObject("Game");
+        GameTimerView view = go.AddComponent<GameTimerView>();
+        view.timer = new GameObject("Clock", typeof(RectTransform)).AddComponent<Text>();
+        ClockController clock = go.AddComponent<ClockController>();
+        clock.timerView = view;
+        Engine.Step();
+        clock.begin(10f);
+        Assert.Equal("0:10", view.timer.text);
+
+        Engine.RunSeconds(2f);
+        Assert.Equal(10f, clock.now, 1);
+        Engine.RunSeconds(3f);
+        Assert.Equal(7f, clock.now, 1);
+        Assert.True(clock.isInputActive());
+
+        Engine.SetApplicationPaused(true);
+        Assert.False(GameSession.appInForeground);
+        Assert.False(clock.isInputActive());
+        Engine.RunSeconds(5f);
+        Assert.Equal(7f, clock.now, 1);
+        Engine.SetApplicationPaused(false);
+        Assert.True(clock.isInputActive());
+
+        Engine.RunSeconds(8f);
+        Assert.True(clock.timedOut);
+        Assert.Equal(0f, clock.now);
+        Assert.False(clock.timeFlowing);
+        Assert.False(clock.isInputActive());
+        Assert.Equal("0:00", view.timer.text);
+    }
+}
