@@ -459,7 +459,7 @@ public static class Commands
             foreach (FieldInfo f in type.GetFields(Flags))
             {
                 if (f.Name.IndexOf('<') >= 0 || !(f.IsPublic || (!engine && f.IsDefined(typeof(SerializeField), true)))
-                    || f.FieldType == typeof(Matrix4x4) || !seen.Add(f.Name))
+                    || !seen.Add(f.Name))
                 {
                     continue;
                 }
@@ -469,7 +469,7 @@ public static class Commands
             {
                 MethodInfo getter = p.GetGetMethod();
                 if (getter == null || p.GetIndexParameters().Length > 0 || s_Skipped.Contains(p.Name)
-                    || p.PropertyType == typeof(Matrix4x4) || !seen.Add(p.Name))
+                    || !seen.Add(p.Name))
                 {
                     continue;
                 }

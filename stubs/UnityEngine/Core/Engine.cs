@@ -13,12 +13,6 @@ namespace UnityEngine
     {
         public const float FrameStep = 1f / 60f;
 
-        // Once per fixed step, before the FixedUpdate messages (physics).
-        public static event Action FixedStepHook;
-
-        // At the very end of each frame, after destroyed objects are gone and a requested scene is loaded.
-        public static event Action FrameEnded;
-
         static bool s_InFrame;
 
         internal static bool InFrame
@@ -37,18 +31,10 @@ namespace UnityEngine
             {
                 Time.BeginFrame(FrameStep);
                 Lifecycle.RunStarts();
-                while (Time.s_FixedTime + Time.fixedDeltaTime <= Time.s_Time + Coroutines.Epsilon && Time.fixedDeltaTime > 0f)
+                while (Time.s_FixedTime + FrameStep <= Time.s_Time + Coroutines.Epsilon)
                 {
-                    Time.s_FixedTime += Time.fixedDeltaTime;
+                    Time.s_FixedTime += FrameStep;
                     Time.s_InFixedStep = true;
-                    try
-                    {
-                        FixedStepHook?.Invoke();
-                    }
-                    catch (Exception e)
-                    {
-                        Debug.LogException(e);
-                    }
                     Lifecycle.RunMessage("FixedUpdate");
                     Coroutines.RunFixedUpdate();
                     Time.s_InFixedStep = false;
@@ -67,14 +53,6 @@ namespace UnityEngine
                 Time.s_InFixedStep = false;
                 s_InFrame = false;
                 Input.EndFrame();
-            }
-            try
-            {
-                FrameEnded?.Invoke();
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e);
             }
         }
 
@@ -145,7 +123,6 @@ namespace UnityEngine
         internal static int s_FrameCount;
         internal static bool s_InFixedStep;
         static float s_TimeScale = 1f;
-        static float s_FixedDeltaTime = Engine.FrameStep;
 
         internal static void BeginFrame(float step)
         {
@@ -167,7 +144,6 @@ namespace UnityEngine
             s_FrameCount = 0;
             s_InFixedStep = false;
             s_TimeScale = 1f;
-            s_FixedDeltaTime = Engine.FrameStep;
         }
 
         public static float time
@@ -177,12 +153,7 @@ namespace UnityEngine
 
         public static float deltaTime
         {
-            get { return s_InFixedStep ? s_FixedDeltaTime : s_DeltaTime; }
-        }
-
-        public static float smoothDeltaTime
-        {
-            get { return s_DeltaTime; }
+            get { return s_InFixedStep ? Engine.FrameStep : s_DeltaTime; }
         }
 
         public static float unscaledTime
@@ -193,17 +164,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime
         {
             get { return s_UnscaledDeltaTime; }
-        }
-
-        public static float fixedTime
-        {
-            get { return (float)s_FixedTime; }
-        }
-
-        public static float fixedDeltaTime
-        {
-            get { return s_FixedDeltaTime; }
-            set { s_FixedDeltaTime = Math.Max(0.0001f, value); }
         }
 
         public static float timeSinceLevelLoad
@@ -235,7 +195,6 @@ namespace UnityEngine
         static readonly List<Behaviour> s_PendingStart = new List<Behaviour>();
         static readonly List<Behaviour> s_Buffer = new List<Behaviour>();
         static readonly List<Object> s_DestroyQueue = new List<Object>();
-        static readonly List<KeyValuePair<Object, double>> s_Delayed = new List<KeyValuePair<Object, double>>();
         static bool s_BehavioursDirty;
 
         internal static void Register(Behaviour b)
@@ -249,7 +208,6 @@ namespace UnityEngine
             s_Behaviours.Clear();
             s_PendingStart.Clear();
             s_DestroyQueue.Clear();
-            s_Delayed.Clear();
             s_BehavioursDirty = false;
         }
 
@@ -375,18 +333,9 @@ namespace UnityEngine
 
         // ---- destruction ----
 
-        internal static void ScheduleDestroy(Object obj, float t)
+        internal static void ScheduleDestroy(Object obj)
         {
-            if ((object)obj == null || obj.m_Destroyed)
-            {
-                return;
-            }
-            if (t > 0f)
-            {
-                s_Delayed.Add(new KeyValuePair<Object, double>(obj, Time.s_Time + t));
-                return;
-            }
-            if (obj.m_DestroyPending)
+            if ((object)obj == null || obj.m_Destroyed || obj.m_DestroyPending)
             {
                 return;
             }
@@ -396,22 +345,6 @@ namespace UnityEngine
 
         internal static void ProcessDestroys()
         {
-            if (s_Delayed.Count > 0)
-            {
-                KeyValuePair<Object, double>[] delayed = s_Delayed.ToArray();
-                s_Delayed.Clear();
-                foreach (KeyValuePair<Object, double> d in delayed)
-                {
-                    if (Time.s_Time + Coroutines.Epsilon >= d.Value)
-                    {
-                        ScheduleDestroy(d.Key, 0f);
-                    }
-                    else
-                    {
-                        s_Delayed.Add(d);
-                    }
-                }
-            }
             for (int i = 0; i < s_DestroyQueue.Count; i++)
             {
                 DestroyNow(s_DestroyQueue[i]);

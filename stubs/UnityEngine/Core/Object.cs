@@ -31,11 +31,6 @@ namespace UnityEngine
             m_Name = value ?? "";
         }
 
-        public int GetInstanceID()
-        {
-            return m_InstanceID;
-        }
-
         public override int GetHashCode()
         {
             return m_InstanceID;
@@ -97,20 +92,10 @@ namespace UnityEngine
 
         public static void Destroy(Object obj)
         {
-            Lifecycle.ScheduleDestroy(obj, 0f);
-        }
-
-        public static void Destroy(Object obj, float t)
-        {
-            Lifecycle.ScheduleDestroy(obj, t);
+            Lifecycle.ScheduleDestroy(obj);
         }
 
         public static void DestroyImmediate(Object obj)
-        {
-            Lifecycle.DestroyNow(obj);
-        }
-
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
         {
             Lifecycle.DestroyNow(obj);
         }
@@ -141,24 +126,9 @@ namespace UnityEngine
             return Cloner.Clone(original, null, false, false, false, default(Vector3), default(Quaternion));
         }
 
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            return Cloner.Clone(original, parent, true, false, false, default(Vector3), default(Quaternion));
-        }
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-        {
-            return Cloner.Clone(original, parent, true, instantiateInWorldSpace, false, default(Vector3), default(Quaternion));
-        }
-
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
         {
             return Cloner.Clone(original, null, false, false, true, position, rotation);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-        {
-            return Cloner.Clone(original, parent, true, false, true, position, rotation);
         }
 
         public static T Instantiate<T>(T original) where T : Object
@@ -166,24 +136,9 @@ namespace UnityEngine
             return (T)Instantiate((Object)original);
         }
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return (T)Instantiate((Object)original, parent);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            return (T)Instantiate((Object)original, parent, worldPositionStays);
-        }
-
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             return (T)Instantiate((Object)original, position, rotation);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)Instantiate((Object)original, position, rotation, parent);
         }
 
         // ---- finding ----

@@ -7,12 +7,6 @@ namespace UnityEngine
 {
     public class RectTransform : Transform
     {
-        public enum Axis
-        {
-            Horizontal = 0,
-            Vertical = 1
-        }
-
         internal Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
         internal Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
         internal Vector2 m_AnchoredPosition;
@@ -27,16 +21,6 @@ namespace UnityEngine
         {
             get { return m_AnchoredPosition; }
             set { m_AnchoredPosition = value; }
-        }
-
-        public Vector3 anchoredPosition3D
-        {
-            get { return new Vector3(m_AnchoredPosition.x, m_AnchoredPosition.y, m_LocalPosition.z); }
-            set
-            {
-                m_AnchoredPosition = new Vector2(value.x, value.y);
-                m_LocalPosition = new Vector3(m_LocalPosition.x, m_LocalPosition.y, value.z);
-            }
         }
 
         public Vector2 sizeDelta
@@ -55,12 +39,6 @@ namespace UnityEngine
         {
             get { return m_AnchorMax; }
             set { m_AnchorMax = value; }
-        }
-
-        public Vector2 pivot
-        {
-            get { return m_Pivot; }
-            set { m_Pivot = value; }
         }
 
         // Lower-left corner relative to the lower-left anchor.
@@ -106,19 +84,6 @@ namespace UnityEngine
                 float w = m_SizeDelta.x + (m_AnchorMax.x - m_AnchorMin.x) * parentRect.width;
                 float h = m_SizeDelta.y + (m_AnchorMax.y - m_AnchorMin.y) * parentRect.height;
                 return new Rect(-m_Pivot.x * w, -m_Pivot.y * h, w, h);
-            }
-        }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            Rect parentRect = ParentRect();
-            if (axis == Axis.Horizontal)
-            {
-                m_SizeDelta = new Vector2(size - (m_AnchorMax.x - m_AnchorMin.x) * parentRect.width, m_SizeDelta.y);
-            }
-            else
-            {
-                m_SizeDelta = new Vector2(m_SizeDelta.x, size - (m_AnchorMax.y - m_AnchorMin.y) * parentRect.height);
             }
         }
 

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's Transform (Unity engine, not rebuilt): keeps a real hierarchy (parent, ordered
-// children, the scene's root list) with local position/rotation/scale, and computes world values, points,
-// vectors and matrices from it. Reparenting that changes activeInHierarchy sends OnEnable/OnDisable.
+// children, the scene's root list) with local position/rotation/scale, and computes world values, points
+// and vectors from it. Reparenting that changes activeInHierarchy sends OnEnable/OnDisable.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -28,19 +28,6 @@ namespace UnityEngine
         {
             get { return m_Parent; }
             set { SetParent(value, true); }
-        }
-
-        public Transform root
-        {
-            get
-            {
-                Transform t = this;
-                while ((object)t.m_Parent != null)
-                {
-                    t = t.m_Parent;
-                }
-                return t;
-            }
         }
 
         public int childCount
@@ -179,12 +166,7 @@ namespace UnityEngine
             get { return (object)m_Parent != null ? m_Parent.m_Children : s_Roots; }
         }
 
-        public int GetSiblingIndex()
-        {
-            return Siblings.IndexOf(this);
-        }
-
-        public void SetSiblingIndex(int index)
+        void SetSiblingIndex(int index)
         {
             List<Transform> siblings = Siblings;
             siblings.Remove(this);
@@ -233,7 +215,7 @@ namespace UnityEngine
             return t;
         }
 
-        public bool IsChildOf(Transform parent)
+        bool IsChildOf(Transform parent)
         {
             for (Transform t = this; (object)t != null; t = t.m_Parent)
             {
@@ -306,11 +288,6 @@ namespace UnityEngine
             get { return (object)m_Parent == null ? m_LocalScale : MultiplyScale(m_Parent.lossyScale, m_LocalScale); }
         }
 
-        public Vector3 right
-        {
-            get { return rotation * new Vector3(1f, 0f, 0f); }
-        }
-
         public Vector3 up
         {
             get { return rotation * new Vector3(0f, 1f, 0f); }
@@ -319,20 +296,6 @@ namespace UnityEngine
         public Vector3 forward
         {
             get { return rotation * new Vector3(0f, 0f, 1f); }
-        }
-
-        public Matrix4x4 localToWorldMatrix
-        {
-            get
-            {
-                Matrix4x4 local = Matrix4x4.TRS(localPosition, m_LocalRotation, m_LocalScale);
-                return (object)m_Parent == null ? local : m_Parent.localToWorldMatrix * local;
-            }
-        }
-
-        public Matrix4x4 worldToLocalMatrix
-        {
-            get { return localToWorldMatrix.inverse; }
         }
 
         // ---- conversions ----
@@ -345,11 +308,6 @@ namespace UnityEngine
                 v = t.m_LocalRotation * MultiplyScale(v, t.m_LocalScale) + t.localPosition;
             }
             return v;
-        }
-
-        public Vector3 TransformPoint(float x, float y, float z)
-        {
-            return TransformPoint(new Vector3(x, y, z));
         }
 
         public Vector3 InverseTransformPoint(Vector3 position)
@@ -369,37 +327,11 @@ namespace UnityEngine
             return v;
         }
 
-        public Vector3 InverseTransformVector(Vector3 vector)
-        {
-            Vector3 v = (object)m_Parent == null ? vector : m_Parent.InverseTransformVector(vector);
-            return DivideScale(Quaternion.Inverse(m_LocalRotation) * v, m_LocalScale);
-        }
-
-        public Vector3 TransformDirection(Vector3 direction)
-        {
-            return rotation * direction;
-        }
-
-        public Vector3 InverseTransformDirection(Vector3 direction)
-        {
-            return Quaternion.Inverse(rotation) * direction;
-        }
-
         // ---- movement ----
-
-        public void Translate(Vector3 translation)
-        {
-            position = position + TransformDirection(translation);
-        }
 
         public void Rotate(Vector3 eulers)
         {
             m_LocalRotation = m_LocalRotation * Quaternion.Euler(eulers);
-        }
-
-        public void Rotate(float xAngle, float yAngle, float zAngle)
-        {
-            Rotate(new Vector3(xAngle, yAngle, zAngle));
         }
 
         internal static Vector3 MultiplyScale(Vector3 a, Vector3 b)

@@ -55,42 +55,6 @@ namespace UnityEngine
             }
         }
 
-        public int length { get { return m_Keys.Count; } }
-
-        public Keyframe this[int index] { get { return m_Keys[index]; } }
-
-        // Returns the new key's index, or -1 when a key already sits at that time.
-        public int AddKey(Keyframe key)
-        {
-            int i = 0;
-            while (i < m_Keys.Count && m_Keys[i].time < key.time)
-            {
-                i++;
-            }
-            if (i < m_Keys.Count && m_Keys[i].time == key.time)
-            {
-                return -1;
-            }
-            m_Keys.Insert(i, key);
-            return i;
-        }
-
-        public int AddKey(float time, float value)
-        {
-            return AddKey(new Keyframe(time, value));
-        }
-
-        public int MoveKey(int index, Keyframe key)
-        {
-            m_Keys.RemoveAt(index);
-            return AddKey(key);
-        }
-
-        public void RemoveKey(int index)
-        {
-            m_Keys.RemoveAt(index);
-        }
-
         public float Evaluate(float time)
         {
             int count = m_Keys.Count;
@@ -136,20 +100,6 @@ namespace UnityEngine
             }
             float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-        }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd)
-            {
-                return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            }
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
-        }
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-        {
-            return Linear(timeStart, value, timeEnd, value);
         }
     }
 }

@@ -20,66 +20,6 @@ namespace UnityEngine
         public Vector3 center { get { return m_Center; } set { m_Center = value; } }
         public Vector3 extents { get { return m_Extents; } set { m_Extents = value; } }
         public Vector3 size { get { return m_Extents * 2f; } set { m_Extents = value * 0.5f; } }
-        public Vector3 min { get { return m_Center - m_Extents; } set { SetMinMax(value, max); } }
-        public Vector3 max { get { return m_Center + m_Extents; } set { SetMinMax(min, value); } }
-
-        public void SetMinMax(Vector3 min, Vector3 max)
-        {
-            m_Extents = (max - min) * 0.5f;
-            m_Center = min + m_Extents;
-        }
-
-        public void Encapsulate(Vector3 point)
-        {
-            SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
-        }
-
-        public void Encapsulate(Bounds bounds)
-        {
-            Encapsulate(bounds.center - bounds.extents);
-            Encapsulate(bounds.center + bounds.extents);
-        }
-
-        public void Expand(float amount)
-        {
-            m_Extents += new Vector3(amount, amount, amount) * 0.5f;
-        }
-
-        public void Expand(Vector3 amount)
-        {
-            m_Extents += amount * 0.5f;
-        }
-
-        public bool Contains(Vector3 point)
-        {
-            Vector3 lo = min;
-            Vector3 hi = max;
-            return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
-        }
-
-        public bool Intersects(Bounds bounds)
-        {
-            Vector3 lo = min;
-            Vector3 hi = max;
-            Vector3 olo = bounds.min;
-            Vector3 ohi = bounds.max;
-            return lo.x <= ohi.x && hi.x >= olo.x && lo.y <= ohi.y && hi.y >= olo.y && lo.z <= ohi.z && hi.z >= olo.z;
-        }
-
-        public Vector3 ClosestPoint(Vector3 point)
-        {
-            return Vector3.Max(min, Vector3.Min(max, point));
-        }
-
-        public static bool operator ==(Bounds lhs, Bounds rhs)
-        {
-            return lhs.center == rhs.center && lhs.extents == rhs.extents;
-        }
-
-        public static bool operator !=(Bounds lhs, Bounds rhs)
-        {
-            return !(lhs == rhs);
-        }
 
         public override bool Equals(object other)
         {
@@ -136,42 +76,6 @@ namespace UnityEngine
         {
             m_Normal = inNormal.normalized;
             m_Distance = -Vector3.Dot(m_Normal, inPoint);
-        }
-
-        public Plane(Vector3 inNormal, float d)
-        {
-            m_Normal = inNormal.normalized;
-            m_Distance = d;
-        }
-
-        public Plane(Vector3 a, Vector3 b, Vector3 c)
-        {
-            m_Normal = Vector3.Cross(b - a, c - a).normalized;
-            m_Distance = -Vector3.Dot(m_Normal, a);
-        }
-
-        public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
-        public float distance { get { return m_Distance; } set { m_Distance = value; } }
-
-        public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint)
-        {
-            m_Normal = inNormal.normalized;
-            m_Distance = -Vector3.Dot(m_Normal, inPoint);
-        }
-
-        public float GetDistanceToPoint(Vector3 point)
-        {
-            return Vector3.Dot(m_Normal, point) + m_Distance;
-        }
-
-        public bool GetSide(Vector3 point)
-        {
-            return GetDistanceToPoint(point) > 0f;
-        }
-
-        public Vector3 ClosestPointOnPlane(Vector3 point)
-        {
-            return point - m_Normal * GetDistanceToPoint(point);
         }
 
         // enter = distance along the ray to the plane; false when parallel or the plane is behind.

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's Color and Color32 (Unity engine, not rebuilt): RGBA colours as floats
-// (0..1) and bytes, with Unity's named colours, arithmetic, Lerp, HSV conversion and conversions.
+// (0..1) and bytes, with Unity's named colours, Lerp, HSV conversion and conversions.
 using System;
 using System.Globalization;
 
@@ -29,46 +29,12 @@ namespace UnityEngine
             a = 1f;
         }
 
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return r;
-                    case 1: return g;
-                    case 2: return b;
-                    case 3: return a;
-                    default: throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: r = value; break;
-                    case 1: g = value; break;
-                    case 2: b = value; break;
-                    case 3: a = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!");
-                }
-            }
-        }
-
         public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
-        public static Color green { get { return new Color(0f, 1f, 0f, 1f); } }
         public static Color blue { get { return new Color(0f, 0f, 1f, 1f); } }
         public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
-        public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
         public static Color yellow { get { return new Color(1f, 0.921568632f, 0.0156862754f, 1f); } }
-        public static Color cyan { get { return new Color(0f, 1f, 1f, 1f); } }
         public static Color magenta { get { return new Color(1f, 0f, 1f, 1f); } }
-        public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
-        public static Color grey { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
         public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
-
-        public float grayscale { get { return 0.299f * r + 0.587f * g + 0.114f * b; } }
-        public float maxColorComponent { get { return Math.Max(Math.Max(r, g), b); } }
 
         public static Color Lerp(Color a, Color b, float t)
         {
@@ -80,13 +46,8 @@ namespace UnityEngine
             return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
         }
 
+        // Hue 0..1 around the colour wheel; the result is not clamped (Unity's hdr default).
         public static Color HSVToRGB(float H, float S, float V)
-        {
-            return HSVToRGB(H, S, V, true);
-        }
-
-        // Hue 0..1 around the colour wheel; hdr false clamps the result to 0..1.
-        public static Color HSVToRGB(float H, float S, float V, bool hdr)
         {
             Color c = white;
             if (S == 0f)
@@ -118,12 +79,6 @@ namespace UnityEngine
                     case 4: c.r = t; c.g = p; c.b = V; break;
                     default: c.r = V; c.g = p; c.b = q; break;
                 }
-            }
-            if (!hdr)
-            {
-                c.r = Mathf.Clamp01(c.r);
-                c.g = Mathf.Clamp01(c.g);
-                c.b = Mathf.Clamp01(c.b);
             }
             return c;
         }
@@ -162,13 +117,6 @@ namespace UnityEngine
             H = h;
         }
 
-        public static Color operator +(Color a, Color b) { return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a); }
-        public static Color operator -(Color a, Color b) { return new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a); }
-        public static Color operator *(Color a, Color b) { return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a); }
-        public static Color operator *(Color a, float b) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
-        public static Color operator *(float b, Color a) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
-        public static Color operator /(Color a, float b) { return new Color(a.r / b, a.g / b, a.b / b, a.a / b); }
-
         public static bool operator ==(Color lhs, Color rhs)
         {
             return (Vector4)lhs == (Vector4)rhs;
@@ -180,7 +128,6 @@ namespace UnityEngine
         }
 
         public static implicit operator Vector4(Color c) { return new Vector4(c.r, c.g, c.b, c.a); }
-        public static implicit operator Color(Vector4 v) { return new Color(v.x, v.y, v.z, v.w); }
 
         public override bool Equals(object other)
         {
@@ -238,16 +185,6 @@ namespace UnityEngine
         static byte ToByte(float f)
         {
             return (byte)Mathf.Round(Mathf.Clamp01(f) * 255f);
-        }
-
-        public static Color32 Lerp(Color32 a, Color32 b, float t)
-        {
-            return LerpUnclamped(a, b, Mathf.Clamp01(t));
-        }
-
-        public static Color32 LerpUnclamped(Color32 a, Color32 b, float t)
-        {
-            return new Color32((byte)(a.r + (b.r - a.r) * t), (byte)(a.g + (b.g - a.g) * t), (byte)(a.b + (b.b - a.b) * t), (byte)(a.a + (b.a - a.a) * t));
         }
 
         public override bool Equals(object other)

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's Rect (Unity engine, not rebuilt): an axis-aligned 2D rectangle kept as
-// x, y, width, height, with Unity's min/max setters, Contains (max edge excluded) and Overlaps.
+// x, y, width, height, with Unity's min/max setters and Contains (max edge excluded).
 using System;
 using System.Globalization;
 
@@ -27,26 +27,6 @@ namespace UnityEngine
             m_YMin = position.y;
             m_Width = size.x;
             m_Height = size.y;
-        }
-
-        public Rect(Rect source)
-        {
-            this = source;
-        }
-
-        public static Rect zero { get { return new Rect(0f, 0f, 0f, 0f); } }
-
-        public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax)
-        {
-            return new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
-        }
-
-        public void Set(float x, float y, float width, float height)
-        {
-            m_XMin = x;
-            m_YMin = y;
-            m_Width = width;
-            m_Height = height;
         }
 
         public float x { get { return m_XMin; } set { m_XMin = value; } }
@@ -139,49 +119,9 @@ namespace UnityEngine
             set { m_Height = value - m_YMin; }
         }
 
-        public bool Contains(Vector2 point)
-        {
-            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-        }
-
         public bool Contains(Vector3 point)
         {
-            return Contains(new Vector2(point.x, point.y));
-        }
-
-        public bool Contains(Vector3 point, bool allowInverse)
-        {
-            return Contains(point);
-        }
-
-        public bool Overlaps(Rect other)
-        {
-            return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
-        }
-
-        public bool Overlaps(Rect other, bool allowInverse)
-        {
-            return Overlaps(other);
-        }
-
-        public static Vector2 NormalizedToPoint(Rect rectangle, Vector2 normalizedRectCoordinates)
-        {
-            return new Vector2(Mathf.Lerp(rectangle.x, rectangle.xMax, normalizedRectCoordinates.x), Mathf.Lerp(rectangle.y, rectangle.yMax, normalizedRectCoordinates.y));
-        }
-
-        public static Vector2 PointToNormalized(Rect rectangle, Vector2 point)
-        {
-            return new Vector2(Mathf.InverseLerp(rectangle.x, rectangle.xMax, point.x), Mathf.InverseLerp(rectangle.y, rectangle.yMax, point.y));
-        }
-
-        public static bool operator ==(Rect lhs, Rect rhs)
-        {
-            return lhs.x == rhs.x && lhs.y == rhs.y && lhs.width == rhs.width && lhs.height == rhs.height;
-        }
-
-        public static bool operator !=(Rect lhs, Rect rhs)
-        {
-            return !(lhs == rhs);
+            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
         }
 
         public override bool Equals(object other)

@@ -30,30 +30,6 @@ namespace UnityEngine
             z = 0f;
         }
 
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
-                }
-            }
-        }
-
         public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
         public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
         public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
@@ -66,13 +42,6 @@ namespace UnityEngine
         public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
         public float sqrMagnitude { get { return x * x + y * y + z * z; } }
         public Vector3 normalized { get { return Normalize(this); } }
-
-        public void Set(float newX, float newY, float newZ)
-        {
-            x = newX;
-            y = newY;
-            z = newZ;
-        }
 
         public void Normalize()
         {
@@ -87,18 +56,6 @@ namespace UnityEngine
                 return value / mag;
             }
             return zero;
-        }
-
-        public void Scale(Vector3 scale)
-        {
-            x *= scale.x;
-            y *= scale.y;
-            z *= scale.z;
-        }
-
-        public static Vector3 Scale(Vector3 a, Vector3 b)
-        {
-            return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         }
 
         public static float Dot(Vector3 lhs, Vector3 rhs)
@@ -116,16 +73,6 @@ namespace UnityEngine
             return (a - b).magnitude;
         }
 
-        public static float Magnitude(Vector3 vector)
-        {
-            return vector.magnitude;
-        }
-
-        public static float SqrMagnitude(Vector3 vector)
-        {
-            return vector.sqrMagnitude;
-        }
-
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
         {
             t = Mathf.Clamp01(t);
@@ -135,17 +82,6 @@ namespace UnityEngine
         public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t)
         {
             return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
-        }
-
-        public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
-        {
-            Vector3 delta = target - current;
-            float dist = delta.magnitude;
-            if (dist <= maxDistanceDelta || dist == 0f)
-            {
-                return target;
-            }
-            return current + delta / dist * maxDistanceDelta;
         }
 
         public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
@@ -169,49 +105,9 @@ namespace UnityEngine
             return (float)Math.Acos(dot) * Mathf.Rad2Deg;
         }
 
-        public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
-        {
-            return Angle(from, to) * Mathf.Sign(Dot(axis, Cross(from, to)));
-        }
-
-        public static Vector3 Min(Vector3 a, Vector3 b)
-        {
-            return new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
-        }
-
-        public static Vector3 Max(Vector3 a, Vector3 b)
-        {
-            return new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
-        }
-
-        public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-        {
-            float sqr = Dot(onNormal, onNormal);
-            if (sqr < Mathf.Epsilon)
-            {
-                return zero;
-            }
-            return onNormal * (Dot(vector, onNormal) / sqr);
-        }
-
-        public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
-        {
-            return vector - Project(vector, planeNormal);
-        }
-
-        public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal)
-        {
-            return inDirection - 2f * Dot(inNormal, inDirection) * inNormal;
-        }
-
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
         {
             return SmoothDamp(current, target, ref currentVelocity, smoothTime, float.PositiveInfinity, Time.deltaTime);
-        }
-
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed)
-        {
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
         }
 
         // Critically damped spring: follows target without overshoot, settling in about smoothTime.

@@ -27,26 +27,6 @@ namespace UnityEngine
             }
         }
 
-        public static string dataPath
-        {
-            get { return AppContext.BaseDirectory; }
-        }
-
-        public static RuntimePlatform platform
-        {
-            get { return RuntimePlatform.IPhonePlayer; }
-        }
-
-        public static bool isEditor
-        {
-            get { return false; }
-        }
-
-        public static bool isMobilePlatform
-        {
-            get { return true; }
-        }
-
         public static void OpenURL(string url)
         {
             Debug.Log("OpenURL " + url);
@@ -61,13 +41,7 @@ namespace UnityEngine
 
     public enum RuntimePlatform
     {
-        OSXEditor = 0,
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
-        WindowsEditor = 7,
         IPhonePlayer = 8,
-        Android = 11,
-        LinuxPlayer = 13,
-        LinuxEditor = 16
+        Android = 11
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's PlayerPrefs (Unity engine, not rebuilt): ints, floats and strings kept in memory,
+// Stand-in for UnityEngine's PlayerPrefs (Unity engine, not rebuilt): ints kept in memory,
 // read on first use from PlayerPrefs.json under Application.persistentDataPath and written back on each change.
 using System;
 using System.Collections.Generic;
@@ -12,8 +12,6 @@ namespace UnityEngine
         private sealed class Store
         {
             public Dictionary<string, int> Int { get; set; } = new Dictionary<string, int>();
-            public Dictionary<string, float> Float { get; set; } = new Dictionary<string, float>();
-            public Dictionary<string, string> String { get; set; } = new Dictionary<string, string>();
         }
 
         private static Store store;
@@ -33,60 +31,12 @@ namespace UnityEngine
             }
         }
 
-        public static float GetFloat(string key, float defaultValue = 0f)
-        {
-            lock (gate)
-            {
-                float value;
-                return Prefs.Float.TryGetValue(key, out value) ? value : defaultValue;
-            }
-        }
-
-        public static string GetString(string key, string defaultValue = "")
-        {
-            lock (gate)
-            {
-                string value;
-                return Prefs.String.TryGetValue(key, out value) ? value : defaultValue;
-            }
-        }
-
-        // A key holds one kind of value at a time, as in Unity.
         public static void SetInt(string key, int value)
         {
             lock (gate)
             {
-                DeleteQuietly(key);
                 Prefs.Int[key] = value;
                 Save();
-            }
-        }
-
-        public static void SetFloat(string key, float value)
-        {
-            lock (gate)
-            {
-                DeleteQuietly(key);
-                Prefs.Float[key] = value;
-                Save();
-            }
-        }
-
-        public static void SetString(string key, string value)
-        {
-            lock (gate)
-            {
-                DeleteQuietly(key);
-                Prefs.String[key] = value ?? "";
-                Save();
-            }
-        }
-
-        public static bool HasKey(string key)
-        {
-            lock (gate)
-            {
-                return Prefs.Int.ContainsKey(key) || Prefs.Float.ContainsKey(key) || Prefs.String.ContainsKey(key);
             }
         }
 
@@ -94,7 +44,7 @@ namespace UnityEngine
         {
             lock (gate)
             {
-                DeleteQuietly(key);
+                Prefs.Int.Remove(key);
                 Save();
             }
         }
@@ -109,7 +59,7 @@ namespace UnityEngine
         }
 
         /// <summary>Writes the prefs file (a failed write is logged; the values stay in memory).</summary>
-        public static void Save()
+        private static void Save()
         {
             lock (gate)
             {
@@ -131,15 +81,6 @@ namespace UnityEngine
                     {
                     }
                 }
-            }
-        }
-
-        /// <summary>Stand-in only: empties the prefs in memory, leaving the file as it is.</summary>
-        public static void Clear()
-        {
-            lock (gate)
-            {
-                store = new Store();
             }
         }
 
@@ -171,13 +112,6 @@ namespace UnityEngine
                 Debug.LogWarning("PlayerPrefs: couldn't read " + path + ": " + e.Message);
                 return new Store();
             }
-        }
-
-        private static void DeleteQuietly(string key)
-        {
-            Prefs.Int.Remove(key);
-            Prefs.Float.Remove(key);
-            Prefs.String.Remove(key);
         }
     }
 }

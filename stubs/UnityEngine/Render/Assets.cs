@@ -9,9 +9,6 @@ namespace UnityEngine
         [SerializeField]
         private Color m_Color = Color.white;
 
-        [SerializeField]
-        private Texture m_MainTexture;
-
         public Material()
         {
         }
@@ -20,19 +17,12 @@ namespace UnityEngine
         {
             name = source.name;
             m_Color = source.m_Color;
-            m_MainTexture = source.m_MainTexture;
         }
 
         public Color color
         {
             get { return m_Color; }
             set { m_Color = value; }
-        }
-
-        public Texture mainTexture
-        {
-            get { return m_MainTexture; }
-            set { m_MainTexture = value; }
         }
     }
 
@@ -153,22 +143,6 @@ namespace UnityEngine
         public Texture2D texture
         {
             get { return m_Texture; }
-        }
-
-        public Rect rect
-        {
-            get { return m_Rect; }
-        }
-
-        public float pixelsPerUnit
-        {
-            get { return m_PixelsPerUnit; }
-        }
-
-        // In pixels from the rect's bottom-left corner.
-        public Vector2 pivot
-        {
-            get { return new Vector2(m_Rect.width * m_Pivot.x, m_Rect.height * m_Pivot.y); }
         }
 
         // Local bounds in world units around the pivot.

@@ -9,44 +9,13 @@ namespace UnityEngine
         [SerializeField]
         private float m_Length = 1f;
 
-        [SerializeField]
-        private int m_Frequency = 44100;
-
-        [SerializeField]
-        private int m_Channels = 1;
-
         public AudioClip()
         {
-        }
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-        {
-            AudioClip clip = new AudioClip();
-            clip.name = name;
-            clip.m_Channels = channels;
-            clip.m_Frequency = frequency;
-            clip.m_Length = frequency > 0 ? (float)lengthSamples / frequency : 0f;
-            return clip;
         }
 
         public float length
         {
             get { return m_Length; }
-        }
-
-        public int frequency
-        {
-            get { return m_Frequency; }
-        }
-
-        public int channels
-        {
-            get { return m_Channels; }
-        }
-
-        public int samples
-        {
-            get { return Mathf.RoundToInt(m_Length * m_Frequency); }
         }
     }
 
@@ -54,9 +23,7 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public bool loop;
-        public bool mute;
         public bool playOnAwake = true;
-        public float spatialBlend;
 
         private float m_Volume = 1f;
         private float m_Pitch = 1f;
@@ -65,7 +32,6 @@ namespace UnityEngine
         private bool paused;
         private float startAt;      // clock time at which the clip's position is 0
         private float pausedAt;
-        private float oneShotEnd = float.NegativeInfinity;
 
         private static float Now
         {
@@ -96,38 +62,7 @@ namespace UnityEngine
 
         public bool isPlaying
         {
-            get { return ClipPlaying() || (!paused && Now < oneShotEnd); }
-        }
-
-        // Position in the clip in seconds (0 before it starts and after it ends).
-        public float time
-        {
-            get
-            {
-                if (!playing || clip == null)
-                {
-                    return 0f;
-                }
-                float t = ((paused ? pausedAt : Now) - startAt) * Mathf.Abs(m_Pitch);
-                float length = clip.length;
-                if (t < 0f)
-                {
-                    return 0f;
-                }
-                if (loop && length > 0f)
-                {
-                    return t % length;
-                }
-                return t < length ? t : 0f;
-            }
-            set
-            {
-                float rate = Mathf.Abs(m_Pitch);
-                if (rate > 0f)
-                {
-                    startAt = (paused ? pausedAt : Now) - value / rate;
-                }
-            }
+            get { return ClipPlaying(); }
         }
 
         public void Play()
@@ -142,17 +77,6 @@ namespace UnityEngine
             startAt = Now + Mathf.Max(0f, delay);
         }
 
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
-        {
-            if (clip == null)
-            {
-                return;
-            }
-            float rate = Mathf.Abs(m_Pitch);
-            float end = rate > 0f ? Now + clip.length / rate : float.PositiveInfinity;
-            oneShotEnd = Mathf.Max(oneShotEnd, end);
-        }
-
         public void Pause()
         {
             if (!paused && isPlaying)
@@ -162,22 +86,10 @@ namespace UnityEngine
             }
         }
 
-        public void UnPause()
-        {
-            if (paused)
-            {
-                float held = Now - pausedAt;
-                startAt += held;
-                oneShotEnd += held;
-                paused = false;
-            }
-        }
-
         public void Stop()
         {
             playing = false;
             paused = false;
-            oneShotEnd = float.NegativeInfinity;
         }
 
         private bool ClipPlaying()

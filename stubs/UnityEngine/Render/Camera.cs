@@ -9,8 +9,6 @@ namespace UnityEngine
         public float orthographicSize = 5f;
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
-        public float depth;
         public Color backgroundColor = new Color(0.192f, 0.302f, 0.475f, 0f);
         public int cullingMask = -1;
 
@@ -55,11 +53,6 @@ namespace UnityEngine
         {
             get { return aspectOverride > 0f ? aspectOverride : (float)pixelWidth / pixelHeight; }
             set { aspectOverride = value; }
-        }
-
-        public void ResetAspect()
-        {
-            aspectOverride = -1f;
         }
 
         public Vector3 WorldToViewportPoint(Vector3 position)

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's Mesh and MeshFilter (Unity engine, not rebuilt): a mesh holds its
-// vertices, triangles, uvs, colours and normals (arrays come back as copies, as in Unity) and works
-// out its bounds and normals; nothing is uploaded or drawn.
+// vertices, triangles, uvs, colours and normals (arrays come back as copies, as in Unity); nothing is
+// uploaded or drawn.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -12,7 +12,6 @@ namespace UnityEngine
         private Vector2[] m_UV = new Vector2[0];
         private Color[] m_Colors = new Color[0];
         private int[] m_Triangles = new int[0];
-        private Bounds m_Bounds;
 
         public Mesh()
         {
@@ -26,11 +25,7 @@ namespace UnityEngine
         public Vector3[] vertices
         {
             get { return (Vector3[])m_Vertices.Clone(); }
-            set
-            {
-                m_Vertices = Copy(value);
-                RecalculateBounds();
-            }
+            set { m_Vertices = Copy(value); }
         }
 
         public Vector3[] normals
@@ -97,12 +92,6 @@ namespace UnityEngine
             }
         }
 
-        public Bounds bounds
-        {
-            get { return m_Bounds; }
-            set { m_Bounds = value; }
-        }
-
         public void Clear()
         {
             m_Vertices = new Vector3[0];
@@ -110,7 +99,6 @@ namespace UnityEngine
             m_UV = new Vector2[0];
             m_Colors = new Color[0];
             m_Triangles = new int[0];
-            m_Bounds = new Bounds(Vector3.zero, Vector3.zero);
         }
 
         public void SetVertices(List<Vector3> inVertices)
@@ -121,11 +109,6 @@ namespace UnityEngine
         public void SetTriangles(List<int> triangles, int submesh)
         {
             this.triangles = triangles.ToArray();
-        }
-
-        public void SetTriangles(int[] triangles, int submesh)
-        {
-            this.triangles = triangles;
         }
 
         public void SetUVs(int channel, List<Vector2> uvs)
@@ -141,48 +124,6 @@ namespace UnityEngine
             m_Colors = inColors.ToArray();
         }
 
-        public void MarkDynamic()
-        {
-        }
-
-        public void RecalculateBounds()
-        {
-            if (m_Vertices.Length == 0)
-            {
-                m_Bounds = new Bounds(Vector3.zero, Vector3.zero);
-                return;
-            }
-            Vector3 min = m_Vertices[0];
-            Vector3 max = m_Vertices[0];
-            foreach (Vector3 v in m_Vertices)
-            {
-                min = new Vector3(Mathf.Min(min.x, v.x), Mathf.Min(min.y, v.y), Mathf.Min(min.z, v.z));
-                max = new Vector3(Mathf.Max(max.x, v.x), Mathf.Max(max.y, v.y), Mathf.Max(max.z, v.z));
-            }
-            m_Bounds = new Bounds((min + max) * 0.5f, max - min);
-        }
-
-        // Each vertex normal is the normalized sum of the face normals of the triangles using it.
-        public void RecalculateNormals()
-        {
-            Vector3[] n = new Vector3[m_Vertices.Length];
-            for (int i = 0; i + 2 < m_Triangles.Length; i += 3)
-            {
-                int a = m_Triangles[i];
-                int b = m_Triangles[i + 1];
-                int c = m_Triangles[i + 2];
-                Vector3 face = Vector3.Cross(m_Vertices[b] - m_Vertices[a], m_Vertices[c] - m_Vertices[a]);
-                n[a] += face;
-                n[b] += face;
-                n[c] += face;
-            }
-            for (int i = 0; i < n.Length; i++)
-            {
-                n[i] = n[i].normalized;
-            }
-            m_Normals = n;
-        }
-
         internal Mesh Duplicate()
         {
             Mesh m = new Mesh();
@@ -192,7 +133,6 @@ namespace UnityEngine
             m.m_UV = Copy(m_UV);
             m.m_Colors = Copy(m_Colors);
             m.m_Triangles = Copy(m_Triangles);
-            m.m_Bounds = m_Bounds;
             return m;
         }
 
@@ -209,16 +149,6 @@ namespace UnityEngine
 
         [System.NonSerialized]
         private bool ownMesh;
-
-        public Mesh sharedMesh
-        {
-            get { return m_Mesh; }
-            set
-            {
-                m_Mesh = value;
-                ownMesh = false;
-            }
-        }
 
         // Like Unity, reading mesh gives this filter a mesh of its own: a copy of the shared one on
         // first read, or a new one when it has none.

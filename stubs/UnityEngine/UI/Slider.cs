@@ -1,5 +1,5 @@
-// Stand-in for uGUI's Slider (Unity package, not rebuilt): value kept within minValue..maxValue
-// (rounded when wholeNumbers); a change runs onValueChanged. No handle or fill is laid out.
+// Stand-in for uGUI's Slider (Unity package, not rebuilt): value kept within minValue..maxValue;
+// a change runs onValueChanged. No handle or fill is laid out.
 using System;
 using UnityEngine.Events;
 
@@ -19,9 +19,6 @@ namespace UnityEngine.UI
         private float m_MaxValue = 1f;
 
         [SerializeField]
-        private bool m_WholeNumbers;
-
-        [SerializeField]
         protected float m_Value;
 
         [SerializeField]
@@ -39,7 +36,7 @@ namespace UnityEngine.UI
             set
             {
                 m_MinValue = value;
-                Set(m_Value, true);
+                Set(m_Value);
             }
         }
 
@@ -49,53 +46,25 @@ namespace UnityEngine.UI
             set
             {
                 m_MaxValue = value;
-                Set(m_Value, true);
-            }
-        }
-
-        public bool wholeNumbers
-        {
-            get { return m_WholeNumbers; }
-            set
-            {
-                m_WholeNumbers = value;
-                Set(m_Value, true);
+                Set(m_Value);
             }
         }
 
         public virtual float value
         {
-            get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; }
-            set { Set(value, true); }
+            get { return m_Value; }
+            set { Set(value); }
         }
 
-        public float normalizedValue
-        {
-            get { return Mathf.Approximately(minValue, maxValue) ? 0f : Mathf.InverseLerp(minValue, maxValue, value); }
-            set { this.value = Mathf.Lerp(minValue, maxValue, value); }
-        }
-
-        public virtual void SetValueWithoutNotify(float input)
-        {
-            Set(input, false);
-        }
-
-        protected virtual void Set(float input, bool sendCallback)
+        protected virtual void Set(float input)
         {
             float newValue = Mathf.Clamp(input, minValue, maxValue);
-            if (m_WholeNumbers)
-            {
-                newValue = Mathf.Round(newValue);
-            }
             if (m_Value == newValue)
             {
                 return;
             }
             m_Value = newValue;
-            if (sendCallback)
-            {
-                m_OnValueChanged.Invoke(newValue);
-            }
+            m_OnValueChanged.Invoke(newValue);
         }
     }
 }
