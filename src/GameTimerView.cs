@@ -349,6 +349,23 @@ public class GameTimerView : MonoBehaviour
     }
 
     /// <summary>
+    /// Delay that keeps an effect at least minTime after the previous one of its kind; lastTime
+    /// becomes the moment this one starts.
+    /// </summary>
+    static float spacedDelay(ref float lastTime, float minTime)
+    {
+        float delay = 0f;
+        float elapsed = Time.timeSinceLevelLoad - lastTime;
+        lastTime = Time.timeSinceLevelLoad;
+        if (minTime > elapsed)
+        {
+            delay = minTime - elapsed;
+            lastTime += delay;
+        }
+        return delay;
+    }
+
+    /// <summary>
     /// The label starts clockAnimDist label-widths left of centre, at a height set by the parent's
     /// height, springs to the centre, rests for clockAnimDelay and leaves to the right.
     /// </summary>
@@ -356,14 +373,7 @@ public class GameTimerView : MonoBehaviour
     {
         DeviceMonitor.highFPS();
 
-        float delay = 0f;
-        float elapsed = Time.timeSinceLevelLoad - lastInfoEffectTime;
-        lastInfoEffectTime = Time.timeSinceLevelLoad;
-        if (minInfoEffectTime > elapsed)
-        {
-            delay = minInfoEffectTime - elapsed;
-            lastInfoEffectTime += delay;
-        }
+        float delay = spacedDelay(ref lastInfoEffectTime, minInfoEffectTime);
 
         GameObject go = spawnScoreAdd();
         Transform tf = go.transform;
@@ -416,14 +426,7 @@ public class GameTimerView : MonoBehaviour
         Graphic got = setText(go, text);
         got.color = color;
 
-        float delay = 0f;
-        float elapsed = Time.timeSinceLevelLoad - lastEffectTime;
-        lastEffectTime = Time.timeSinceLevelLoad;
-        if (minEffectTime > elapsed)
-        {
-            delay = minEffectTime - elapsed;
-            lastEffectTime += delay;
-        }
+        float delay = spacedDelay(ref lastEffectTime, minEffectTime);
 
         switch (style)
         {
