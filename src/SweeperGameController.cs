@@ -226,7 +226,7 @@ public class SweeperGameController : TimedGameController, IPointerDownHandler, I
         {
             audioModel.Play(audioModel.buttonTapped);
             Coroutine floodRoutine = null;
-            if(gameGrid.TryToFloodFill(tile, out floodRoutine))
+            if(gameGrid.TryToFloodFill(tile, ref floodRoutine))
             {
                 StartCoroutine(DelayFloodScore(tile.mTransform.position, floodRoutine));
             }

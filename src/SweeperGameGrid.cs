@@ -91,6 +91,11 @@ public class SweeperGameGrid : MonoBehaviour, IPointerDownHandler, IPointerUpHan
         flagButtonGlow.CrossFadeAlpha(0, 0, true);
     }
 
+    void Start()
+    {
+        SignalManager.BindSignals(SweeperGameController.SignalManager, this);
+    }
+
     private void FloodFillFrom(int col, int row, List<SweeperTile> floodedTiles)
     {
         var tile = tiles[col, row];
@@ -548,7 +553,7 @@ public class SweeperGameGrid : MonoBehaviour, IPointerDownHandler, IPointerUpHan
             tile.SetPressed(true);
             this.pressedTile = tile;
 
-            if (pressedTile.State == EnumSweeperTileState.Unrevealed)
+            if (pressedTile.State == EnumTileState.Default)
             {
                 this.placeFlagView.BeginFilling(pressedTile);
                 this.placeFlagView.transform.position = tile.transform.position;
