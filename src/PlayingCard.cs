@@ -4,13 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
-public interface ICardGameDelegate {
-  bool tapCard(PlayingCard card);
-  bool pickupCard(PlayingCard card, bool highlightOnly=false);
-  bool dragCard(PlayingCard card);
-  bool dropCard(PlayingCard card, bool force=false);
-}
-
 public class PlayingCard : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerClickHandler {
 
   public static float HighlightUpdateSetp = 0.2f;
@@ -502,7 +495,7 @@ public class PlayingCard : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
       // remove from old stack
       if (parentStack != null) {
         bool wasTop = parentStack.isTop(this);
-        parentStack.removeCard(this, weakRefresh:false);
+        parentStack.removeCard(this, ignoreUpdate:false);
         if (wasTop) {
           parentStack.flipTop();    // will animate
         }
@@ -561,7 +554,7 @@ public class PlayingCard : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
       // remove from old stack
       if (parentStack != null) {
         bool wasTop = parentStack.isTop(this);
-        parentStack.removeCard(this, weakRefresh:false);
+        parentStack.removeCard(this, ignoreUpdate:false);
         if (wasTop) {
           parentStack.flipTop();    // will animate
         }
