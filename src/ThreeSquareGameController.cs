@@ -326,7 +326,7 @@ public class ThreeSquareGameController : TimedGameController, IGameControllerDel
         for (int i = 0; i < numShapes; i++)
         {
             spawner.spawnNextShape(startingMax);
-            SlidingShape shape = spawner.getNextShape();
+            SlidingShape shape = spawner.getNextShape(true);
             shape.transform.SetParent(inPlayPanel.transform, true);
             shape.transform.localScale = Vector3.one;
             gameGrid.addShape(shape, true, 0);
@@ -477,11 +477,11 @@ public class ThreeSquareGameController : TimedGameController, IGameControllerDel
     {
         SlidingShapeSpawnerView spawner = SlidingShapeSpawnerView.instance;
         spawner.StopAllCoroutines();
-        SlidingShape shape = spawner.getNextShape();
+        SlidingShape shape = spawner.getNextShape(true);
         if (shape == null) //in case it's taking a while to get next shape spawned, spawn one to make sure something in there
         {
             spawner.spawnNextShape(gameGrid.maxValue, true);
-            shape = spawner.getNextShape();
+            shape = spawner.getNextShape(true);
         }
         if (shape == null)
         {
