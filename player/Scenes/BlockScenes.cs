@@ -108,6 +108,7 @@ public static class BlockScenes
         dynamic controller = game.GetComponent(controllerType);
         ThreesqAudioModel audio = Sounds(Build.Go("Audio", game.transform, typeof(ThreesqAudioModel)).GetComponent<ThreesqAudioModel>());
         GameObject gridGo = Build.Ui("Grid", game.transform, typeof(Image), typeof(GridLayoutGroup), typeof(SlidingGameGrid));
+        ((RectTransform)gridGo.transform).sizeDelta = new Vector2(1000, 1000);
         SlidingGameGrid grid = gridGo.GetComponent<SlidingGameGrid>();
         grid.audioModel = audio;
         int rows = controller.gridRows, cols = controller.gridCols;
