@@ -74,6 +74,7 @@ public class BlockTests : EngineTest
         Commands.Run("press Canvas/Summary/Window/Submit");
         Engine.RunSeconds(1);
         Assert.Equal(piece.cells * 10f, SkillzCrossPlatform.FinalScore);
+        Assert.DoesNotContain(Debug.Lines, l => l.StartsWith("Error"));
     }
 
     [Fact]
@@ -99,6 +100,7 @@ public class BlockTests : EngineTest
         Assert.True(game.isInputActive());
         Assert.True(game.timeFlowing);
         Assert.Equal(3, ShapeSpawnerView.instance.shapes.Count);
+        Assert.DoesNotContain(Debug.Lines, l => l.StartsWith("Error"));
     }
 
     static SlidingShape[] Tiles(SlidingGameGrid grid)
@@ -125,6 +127,7 @@ public class BlockTests : EngineTest
                 Assert.Contains(queued, Tiles(grid));
                 Assert.True(Tiles(grid).Length <= before + 1);
                 Assert.True(ThreeSquareGameController.instance.game.score > 0);
+                Assert.DoesNotContain(Debug.Lines, l => l.StartsWith("Error"));
                 return;
             }
         }
@@ -144,6 +147,7 @@ public class BlockTests : EngineTest
         Engine.RunSeconds(2);
         Assert.True(game.scoreSummaryView.gameObject.activeSelf);
         Assert.Equal(Mathf.RoundToInt(game.game.score), PlayerPrefs.GetInt("HIGHSCORE_countingcube"));
+        Assert.DoesNotContain(Debug.Lines, l => l.StartsWith("Error"));
     }
 
     // ---- rules ----
@@ -154,22 +158,29 @@ public class BlockTests : EngineTest
     }
 
     [Fact]
-    public void TheSolverIsStuckOnlyWhenNoPieceOfAFullHandFitsAnywhere()
+    public void TheSolverIsStuckOnlyWhenNoPieceOfAFullHandFitsAndThenTheRoundEnds()
     {
         Start(AppModel.GameConfig.CubeCube, "FTUE_seen_cubecube");
         CubeCubeSolver solver = new CubeCubeSolver();
         solver.setupGrid(GameGrid.Instance);
+        // Two open cells a row and a column, no two side by side: no line is full, no 2 x 2 fits.
         foreach (GridSlot slot in GameGrid.Instance.GetComponentsInChildren<GridSlot>())
         {
-            slot.state = slot.row == 9 && slot.col >= 8 ? GameGrid.GridState.Open : GameGrid.GridState.Filled;
+            slot.state = (slot.col + 3 * slot.row) % 5 == 0 ? GameGrid.GridState.Open : GameGrid.GridState.Filled;
         }
         foreach (GameShape shape in ShapeSpawnerView.instance.shapes)
         {
-            Mask(shape, 0x21);
+            Mask(shape, 0x63);
         }
         Assert.True(solver.checkGameComplete());
-        Mask(ShapeSpawnerView.instance.shapes[2], 0x3);
+        Mask(ShapeSpawnerView.instance.shapes[0], 0x1);
         Assert.False(solver.checkGameComplete());
+
+        DropShape(0, 0, 0);
+        Engine.RunSeconds(3);
+        CubeCubeGameController game = CubeCubeGameController.instance;
+        Assert.True(game.scoreSummaryView.gameObject.activeSelf);
+        Assert.Equal("Out of Moves", game.scoreSummaryView.windowTitle.text);
         ShapeSpawnerView.instance.clearShapes();
         Assert.False(solver.checkGameComplete());
     }
