@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using Cynozo;
 
 public class Cannon : MonoBehaviour, IPointerClickHandler
 {
@@ -60,7 +59,7 @@ public class Cannon : MonoBehaviour, IPointerClickHandler
         if(hopperColorQueue.Count > 0) {
             Dictionary<MarbleColor, SetInfo> colorMap = MarbleGameController.instance.GetColorSetInfo();
             NamedColor color = hopperColorQueue.Dequeue();
-            var marble = marbleSpawner.SpawnMarble();
+            var marble = marbleSpawner.SpawnMarble(null);
 
             var validColorSets = colorMap.Where(p => p.Value.maxSetLength >= 2 && p.Value.numSets > 1).ToDictionary(p => p.Key, p => p.Value);
 

@@ -494,7 +494,7 @@ public class MarbleGameController : TimedGameController, IPointerClickHandler, I
                 for ( int i=0; i<path.marbleBlocks.Count; i++) {
                     MarbleBlock testBlock = path.marbleBlocks[i];
                     if ( testBlock.GetFirstElement() != null && testBlock == marbleBlock) {
-                        path.TryClearSetFromMarbleQueue( marble.namedColor.name, ref numAdditionalMarbles);
+                        path.TryClearSetFromMarbleQueue( marble.namedColor.name, out numAdditionalMarbles);
                         Debug.Log( "Addtl: " + numAdditionalMarbles);
                         break;
                     }                    

@@ -103,7 +103,7 @@ public class MovePath : MonoBehaviour {
             Vector3 p0 = this.uniformPoints[i];
             Vector3 p1 = this.uniformPoints[i+1];
             Vector3 intersection = Vector3.zero;
-            if(SegmentUtils.SegmentIntersects(localStart, localEnd, p0, p1, out intersection)){
+            if(SegmentUtils.SegmentIntersects(localStart, localEnd, p0, p1, ref intersection)){
                 Vector3 worldIntersection = transform.TransformPoint(intersection);
                 float pathPercent = (float)i / (float)this.uniformPoints.Length;
                 pathPercent = spline.GetClosestPointOnPath(worldIntersection, pathPercent);

@@ -1,0 +1,148 @@
+// Marble, played as the player plays it: a round from the practice button to its summary, the
+// cannon's swap, pause, end, new game and exit; then the path's set and chain rules and the
+// session's bonuses.
+using System.Collections.Generic;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class MarbleTests : EngineTest
+{
+    static MarbleGameController StartRound(string start = "play")
+    {
+        Program.Boot(AppModel.GameConfig.Marble);
+        Commands.Run(start);
+        Engine.RunSeconds(3f);
+        return MarbleGameController.instance;
+    }
+
+    static NamedColor Named(MarbleColor name)
+    {
+        return MarbleSpawner.instance.GetNamedColor(name);
+    }
+
+    // The marble the cannon meets first straight above it: the lowest one near its column.
+    static MarbleElement MarbleAboveCannon(MarbleGameController game)
+    {
+        List<PathElement> elements = new List<PathElement>();
+        game.movePaths[0].GetPathElements(elements);
+        float x = game.cannon.transform.position.x;
+        return elements.OfType<MarbleElement>().Where(m => Mathf.Abs(m.transform.position.x - x) < 40f)
+            .OrderBy(m => m.transform.position.y).First();
+    }
+
+    [Fact]
+    public void ARoundShootsInsertsRemovesSetsScoresACombosAndEndsWithTheSummary()
+    {
+        MarbleGameController game = StartRound("multiplayer");
+        Assert.True(game.isInputActive());
+        Assert.NotNull(game.cannon.activeMarble);
+
+        // Seven red marbles around the column above the cannon, two green on either side of them.
+        MarbleElement target = MarbleAboveCannon(game);
+        MarbleBlock block = game.movePaths[0].GetMarbleBlockFor(target);
+        int at = block.blockElements.IndexOf(target);
+        for (int i = -5; i <= 5; i++)
+        {
+            block.blockElements[at + i].namedColor = Named(Mathf.Abs(i) <= 3 ? MarbleColor.red : MarbleColor.green);
+        }
+        game.cannon.activeMarble.namedColor = Named(MarbleColor.red);
+        float y = target.transform.position.y;
+        Commands.Run("click Canvas/Game " + game.cannon.transform.position.x + " " + y);
+        Engine.RunSeconds(1f);
+
+        MarbleGameSession session = game.session;
+        Assert.Equal(80f, session.score);
+        Assert.False(target.gameObject.activeSelf);
+
+        // The front part is pulled back onto the rear one; the four greens meet and go as a combo.
+        Engine.RunSeconds(3f);
+        Assert.Equal(1, session.comboStreak);
+        Assert.Equal(100f, session.playerComboBonus);
+        Assert.Equal(220f, session.score);
+        BackgammonStreakView combo = game.timerView.fxParent.GetComponentsInChildren<BackgammonStreakView>(true)
+            .First(v => v.subtextLabel.text == "COMBO");
+        Assert.Equal("NICE", combo.streakLabel.text);
+
+        // The chain rolls on to the end of the path: the round ends with its summary.
+        for (int i = 0; i < 120 && !game.gameEnded; i++)
+        {
+            Engine.RunSeconds(1f);
+        }
+        Assert.True(game.gameEnded);
+        Engine.RunSeconds(5f);
+        MarbleScoreSummaryView summary = game.scoreSummaryView;
+        Assert.True(summary.gameObject.activeSelf);
+        int score = Mathf.RoundToInt(session.score);
+        Assert.Equal(Formatter.commaSep(score), summary.finalValue.text);
+        Assert.Equal("100", summary.comboScoreLabel.text);
+        Assert.Equal(score, PlayerPrefs.GetInt("HIGHSCORE_marble"));
+        Assert.Equal(score, PlayerPrefs.GetInt("Marble_TopScoreToday"));
+
+        Commands.Run("press Canvas/ScoreSummary/Window/Submit");
+        Engine.RunSeconds(1f);
+        Assert.False(MultiplayerModel.IsMatchInProgress());
+        Assert.Equal(score, SkillzCrossPlatform.FinalScore);
+    }
+
+    [Fact]
+    public void AClickOnTheCannonSwapsItsTwoMarblesWithoutShooting()
+    {
+        MarbleGameController game = StartRound();
+        Cannon cannon = game.cannon;
+        cannon.activeMarble.namedColor = Named(MarbleColor.red);
+        cannon.nextMarble.namedColor = Named(MarbleColor.blue);
+
+        Commands.Run("click Canvas/Game/Cannon 540 260");
+        Assert.Equal(MarbleColor.blue, cannon.activeMarble.namedColor.name);
+        Assert.Equal(Colors.blue(), cannon.activeMarble.marbleImage.color);
+        Assert.Equal(MarbleColor.red, cannon.nextMarble.namedColor.name);
+        Assert.False(cannon.activeMarble.shootBehavior.isShooting);
+    }
+
+    [Fact]
+    public void PauseAndEndDialogsStopTheRoundAndTheSummaryStartsANewOneOrLeaves()
+    {
+        MarbleGameController game = StartRound();
+        MovePath path = game.movePaths[0];
+        Commands.Run("press Canvas/Pause");
+        Assert.True(game.pauseGameDialog.gameObject.activeSelf);
+        float front = path.marbleBlocks.Last().endDistance;
+        string clock = game.timerView.timer.text;
+        Engine.RunSeconds(3f);
+        Assert.Equal(front, path.marbleBlocks.Last().endDistance);
+        Assert.Equal(clock, game.timerView.timer.text);
+
+        Commands.Run("press Canvas/PauseDialog/Window/Resume");
+        Engine.RunSeconds(3f);
+        Assert.True(path.marbleBlocks.Last().endDistance > front);
+        Assert.NotEqual(clock, game.timerView.timer.text);
+
+        Commands.Run("press Canvas/End");
+        Assert.False(game.isInputActive());
+        Commands.Run("press Canvas/EndDialog/Window/Cancel");
+        Assert.True(game.isInputActive());
+        Commands.Run("press Canvas/End");
+        Commands.Run("press Canvas/EndDialog/Window/Confirm");
+        Engine.RunSeconds(3f);
+        Assert.True(game.gameEnded);
+        Assert.True(game.scoreSummaryView.gameObject.activeSelf);
+        Assert.False(game.scoreSummaryView.submitBtn.gameObject.activeSelf);
+
+        Commands.Run("press Canvas/ScoreSummary/Window/NewGame");
+        Engine.RunSeconds(3f);
+        Assert.False(game.gameEnded);
+        Assert.False(game.scoreSummaryView.gameObject.activeSelf);
+        Assert.True(game.isInputActive());
+        Assert.Equal("5:00", game.timerView.timer.text);
+
+        Commands.Run("press Canvas/End");
+        Commands.Run("press Canvas/EndDialog/Window/Confirm");
+        Engine.RunSeconds(3f);
+        Commands.Run("press Canvas/ScoreSummary/Window/Exit");
+        Engine.RunSeconds(1f);
+        Assert.Equal(AppModel.HomeScene, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+    }
+}
