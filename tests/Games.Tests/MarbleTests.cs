@@ -34,23 +34,14 @@ public class MarbleTests : EngineTest
     }
 
     [Fact]
-    public void ARoundShootsInsertsRemovesSetsScoresACombosAndEndsWithTheSummary()
+    public void ARoundShootsInsertsRemovesSetsScoresAComboAndEndsWithTheSummary()
     {
         MarbleGameController game = StartRound("multiplayer");
         Assert.True(game.isInputActive());
         Assert.NotNull(game.cannon.activeMarble);
 
         // Seven red marbles around the column above the cannon, two green on either side of them.
-        MarbleElement target = MarbleAboveCannon(game);
-        MarbleBlock block = game.movePaths[0].GetMarbleBlockFor(target);
-        int at = block.blockElements.IndexOf(target);
-        for (int i = -5; i <= 5; i++)
-        {
-            block.blockElements[at + i].namedColor = Named(Mathf.Abs(i) <= 3 ? MarbleColor.red : MarbleColor.green);
-        }
-        game.cannon.activeMarble.namedColor = Named(MarbleColor.red);
-        float y = target.transform.position.y;
-        Commands.Run("click Canvas/Game " + game.cannon.transform.position.x + " " + y);
+        MarbleElement target = ShootIntoRun(game, MarbleColor.green, MarbleColor.green);
         Engine.RunSeconds(1f);
 
         MarbleGameSession session = game.session;
@@ -144,5 +135,144 @@ public class MarbleTests : EngineTest
         Commands.Run("press Canvas/ScoreSummary/Window/Exit");
         Engine.RunSeconds(1f);
         Assert.Equal(AppModel.HomeScene, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+    }
+
+    // Recolours the run around the marble above the cannon: red within three of it, then the given
+    // colours before and after; the cannon is loaded red and shoots at it.
+    static MarbleElement ShootIntoRun(MarbleGameController game, MarbleColor before, MarbleColor after)
+    {
+        MarbleElement target = MarbleAboveCannon(game);
+        MarbleBlock block = game.movePaths[0].GetMarbleBlockFor(target);
+        int at = block.blockElements.IndexOf(target);
+        for (int i = -5; i <= 5; i++)
+        {
+            block.blockElements[at + i].namedColor = Named(Mathf.Abs(i) <= 3 ? MarbleColor.red : (i < 0 ? before : after));
+        }
+        game.cannon.activeMarble.namedColor = Named(MarbleColor.red);
+        Commands.Run("click Canvas/Game " + game.cannon.transform.position.x + " " + target.transform.position.y);
+        return target;
+    }
+
+    static MarbleElement Marble(MovePath path, MarbleColor color)
+    {
+        MarbleElement marble = MarbleSpawner.instance.SpawnMarble(path);
+        marble.namedColor = Named(color);
+        return marble;
+    }
+
+    [Fact]
+    public void SetsRunOverLiveMarblesOfOneColourWaitForSpacersAndTakeMatchingQueuedMarbles()
+    {
+        MovePath path = StartRound().movePaths[0];
+        MarbleBlock block = new MarbleBlock(path, Marble(path, MarbleColor.red));
+        foreach (MarbleColor color in new[] { MarbleColor.green, MarbleColor.green, MarbleColor.green, MarbleColor.blue, MarbleColor.green })
+        {
+            block.blockElements.Add(Marble(path, color));
+        }
+        int start = 0;
+        bool waiting = true;
+        Assert.Equal(3, block.GetSetLength(block.blockElements[2], ref start, ref waiting));
+        Assert.Equal(1, start);
+        Assert.False(waiting);
+
+        block.blockElements[2].isCollider = false;
+        Assert.Equal(1, block.GetSetLength(block.blockElements[3], ref start, ref waiting));
+        Assert.Equal(3, start);
+        block.blockElements[2].isCollider = true;
+
+        SpacerElement spacer = MarbleSpawner.instance.SpawnSpacer(path);
+        spacer.namedColor = Named(MarbleColor.green);
+        block.blockElements.Insert(4, spacer);
+        Assert.Equal(4, block.GetSetLength(block.blockElements[1], ref start, ref waiting));
+        Assert.True(waiting);
+
+        Dictionary<MarbleColor, SetInfo> info = new Dictionary<MarbleColor, SetInfo>();
+        block.GetColorSetInfo(info);
+        Assert.Equal(2, info[MarbleColor.green].numSets);
+        Assert.Equal(4, info[MarbleColor.green].maxSetLength);
+        Assert.Equal(1, info[MarbleColor.red].maxSetLength);
+
+        path.pathColorQueue = new List<NamedColor> { Named(MarbleColor.blue), Named(MarbleColor.green), Named(MarbleColor.green) };
+        Assert.False(path.TryClearSetFromMarbleQueue(MarbleColor.red, out int none));
+        Assert.Equal(0, none);
+        Assert.True(path.TryClearSetFromMarbleQueue(MarbleColor.green, out int taken));
+        Assert.Equal(2, taken);
+        Assert.Equal(MarbleColor.blue, path.pathColorQueue.Single().name);
+    }
+
+    [Fact]
+    public void AChainSplitBetweenTwoColoursHoldsItsFrontUntilTheRearCatchesUpWithoutACombo()
+    {
+        MarbleGameController game = StartRound();
+        MovePath path = game.movePaths[0];
+        ShootIntoRun(game, MarbleColor.green, MarbleColor.blue);
+        Engine.RunSeconds(1f);
+        Assert.Equal(2, path.marbleBlocks.Count);
+        MarbleBlock front = path.marbleBlocks[1];
+        Assert.True(front.isFixedSpeed);
+        Assert.False(front.isMagnetized);
+        float held = front.startDistance;
+        Engine.RunSeconds(1f);
+        Assert.Equal(held, front.startDistance);
+
+        Engine.RunSeconds(5f);
+        Assert.Single(path.marbleBlocks);
+        Assert.Equal(0, game.session.comboStreak);
+        Assert.Equal(80f, game.session.score);
+    }
+
+    [Fact]
+    public void ClearingThePathScoresItsRemainingLengthAndEndsTheRound()
+    {
+        MarbleGameController game = StartRound();
+        MovePath path = game.movePaths[0];
+        path.pathColorQueue.Clear();
+        List<PathElement> elements = new List<PathElement>();
+        path.GetPathElements(elements);
+        foreach (PathElement element in elements)
+        {
+            element.namedColor = Named(MarbleColor.red);
+        }
+        ShootIntoRun(game, MarbleColor.red, MarbleColor.red);
+        for (int i = 0; i < 20 && !game.gameEnded; i++)
+        {
+            Engine.RunSeconds(1f);
+        }
+        Assert.True(game.gameEnded);
+        Assert.Empty(path.marbleBlocks.Single().blockElements);
+        MarbleGameSession session = game.session;
+        Assert.True(session.pathBonus >= 1000f);
+        Assert.Equal((elements.Count + 1) * 10f + session.pathBonus, session.score);
+        Engine.RunSeconds(5f);
+        Assert.Equal(Formatter.commaSep(Mathf.RoundToInt(session.pathBonus)), game.scoreSummaryView.pathScoreLabel.text);
+    }
+
+    [Fact]
+    public void GapShotsPayMoreForTighterGapsAndChainsPayFromTheFifthSetOn()
+    {
+        StartRound();
+        MarbleGameSession session = new MarbleGameSession();
+        Assert.False(session.TryScoreGapBonus(0, 10f));
+        Assert.True(session.TryScoreGapBonus(2, 60f));
+        Assert.Equal(1000f, session.playerGapShotBonus);
+        session.resetScore();
+        session.TryScoreGapBonus(1, 300f);
+        Assert.Equal(375f, session.score);
+        session.resetScore();
+        session.TryScoreGapBonus(1, 2000f);
+        Assert.Equal(10f, session.score);
+
+        session.resetScore();
+        for (int i = 0; i < 4; i++)
+        {
+            Assert.False(session.TryScoreChainStreak());
+        }
+        Assert.True(session.TryScoreChainStreak());
+        Assert.True(session.TryScoreChainStreak());
+        Assert.Equal(210f, session.playerChainBonus);
+        Assert.Equal(2, session.chainStreak);
+        session.resetChainStreak();
+        Assert.False(session.TryScoreChainStreak());
+        Assert.Equal(210f, session.score);
     }
 }
