@@ -3,6 +3,7 @@
 // session's bonuses.
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -111,6 +112,13 @@ public class MarbleTests : EngineTest
         Assert.True(path.marbleBlocks.Last().endDistance > front);
         Assert.NotEqual(clock, game.timerView.timer.text);
 
+        Engine.SetApplicationPaused(true);
+        Engine.SetApplicationPaused(false);
+        Assert.True(game.pauseGameDialog.gameObject.activeSelf);
+        Assert.False(path.isRunning);
+        Commands.Run("press Canvas/PauseDialog/Window/Resume");
+        Assert.True(path.isRunning);
+
         Commands.Run("press Canvas/End");
         Assert.False(game.isInputActive());
         Commands.Run("press Canvas/EndDialog/Window/Cancel");
@@ -135,6 +143,20 @@ public class MarbleTests : EngineTest
         Commands.Run("press Canvas/ScoreSummary/Window/Exit");
         Engine.RunSeconds(1f);
         Assert.Equal(AppModel.HomeScene, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void RunningOutOfTimeCallsTimesUpAndEndsTheRound()
+    {
+        MarbleGameController game = StartRound();
+        typeof(TimedGameController).GetField("timeNow", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(game, 1f);
+        Engine.RunSeconds(3f);
+        Assert.False(game.isInputActive());
+        Assert.False(game.movePaths[0].isRunning);
+        Assert.Contains(game.timerView.fxParent.GetComponentsInChildren<Text>(true), t => t.text == "Time's Up");
+        Engine.RunSeconds(3f);
+        Assert.True(game.gameEnded);
+        Assert.True(game.scoreSummaryView.gameObject.activeSelf);
     }
 
     // Recolours the run around the marble above the cannon: red within three of it, then the given
