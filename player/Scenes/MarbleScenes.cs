@@ -3,6 +3,7 @@
 // the marble spawner (woken before the controller), the effects, the timer and score with its bonus
 // pop-ups, the pause and end dialogs, the round summary and the transition wipe. Sizes are screen
 // pixels on an overlay canvas; art is blank.
+using System.Collections.Generic;
 using LanveZo.WordGames;
 using TMPro;
 using UnityEngine;
@@ -95,7 +96,7 @@ public static class MarbleScenes
         BezierSpline spline = go.GetComponent<BezierSpline>();
         float r = (s_RowsY[0] - s_RowsY[1]) / 2f;
         float h = r * 4f / 3f;
-        var points = new System.Collections.Generic.List<Vector3> { new Vector3(PathStart, s_RowsY[0]) };
+        List<Vector3> points = new List<Vector3> { new Vector3(PathStart, s_RowsY[0]) };
         for (int row = 0; row < s_RowsY.Length; row++)
         {
             bool right = row % 2 == 0;
