@@ -9,5 +9,6 @@ public static class Scenes
         HomeScenes.Register();
         SweeperScenes.Register();
         BlockScenes.Register();
+        MarbleScenes.Register();
     }
 }
