@@ -168,7 +168,7 @@ public class Anims : MonoBehaviour {
       onDone ();
   }
   
-  public static IEnumerator move (Transform xform, Vector3 start, Vector3 end, float animTime, float animDelay, Modes mode, Action onDone = null) {
+  public static IEnumerator move (Transform xform, Vector3 start, Vector3 end, float animTime, float animDelay = 0.0f, Modes mode = Modes.EaseInOut, Action onDone = null) {
     return interp (animTime, animDelay, mode, pct => {
       if (xform != null) {
         xform.position = Vector3.LerpUnclamped (start, end, pct);
@@ -214,7 +214,7 @@ public class Anims : MonoBehaviour {
     }, onDone);
   }
   
-  public static IEnumerator scale (Transform xform, float start, float end, float animTime, float animDelay, Modes mode, Action onDone = null, AnimationCurve curve = null) {
+  public static IEnumerator scale (Transform xform, float start, float end, float animTime, float animDelay = 0.0f, Modes mode = Modes.EaseInOut, Action onDone = null, AnimationCurve curve = null) {
     return interp (animTime, animDelay, mode, pct => {
       if (xform != null) {
         float scale = Mathf.LerpUnclamped (start, end, pct);

@@ -735,7 +735,7 @@ public class BackgammonGameController : TimedGameController, IGameControllerDele
             yield return null;
         } else {
             // wait for animation to complete before turning off glow and checking for capture
-            while (checker.state != Checker.State.Idle) {
+            while (checker.state != Checker.State.Static) {
                 yield return null;
             }
         }
@@ -793,7 +793,7 @@ public class BackgammonGameController : TimedGameController, IGameControllerDele
         audioModel.Play(audioModel.checkMoved);
 
         // wait for animation to complete before turning off glow and checking for capture
-        while (checker.state != Checker.State.Idle) {
+        while (checker.state != Checker.State.Static) {
             yield return null;
         }
 

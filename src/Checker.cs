@@ -46,6 +46,9 @@ public class Checker : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragH
     [FoldoutGroup("Status")]
     public Team team;
 
+    public bool isPlayer { get { return team == Team.Player; } }
+    public bool isComputer { get { return team == Team.Computer; } }
+
     public bool isSelected
     {
         get;
