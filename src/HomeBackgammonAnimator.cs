@@ -29,6 +29,10 @@ public class HomeBackgammonAnimator : MonoBehaviour
   public Image checkB; // the blue check
   [FoldoutGroup("Refs")]
   public GameObject parentFX; // the game object that has the particle system on it
+  [FoldoutGroup("Refs")]
+  public HomeBackgammonChecker homeChecker; // hops along its path onto homeStack once the checks are in
+  [FoldoutGroup("Refs")]
+  public CheckerStack homeStack;
 
   void Start()
   {
@@ -66,5 +70,11 @@ public class HomeBackgammonAnimator : MonoBehaviour
 
     // turn on the effects
     parentFX.Activate();
+
+    if (homeChecker != null)
+    {
+      HomeBackgammonChecker.AnimationPanel = transform;
+      homeChecker.addToStack(homeStack);
+    }
   }
 }

@@ -1,6 +1,6 @@
 // Backgammon's game scene (backgammonGameScene): the controller and the board with twelve stacks (0-5 on
 // the bottom row from right to left, 6-11 on the top row from left to right, the top row turned over),
-// the bars and goals, dice, score, timer, tip, dialogs, summary and help, the checker and path prefabs
+// the bars and goals, dice, score, timer, tip, dialogs, summary, help and the wipe, the checker and path prefabs
 // and the FX spawners, wired as the scene holds them. Art is blank.
 using System;
 using TMPro;
@@ -91,6 +91,28 @@ public static class BackgammonScenes
         controller.scoreSummaryView = Summary(root, audio.GetComponent<SummaryAudioModel>(), controller.backgammonScoreView);
         controller.helpView = Help(root, audio.GetComponent<FTUEAudioModel>());
         controller.audioPanel = HomeScenes.SoundPanel(root, audioModel);
+
+        GameObject wipe = Build.Ui("Transition", root, typeof(CanvasGroup), typeof(Image), typeof(TransitionView));
+        TransitionView transition = wipe.GetComponent<TransitionView>();
+        transition.canvasGroup = wipe.GetComponent<CanvasGroup>();
+        transition.image = wipe.GetComponent<Image>();
+    }
+
+    // The home logo's checker, joined to the home animator: it rests on one stack and hops onto the
+    // other along a path from the checker spawner once the intro is in.
+    public static void HomeChecker(HomeBackgammonAnimator animator)
+    {
+        MakePrefabs();
+        Build.Go("CheckerSpawner", null, typeof(BackgammonCheckerSpawner)).GetComponent<BackgammonCheckerSpawner>().prefabPath1 = s_Path;
+        CheckerStack from = Stack("HomeStackA", animator.transform, new Vector2(-200, 0), false);
+        animator.homeStack = Stack("HomeStackB", animator.transform, new Vector2(200, 0), false);
+        GameObject go = Build.Ui("HomeChecker", from.stackParent, typeof(HomeBackgammonChecker));
+        go.transform.localPosition = from.topPosition(false);
+        HomeBackgammonChecker checker = go.GetComponent<HomeBackgammonChecker>();
+        checker.image = Build.Image("Image", go.transform);
+        checker.trail = Build.Go("Trail", go.transform, typeof(TrailRenderer)).GetComponent<TrailRenderer>();
+        checker.parent = from;
+        animator.homeChecker = checker;
     }
 
     // ---- the board ----

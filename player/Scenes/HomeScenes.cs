@@ -291,6 +291,7 @@ public static class HomeScenes
         animator.checkR = Build.Image("CheckR", intro.transform);
         animator.checkB = Build.Image("CheckB", intro.transform);
         animator.parentFX = Build.Ui("FX", intro.transform, typeof(ParticleSystem));
+        BackgammonScenes.HomeChecker(animator);
         NameIntro(home);
     }
 
