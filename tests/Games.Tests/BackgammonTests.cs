@@ -289,7 +289,7 @@ public class BackgammonTests : EngineTest
     }
 
     [Fact]
-    public void TwoCheckersBlockTheComputerAndOneIsCaptured()
+    public void TwoCheckersBlockTheComputerAndOneDraggedOntoItCaptures()
     {
         Start();
         Arrange(11, 8, 2, 5, 1);
@@ -300,12 +300,12 @@ public class BackgammonTests : EngineTest
         Assert.False(board.canComputerMove(12));
 
         Dice(6, 5);
-        Tap(board.stacks[5]);
-        Tap(board.stacks[11]);
-        RunUntil(() => game.state == BackgammonGameController.State.ComputerRoll || game.isInputActive());
+        Commands.Run("drag Canvas/Board/Stack5/Checkers/CheckerPlayer(Clone) " + At(board.stacks[5].getTop().transform) + " "
+            + At(board.stacks[11].transform));
+        RunUntil(() => board.computerBarStack.hasTeam(Checker.Team.Computer));
         Assert.Equal(1, game.game.playerCaps);
         Assert.Equal(500, game.game.score);
-        Assert.Contains(board.computerChecker, board.computerBarStack.checkers);
+        Assert.Equal(board.stacks[11], board.playerCheckers.Single(c => c.parent.countTeam(Checker.Team.Player) == 1).parent);
     }
 
     [Fact]
