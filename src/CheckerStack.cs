@@ -48,6 +48,7 @@ public class CheckerStack : MonoBehaviour, IPointerClickHandler
 
     /** contents **/
 
+    // the checker takes the top slot and springs or paths to it; a spawned one is placed the same way
     public void add(Checker checker, bool spawned = false)
     {
         checkers.Add(checker);
@@ -63,6 +64,7 @@ public class CheckerStack : MonoBehaviour, IPointerClickHandler
         }
     }
 
+    // forMove: the checker is about to leave; it stays on the stack until remove
     public Checker getTop(bool forMove = false)
     {
         return checkers.Count > 0 ? checkers[checkers.Count - 1] : null;

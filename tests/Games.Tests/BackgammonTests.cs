@@ -10,7 +10,7 @@ public class BackgammonTests : EngineTest
     BackgammonGameController game;
     BackgammonBoard board;
 
-    // The game scene from the home screen's practice button, past the first-run help.
+    // The game scene from the home screen (practice or a tournament), past the first-run help once seen.
     void Start(bool helpSeen = true, string button = "play")
     {
         if (helpSeen)
@@ -89,8 +89,8 @@ public class BackgammonTests : EngineTest
         RunUntil(() => game.gameEnded || game.state == BackgammonGameController.State.PlayerRoll && game.isInputActive());
     }
 
-    // The player's checkers moved onto the given stacks (index, count; -1 the bar), the computer's onto
-    // its own, and a roll of a and b as the roll button makes it.
+    // The player's checkers moved onto the given stacks (index, count; -1 the bar; the rest into the goal),
+    // the computer's onto its own.
     void Arrange(int computer, params int[] stacksAndCounts)
     {
         board.clearStackSelection();
@@ -116,6 +116,7 @@ public class BackgammonTests : EngineTest
         Engine.RunSeconds(1);
     }
 
+    // A roll of a and b, as the roll button sets it.
     void Dice(int a, int b)
     {
         game.state = BackgammonGameController.State.PlayerMove;
