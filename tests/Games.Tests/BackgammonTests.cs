@@ -146,6 +146,7 @@ public class BackgammonTests : EngineTest
         Assert.True(game.gameEnded);
         BackgammonGameSession session = game.game;
         Assert.Equal(checkers, session.playerGoals);
+        Assert.True(session.stage > 0, "the computer never took its turn");
         Assert.True(session.scoreFromTime > 0);
         Engine.RunSeconds(8);
         Assert.True(game.scoreSummaryView.gameObject.activeSelf);
