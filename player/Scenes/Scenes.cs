@@ -10,5 +10,6 @@ public static class Scenes
         SweeperScenes.Register();
         BlockScenes.Register();
         MarbleScenes.Register();
+        BackgammonScenes.Register();
     }
 }
