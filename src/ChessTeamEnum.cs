@@ -1,8 +1,9 @@
 /// <summary>
-/// The two sides a turn can belong to. TurnIndicator colors by these.
+/// The two sides a turn can belong to, and Null for none. TurnIndicator colors by these.
 /// </summary>
 public enum ChessTeamEnum
 {
     Player,
-    Computer
+    Computer,
+    Null
 }

@@ -5,7 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using Sirenix.OdinInspector;
-using static ChessBlitz.ChessPieceSignals;
+using ChessPieceSignals;
 
 namespace ChessBlitz {
 

@@ -5,9 +5,8 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using LorveTix;
 using Sirenix.OdinInspector;
-using static LorveTix.Anims;
+using static Anims;
 
 namespace ChessBlitz {
 
@@ -62,7 +61,6 @@ public class ChessBlitzGameGrid : MonoBehaviour,
 	private RectTransform mTransform;
 
 	private float tilePressedTime;
-	private SweeperTile pressedTile;
 	private bool isDragged;
 	private int seed;
 
@@ -177,7 +175,7 @@ public class ChessBlitzGameGrid : MonoBehaviour,
 	// --------------------------------//
 	// 				Glows 			   //
 	// --------------------------------//
-	public void ShowGlowAt(GridPosition gridPosition, ChessPiece piece, int moveCount, bool isValidMove = true, int glowIndex = 0) {
+	public void ShowGlowAt(GridPosition gridPosition, ChessPiece piece = null, int moveCount = 0, bool isValidMove = true, int glowIndex = 0) {
 		var glow = glows[glowIndex];
 		var bgPos = gridPosition;
 		glow.transform.position = backgroundCells[bgPos.row * cols + bgPos.col].transform.position;

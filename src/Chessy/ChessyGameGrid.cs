@@ -83,7 +83,6 @@ namespace Chessy
 
         ChessPiece selectedPiece;
         private float tilePressedTime = 0f;
-        private SweeperTile pressedTile;
         private bool isDragged = false;
         private int seed;
         private int baseCols = 8;
@@ -298,7 +297,7 @@ namespace Chessy
             pathLength = (int)length;
         }
 
-        public void ShowGlowAt(GridPosition gridPosition, ChessPiece piece, int moveCount, bool isValidMove = true, int glowIndex = 0)
+        public void ShowGlowAt(GridPosition gridPosition, ChessPiece piece = null, int moveCount = 0, bool isValidMove = true, int glowIndex = 0)
         {
             var glowObject = glows[glowIndex];
             glowObject.transform.position =
