@@ -85,6 +85,24 @@ public static class ChessScenes
         pathBonus.ChessTimerView = timer;
         controller.pathBonusView = pathBonus;
 
+        GameObject indicatorGo = Build.Ui("MoveCountIndicator", canvas, typeof(CanvasGroup), typeof(Chessy.MoveCountIndicatorView));
+        Chessy.MoveCountIndicatorView indicator = indicatorGo.GetComponent<Chessy.MoveCountIndicatorView>();
+        indicator.CanvasGroup = indicatorGo.GetComponent<CanvasGroup>();
+        indicator.MoveCountCircleBG = Build.Image("CircleBG", indicator.transform);
+        indicator.MoveCountCircle = Build.Image("Circle", indicator.transform);
+        indicator.MoveCountCircleFillPrevious = Build.Image("FillPrevious", indicator.transform);
+        indicator.CircleFillCanvasGroup = Build.Ui("Fill", indicator.transform, typeof(CanvasGroup)).GetComponent<CanvasGroup>();
+        indicator.MoveCountCircleFill = Build.Image("Fill", indicator.CircleFillCanvasGroup.transform);
+        indicator.MoveColors = new[] { Colors.green(), Colors.yellowLt(1f), Colors.orangeLt() };
+        indicator.PenaltyValueLabel = Tmp("PenaltyValue", indicator.transform);
+
+        GameObject penaltyGo = Build.Ui("PenaltyCallout", canvas, typeof(CanvasGroup), typeof(Chessy.PenaltyCalloutView));
+        Chessy.PenaltyCalloutView penalty = penaltyGo.GetComponent<Chessy.PenaltyCalloutView>();
+        penalty.CanvasGroup = penaltyGo.GetComponent<CanvasGroup>();
+        penalty.FlavorLabel = Tmp("Flavor", penalty.transform);
+        penalty.PenaltyTextColors = new[] { Colors.orangeLt() };
+        penalty.PenaltyTextStrings = new[] { "PENALTY" };
+
         controller.undoButton = Build.Button("Undo", canvas, "Undo");
         controller.undoButton.onClick.AddListener(controller.UndoLastMove);
         Build.Button("Pause", canvas, "Pause").onClick.AddListener(controller.requestPauseGame);

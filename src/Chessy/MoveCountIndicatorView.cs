@@ -39,7 +39,8 @@ public class MoveCountIndicatorView : MonoBehaviour {
 	public void OnSessionInitializedSignal (ChessyGameSession newSession)
 	{
 		this.session = newSession;
-		GlobalContext.UnbindSignals (this);
+		if (session.gameType != ChessyGameController.GameTypeEnum.NoMoveBonus)
+			StartCoroutine(WaitToUnbind ());
 		maxMoveCount = session.kingMovesBonus.Length;
 		
 		for (int i=0; i<session.kingMovesBonus.Length; i++)
