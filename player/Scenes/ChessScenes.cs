@@ -2,7 +2,7 @@
 // board with the king's path) and chessBlitzGameScene (ChessBlitz.ChessBlitzGameController, 8x8 hot-seat
 // chess with the turn indicator and the common signal dialogs). Both hold a board of 64 cells (the grids
 // use 36 or 64 of them) under a scaled background, selection glows and counts, the piece spawner with
-// its piece prefab, the clock and score, the summary and the dialogs. Art is blank.
+// its piece prefab, the clock and score, the summary, the dialogs and the transition wipe. Art is blank.
 using System;
 using TMPro;
 using UnityEngine;
@@ -161,7 +161,8 @@ public static class ChessScenes
 
     // ---- parts both scenes hold ----
 
-    // Camera, event system, GlobalContext, the game object with its audio model, and the canvas.
+    // Camera, event system, GlobalContext, the game object with its audio model, the canvas with the
+    // scene's transition wipe, and the piece spawner with the piece prefab.
     static Transform Common(out GameObject game, out BackgammonAudioModel audio, out ChessPieceSpawner spawner)
     {
         GameObject camera = Build.Go("Main Camera", null, typeof(Camera));
@@ -174,6 +175,9 @@ public static class ChessScenes
         game = Build.Go("Game");
         audio = Build.Go("Audio", null, typeof(BackgammonAudioModel)).GetComponent<BackgammonAudioModel>();
         Transform canvas = Build.Canvas("Canvas").transform;
+        GameObject wipe = Build.Ui("Transition", canvas, typeof(CanvasGroup), typeof(Image), typeof(TransitionView));
+        wipe.GetComponent<TransitionView>().canvasGroup = wipe.GetComponent<CanvasGroup>();
+        wipe.GetComponent<TransitionView>().image = wipe.GetComponent<Image>();
 
         spawner = Build.Go("PieceSpawner", null, typeof(ChessPieceSpawner)).GetComponent<ChessPieceSpawner>();
         GameObject piece = Build.Prefab("ChessPiece", typeof(RectTransform), typeof(CanvasGroup), typeof(Image), typeof(ChessPiece));
