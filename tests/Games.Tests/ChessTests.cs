@@ -142,14 +142,14 @@ public class ChessTests : EngineTest
         Assert.False(game.undoButton.interactable);
         Assert.True(Move(from, to, true));
 
-        // The way cleared, the king walks two cells a tap, then the last three to the goal.
+        // The way cleared, the king walks two path cells a tap up to the goal.
         ChessPiece king = pieces[path[0].col, path[0].row];
         ChessPiece goal = pieces[path[20].col, path[20].row];
         Clear(king, goal);
         float before = game.session.score;
         for (int i = 0; i < 20; i = ChessyGameGrid.Instance.kingsPathIndex)
         {
-            Assert.True(Move(path[i], path[i < 17 ? i + 2 : 20]));
+            Assert.True(Move(path[i], path[i + 2]));
         }
         Assert.Equal(before + 500 + 800 * 19, game.session.score - game.session.timeBonus - game.session.movesBonus, 0);
         Engine.RunSeconds(3f);
@@ -185,6 +185,7 @@ public class ChessTests : EngineTest
         CanvasGroup pause = Commands.Find("Canvas/PauseDialog").GetComponent<CanvasGroup>();
         Assert.Equal(1f, pause.alpha);
         string clock = game.timerView.timer.text;
+        Assert.NotEqual("3:00", clock);
         Engine.RunSeconds(5f);
         Assert.Equal(clock, game.timerView.timer.text);
         Commands.Run("press Canvas/PauseDialog/Dialog/Resume");
