@@ -1,6 +1,6 @@
 /*
  * Pools chess pieces. The single instance creates the pool in Awake and prewarms a 6x6 board's
- * worth of pieces in Start, and SpawnTile returns a pooled piece, active and fully opaque.
+ * worth of pieces in Start, and SpawnTile returns a pooled piece, active; the boards place it.
  */
 using UnityEngine;
 using Sirenix.OdinInspector;
@@ -37,8 +37,6 @@ public class ChessPieceSpawner : MonoBehaviour
 
 	public ChessPiece SpawnTile()
 	{
-		var result = prefabPool.getInstance(chessPiecePrefab).GetComponent<ChessPiece>();
-		result.canvasGroup.alpha = 1f;
-		return result;
+		return prefabPool.getInstance(chessPiecePrefab).GetComponent<ChessPiece>();
 	}
 }
