@@ -11,5 +11,6 @@ public static class Scenes
         BlockScenes.Register();
         MarbleScenes.Register();
         BackgammonScenes.Register();
+        ChessScenes.Register();
     }
 }
