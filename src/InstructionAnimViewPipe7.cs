@@ -57,7 +57,7 @@ public class InstructionAnimViewPipe7 : InstructionAnimView {
             
         if (nextFuse != null) {
             nextFuse.gameObject.Activate();
-            nextFuse.startFuse(endPageDelay);
+            nextFuse.startFuse(endPageDelay, 0f, null);
         }
 
         yield return new WaitForSeconds(endPageDelay);

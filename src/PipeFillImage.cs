@@ -37,7 +37,7 @@ public class PipeFillImage : MonoBehaviour
     // SETUP
     //---------
 
-    public void setup(IPipeDragGameDelegate del, PipeAudioModel newAudioModel, int newStage)
+    public void setup(IPipeDragGameDelegate del, PipeAudioModel newAudioModel = null, int newStage = 0)
     {
         gameDelegate = del;
         audioModel = newAudioModel;
@@ -241,7 +241,7 @@ public class PipeFillImage : MonoBehaviour
         delayActive = true;
     }
 
-    public void start(int newStage)
+    public void start(int newStage = 0)
     {
         isFlowing = true;
         isPaused = false;

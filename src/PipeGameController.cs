@@ -579,7 +579,7 @@ public class PipeGameController : TimedGameController,
 			{
 				int index = col + this.gameGrid.cols * row;
 
-				PipeGameGrid.Slot slot = this.gameGrid.slots[index];
+				PipeGridSlot slot = this.gameGrid.slots[index];
 				if (!slot.isOpen())
 				{
 					PipeShape shape = slot.shape;

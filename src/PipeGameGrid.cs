@@ -263,7 +263,7 @@ public class PipeGameGrid : MonoBehaviour
 
     public bool isCorner(int cell)
     {
-        if (cell == 0 || cell == cols - 1 || cell == (cols - 1) * rows || cell == (cols * rows) - 1)
+        if (cell == 0 || cell == cols - 1 || cell == cols * (rows - 1) || cell == (cols * rows) - 1)
             return true;
 
         return false;
@@ -283,7 +283,7 @@ public class PipeGameGrid : MonoBehaviour
         return isPosOnGrid(gridPos);
     }
 
-    public bool canPlaceShape(PipeShape shape, Vector2 gridPos, bool allowReplace)
+    public bool canPlaceShape(PipeShape shape, Vector2 gridPos, bool allowReplace = false)
     {
         if (isPosOnGrid(gridPos) == false)
         {

@@ -107,7 +107,7 @@ public class PipeRoundOutro : MonoBehaviour
         StartCoroutine(showAnimated(startPos, dir));
     }
 
-    public void hide(bool animated)
+    public void hide(bool animated = true)
     {
         if (animated)
         {

@@ -276,7 +276,7 @@ public class PipeShape : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
         }
     }
 
-    public void hideText(bool animated)
+    public void hideText(bool animated = false)
     {
         if(textLabel == null)  return;
 
@@ -1516,7 +1516,7 @@ public class PipeShape : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
         mTransform.localPosition = Vector3.zero;		
     }
 
-    public void place(PipeGameGrid gameGrid, Vector2 gridPos, bool animated, bool slow = false, System.Action onDone = null)
+    public void place(PipeGameGrid gameGrid, Vector2 gridPos, bool animated = false, bool slow = false, System.Action onDone = null)
     {
         DeviceMonitor.highFPS();
 
