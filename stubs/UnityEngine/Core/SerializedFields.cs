@@ -1,6 +1,6 @@
 // Stand-in for the effect of Unity's serializer on new components (Unity engine, not rebuilt): a component
 // created from a scene, a prefab or AddComponent never has null serialized strings, arrays, lists or
-// [Serializable] class fields. Only public or [SerializeField] fields; fields of UnityEngine.Object types are left alone.
+// [Serializable] class fields (nor arrays or lists of those or of plain values and engine objects). Only public or [SerializeField] fields; fields of UnityEngine.Object types are left alone.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -88,6 +88,10 @@ namespace UnityEngine
                     return value;
                 }
                 Type element = ft.GetElementType();
+                if (value == null && !IsSerializedElement(element))
+                {
+                    return null;
+                }
                 if (value == null)
                 {
                     return Array.CreateInstance(element, 0);
@@ -97,6 +101,10 @@ namespace UnityEngine
             }
             if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
             {
+                if (value == null && !IsSerializedElement(ft.GetGenericArguments()[0]))
+                {
+                    return null;
+                }
                 if (value == null)
                 {
                     value = Activator.CreateInstance(ft);
@@ -140,6 +148,12 @@ namespace UnityEngine
             return t.IsClass && !t.IsAbstract && !t.IsArray && !t.ContainsGenericParameters
                 && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t)
                 && t.Assembly == typeof(Object).Assembly && t.IsDefined(typeof(SerializableAttribute), false);
+        }
+
+        // Unity serializes no array or list of a plain class that is not [Serializable]: such a field stays null.
+        static bool IsSerializedElement(Type t)
+        {
+            return t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || IsSerializableClass(t);
         }
 
         static bool IsSerializableStruct(Type t)
