@@ -342,13 +342,163 @@ public static class PipeScenes
 
     // ---- homeScenePipeTraining ----
 
+    // A row per training level (its button opens the level), the row that unlocks tournament play when
+    // all are done, reset and exit.
     static void Training()
     {
+        Transform canvas = Canvas(out Camera camera);
+        GameObject menu = Build.Ui("Training", canvas, typeof(PipeTrainingController));
+        PipeTrainingController controller = menu.GetComponent<PipeTrainingController>();
+        controller.rows = new PipeTrainingStatusRow[5];
+        for (int i = 0; i < controller.rows.Length; i++)
+        {
+            GameObject rowGo = Build.Ui("Row" + i, menu.transform, typeof(CanvasGroup), typeof(PipeTrainingStatusRow));
+            Rect(rowGo, new Vector2(900, 150), new Vector2(0, 600 - 200 * i));
+            PipeTrainingStatusRow row = controller.rows[i] = rowGo.GetComponent<PipeTrainingStatusRow>();
+            int level = i;
+            row.primaryButton = Button("Play", rowGo.transform, () => controller.loadTraining(level));
+            row.colorImages = new[] { row.primaryButton.image };
+            row.colorReady = Colors.white();
+            row.colorNotReady = Colors.gray();
+            Wire(row, "titleLabel", "subtitleLabel");
+        }
+        controller.finalRow = Build.Ui("FinalRow", menu.transform);
+        Button("Multiplayer", controller.finalRow.transform, controller.playMultiplayer);
+        Button("Reset", menu.transform, controller.resetTraining);
+        Button("Exit", menu.transform, controller.exit);
+        Transition(canvas);
     }
 
     // ---- pipeCubeIntroScene ----
 
+    static PipeShape[] Pipes(Transform parent, params PipeShape.ShapeType[] types)
+    {
+        PipeShape[] pipes = new PipeShape[types.Length];
+        for (int i = 0; i < types.Length; i++)
+        {
+            GameObject go = UnityEngine.Object.Instantiate(ShapePrefabs()[(int)types[i]]);
+            go.name = "Pipe" + i;
+            go.transform.SetParent(parent, false);
+            pipes[i] = go.GetComponent<PipeShape>();
+        }
+        return pipes;
+    }
+
+    static Text[] Texts(Transform parent, params string[] lines)
+    {
+        return Array.ConvertAll(lines, line => Build.Text(line, parent, line));
+    }
+
+    static T Page<T>(Transform parent, PipeIntroController controller, int index) where T : InstructionAnimView
+    {
+        GameObject go = Build.Ui("Page" + (index + 1), parent, typeof(CanvasGroup), typeof(T));
+        Stretch(go);
+        T page = go.GetComponent<T>();
+        if (index < 6)
+        {
+            page.skipBtn = Button("Skip", go.transform, controller.nextStage).gameObject;
+        }
+        controller.pages[index] = page;
+        return page;
+    }
+
+    // The seven tutorial pages, the page keys, next/back/restart and the exit button. Page 6 holds a
+    // 4x2 board fitted to its space at scale 1: start, a vertical pipe that blocks the way, a
+    // horizontal and the end on the top row, a horizontal below to swap into the gap.
     static void Intro()
     {
+        Transform canvas = Canvas(out Camera camera);
+        Data<PipeColorModel>("PipeColorModel");
+        GameObject root = Build.Ui("Intro", canvas, typeof(PipeIntroController));
+        Stretch(root);
+        PipeIntroController controller = root.GetComponent<PipeIntroController>();
+        controller.mainCam = camera;
+        controller.gradientBG = Build.Image("Gradient", root.transform);
+        controller.transitionColor = Colors.black();
+        controller.pages = new InstructionAnimView[7];
+        Transform pages = Stretch(Build.Ui("Pages", root.transform));
+
+        InstructionAnimViewPipe1 p1 = Page<InstructionAnimViewPipe1>(pages, controller, 0);
+        p1.textPhase1 = Texts(p1.transform, "Drag pipes onto the board");
+        p1.textPhase2 = Texts(p1.transform, "Water flows through them");
+        p1.shapes = Pipes(p1.transform, PipeShape.ShapeType.Horizontal, PipeShape.ShapeType.Horizontal, PipeShape.ShapeType.Horizontal);
+        p1.flowTimeMax = 0.5f;
+        Wire(p1);
+
+        InstructionAnimViewPipe2 p2 = Page<InstructionAnimViewPipe2>(pages, controller, 1);
+        p2.textPhase1 = Texts(p2.transform, "Each pipe filled scores");
+        p2.textPhase2 = Texts(p2.transform, "Longer streaks score more");
+        p2.shapes = Pipes(p2.transform, PipeShape.ShapeType.Vertical, PipeShape.ShapeType.CornerTR, PipeShape.ShapeType.Horizontal);
+        p2.scoreTexts = Texts(p2.transform, "+10", "+20", "+30");
+        Wire(p2);
+
+        InstructionAnimViewPipe3 p3 = Page<InstructionAnimViewPipe3>(pages, controller, 2);
+        p3.phaseGroups = new InstructionAnimViewPipe3.DisplayPhaseGroup[2];
+        for (int i = 0; i < 2; i++)
+        {
+            InstructionAnimViewPipe3.DisplayPhaseGroup group = new InstructionAnimViewPipe3.DisplayPhaseGroup();
+            group.parent = Build.Ui("Phase" + i, p3.transform, typeof(CanvasGroup));
+            Text line = Build.Text("Line", group.parent.transform, i == 0 ? "Three rounds" : "Each one faster");
+            group.objs = new[] { line.gameObject };
+            group.activeItems = new Graphic[] { line };
+            group.stepScale = new[] { 1f };
+            p3.phaseGroups[i] = group;
+        }
+
+        InstructionAnimViewPipe4 p4 = Page<InstructionAnimViewPipe4>(pages, controller, 3);
+        p4.phase1Text = Texts(p4.transform, "Corners turn the flow");
+        p4.phase1Pipes = Pipes(p4.transform, PipeShape.ShapeType.CornerBL, PipeShape.ShapeType.CornerTR);
+        p4.phase1FillDir = new[] { Anims.SlideDir.Bottom, Anims.SlideDir.Top };
+        p4.phase2Text = Texts(p4.transform, "Crosses can fill twice");
+        p4.phase2Pipes = Pipes(p4.transform, PipeShape.ShapeType.Cross);
+        p4.phase2FillDir = new[] { Anims.SlideDir.Left };
+
+        InstructionAnimViewPipe5 p5 = Page<InstructionAnimViewPipe5>(pages, controller, 4);
+        p5.phase1Text = Texts(p5.transform, "A closed path glows");
+        p5.phase2Text = Texts(p5.transform, "Tap fast-forward to speed it up");
+        p5.allPipes = Pipes(p5.transform, PipeShape.ShapeType.StartR, PipeShape.ShapeType.Horizontal, PipeShape.ShapeType.EndL);
+        p5.allPipesDir = new[] { Anims.SlideDir.None, Anims.SlideDir.Left, Anims.SlideDir.Left };
+        p5.speedFastButton = Button("Speed", p5.transform, p5.toggleSpeed).image;
+        p5.speedFastColor = Colors.orange();
+        Wire(p5);
+
+        InstructionAnimViewPipe6 p6 = Page<InstructionAnimViewPipe6>(pages, controller, 5);
+        p6.phase1Text = Texts(p6.transform, "Now you try");
+        p6.phase2Text = Texts(p6.transform, "Drag a pipe to close the path");
+        GameObject space = Build.Ui("FillSpace", p6.transform);
+        Rect(space, new Vector2(400, 200), Vector2.zero);
+        GameObject gridGo = Build.Ui("Grid", p6.transform, typeof(PipeGameGrid));
+        RectTransform first = Rect(Build.Ui("TopLeft", gridGo.transform), Vector2.zero, new Vector2(50, -50));
+        first.anchorMin = first.anchorMax = new Vector2(0, 1);
+        p6.gameGrid = Wire(gridGo.GetComponent<PipeGameGrid>(), "fillSpace");
+        p6.gameGrid.fillSpace = (RectTransform)space.transform;
+        p6.gameGrid.imageExit = new Image[0];
+        p6.gameGrid.cols = 4;
+        p6.gameGrid.rows = 2;
+        p6.gameGrid.cellSpacing = Vector2.one * 100f * p6.gameGrid.gapScale;
+        p6.fillController = Build.Ui("Fill", p6.transform, typeof(PipeFillImage)).GetComponent<PipeFillImage>();
+        p6.fillController.speedNormal = 1f;
+        p6.fillController.speedBase = 1f;
+        p6.fillController.timeDelay = 2f;
+        p6.inPlayPanel = Stretch(Build.Ui("InPlay", p6.transform));
+        p6.allPipes = Pipes(p6.inPlayPanel, PipeShape.ShapeType.StartR, PipeShape.ShapeType.Vertical, PipeShape.ShapeType.Horizontal,
+            PipeShape.ShapeType.EndL, PipeShape.ShapeType.Horizontal);
+        p6.pipeStarts = new[] { new Vector3(-150, 50, 0), new Vector3(-50, 50, 0), new Vector3(50, 50, 0), new Vector3(150, 50, 0), new Vector3(-50, -50, 0) };
+        p6.startShape = p6.allPipes[0];
+        p6.endShape = p6.allPipes[3];
+        Wire(p6);
+
+        InstructionAnimViewPipe7 p7 = Page<InstructionAnimViewPipe7>(pages, controller, 6);
+        p7.items = Texts(p7.transform, "Ready to play?");
+        p7.itemDelays = new[] { 0.5f };
+        p7.hideAtEnd = false;
+
+        Transform keys = Build.Ui("Keys", root.transform, typeof(CanvasGroup)).transform;
+        controller.pageKeys = Texts(keys, "1", "2", "3", "4", "5", "6", "7");
+        Button("Back", root.transform, controller.prevStage);
+        Button("Next", root.transform, controller.nextStage);
+        Button("Restart", root.transform, controller.restart);
+        controller.homeLabel = Button("Exit", root.transform, controller.exitGame).GetComponentInChildren<Text>();
+        Transition(canvas);
     }
 }
