@@ -141,7 +141,7 @@ public static class PipeScenes
     // images (a second axis for the cross), the countdown ring on start pipes and the label on end pipes.
     static GameObject[] ShapePrefabs()
     {
-        if (s_Shapes != null)
+        if (s_Shapes != null && s_Shapes[0] != null)
         {
             return s_Shapes;
         }

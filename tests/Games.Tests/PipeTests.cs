@@ -1,0 +1,205 @@
+// Pipe, driven as the player drives it: the round, a training level, the training menu and the tutorial
+// pages, then the rules they rest on (path search, placement, stage clear and grid bonus, training goals).
+using System;
+using System.Globalization;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class PipeTests : EngineTest
+{
+    public PipeTests()
+    {
+        PipeTrainingModel.currentStage = -1;
+        PipeIntroController.forcedPlay = false;
+        PipeTrainingProgressModel.LoadSettings();
+        PipeTrainingProgressModel.instance.resetAll();
+    }
+
+    static string PathOf(Transform t)
+    {
+        return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+    }
+
+    static string F(float v)
+    {
+        return v.ToString(CultureInfo.InvariantCulture);
+    }
+
+    // Drags a shape so that it lands on that cell: the shape follows the pointer 1.15x across and
+    // 1.33x up, lifted 50 px.
+    static void DragTo(PipeShape shape, PipeGameGrid grid, int col, int row)
+    {
+        Vector3 from = shape.transform.position;
+        Vector3 to = grid.getWorldPos(new Vector2(col, row));
+        Commands.Run("drag " + PathOf(shape.transform) + " " + F(from.x) + " " + F(from.y) + " "
+            + F(from.x + (to.x - from.x) / 1.15f) + " " + F(from.y + (to.y - from.y - 50f) / 1.33f));
+    }
+
+    static PipeShape Hand(int i)
+    {
+        return PipeShapeSpawnerView.instance.spawnPanels[i].GetComponentInChildren<PipeShape>();
+    }
+
+    static void StartRound(string intro)
+    {
+        Engine.RunSeconds(6);
+        Commands.Run("press Canvas/" + intro + "/Input/Start");
+        Engine.RunSeconds(3);
+    }
+
+    // Training level 0: start at (0,2) facing right, end at (4,2), three straight pipes in the hand.
+    static void PlayFirstLevel(bool spare = false)
+    {
+        StartRound("TrainingIntro");
+        PipeGameGrid grid = PipeGameGrid.instance;
+        for (int i = 0; i < 3; i++)
+        {
+            DragTo(Hand(i), grid, i + 1, 2);
+        }
+        if (spare)
+        {
+            PipeShape extra = PipeShapeSpawnerView.instance.spawnShape(PipeShape.ShapeType.Vertical);
+            grid.placeShape(extra, new Vector2(0, 0));
+            extra.place(grid, new Vector2(0, 0));
+        }
+        Commands.Run("press Canvas/Game/HUD/Fast");
+        Engine.RunSeconds(20);
+    }
+
+    [Fact]
+    public void ARoundStartsFromItsIntroPlacesDraggedPipesAndEndsInTheSummary()
+    {
+        Program.Boot(AppModel.GameConfig.Pipe);
+        Commands.Run("play");
+        Engine.RunSeconds(1);
+        StartRound("RoundIntro");
+        PipeGameGrid grid = PipeGameGrid.instance;
+
+        PipeShape start = grid.slots[grid.startSlot].shape;
+        Assert.NotNull(start);
+        Assert.NotNull(grid.slots[grid.endSlot].shape);
+        Assert.Equal(3, PipeShapeSpawnerView.instance.shapes.Count);
+
+        Anims.SlideDir exit = start.getExitDirection(Anims.SlideDir.None);
+        Vector3 step = Anims.toVector(exit);
+        Vector2 cell = grid.getPosForSlot(grid.startSlot) + new Vector2(step.x, -step.y);
+        PipeShape fit = PipeShapeSpawnerView.instance.shapes.Find(s => s.canEnter(Anims.flip(exit)));
+        DragTo(fit, grid, (int)cell.x, (int)cell.y);
+        Assert.Same(fit, grid.getShapeAtPos(cell));
+        Assert.Equal(2, PipeShapeSpawnerView.instance.shapes.Count);
+
+        Commands.Run("press Canvas/Game/HUD/Fast");
+        Assert.True(PipeGameController.instance.fillController.isSpeedFast());
+        Engine.RunSeconds(4);
+        Assert.True(PipeGameController.instance.game.score > 0);
+
+        Commands.Run("press Canvas/Game/HUD/End");
+        Commands.Run("press Canvas/EndGameDialog/Dialog/Quit");
+        Engine.RunSeconds(3);
+        Assert.True(Commands.Find("Canvas/ScoreSummary").activeSelf);
+        Assert.Equal(Mathf.RoundToInt(PipeGameController.instance.game.score), PlayerPrefs.GetInt("HIGHSCORE_pipeV2"));
+        Assert.Equal(DateTime.Now.DayOfYear, PlayerPrefs.GetInt("PIPE_TopScoreTodayDay"));
+
+        Commands.Run("press Canvas/ScoreSummary/Restart");
+        Engine.RunSeconds(1);
+        Assert.True(Commands.Find("Canvas/RoundIntro").activeSelf);
+        Assert.Equal(0f, PipeGameController.instance.game.score);
+        Commands.Run("press Canvas/Game/HUD/End");
+        Commands.Run("press Canvas/EndGameDialog/Dialog/Quit");
+        Engine.RunSeconds(3);
+        Commands.Run("press Canvas/ScoreSummary/Quit");
+        Engine.RunSeconds(1);
+        Assert.True(SceneRequested(AppModel.HomeScene));
+    }
+
+    [Fact]
+    public void ATrainingLevelChecksItsGoalSavesProgressAndNextOpensTheFollowingLevel()
+    {
+        Program.Boot(AppModel.GameConfig.Pipe);
+        Commands.Run("load pipeCubeTrainingGameScene");
+        PlayFirstLevel();
+
+        Assert.True(Commands.Find("Canvas/TrainingSummary").activeSelf);
+        Assert.Equal("Goal Complete", Commands.Find("Canvas/TrainingSummary/windowTitle").GetComponent<Text>().text);
+        Assert.Equal(1, PlayerPrefs.GetInt("PIPE_TrainingDone_0"));
+        Assert.Equal(650, PlayerPrefs.GetInt("PIPE_TrainingBest_0"));
+
+        Commands.Run("press Canvas/TrainingSummary/Input/Next");
+        Engine.RunSeconds(3);
+        Assert.Equal(1, PipeTrainingModel.currentStage);
+        Assert.Equal("2", Commands.Find("Canvas/TrainingIntro/roundNumber").GetComponent<Text>().text);
+        Assert.Equal("Fill 7 pipes", PipeGameController.instance.trainingGoalTip.text);
+    }
+
+    [Fact]
+    public void TheTrainingMenuUnlocksRowsInOrderResetsAndStartsATournamentWhenAllAreDone()
+    {
+        Program.Boot(AppModel.GameConfig.Pipe);
+        PipeTrainingProgressModel.instance.completeLevel(0, 100);
+        Commands.Run("load homeScenePipeTraining");
+        Engine.Step();
+        Assert.True(Commands.Find("Canvas/Training/Row1/Play").GetComponent<Button>().interactable);
+        Assert.False(Commands.Find("Canvas/Training/Row2/Play").GetComponent<Button>().interactable);
+        Assert.False(Commands.Find("Canvas/Training/FinalRow").activeSelf);
+        Assert.Equal(1, PlayerPrefs.GetInt("TRAINING_seen_pipe"));
+
+        Commands.Run("press Canvas/Training/Reset");
+        Assert.False(Commands.Find("Canvas/Training/Row1/Play").GetComponent<Button>().interactable);
+        Assert.Equal(0, PlayerPrefs.GetInt("PIPE_TrainingDone_0"));
+
+        for (int i = 0; i < 5; i++)
+        {
+            PipeTrainingProgressModel.instance.completeLevel(i, 100);
+        }
+        Commands.Run("load homeScenePipeTraining");
+        Engine.Step();
+        Commands.Run("press Canvas/Training/FinalRow/Multiplayer");
+        Engine.RunSeconds(1);
+        Assert.True(MultiplayerModel.IsMatchInProgress());
+
+        Commands.Run("load homeScenePipeTraining");
+        Commands.Run("press Canvas/Training/Row3/Play");
+        Engine.RunSeconds(1);
+        Assert.Equal(3, PipeTrainingModel.currentStage);
+        Assert.True(SceneRequested("pipeCubeTrainingGameScene"));
+    }
+
+    [Fact]
+    public void TutorialPagesStepBackAndRestartAndPageSixWaitsForThePathToBeClosed()
+    {
+        Program.Boot(AppModel.GameConfig.Pipe);
+        Commands.Run("load pipeCubeIntroScene");
+        Engine.RunSeconds(2.5f);
+        Commands.Run("press Canvas/Intro/Next");
+        Engine.RunSeconds(2.5f);
+        Commands.Run("press Canvas/Intro/Back");
+        Assert.True(Commands.Find("Canvas/Intro/Pages/Page1").activeSelf);
+        for (int i = 0; i < 5; i++)
+        {
+            Engine.RunSeconds(2.5f);
+            Commands.Run("press Canvas/Intro/Next");
+        }
+        Assert.Equal(1, PlayerPrefs.GetInt("FTUE_seen_pipe"));
+        Engine.RunSeconds(20);
+        Assert.True(Commands.Find("Canvas/Intro/Pages/Page6").activeSelf);
+
+        InstructionAnimViewPipe6 page = (InstructionAnimViewPipe6)PipeIntroController.instance.pages[5];
+        DragTo(page.allPipes[4], page.gameGrid, 1, 0);
+        Engine.RunSeconds(12);
+        Assert.True(Commands.Find("Canvas/Intro/Pages/Page7").activeSelf);
+
+        Commands.Run("press Canvas/Intro/Restart");
+        Assert.True(Commands.Find("Canvas/Intro/Pages/Page1").activeSelf);
+        Commands.Run("press Canvas/Intro/Exit");
+        Engine.RunSeconds(1);
+        Assert.True(SceneRequested(AppModel.HomeScene));
+        Assert.False(MultiplayerModel.IsMatchInProgress());
+
+        PipeIntroController.forcedPlay = true;
+        Commands.Run("load pipeCubeIntroScene");
+        Commands.Run("press Canvas/Intro/Exit");
+        Engine.RunSeconds(1);
+        Assert.True(MultiplayerModel.IsMatchInProgress());
+    }
+}
