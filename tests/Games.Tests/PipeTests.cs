@@ -202,4 +202,135 @@ public class PipeTests : EngineTest
         Engine.RunSeconds(1);
         Assert.True(MultiplayerModel.IsMatchInProgress());
     }
+
+    // ---- rules ----
+
+    static PipeShape Put(PipeShape.ShapeType type, int col, int row, PipeShape.ShapeState state = PipeShape.ShapeState.BoardDynamic)
+    {
+        PipeShape shape = PipeShapeSpawnerView.instance.spawnShape(type);
+        PipeGameGrid.instance.placeShape(shape, new Vector2(col, row));
+        shape.place(PipeGameGrid.instance, new Vector2(col, row));
+        shape.setState(state);
+        return shape;
+    }
+
+    [Fact]
+    public void TheSolverFindsWhereThePathStopsAndWhenNoShapeFitsAnywhere()
+    {
+        Program.Boot(AppModel.GameConfig.Pipe);
+        Commands.Run("load pipeCubeTrainingGameScene");
+        StartRound("TrainingIntro");
+        PipeGameGrid grid = PipeGameGrid.instance;
+        PipeSolver solver = new PipeSolver();
+        solver.setupGrid(grid);
+        Vector2 start = new Vector2(0, 2), end = new Vector2(4, 2);
+
+        Assert.Equal(11, solver.findPathExitCell(Anims.SlideDir.None, start, end));
+        PipeShape vertical = Put(PipeShape.ShapeType.Vertical, 1, 2);
+        Assert.Equal(11, solver.findPathExitCell(Anims.SlideDir.None, start, end));
+        grid.clearSlot(new Vector2(1, 2));
+        Put(PipeShape.ShapeType.CornerBL, 1, 2);
+        Put(PipeShape.ShapeType.CornerTR, 1, 3);
+        Assert.Equal(17, solver.findPathExitCell(Anims.SlideDir.None, start, end));
+        grid.clearSlot(new Vector2(1, 2));
+        grid.clearSlot(new Vector2(1, 3));
+        for (int col = 1; col < 4; col++)
+        {
+            Put(PipeShape.ShapeType.Horizontal, col, 2);
+        }
+        Assert.Equal(-1, solver.findPathExitCell(Anims.SlideDir.None, start, end));
+
+        Assert.False(solver.checkGameComplete());
+        for (int cell = 0; cell < 25; cell++)
+        {
+            if (grid.slots[cell].isOpen())
+            {
+                Put(PipeShape.ShapeType.Block, cell % 5, cell / 5, PipeShape.ShapeState.BoardStatic);
+            }
+            else if (grid.slots[cell].canReplace())
+            {
+                grid.slots[cell].shape.setState(PipeShape.ShapeState.BoardStatic);
+            }
+        }
+        Assert.True(solver.checkGameComplete());
+    }
+
+    [Fact]
+    public void PlacementNeedsAnOpenCellOnTheGridOrAMovablePipeToReplace()
+    {
+        Program.Boot(AppModel.GameConfig.Pipe);
+        Commands.Run("load pipeCubeTrainingGameScene");
+        StartRound("TrainingIntro");
+        PipeGameGrid grid = PipeGameGrid.instance;
+        PipeShape hand = Hand(0);
+
+        Assert.True(grid.canPlaceShape(hand, new Vector2(1, 2)));
+        Assert.False(grid.canPlaceShape(hand, new Vector2(5, 2), true));
+        Assert.False(grid.canPlaceShape(hand, new Vector2(1, -1), true));
+        Put(PipeShape.ShapeType.Vertical, 1, 2);
+        Assert.False(grid.canPlaceShape(hand, new Vector2(1, 2)));
+        Assert.True(grid.canPlaceShape(hand, new Vector2(1, 2), true));
+        Assert.False(grid.canPlaceShape(hand, new Vector2(0, 2), true));
+
+        DragTo(Hand(1), grid, 1, 2);
+        Assert.NotSame(Hand(1), grid.getShapeAtPos(new Vector2(1, 2)));
+        Assert.Equal(PipeShape.ShapeType.Vertical, grid.getShapeAtPos(new Vector2(1, 2)).shapeType);
+
+        grid.setupGrid(5, 7);
+        Assert.True(grid.isCorner(30));
+        Assert.False(grid.isCorner(28));
+        Assert.True(grid.isCorner(34));
+    }
+
+    [Fact]
+    public void ClearingAStagePaysTheFillBonusDoubledOnlyForAPerfectFitAndOpensTheNextStage()
+    {
+        Program.Boot(AppModel.GameConfig.Pipe);
+        Commands.Run("load pipeCubeTrainingGameScene");
+        PipeGameController.instance.game.setStageMax(2);
+        PlayFirstLevel(true);
+
+        PipeGameSession game = PipeGameController.instance.game;
+        Assert.Equal(400f, game.score);
+        Assert.False(game.perfectBonusActive);
+        Assert.Equal(1, game.stage);
+        Assert.Null(PipeGameGrid.instance.getShapeAtPos(new Vector2(0, 0)));
+        Assert.True(Commands.Find("Canvas/TrainingIntro").activeSelf);
+        Assert.False(Commands.Find("Canvas/TrainingSummary").activeSelf);
+    }
+
+    [Fact]
+    public void TrainingGoalsAreScorePipeCountAndCrossFill()
+    {
+        Program.Boot(AppModel.GameConfig.Pipe);
+        Commands.Run("load pipeCubeTrainingGameScene");
+        PipeTrainingModel.Settings level = PipeTrainingModel.instance.settings[0];
+        var goals = new[]
+        {
+            (PipeTrainingModel.GoalType.Score, 651, "NOPE"),
+            (PipeTrainingModel.GoalType.PipeCount, 5, "SUCCESS"),
+            (PipeTrainingModel.GoalType.PipeCount, 6, "NOPE"),
+            (PipeTrainingModel.GoalType.CrossFill, 0, "NOPE"),
+        };
+        try
+        {
+            foreach (var goal in goals)
+            {
+                level.goalType = goal.Item1;
+                level.goalThreshold = goal.Item2;
+                PlayFirstLevel();
+                Assert.Equal(goal.Item3, Commands.Find("Canvas/TrainingSummary/goalResultText").GetComponent<Text>().text);
+                Assert.Equal(goal.Item3 == "SUCCESS" ? 1 : 0, PlayerPrefs.GetInt("PIPE_TrainingDone_0"));
+                Assert.Equal(650, PlayerPrefs.GetInt("PIPE_TrainingBest_0"));
+                Commands.Run("press Canvas/TrainingSummary/Input/Restart");
+                PipeTrainingProgressModel.instance.resetAll();
+                PlayerPrefs.SetInt("PIPE_TrainingBest_0", 0);
+            }
+        }
+        finally
+        {
+            level.goalType = PipeTrainingModel.GoalType.Finish;
+            level.goalThreshold = 0;
+        }
+    }
 }
