@@ -94,6 +94,13 @@ public class PipeTests : EngineTest
         Engine.RunSeconds(4);
         Assert.True(PipeGameController.instance.game.score > 0);
 
+        Engine.SetApplicationPaused(true);
+        Engine.SetApplicationPaused(false);
+        Assert.True(Commands.Find("Canvas/PauseDialog").activeSelf);
+        Assert.True(PipeGameController.instance.fillController.isPaused);
+        Commands.Run("press Canvas/PauseDialog/Dialog/Resume");
+        Assert.False(PipeGameController.instance.fillController.isPaused);
+
         Commands.Run("press Canvas/Game/HUD/End");
         Commands.Run("press Canvas/EndGameDialog/Dialog/Quit");
         Engine.RunSeconds(3);
