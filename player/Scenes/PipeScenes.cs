@@ -69,9 +69,9 @@ public static class PipeScenes
     }
 
     // A scene component whose serialized values are the JSON asset of that name under Resources/.
-    static T Data<T>(string name, Transform parent = null) where T : Component
+    static T Data<T>(string name) where T : Component
     {
-        T c = Build.Go(name, parent).AddComponent<T>();
+        T c = Build.Go(name).AddComponent<T>();
         T asset = Resources.Load<T>(name);
         foreach (FieldInfo f in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
         {
@@ -128,9 +128,9 @@ public static class PipeScenes
         transition.image = wipe.GetComponent<Image>();
     }
 
-    static PipeAudioModel Audio(Transform parent)
+    static PipeAudioModel Audio()
     {
-        return Wire(Build.Go("PipeAudio", parent).AddComponent<PipeAudioModel>());
+        return Wire(Build.Go("PipeAudio").AddComponent<PipeAudioModel>());
     }
 
     // ---- shapes, grid, fill ----
@@ -223,7 +223,7 @@ public static class PipeScenes
         {
             Data<PipeTrainingModel>("PipeTrainingModel");
         }
-        PipeAudioModel audio = Audio(null);
+        PipeAudioModel audio = Audio();
         Transform game = Stretch(Build.Ui("Game", canvas));
         Image background = Build.Image("Background", game);
         Stretch(background.gameObject);

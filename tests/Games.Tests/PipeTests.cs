@@ -339,5 +339,9 @@ public class PipeTests : EngineTest
             level.goalType = PipeTrainingModel.GoalType.Finish;
             level.goalThreshold = 0;
         }
+        PlayFirstLevel();
+        Commands.Run("press Canvas/TrainingSummary/Input/Quit");
+        Engine.RunSeconds(1);
+        Assert.True(SceneRequested("homeScenePipeTraining"));
     }
 }
