@@ -12,5 +12,6 @@ public static class Scenes
         MarbleScenes.Register();
         BackgammonScenes.Register();
         ChessScenes.Register();
+        PipeScenes.Register();
     }
 }
