@@ -6,7 +6,7 @@ using UnityEngine;
 
 public interface IMatchScoringDelegate
 {
-    void scoreObjective(int which, int len, Vector3 pos, MatchGoalModel.ScoreType scoreType, MatchShapeModel tileModel);
+    void scoreObjective(int which, int len, Vector3 pos, MatchGoalModel.ScoreType scoreType, MatchShapeModel tileModel = null);
     void scoreSubgoalComplete(int which, int len, Vector3 pos);
     void scorePowerup(MatchShapeModel.PowerupType powerupType, Vector3 pos);
     void scoreFill(int len, MatchShapeModel.Type type, Vector3 pos);

@@ -450,7 +450,7 @@ public class MatchGameController : TimedGameController, IGameControllerDelegate,
         }
     }
 
-    public void scoreObjective(int which, int len, Vector3 pos, MatchGoalModel.ScoreType scoreType, MatchShapeModel tileModel)
+    public void scoreObjective(int which, int len, Vector3 pos, MatchGoalModel.ScoreType scoreType, MatchShapeModel tileModel = null)
     {
         int effect = (len == 1) ? 1 : which;
 

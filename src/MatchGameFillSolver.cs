@@ -252,17 +252,17 @@ public class MatchGameFillSolver : MatchGameSolver
 		for (int i = 0; i < nearCount; ++i)
 		{
 			var p = nearTiles[i].model.powerup;
-			if (p >= MatchShapeModel.PowerupType.RocketX && p <= MatchShapeModel.PowerupType.RocketY)
+			if (p >= MatchShapeModel.PowerupType.RocketX && p <= MatchShapeModel.PowerupType.RocketTriple)
+			{
+				rocketPowerCount += 1;
+			}
+			else if (p >= MatchShapeModel.PowerupType.Bomb && p <= MatchShapeModel.PowerupType.DoubleBomb)
 			{
 				bombPowerCount += 1;
 			}
-			else if (p >= MatchShapeModel.PowerupType.Bomb && p <= MatchShapeModel.PowerupType.Bomb3x3)
-			{
-				fillPowerCount += 1;
-			}
 			else
 			{
-				rocketPowerCount += 1;
+				fillPowerCount += 1;
 			}
 		}
 		for (int i = 1; i < nearCount; ++i)
@@ -325,7 +325,7 @@ public class MatchGameFillSolver : MatchGameSolver
 			{
 				grid.defuseCell(markedTiles[i].gridPos);
 			}
-			grid.clearCell(cellTapped, refill, useCollapse: true, useSound: false);
+			grid.clearCell(cellTapped, refill, applySplashDamage: true);
 			var shape = MatchTileSpawner.instance.spawnPowerup(combine);
 			if (shape != null)
 			{
@@ -369,7 +369,7 @@ public class MatchGameFillSolver : MatchGameSolver
 		{
 			for (int i = 0; i < count; ++i)
 			{
-				grid.triggerCell(markedTiles[i].gridPos, refill, useCollapse: true);
+				grid.triggerCell(markedTiles[i].gridPos, refill, applySplashDamage: true);
 			}
 		}
 	}

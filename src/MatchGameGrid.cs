@@ -2715,7 +2715,7 @@ public class MatchGameGrid : MonoBehaviour,
         return false;
     }
 
-    public MatchTile findPowerupTile(bool onlyStable)
+    public MatchTile findPowerupTile(bool marked = false)
     {
         for (int col = 0; col < cols; col++)
         {
@@ -2788,9 +2788,9 @@ public class MatchGameGrid : MonoBehaviour,
         return tile;
     }
 
-    public void setCascadeActive(bool isActive)
+    public void setCascadeActive(bool active = true)
     {
-        useCascadeTiming = isActive;
+        useCascadeTiming = active;
     }
 
     public void tileLanded(MatchTile tile)

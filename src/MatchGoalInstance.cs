@@ -68,9 +68,11 @@ public class MatchGoalInstance {
                     } break;
                 case (MatchGoalModel.Type.BreakAny): {
                         subgoalActive[i] = objIndex < ob;
+                        subgoalTypes[i] = subgoalActive[i] ? newObjectiveModels[objIndex] : null;
                         objIndex++;
                     } break;
-                case (MatchGoalModel.Type.CollectSpecificTile): {
+                case (MatchGoalModel.Type.CollectSpecificTile):
+                case (MatchGoalModel.Type.AccumulateSpecificTile): {
                         if (model.subgoals[i].tileType == MatchShapeModel.Type.ObjectiveBlock) {
                             if (objIndex < ob) {
                                 subgoalTypes[i] = newObjectiveModels[objIndex];
@@ -81,6 +83,7 @@ public class MatchGoalInstance {
                             }
                             objIndex++;
                         } else {
+                            subgoalTypes[i] = MatchTileSpawner.instance.getModel(model.subgoals[i].tileType);
                             subgoalActive[i] = true;
                         }
                     } break;

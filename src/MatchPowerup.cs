@@ -21,7 +21,7 @@ public class MatchPowerup : MonoBehaviour
         fuse = GetComponent<DestroyFuse>();
     }
 
-    public void spawn(MatchGameGrid newGrid, IMatchScoringDelegate newScoringDelegate, Vector3 newPos, Vector2Int newGridPos, MatchShapeModel.Type tileType, MatchShapeModel.PowerupType powerupType, MatchTile sourceTileA, MatchTile sourceTileB)
+    public void spawn(MatchGameGrid newGrid, IMatchScoringDelegate newScoringDelegate, Vector3 newPos, Vector2Int newGridPos, MatchShapeModel.Type tileType, MatchShapeModel.PowerupType powerupType, MatchTile sourceTileA, MatchTile sourceTileB = null)
     {
         tileA = sourceTileA;
         tileB = sourceTileB;
@@ -586,7 +586,7 @@ public class MatchPowerup : MonoBehaviour
         TrailRenderer[] trails = go.GetComponentsInChildren<TrailRenderer>();
         if (trails != null && trails.Length > 0)
         {
-            for (int i = 0, len = trails.Length; i < len; ++i)
+            for (int i = 0, count = trails.Length; i < count; ++i)
             {
                 if (trails[i] != null)
                 {

@@ -102,7 +102,7 @@ public class MatchPregameMechanicExplainerView : MonoBehaviour
 				break;
 			case MatchGoalModel.Type.PowerupClass:
 			{
-				MatchShapeModel.PowerupClassType powerupClass = MatchShapeModel.PowerupClass(powerupType, false);
+				MatchShapeModel.PowerupClassType powerupClass = (MatchShapeModel.PowerupClassType)MatchShapeModel.PowerupClass(powerupType, false);
 				switch (powerupClass)
 				{
 					case MatchShapeModel.PowerupClassType.Rocket:

@@ -97,6 +97,14 @@ public class MatchShapeModel : ScriptableObject
         SpinnerRocket,
         DoubleSpinner
     };
+
+    // The classes PowerupClass returns when not strict.
+    public enum PowerupClassType
+    {
+        Rocket = 1,
+        Bomb = 2,
+        Spinner = 3
+    };
     
 
     public static int PowerupClass (PowerupType pup, bool strict = false) {

@@ -142,7 +142,7 @@ public class MatchTile : MonoBehaviour
 
     void setName()
     {
-        name = model.powerup == MatchPowerupModel.Type.None
+        name = model.powerup == MatchShapeModel.PowerupType.None
             ? "tile " + model.type.ToString() + NameIndex++
             : "tile-pup " + model.powerup.ToString() + NameIndex++;
     }
@@ -311,7 +311,7 @@ public class MatchTile : MonoBehaviour
 
     public bool shouldRemoveOnLocked()
     {
-        if (model.powerup != MatchPowerupModel.Type.None
+        if (model.powerup != MatchShapeModel.PowerupType.None
                         || model.type == MatchShapeModel.Type.BlockNoBreak
                         || model.type == MatchShapeModel.Type.ObjectiveBlock
                         || model.type == MatchShapeModel.Type.SpawnerBlock
@@ -329,7 +329,7 @@ public class MatchTile : MonoBehaviour
         if (model.type == MatchShapeModel.Type.BlockNoBreak
                         || model.type == MatchShapeModel.Type.ObjectiveBlock
                         || model.type == MatchShapeModel.Type.SpawnerBlock
-                        || model.powerup != MatchPowerupModel.Type.None
+                        || model.powerup != MatchShapeModel.PowerupType.None
                         || model.willCreep == true)
         {
             // if i'm special, I dont need to worry about poracessing stuff after this

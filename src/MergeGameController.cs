@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Sirenix.OdinInspector;
 using TMPro;
-using DranoLia;
 
 public class MergeGameController : TimedGameController, IGameControllerDelegate, IInstructionViewDelegate, IMatchGameDelegate, IMatchScoringDelegate {
     public enum State {
@@ -394,7 +393,7 @@ public void requestUnpauseGame() {
         }
     }
 
-    public void scoreObjective(int which, int len, Vector3 pos, MatchGoalModel.ScoreType scoreType, MatchShapeModel tileModel) {
+    public void scoreObjective(int which, int len, Vector3 pos, MatchGoalModel.ScoreType scoreType, MatchShapeModel tileModel = null) {
         int delayIndex = len == 1 ? 1 : which;
         game.scoreObjective(len, scoreType);
 
