@@ -89,7 +89,7 @@ public static class HomeScenes
     }
 
     // The sound settings panel, closed, with its buttons and sliders wired to AudioPanel's actions.
-    static AudioPanel SoundPanel(Transform canvas, AudioModel musicModel)
+    public static AudioPanel SoundPanel(Transform canvas, AudioModel musicModel)
     {
         GameObject go = Build.Ui("AudioPanel", canvas, typeof(AudioPanel));
         Stretch(go.transform);
