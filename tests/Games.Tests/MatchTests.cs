@@ -176,6 +176,27 @@ public class MatchTests : EngineTest
     }
 
     [Fact]
+    public void AfterTheIdleDelayAHintMarksTheOnlySwapThatMakesARun()
+    {
+        StartRound();
+        Paint("0,0=5", "1,0=5", "2,1=5");
+        Engine.RunSeconds(2.5f);
+        Vector3[] cells = { Board.worldPosition(2, 1), Board.worldPosition(2, 0) };
+        int most = 0;
+        for (int frame = 0; frame < 180; frame++)
+        {
+            Engine.Step();
+            MatchHintView[] hints = Board.background.GetComponentsInChildren<MatchHintView>();
+            foreach (MatchHintView hint in hints)
+            {
+                Assert.Contains(hint.transform.position, cells);
+            }
+            most = Mathf.Max(most, hints.Length);
+        }
+        Assert.Equal(2, most);
+    }
+
+    [Fact]
     public void TheLastGoalTileEndsTheRoundWithTheSummaryTheHighScoreAndASubmittedScore()
     {
         StartRound();
@@ -207,6 +228,19 @@ public class MatchTests : EngineTest
         Engine.RunSeconds(2);
         Assert.Equal(score, SkillzCrossPlatform.FinalScore);
         Assert.False(MultiplayerModel.IsMatchInProgress());
+    }
+
+    [Fact]
+    public void TheLastMoveEndsTheRoundOutOfMoves()
+    {
+        StartRound();
+        Match.game.stage = 29;
+        Paint("2,0=5", "3,0=5", "4,1=5");
+        Swap(4, 1, 4, 0);
+        Engine.RunSeconds(8);
+        Assert.Contains(MatchGameFlavorView.Event.OutOfMoves, MatchGameFlavorView.events);
+        Assert.Equal("Out of Moves", Match.scoreSummaryView.windowTitle.text);
+        Assert.False(Match.isMatchInputActive());
     }
 
     [Fact]
@@ -255,7 +289,7 @@ public class MatchTests : EngineTest
 
         Assert.Equal(1, merge.game.stage);
         Assert.Equal(5 * 15f, merge.game.scoreFromClear);
-        Assert.Equal(MatchShapeModel.PowerupType.RocketX == PowerupAt(0, 0) ? "RocketX" : "RocketY", PowerupAt(0, 0).ToString());
+        Assert.Contains(PowerupAt(0, 0), new[] { MatchShapeModel.PowerupType.RocketX, MatchShapeModel.PowerupType.RocketY });
         Sprite bomb = MatchTileSpawner.instance.shapeCommonBomb.decalSprite;
         Assert.Same(bomb, Board.tiles[6, 6].decal.sprite);
         Assert.Same(bomb, Board.tiles[5, 7].decal.sprite);
