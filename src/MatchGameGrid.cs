@@ -1030,7 +1030,7 @@ public class MatchGameGrid : MonoBehaviour,
             backgroundCells[bgIndex].gameObject.Deactivate();
         }
 
-        if ((cols + row & 1) == 1)
+        if ((col + row & 1) == 1)
         {
             backgroundCells[bgIndex].color = backgroundColorOdd;
         }

@@ -1,5 +1,6 @@
 // Game scene builders of MatchGame (matchGameScene) and MergeGame (mergeGameScene): one layout, with
-// the controller of each. A camera that maps screen pixels to the canvas, the tile spawner with its
+// the controller of each. The camera that renders the canvas (the screen's height is 10 world units,
+// as the game's speeds and gravity are set in world units), the tile spawner with its
 // tile, hint, powerup and rocket prefabs, the board (an 8x8 grid of 100-pixel cells centred on the
 // screen: cell (c, r) is at x = 190 + 100c, y = 610 + 100r), the timer and score HUD, the goal HUD,
 // the pregame goal cards, the help pages, the pause and end dialogs, the sound panel and the score
@@ -53,10 +54,10 @@ public static class MatchScenes
         return model;
     }
 
-    // Out and back: 0 at both ends, 1 half way.
-    static AnimationCurve Bump()
+    // Out and back: ends at both ends, peak half way.
+    static AnimationCurve Bump(float ends, float peak)
     {
-        return new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.5f, 1), new Keyframe(1, 0));
+        return new AnimationCurve(new Keyframe(0, ends), new Keyframe(0.5f, peak), new Keyframe(1, ends));
     }
 
     static Transform Stretch(Transform t)
@@ -154,8 +155,8 @@ public static class MatchScenes
         grid.mCam = cam;
         grid.gridFitParent = board;
         grid.gapSz = 0;
-        grid.landAnimWidthCurve = Bump();
-        grid.landAnimHeightCurve = Bump();
+        grid.landAnimWidthCurve = Bump(0, 1);
+        grid.landAnimHeightCurve = Bump(0, 1);
         grid.background = Build.Ui("Background", gridGo.transform).transform;
         grid.backgroundSz = new Vector2(800, 800);
         grid.backgroundCells = new Image[120];
@@ -255,7 +256,7 @@ public static class MatchScenes
             MatchSubgoalView sub = Build.Ui("Subgoal" + i, goalGo.transform, typeof(MatchSubgoalView)).GetComponent<MatchSubgoalView>();
             ((RectTransform)sub.transform).anchoredPosition = new Vector2(200 * (i - 1), 0);
             Leaves(sub, "icon1", "icon2", "icon3", "countLabel", "descLabel", "titleLabel", "doneParent");
-            sub.bumpAnimCurve = Bump();
+            sub.bumpAnimCurve = Bump(1, 1.3f);
             goalView.subgoalViews[i] = sub;
         }
         goalView.subgoalView1Basic = goalView.subgoalViews[0];
