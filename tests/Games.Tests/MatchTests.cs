@@ -131,11 +131,14 @@ public class MatchTests : EngineTest
         MatchTile a = Board.tiles[0, 0], b = Board.tiles[1, 0];
         Commands.Run("click " + Grid + " " + At(0, 0));
         Commands.Run("click " + Grid + " " + At(1, 0));
+        Engine.RunSeconds(0.1f);
+        Assert.NotEqual(Board.worldPosition(0, 0), a.transform.position);
         Engine.RunSeconds(2);
 
         Assert.Same(a, Board.tiles[0, 0]);
         Assert.Same(b, Board.tiles[1, 0]);
         Assert.Equal(new Vector2Int(0, 0), a.gridPos);
+        Assert.Equal(Board.worldPosition(0, 0), a.transform.position);
         Assert.Equal(0, Match.game.stage);
         Assert.Equal(0f, Match.game.score);
         Assert.True(Match.isMatchInputActive());
