@@ -200,6 +200,28 @@ public class MatchTests : EngineTest
     }
 
     [Fact]
+    public void ABoardLeftWithNoSwapIsClearedAndRefilled()
+    {
+        StartRound();
+        Paint("2,0=5", "3,0=5", "4,1=5");
+        Swap(4, 1, 4, 0);
+        bool full = false;
+        for (int frame = 0; frame < 120 && !full; frame++)
+        {
+            Engine.Step();
+            full = Match.game.stage == 1 && Array.TrueForAll(new[] { 2, 3, 4 }, c => Board.tiles[c, 0] != null && Board.tiles[c, 7] != null);
+        }
+        Paint();
+        Engine.RunSeconds(5);
+
+        Assert.Contains(MatchGameFlavorView.Event.BoardLocked, MatchGameFlavorView.events);
+        MatchGameRunSolver solver = new MatchGameRunSolver();
+        solver.setupGrid(Match, Board);
+        Assert.False(solver.checkBoardLocked());
+        Assert.True(Match.isMatchInputActive());
+    }
+
+    [Fact]
     public void TheLastGoalTileEndsTheRoundWithTheSummaryTheHighScoreAndASubmittedScore()
     {
         StartRound();
