@@ -13,5 +13,6 @@ public static class Scenes
         BackgammonScenes.Register();
         ChessScenes.Register();
         PipeScenes.Register();
+        MatchScenes.Register();
     }
 }
