@@ -5,22 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Sirenix.OdinInspector;
 
-public interface IBubbleGameDelegate {
-    void gameOver();
-    void updateProgress(int level, float progress, int score);
-
-	void addShotSeed(bool isSave);
-
-	void updateShotSeed(int combo, bool isPowerup);
-    void addToHand();
-    void gridFilled();
-
-    void exitClick();
-
-    void processCombinations(Dictionary<BubbleShape, Vector3> shapes);
-    void dropShape(BubbleShape shape, int col, int row);
-}
-
 public class BubbleGameGrid : MonoBehaviour {
 
     public enum SupportDir { None=0, Top=1, Left=2, Right=4 }
@@ -606,7 +590,7 @@ public class BubbleGameGrid : MonoBehaviour {
         }
 
         if (validColors.Count > 0) {
-            GameObject[] cloudShapes = BubbleSpawnerView.instance.getAllShapes();
+            GameObject[] cloudShapes = BubbleSpawnerView.instance.getAllShapes().ToArray();
             foreach (GameObject cloudShape in cloudShapes) {
                 BubbleShape shape = cloudShape.GetComponent<BubbleShape>();
                 if (shape != null) {
@@ -647,7 +631,7 @@ public class BubbleGameGrid : MonoBehaviour {
         checkImage.transform.localPosition = spawnPos;
         Vector3 startPos = spawnPos;
         
-        StartCoroutine( Anims.scale(bubbleImage.transform, 1f, 1.5f, 0.3f) );
+        StartCoroutine( Anims.scale(bubbleImage.transform, 1f, 1.5f, 0.3f, 0f, Anims.Modes.Linear) );
         yield return new WaitForSeconds(0.3f);
 
         checkImage.transform.localScale = new Vector3(9,9,1);
