@@ -491,7 +491,7 @@ public class GolfGameController : TimedGameController, IGameControllerDelegate, 
 			if (extraDelay > 0.0f) {
 				yield return new WaitForSeconds(extraDelay);
 			}
-			confirmEndGame((int) GameSession.EndGameReason.Complete);
+			confirmEndGame(GameSession.REASON_COMPLETE);
 		} else {
 			yield return advanceHole(false);
 		}
@@ -532,7 +532,7 @@ public class GolfGameController : TimedGameController, IGameControllerDelegate, 
 		if (timeNow <= 0.0f) {
 			inputStart();
 		} else if (game.stage >= game.stageMax) {
-			confirmEndGame((int) GameSession.EndGameReason.Complete);
+			confirmEndGame(GameSession.REASON_COMPLETE);
 		} else {
 			timerStart();
 			yield return advanceHole(true);

@@ -313,7 +313,7 @@ public static class BubbleScenes
         return summary;
     }
 
-    static AudioPanel SoundPanel(Transform ui, AudioModel musicModel)
+    internal static AudioPanel SoundPanel(Transform ui, AudioModel musicModel)
     {
         GameObject go = Build.Ui("AudioPanel", ui, typeof(AudioPanel));
         AudioPanel panel = go.GetComponent<AudioPanel>();
@@ -325,7 +325,7 @@ public static class BubbleScenes
     }
 
     // The transition wipe and the loading overlay every scene holds.
-    static void Shell(Transform ui)
+    internal static void Shell(Transform ui)
     {
         GameObject wipe = Build.Ui("Transition", ui, typeof(CanvasGroup), typeof(Image), typeof(TransitionView));
         TransitionView transition = wipe.GetComponent<TransitionView>();
@@ -340,7 +340,7 @@ public static class BubbleScenes
 
     // ---- helpers ----
 
-    static Sprite[] Sprites(string name, int n)
+    internal static Sprite[] Sprites(string name, int n)
     {
         Sprite[] sprites = new Sprite[n];
         for (int i = 0; i < n; i++)
@@ -352,7 +352,7 @@ public static class BubbleScenes
 
     // Gives each empty UI field of a view (labels, images, buttons, sliders, panels) a child of the
     // field's name, as the view's prefab holds them.
-    static void Fill(Component view, Transform parent)
+    internal static void Fill(Component view, Transform parent)
     {
         foreach (FieldInfo f in view.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
         {
@@ -383,7 +383,7 @@ public static class BubbleScenes
     }
 
     // Gives every sound of an audio model a blank clip of the field's name (three for a list).
-    static void Sounds(AudioModel model)
+    internal static void Sounds(AudioModel model)
     {
         foreach (FieldInfo f in model.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
         {

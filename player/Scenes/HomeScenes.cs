@@ -247,7 +247,7 @@ public static class HomeScenes
         if (s_GolfBall == null)
         {
             s_GolfBall = Build.Prefab("HomeGolfBall", typeof(SpriteRenderer), typeof(CircleCollider2D), typeof(Rigidbody2D));
-            GolfBallDecoy decoy = Build.Go("Decoy", s_GolfBall.transform, typeof(GolfBallDecoy)).GetComponent<GolfBallDecoy>();
+            GolfBallDecoy decoy = s_GolfBall.AddComponent<GolfBallDecoy>();
             decoy.sprite = s_GolfBall.GetComponent<SpriteRenderer>();
             decoy.colors = new Color[] { Colors.white(), Colors.yellowLt(), Colors.red(), Colors.blue(), Colors.green(), Colors.orange(), Colors.purple() };
             decoy.trails = new GameObject[decoy.colors.Length];
@@ -265,6 +265,9 @@ public static class HomeScenes
         shooter.shotDelay = new Vector2(1, 2);
         shooter.shotPower = new Vector2(400, 600);
         shooter.shotAngle = new Vector2(30, 60);
+        GameObject kill = Build.Go("KillZone", shooterGo.transform, typeof(PolygonCollider2D), typeof(GolfHomeTrigger));
+        kill.GetComponent<PolygonCollider2D>().isTrigger = true;
+        kill.GetComponent<PolygonCollider2D>().SetPath(0, new[] { new Vector2(-100, -40), new Vector2(100, -40), new Vector2(100, -20), new Vector2(-100, -20) });
 
         GameObject selectorGo = Build.Ui("BallSelector", home, typeof(HomeGolfBallSelector));
         HomeGolfBallSelector selector = selectorGo.GetComponent<HomeGolfBallSelector>();

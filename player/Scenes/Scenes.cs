@@ -8,5 +8,6 @@ public static class Scenes
     {
         HomeScenes.Register();
         BubbleScenes.Register();
+        GolfScenes.Register();
     }
 }

@@ -36,6 +36,7 @@ namespace UnityEngine
                     Time.s_FixedTime += FrameStep;
                     Time.s_InFixedStep = true;
                     Lifecycle.RunMessage("FixedUpdate");
+                    PhysicsWorld.Step(FrameStep);
                     Coroutines.RunFixedUpdate();
                     Time.s_InFixedStep = false;
                 }

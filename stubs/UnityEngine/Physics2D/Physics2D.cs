@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine's 2D physics queries (Unity engine, not rebuilt). Circle casts, which the
+// Stand-in for UnityEngine's 2D physics queries (Unity engine, not rebuilt). Raycasts ask the physics
+// package's world (PhysicsWorld.cs). Circle casts, which the
 // physics package lacks, are computed here against the enabled colliders on active objects in the
 // layer mask: the circle swept along the direction meets a circle collider (radius grown by the cast's
 // radius) or a polygon collider's edges and corners. A cast that starts overlapping a collider hits it
@@ -29,7 +30,7 @@ namespace UnityEngine
 
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
-            return CircleCast(origin, 0f, direction, distance, layerMask);
+            return PhysicsWorld.Raycast(origin, direction, distance, layerMask);
         }
 
         public static RaycastHit2D CircleCast(Vector2 origin, float radius, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
