@@ -1,7 +1,8 @@
 // Bubble scene builders: bubbleCubeGameScene, the bubble shooter's round. The board lives in world
 // units (a cell is 100 across, the grid's origin at the world origin) under a perspective camera that
 // BubbleCamera pulls back to frame it; the walls, the ceiling and the floor are polygon colliders on the
-// Boundary layer. The HUD, the dialogs and the summary sit on an overlay canvas. Art is blank.
+// Boundary layer. The HUD, the dialogs and the summary sit on an overlay canvas. Art is blank. The
+// helpers at the end (views' UI fields, audio models' sounds, the shell) serve GolfScenes too.
 using System;
 using System.Reflection;
 using LanveZo.WordGames;

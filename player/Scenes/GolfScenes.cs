@@ -212,6 +212,19 @@ public static class GolfScenes
             layers.activeSets[i].items = new[] { Build.Go("Hills" + i, layers.transform, typeof(SpriteRenderer)) };
         }
 
+        // Rolling hills behind the course, spawned along the camera's view, and a strip of clutter.
+        GameObject hill = Build.Prefab("RollingHill", typeof(MeshFilter), typeof(RollingTerrainMesh));
+        hill.transform.localScale = new Vector3(HoleSize, 40, 1);
+        hill.GetComponent<RollingTerrainMesh>().terrainParams = new[] { new RollingTerrainMesh.RollingTerrainParams() };
+        BackgroundTerrainSpawner hills = Build.Go("Hills", null, typeof(BackgroundTerrainSpawner)).GetComponent<BackgroundTerrainSpawner>();
+        hills.transform.position = new Vector3(0, -40, 300);
+        hills.prefab = hill;
+        hills.gameCamera = camera;
+        hills.poolSize = 3;
+        ClutterSpawner clutter = Build.Go("Clutter", null, typeof(MeshFilter), typeof(ClutterSpawner)).GetComponent<ClutterSpawner>();
+        clutter.transform.position = new Vector3(0, -30, 150);
+        clutter.clutterGroups = new[] { new ClutterSpawner.TextureGroup() };
+
         GolfFX fx = Build.Go("GolfFX", null, typeof(GolfFX)).GetComponent<GolfFX>();
         fx.fxParent = fx.transform;
         fx.readyPrefab = Build.Prefab("Ready", typeof(SpriteRenderer));

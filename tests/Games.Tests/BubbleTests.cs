@@ -54,6 +54,7 @@ public class BubbleTests : EngineTest
         Assert.Equal("Time's Up", game.scoreSummaryView.windowTitle.text);
         Assert.Equal("45", game.scoreSummaryView.finalValue.text);
         Assert.Equal(45, PlayerPrefs.GetInt("HIGHSCORE_BubbleCube"));
+        Assert.Equal("1", Commands.Find("Canvas/HUD/CountDown").GetComponent<TMPro.TMP_Text>().text);
     }
 
     [Fact]
@@ -177,11 +178,15 @@ public class BubbleTests : EngineTest
     }
 
     [Fact]
-    public void AnEmptyHopperAdvancesTheStageAddingRowsAndReloading()
+    public void AWallBounceThenAnEmptyHopperAdvancesTheStageAddingRowsAndReloading()
     {
         BubbleCubeGameController game = StartRound();
         int rows = game.gameGrid.countActiveRows();
-        for (int i = 0; i < game.bubblesPerStage[0]; i++)
+        BubbleShape banked = game.cannon.nextShape;
+        Shoot(0, 700);
+        Assert.Equal(1, banked.bounces);
+        Assert.Same(banked.transform.parent, game.gameGrid.transform);
+        for (int i = 1; i < game.bubblesPerStage[0]; i++)
         {
             Shoot(i % 2 == 0 ? 200 : 880, 1500);
         }
