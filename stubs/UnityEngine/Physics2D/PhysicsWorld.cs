@@ -36,8 +36,9 @@ namespace UnityEngine
             return new Vector2(v.X, v.Y);
         }
 
-        // Makes the world hold what the scene holds now; returns whether anything is in it.
-        internal static bool Sync()
+        // Makes the world hold what the scene holds now; returns whether a body moves in it. With no body
+        // to move and none before, a step leaves the static colliders alone (a query still takes them).
+        internal static bool Sync(bool forQuery = false)
         {
             if (s_World == null)
             {
@@ -45,6 +46,10 @@ namespace UnityEngine
                 s_World.ContactManager.BeginContact = Began;
             }
             HashSet<Rigidbody2D> bodies = new HashSet<Rigidbody2D>(Object.FindObjectsOfType<Rigidbody2D>());
+            if (!forQuery && bodies.Count == 0 && s_Bodies.Count == 0)
+            {
+                return false;
+            }
             HashSet<Collider2D> colliders = new HashSet<Collider2D>();
             foreach (Collider2D c in Object.FindObjectsOfType<Collider2D>())
             {
@@ -274,7 +279,7 @@ namespace UnityEngine
         internal static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
         {
             RaycastHit2D hit = default(RaycastHit2D);
-            Sync();
+            Sync(true);
             Vector2 dir = direction.normalized;
             float length = float.IsInfinity(distance) ? 1e5f : distance;
             if (length <= 0f || dir.sqrMagnitude <= 0f)
