@@ -14,5 +14,7 @@ public static class Scenes
         ChessScenes.Register();
         PipeScenes.Register();
         MatchScenes.Register();
+        BubbleScenes.Register();
+        GolfScenes.Register();
     }
 }
