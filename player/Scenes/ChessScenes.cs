@@ -103,6 +103,15 @@ public static class ChessScenes
         penalty.PenaltyTextColors = new[] { Colors.orangeLt() };
         penalty.PenaltyTextStrings = new[] { "PENALTY" };
 
+        // One string and colour per king-move bonus tier (six after InitializeMoveTiers).
+        GameObject calloutGo = Build.Ui("MoveCallout", canvas, typeof(CanvasGroup), typeof(MoveCalloutView));
+        MoveCalloutView callout = calloutGo.GetComponent<MoveCalloutView>();
+        callout.CanvasGroup = calloutGo.GetComponent<CanvasGroup>();
+        callout.MoveLabel = Tmp("Move", callout.transform);
+        callout.FlavorLabel = Tmp("Flavor", callout.transform);
+        callout.MoveTextColors = new[] { Colors.green(), Colors.green(), Colors.yellowLt(1f), Colors.yellowLt(1f), Colors.orangeLt(), Colors.orangeLt() };
+        callout.MoveTextStrings = new[] { "PERFECT", "AMAZING", "GREAT", "GOOD", "NICE", "OK" };
+
         controller.undoButton = Build.Button("Undo", canvas, "Undo");
         controller.undoButton.onClick.AddListener(controller.UndoLastMove);
         Build.Button("Pause", canvas, "Pause").onClick.AddListener(controller.requestPauseGame);

@@ -16,10 +16,10 @@ public class ChessTests : EngineTest
     Image[] cells;
     int cols;
 
-    void Start(AppModel.GameConfig title)
+    void Start(AppModel.GameConfig title, string command = "play")
     {
         Program.Boot(title);
-        Commands.Run("play");
+        Commands.Run(command);
         Engine.RunSeconds(2f);
         if (title == AppModel.GameConfig.Chessy)
         {
@@ -244,7 +244,9 @@ public class ChessTests : EngineTest
     [Fact]
     public void ChessyKingWalksOnlyAlongThePath()
     {
-        Start(AppModel.GameConfig.Chessy);
+        // The callouts stay bound only in this game type.
+        SkillzCrossPlatform.Rules["gameType"] = "NoMoveBonus";
+        Start(AppModel.GameConfig.Chessy, "multiplayer");
         List<GridPosition> path = ChessyGameGrid.Instance.pathPositions;
         ChessPiece king = pieces[path[0].col, path[0].row];
         Clear(king, pieces[path[20].col, path[20].row]);
@@ -270,6 +272,11 @@ public class ChessTests : EngineTest
         Assert.True(Move(path[1], path[0]));
         Assert.True(Move(path[0], path[2]));
         Assert.Equal(2, ChessyGameGrid.Instance.kingsPathIndex);
+
+        // A king move straight after one that earned 300 (its first step counted as a move) is called
+        // out with the third tier's text.
+        Assert.True(Move(path[2], path[3]));
+        Assert.Equal("GREAT", Commands.Find("Canvas/MoveCallout/Flavor").GetComponent<TMPro.TMP_Text>().text);
     }
 
     [Fact]
