@@ -1,10 +1,10 @@
 /*
- * Keeps one persistent root object that owns the SignalManager and offers static methods to bind,
- * unbind and invoke signals. The first instance survives scene loads, and later copies destroy
- * themselves. Objects bound before RegisterSignals are queued in instanceList and bound once the
- * manager exists; after that, binds and unbinds go straight to the manager. Invoke throws until
- * RegisterSignals has run. RegisterSignals needs the singleton from Awake, because the manager is
- * parented under it.
+ * Keeps one persistent root object and offers static methods to bind, unbind and invoke signals.
+ * The first instance survives scene loads, and later copies destroy themselves. The SignalManager
+ * that RegisterSignals creates belongs to the scene that registered it and goes with it, so objects
+ * of the next scene that bind before its RegisterSignals are queued in instanceList and bound once
+ * the new manager exists; after that, binds and unbinds go straight to the manager. Invoke throws
+ * until RegisterSignals has run in the scene.
  */
 using System;
 using System.Collections.Generic;
@@ -90,9 +90,6 @@ public class GlobalContext : MonoBehaviour
 
         // instantiate member object
         var newObject = new GameObject();
-        // This throws if no GlobalContext has run Awake. As a child of the persistent root, the
-        // manager also survives scene loads.
-        newObject.transform.parent = theInstance.transform;
         newObject.name = type.Name;
         T newType = newObject.AddComponent<T>();
 

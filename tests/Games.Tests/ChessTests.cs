@@ -203,6 +203,20 @@ public class ChessTests : EngineTest
     }
 
     [Fact]
+    public void ChessBlitzSecondRoundAfterQuittingHomeShowsWhoseTurnItIs()
+    {
+        Start(AppModel.GameConfig.ChessBlitz);
+        Commands.Run("press Canvas/End");
+        Commands.Run("press Canvas/EndDialog/Dialog/Confirm");
+        Engine.RunSeconds(3f);
+        Commands.Run("press Canvas/Summary/Window/Quit");
+        Engine.RunSeconds(3f);
+        Commands.Run("play");
+        Engine.RunSeconds(2f);
+        Assert.Equal("PLAYER", Object.FindObjectOfType<TurnIndicator>().TurnValueLabel.text);
+    }
+
+    [Fact]
     public void BothRoundsEndOnTimeOutWithTheSummary()
     {
         foreach (AppModel.GameConfig title in new[] { AppModel.GameConfig.Chessy, AppModel.GameConfig.ChessBlitz })
