@@ -5,7 +5,6 @@
 using System;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using LanveZo.WordGames;
 using UnityEngine.UI;
 
@@ -28,10 +27,7 @@ public static class BackgammonScenes
 
     static void Game()
     {
-        GameObject camera = Build.Go("Main Camera", null, typeof(Camera));
-        camera.tag = "MainCamera";
-        camera.GetComponent<Camera>().orthographic = true;
-        Build.Go("EventSystem", null, typeof(EventSystem));
+        Build.MainCamera(Vector3.zero);
         GameObject audio = Build.Go("Audio", null, typeof(BackgammonAudioModel), typeof(SummaryAudioModel), typeof(FTUEAudioModel));
         BackgammonAudioModel audioModel = audio.GetComponent<BackgammonAudioModel>();
         audioModel.music = new AudioSource[] { Build.Audio(audio, "music") };
@@ -70,20 +66,19 @@ public static class BackgammonScenes
         tip.helpLabel = Build.Text("Label", tip.transform, "Tap a stack to move");
         controller.backgammonTipView = tip;
 
-        controller.undoBtn = Build.Button("Undo", root, "Undo");
-        controller.undoBtn.onClick.AddListener(controller.requestUndo);
-        Build.Button("Pause", root, "Pause").onClick.AddListener(controller.requestPauseGame);
-        Build.Button("End", root, "End").onClick.AddListener(controller.requestEndGame);
-        Build.Button("Help", root, "Help").onClick.AddListener(() => controller.viewHelp());
+        controller.undoBtn = Build.Button("Undo", root, controller.requestUndo);
+        Build.Button("Pause", root, controller.requestPauseGame);
+        Build.Button("End", root, controller.requestEndGame);
+        Build.Button("Help", root, () => controller.viewHelp());
 
         Transform debug = Build.Ui("Debug", root).transform;
-        controller.debugScoreCap = Tmp("Cap", debug);
-        controller.debugScoreBlock = Tmp("Block", debug);
-        controller.debugScoreGoal = Tmp("Goal", debug);
-        controller.debugScoreTime = Tmp("Time", debug);
-        controller.debugScoreMove = Tmp("Move", debug);
-        controller.debugCapBonus = Tmp("CapBonus", debug);
-        controller.debugCapPenalty = Tmp("CapPenalty", debug);
+        controller.debugScoreCap = Build.Tmp("Cap", debug);
+        controller.debugScoreBlock = Build.Tmp("Block", debug);
+        controller.debugScoreGoal = Build.Tmp("Goal", debug);
+        controller.debugScoreTime = Build.Tmp("Time", debug);
+        controller.debugScoreMove = Build.Tmp("Move", debug);
+        controller.debugCapBonus = Build.Tmp("CapBonus", debug);
+        controller.debugCapPenalty = Build.Tmp("CapPenalty", debug);
 
         controller.pauseGameDialog = Dialog("PauseDialog", root, "Resume", controller.requestUnpauseGame, null, null);
         controller.endGameDialog = Dialog("EndDialog", root, "End", () => controller.confirmEndGame(GameSession.REASON_MANUAL),
@@ -91,11 +86,7 @@ public static class BackgammonScenes
         controller.scoreSummaryView = Summary(root, audio.GetComponent<SummaryAudioModel>(), controller.backgammonScoreView);
         controller.helpView = Help(root, audio.GetComponent<FTUEAudioModel>());
         controller.audioPanel = HomeScenes.SoundPanel(root, audioModel);
-
-        GameObject wipe = Build.Ui("Transition", root, typeof(CanvasGroup), typeof(Image), typeof(TransitionView));
-        TransitionView transition = wipe.GetComponent<TransitionView>();
-        transition.canvasGroup = wipe.GetComponent<CanvasGroup>();
-        transition.image = wipe.GetComponent<Image>();
+        Build.Wipe(root, false);
     }
 
     // The home logo's checker, joined to the home animator: it rests on one stack and hops onto the
@@ -155,18 +146,18 @@ public static class BackgammonScenes
         highlight.topParent = Build.Ui("Top", highlight.transform);
         highlight.topMoveBubble = Build.Ui("Bubble", highlight.topParent.transform);
         highlight.topMoveBubbleSingle = Build.Ui("BubbleSingle", highlight.topParent.transform);
-        highlight.topLabel = Tmp("Label", highlight.topParent.transform);
+        highlight.topLabel = Build.Tmp("Label", highlight.topParent.transform);
         highlight.bottomParent = Build.Ui("Bottom", highlight.transform);
         highlight.bottomMoveBubble = Build.Ui("Bubble", highlight.bottomParent.transform);
         highlight.bottomMoveBubbleSingle = Build.Ui("BubbleSingle", highlight.bottomParent.transform);
-        highlight.bottomLabel = Tmp("Label", highlight.bottomParent.transform);
+        highlight.bottomLabel = Build.Tmp("Label", highlight.bottomParent.transform);
         board.goalHighlight = highlight;
         board.goalClosedParent = Build.Ui("GoalClosed", go.transform);
         board.goalOpenParents = new GameObject[] { Build.Ui("GoalOpen", go.transform) };
 
         board.layoutToggleButton = Build.Button("Layout", root);
         board.layoutIcon = Build.Ui("Icon", board.layoutToggleButton.transform, typeof(Image));
-        board.layoutLabel = Tmp("Label", board.layoutToggleButton.transform);
+        board.layoutLabel = Build.Tmp("Label", board.layoutToggleButton.transform);
         board.noCapsFxPosition = Build.Ui("NoCapsFx", go.transform).GetComponent<RectTransform>();
         board.animationPanel = Build.Ui("AnimationPanel", go.transform).transform;
         return board;
@@ -185,7 +176,7 @@ public static class BackgammonScenes
         stack.dragTargetGlow = Build.Ui("DragGlow", go.transform, typeof(Image));
         stack.stackMoveBubbleSingle = Build.Ui("MoveSingle", go.transform, typeof(Image));
         stack.stackMoveBubbleDouble = Build.Ui("MoveDouble", go.transform, typeof(Image));
-        stack.stackMoveLabel = Tmp("MoveLabel", go.transform);
+        stack.stackMoveLabel = Build.Tmp("MoveLabel", go.transform);
         stack.stackHighlight.SetActive(false);
         stack.dragTargetGlow.SetActive(false);
         stack.stackMoveBubbleSingle.SetActive(false);
@@ -207,11 +198,7 @@ public static class BackgammonScenes
         s_Fx = Build.Prefab("Fx", typeof(RectTransform), typeof(ParticleSystem));
         s_ScoreAdd = Build.Prefab("ScoreAdd", typeof(RectTransform), typeof(CanvasGroup));
         Build.Text("Text", s_ScoreAdd.transform);
-        s_Streak = Build.Prefab("Streak", typeof(RectTransform), typeof(BackgammonStreakView));
-        BackgammonStreakView streak = s_Streak.GetComponent<BackgammonStreakView>();
-        streak.subtextLabel = Tmp("Subtext", s_Streak.transform);
-        streak.streakLabel = Tmp("Streak", s_Streak.transform);
-        streak.valueLabel = Tmp("Value", s_Streak.transform);
+        s_Streak = Build.StreakPrefab("Streak").gameObject;
     }
 
     static GameObject Checker(string name, Checker.Team team)
@@ -263,17 +250,17 @@ public static class BackgammonScenes
         Transform t = view.transform;
         view.moveBarSlider = Build.Ui("MoveBar", t, typeof(Slider)).GetComponent<Slider>();
         view.moveBarFill = Build.Image("Fill", view.moveBarSlider.transform);
-        view.moveBarMedal1 = Tmp("Medal1", t);
-        view.moveBarMedal2 = Tmp("Medal2", t);
-        view.moveBarMedal3 = Tmp("Medal3", t);
-        view.moveBarMedal4 = Tmp("Medal4", t);
-        view.moveBarMedal5 = Tmp("Medal5", t);
+        view.moveBarMedal1 = Build.Tmp("Medal1", t);
+        view.moveBarMedal2 = Build.Tmp("Medal2", t);
+        view.moveBarMedal3 = Build.Tmp("Medal3", t);
+        view.moveBarMedal4 = Build.Tmp("Medal4", t);
+        view.moveBarMedal5 = Build.Tmp("Medal5", t);
         view.colorTiers = new Color[] { Colors.green(), Colors.yellowLt(), Colors.orangeLt(), Colors.orange(), Colors.red(), Colors.black() };
         view.activeColor = Colors.white();
-        view.labelCapPlayer = Tmp("Caps", t);
-        view.labelBlocks = Tmp("Blocks", t);
-        view.labelTotalMoves = Tmp("Moves", t);
-        view.labelNextBonusThreshold = Tmp("NextBonus", t);
+        view.labelCapPlayer = Build.Tmp("Caps", t);
+        view.labelBlocks = Build.Tmp("Blocks", t);
+        view.labelTotalMoves = Build.Tmp("Moves", t);
+        view.labelNextBonusThreshold = Build.Tmp("NextBonus", t);
         view.separatorNextBonusThreshold = Build.Image("Separator", t);
         view.parentCapPlayer = Build.Ui("CapIcons", t).transform;
         view.parentBlockPlayer = Build.Ui("BlockIcons", t).transform;
@@ -300,16 +287,14 @@ public static class BackgammonScenes
     static PauseAlertDialog Dialog(string name, Transform root, string yes, UnityEngine.Events.UnityAction onYes, string no,
         UnityEngine.Events.UnityAction onNo)
     {
-        GameObject go = Build.Ui(name, root, typeof(CanvasGroup), typeof(PauseAlertDialog));
-        PauseAlertDialog dialog = go.GetComponent<PauseAlertDialog>();
-        dialog.dialogTransform = Build.Ui("Window", go.transform).transform;
+        PauseAlertDialog dialog = Build.Dialog(name, root, "Window");
         dialog.title = Build.Text("Title", dialog.dialogTransform);
-        Build.Button(yes, dialog.dialogTransform, yes).onClick.AddListener(onYes);
+        Build.Button(yes, dialog.dialogTransform, onYes);
         if (no != null)
         {
-            Build.Button(no, dialog.dialogTransform, no).onClick.AddListener(onNo);
+            Build.Button(no, dialog.dialogTransform, onNo);
         }
-        go.SetActive(false);
+        dialog.gameObject.SetActive(false);
         return dialog;
     }
 
@@ -357,15 +342,14 @@ public static class BackgammonScenes
         view.imageProgress.maxValue = 60;
         view.imageBarRemaining = Build.Image("Bar", view.imageProgress.transform);
         view.progressFx = Build.Ui("ProgressFx", st);
-        view.moveBarMedal1 = Tmp("Medal1", st);
-        view.moveBarMedal2 = Tmp("Medal2", st);
-        view.moveBarMedal3 = Tmp("Medal3", st);
-        view.moveBarMedal4 = Tmp("Medal4", st);
-        view.moveBarMedal5 = Tmp("Medal5", st);
+        view.moveBarMedal1 = Build.Tmp("Medal1", st);
+        view.moveBarMedal2 = Build.Tmp("Medal2", st);
+        view.moveBarMedal3 = Build.Tmp("Medal3", st);
+        view.moveBarMedal4 = Build.Tmp("Medal4", st);
+        view.moveBarMedal5 = Build.Tmp("Medal5", st);
         view.submitBtn = Build.Button("Submit", w, "Submit Score");
         view.submitBtn.onClick.AddListener(view.saveGame);
-        view.quitBtn = Build.Button("Quit", w, "Quit");
-        view.quitBtn.onClick.AddListener(view.exitGame);
+        view.quitBtn = Build.Button("Quit", w, view.exitGame);
         view.restartBtn = Build.Button("Restart", w, "Play Again");
         view.restartBtn.onClick.AddListener(view.newGame);
         go.SetActive(false);
@@ -387,10 +371,5 @@ public static class BackgammonScenes
         page.button.onClick.AddListener(help.hideInstructions);
         help.pages = new InstructionPage[] { page };
         return help;
-    }
-
-    static TextMeshProUGUI Tmp(string name, Transform parent)
-    {
-        return Build.Ui(name, parent, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
     }
 }

@@ -9,7 +9,6 @@ using System.Reflection;
 using LanveZo.WordGames;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static class BlockScenes
@@ -28,7 +27,7 @@ public static class BlockScenes
     static void Cube()
     {
         Transform canvas = Frame();
-        ShapeSpawnerView spawner = HomeScenes.Stretch(Build.Ui("Spawner", canvas, typeof(ShapeSpawnerView)).transform).GetComponent<ShapeSpawnerView>();
+        ShapeSpawnerView spawner = Build.Stretch(Build.Ui("Spawner", canvas, typeof(ShapeSpawnerView)).transform).GetComponent<ShapeSpawnerView>();
         spawner.poolParent = Build.Ui("Pool", spawner.transform).transform;
         spawner.fxParent = Build.Ui("FX", spawner.transform).transform;
         spawner.spawnPanels = new Transform[3];
@@ -49,7 +48,7 @@ public static class BlockScenes
         spawner.imageCellPrefab = new[] { s_Cell };
         spawner.cubeSplashPrefab = s_Splash;
 
-        GameObject game = HomeScenes.Stretch(Build.Ui("Game", canvas, typeof(CubeCubeGameController)).transform).gameObject;
+        GameObject game = Build.Stretch(Build.Ui("Game", canvas, typeof(CubeCubeGameController)).transform).gameObject;
         CubeCubeGameController controller = game.GetComponent<CubeCubeGameController>();
         controller.audioModel = Sounds(Build.Go("Audio", game.transform, typeof(CubeCubeAudioModel)).GetComponent<CubeCubeAudioModel>());
         GameObject grid = Build.Ui("Grid", game.transform, typeof(Image), typeof(GridLayoutGroup), typeof(GameGrid));
@@ -62,7 +61,7 @@ public static class BlockScenes
         }
         controller.gameGrid = grid.GetComponent<GameGrid>();
         controller.gridLayout = grid.GetComponent<GridLayoutGroup>();
-        controller.inPlayPanel = HomeScenes.Stretch(Build.Ui("InPlay", game.transform).transform);
+        controller.inPlayPanel = Build.Stretch(Build.Ui("InPlay", game.transform).transform);
         CubeCubeTimerView timer = TimerView<CubeCubeTimerView>(game.transform);
         controller.cubeTimerView = timer;
         controller.timerView = timer;
@@ -104,7 +103,7 @@ public static class BlockScenes
         }
         spawner.gameShapePrefab = s_Tile;
 
-        GameObject game = HomeScenes.Stretch(Build.Ui("Game", canvas, controllerType).transform).gameObject;
+        GameObject game = Build.Stretch(Build.Ui("Game", canvas, controllerType).transform).gameObject;
         dynamic controller = game.GetComponent(controllerType);
         ThreesqAudioModel audio = Sounds(Build.Go("Audio", game.transform, typeof(ThreesqAudioModel)).GetComponent<ThreesqAudioModel>());
         GameObject gridGo = Build.Ui("Grid", game.transform, typeof(Image), typeof(GridLayoutGroup), typeof(SlidingGameGrid));
@@ -125,7 +124,7 @@ public static class BlockScenes
         controller.gameGrid = grid;
         controller.gridLayout = gridGo.GetComponent<GridLayoutGroup>();
         controller.nextLayout = spawner.GetComponent<GridLayoutGroup>();
-        controller.inPlayPanel = HomeScenes.Stretch(Build.Ui("InPlay", game.transform).transform).gameObject;
+        controller.inPlayPanel = Build.Stretch(Build.Ui("InPlay", game.transform).transform).gameObject;
         controller.scorePanel = (RectTransform)Build.Ui("ScorePanel", game.transform).transform;
         controller.timerView = TimerView<GameTimerView>(game.transform);
         Component c = (Component)controller;
@@ -156,22 +155,15 @@ public static class BlockScenes
     // Camera, event system and the canvas the scene's views go on.
     static Transform Frame()
     {
-        GameObject camera = Build.Go("Main Camera", null, typeof(Camera));
-        camera.tag = "MainCamera";
-        camera.GetComponent<Camera>().orthographic = true;
-        camera.transform.position = new Vector3(0, 0, -10);
-        Build.Go("EventSystem", null, typeof(EventSystem));
+        Build.MainCamera(new Vector3(0, 0, -10));
         return Build.Canvas("Canvas").transform;
     }
 
     // The transition wipe and the loading overlay, on top of everything.
     static void Overlays(Transform canvas)
     {
-        GameObject wipe = HomeScenes.Stretch(Build.Ui("Transition", canvas, typeof(CanvasGroup), typeof(Image), typeof(TransitionView)).transform).gameObject;
-        TransitionView transition = wipe.GetComponent<TransitionView>();
-        transition.canvasGroup = wipe.GetComponent<CanvasGroup>();
-        transition.image = wipe.GetComponent<Image>();
-        GameObject loading = HomeScenes.Stretch(Build.Ui("Loading", canvas, typeof(CanvasGroup), typeof(LoadingScreenView)).transform).gameObject;
+        Build.Wipe(canvas);
+        GameObject loading = Build.Stretch(Build.Ui("Loading", canvas, typeof(CanvasGroup), typeof(LoadingScreenView)).transform).gameObject;
         LoadingScreenView view = loading.GetComponent<LoadingScreenView>();
         view.canvasGroup = loading.GetComponent<CanvasGroup>();
         Refs(view);
@@ -187,7 +179,7 @@ public static class BlockScenes
             Refs(Build.Ui("Badge", s_BonusAdd.transform, typeof(CubeBonusView)).GetComponent<CubeBonusView>()).scaleCurve = AnimationCurve.Linear(0, 0, 1, 1);
         }
         T view = Build.Ui("Timer", parent, typeof(T)).GetComponent<T>();
-        view.fxParent = HomeScenes.Stretch(Build.Ui("FX", view.transform).transform);
+        view.fxParent = Build.Stretch(Build.Ui("FX", view.transform).transform);
         view.scoreAddPrefab = s_ScoreAdd;
         view.bonusAddPrefab = s_BonusAdd;
         view.comboSprites = new[] { Build.BlankSprite("combo1"), Build.BlankSprite("combo2"), Build.BlankSprite("combo3") };
@@ -199,15 +191,13 @@ public static class BlockScenes
     // A closed dialog (its own CanvasGroup, a "Dialog" window with the texts) with one button.
     static PauseAlertDialog Dialog(string name, Transform canvas, string button, UnityEngine.Events.UnityAction action)
     {
-        GameObject go = HomeScenes.Stretch(Build.Ui(name, canvas, typeof(CanvasGroup), typeof(PauseAlertDialog)).transform).gameObject;
-        PauseAlertDialog dialog = go.GetComponent<PauseAlertDialog>();
-        dialog.canvasGroup = go.GetComponent<CanvasGroup>();
-        dialog.dialogTransform = Build.Ui("Dialog", go.transform).transform;
+        PauseAlertDialog dialog = Build.Dialog(name, canvas, "Dialog");
+        Build.Stretch(dialog.transform);
         dialog.title = Build.Text("Title", dialog.dialogTransform);
         dialog.bodyPaused = Build.Text("BodyPaused", dialog.dialogTransform);
         dialog.bodyNoPause = Build.Text("BodyNoPause", dialog.dialogTransform);
-        Build.Button(button, dialog.dialogTransform, button).onClick.AddListener(action);
-        go.SetActive(false);
+        Build.Button(button, dialog.dialogTransform, action);
+        dialog.gameObject.SetActive(false);
         return dialog;
     }
 
@@ -230,10 +220,10 @@ public static class BlockScenes
     // The help overlay: an intro page and two rule pages in a paged scroll view, and a Done button.
     static InstructionsView Help(Transform canvas)
     {
-        GameObject go = HomeScenes.Stretch(Build.Ui("Help", canvas, typeof(CanvasGroup), typeof(InstructionsView)).transform).gameObject;
+        GameObject go = Build.Stretch(Build.Ui("Help", canvas, typeof(CanvasGroup), typeof(InstructionsView)).transform).gameObject;
         InstructionsView help = go.GetComponent<InstructionsView>();
         help.audioModel = Sounds(go.AddComponent<FTUEAudioModel>());
-        help.scrollView = HomeScenes.Stretch(Build.Ui("Pages", go.transform, typeof(PagedScrollView)).transform).GetComponent<PagedScrollView>();
+        help.scrollView = Build.Stretch(Build.Ui("Pages", go.transform, typeof(PagedScrollView)).transform).GetComponent<PagedScrollView>();
         help.scrollView.content = (RectTransform)Build.Ui("Content", help.scrollView.transform).transform;
         help.scrollView.maxPages = 3;
         help.pages = new InstructionPage[3];

@@ -5,7 +5,10 @@
 // one hidden DontDestroyOnLoad root named "Prefabs", like assets that live for the whole run.
 using System;
 using System.Collections.Generic;
+using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -103,6 +106,54 @@ public static class Build
         return canvas;
     }
 
+    // The orthographic main camera at that position and the event system, as every scene holds them.
+    public static Camera MainCamera(Vector3 position)
+    {
+        GameObject go = Go("Main Camera", null, typeof(Camera));
+        go.tag = "MainCamera";
+        Camera camera = go.GetComponent<Camera>();
+        camera.orthographic = true;
+        go.transform.position = position;
+        Go("EventSystem", null, typeof(EventSystem));
+        return camera;
+    }
+
+    // Anchors a UI object to fill its parent.
+    public static Transform Stretch(Transform t)
+    {
+        RectTransform rt = (RectTransform)t;
+        rt.anchorMin = Vector2.zero;
+        rt.anchorMax = Vector2.one;
+        rt.sizeDelta = Vector2.zero;
+        rt.anchoredPosition = Vector2.zero;
+        return t;
+    }
+
+    // The scene's transition wipe under the canvas (filling it when stretch is set): a TransitionView
+    // fading its CanvasGroup and colouring its Image.
+    public static TransitionView Wipe(Transform canvas, bool stretch = true)
+    {
+        GameObject go = Ui("Transition", canvas, typeof(CanvasGroup), typeof(Image), typeof(TransitionView));
+        if (stretch)
+        {
+            Stretch(go.transform);
+        }
+        TransitionView transition = go.GetComponent<TransitionView>();
+        transition.canvasGroup = go.GetComponent<CanvasGroup>();
+        transition.image = go.GetComponent<Image>();
+        return transition;
+    }
+
+    // A PauseAlertDialog on its own CanvasGroup, its window (a child of that name) as dialogTransform.
+    public static PauseAlertDialog Dialog(string name, Transform parent, string window)
+    {
+        GameObject go = Ui(name, parent, typeof(CanvasGroup), typeof(PauseAlertDialog));
+        PauseAlertDialog dialog = go.GetComponent<PauseAlertDialog>();
+        dialog.canvasGroup = go.GetComponent<CanvasGroup>();
+        dialog.dialogTransform = Ui(window, go.transform).transform;
+        return dialog;
+    }
+
     // Image + Button (the image as its target graphic) and, with a label, a child "Text".
     public static Button Button(string name, Transform parent, string label = null)
     {
@@ -114,6 +165,19 @@ public static class Build
             Text("Text", go.transform, label);
         }
         return button;
+    }
+
+    // A button captioned with its name that runs onClick.
+    public static Button Button(string name, Transform parent, UnityAction onClick)
+    {
+        Button button = Button(name, parent, name);
+        button.onClick.AddListener(onClick);
+        return button;
+    }
+
+    public static TextMeshProUGUI Tmp(string name, Transform parent)
+    {
+        return Ui(name, parent, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
     }
 
     public static Text Text(string name, Transform parent, string text = "")
@@ -151,6 +215,16 @@ public static class Build
         }
         AddAll(go, components);
         return go;
+    }
+
+    // A prefab of the streak pop-up (BackgammonStreakView) with its streak, subtext and value labels.
+    public static BackgammonStreakView StreakPrefab(string name)
+    {
+        BackgammonStreakView streak = Prefab(name, typeof(RectTransform), typeof(BackgammonStreakView)).GetComponent<BackgammonStreakView>();
+        streak.streakLabel = Tmp("Streak", streak.transform);
+        streak.subtextLabel = Tmp("Subtext", streak.transform);
+        streak.valueLabel = Tmp("Value", streak.transform);
+        return streak;
     }
 
     public static Sprite BlankSprite(string name)

@@ -6,7 +6,6 @@
 using System;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static class ChessScenes
@@ -40,7 +39,7 @@ public static class ChessScenes
         grid.spline = Build.Ui("Path", cellParent, typeof(BezierSpline)).GetComponent<BezierSpline>();
         grid.emptyPathCanvasMesh = PathMesh("EmptyPath", grid.spline.transform);
         grid.filledPathCanvasMesh = PathMesh("FilledPath", grid.spline.transform);
-        grid.pathLengthLabel = Tmp("PathLength", canvas);
+        grid.pathLengthLabel = Build.Tmp("PathLength", canvas);
         grid.pathLengthSlider = Build.Ui("PathLengthSlider", canvas, typeof(Slider)).GetComponent<Slider>();
         grid.nextBoardButton = Build.Button("NextBoard", canvas, "Next Board");
         grid.nextBoardButton.onClick.AddListener(controller.NextBoard);
@@ -48,13 +47,8 @@ public static class ChessScenes
 
         Chessy.ChessTimerView timer = Build.Ui("Timer", canvas, typeof(Chessy.ChessTimerView)).GetComponent<Chessy.ChessTimerView>();
         TimerView(timer);
-        timer.movesValue = Tmp("Moves", timer.transform);
-        GameObject streak = Build.Prefab("StreakBonus", typeof(RectTransform), typeof(BackgammonStreakView));
-        BackgammonStreakView streakView = streak.GetComponent<BackgammonStreakView>();
-        streakView.streakLabel = Tmp("Streak", streak.transform);
-        streakView.subtextLabel = Tmp("Subtext", streak.transform);
-        streakView.valueLabel = Tmp("Value", streak.transform);
-        timer.bonusPrefabText = streakView;
+        timer.movesValue = Build.Tmp("Moves", timer.transform);
+        timer.bonusPrefabText = Build.StreakPrefab("StreakBonus");
         timer.bonusTextColors = new[] { Colors.green(), Colors.yellowLt(1f), Colors.orangeLt(), Colors.white() };
         timer.bonusTextStrings = new[] { "PERFECT", "GREAT", "GOOD", "OK" };
         controller.timerView = timer;
@@ -62,13 +56,13 @@ public static class ChessScenes
         Chessy.MovesBarView movesBar = Build.Ui("MovesBar", canvas, typeof(Chessy.MovesBarView)).GetComponent<Chessy.MovesBarView>();
         movesBar.moveBarFillParent = Build.Image("FillParent", movesBar.transform);
         movesBar.moveBarFill = Build.Image("Fill", movesBar.moveBarFillParent.transform);
-        movesBar.moveBarMedal1 = Tmp("Medal1", movesBar.transform);
-        movesBar.moveBarMedal2 = Tmp("Medal2", movesBar.transform);
-        movesBar.moveBarMedal3 = Tmp("Medal3", movesBar.transform);
-        movesBar.moveBarMedal4 = Tmp("Medal4", movesBar.transform);
+        movesBar.moveBarMedal1 = Build.Tmp("Medal1", movesBar.transform);
+        movesBar.moveBarMedal2 = Build.Tmp("Medal2", movesBar.transform);
+        movesBar.moveBarMedal3 = Build.Tmp("Medal3", movesBar.transform);
+        movesBar.moveBarMedal4 = Build.Tmp("Medal4", movesBar.transform);
         movesBar.colorTiers = new[] { Colors.green(), Colors.yellowLt(1f), Colors.orangeLt() };
-        movesBar.labelTotalMoves = Tmp("TotalMoves", movesBar.transform);
-        movesBar.labelNextBonusThreshold = Tmp("NextBonus", movesBar.transform);
+        movesBar.labelTotalMoves = Build.Tmp("TotalMoves", movesBar.transform);
+        movesBar.labelNextBonusThreshold = Build.Tmp("NextBonus", movesBar.transform);
         movesBar.separatorNextBonusThreshold = Build.Image("Separator", movesBar.transform);
         controller.movesBarView = movesBar;
 
@@ -76,10 +70,10 @@ public static class ChessScenes
         GameObject king = Build.Ui("King", pathBonus.transform, typeof(CanvasGroup), typeof(Image), typeof(ChessPiece));
         PieceParts(king);
         pathBonus.KingPiece = king.GetComponent<ChessPiece>();
-        pathBonus.BonusValueLabel = Tmp("BonusValue", pathBonus.transform);
-        pathBonus.MoveCountValueLabel = Tmp("MoveCountValue", pathBonus.transform);
-        pathBonus.PenaltyLabel = Tmp("Penalty", pathBonus.transform);
-        pathBonus.PenaltyValueLabel = Tmp("PenaltyValue", pathBonus.transform);
+        pathBonus.BonusValueLabel = Build.Tmp("BonusValue", pathBonus.transform);
+        pathBonus.MoveCountValueLabel = Build.Tmp("MoveCountValue", pathBonus.transform);
+        pathBonus.PenaltyLabel = Build.Tmp("Penalty", pathBonus.transform);
+        pathBonus.PenaltyValueLabel = Build.Tmp("PenaltyValue", pathBonus.transform);
         pathBonus.MoveCountCircle = Build.Image("MoveCountCircle", pathBonus.transform);
         pathBonus.MoveCountCircleFill = Build.Image("MoveCountCircleFill", pathBonus.transform);
         pathBonus.ChessTimerView = timer;
@@ -94,12 +88,12 @@ public static class ChessScenes
         indicator.CircleFillCanvasGroup = Build.Ui("Fill", indicator.transform, typeof(CanvasGroup)).GetComponent<CanvasGroup>();
         indicator.MoveCountCircleFill = Build.Image("Fill", indicator.CircleFillCanvasGroup.transform);
         indicator.MoveColors = new[] { Colors.green(), Colors.yellowLt(1f), Colors.orangeLt() };
-        indicator.PenaltyValueLabel = Tmp("PenaltyValue", indicator.transform);
+        indicator.PenaltyValueLabel = Build.Tmp("PenaltyValue", indicator.transform);
 
         GameObject penaltyGo = Build.Ui("PenaltyCallout", canvas, typeof(CanvasGroup), typeof(Chessy.PenaltyCalloutView));
         Chessy.PenaltyCalloutView penalty = penaltyGo.GetComponent<Chessy.PenaltyCalloutView>();
         penalty.CanvasGroup = penaltyGo.GetComponent<CanvasGroup>();
-        penalty.FlavorLabel = Tmp("Flavor", penalty.transform);
+        penalty.FlavorLabel = Build.Tmp("Flavor", penalty.transform);
         penalty.PenaltyTextColors = new[] { Colors.orangeLt() };
         penalty.PenaltyTextStrings = new[] { "PENALTY" };
 
@@ -107,22 +101,21 @@ public static class ChessScenes
         GameObject calloutGo = Build.Ui("MoveCallout", canvas, typeof(CanvasGroup), typeof(MoveCalloutView));
         MoveCalloutView callout = calloutGo.GetComponent<MoveCalloutView>();
         callout.CanvasGroup = calloutGo.GetComponent<CanvasGroup>();
-        callout.MoveLabel = Tmp("Move", callout.transform);
-        callout.FlavorLabel = Tmp("Flavor", callout.transform);
+        callout.MoveLabel = Build.Tmp("Move", callout.transform);
+        callout.FlavorLabel = Build.Tmp("Flavor", callout.transform);
         callout.MoveTextColors = new[] { Colors.green(), Colors.green(), Colors.yellowLt(1f), Colors.yellowLt(1f), Colors.orangeLt(), Colors.orangeLt() };
         callout.MoveTextStrings = new[] { "PERFECT", "AMAZING", "GREAT", "GOOD", "NICE", "OK" };
 
-        controller.undoButton = Build.Button("Undo", canvas, "Undo");
-        controller.undoButton.onClick.AddListener(controller.UndoLastMove);
-        Build.Button("Pause", canvas, "Pause").onClick.AddListener(controller.requestPauseGame);
-        Build.Button("End", canvas, "End").onClick.AddListener(controller.requestEndGame);
+        controller.undoButton = Build.Button("Undo", canvas, controller.UndoLastMove);
+        Build.Button("Pause", canvas, controller.requestPauseGame);
+        Build.Button("End", canvas, controller.requestEndGame);
 
         controller.scoreSummaryView = Summary(canvas);
         controller.pauseGameDialog = Dialog("PauseDialog", canvas);
-        Build.Button("Resume", controller.pauseGameDialog.dialogTransform, "Resume").onClick.AddListener(controller.requestUnpauseGame);
+        Build.Button("Resume", controller.pauseGameDialog.dialogTransform, controller.requestUnpauseGame);
         controller.endGameDialog = Dialog("EndDialog", canvas);
         Build.Button("Confirm", controller.endGameDialog.dialogTransform, "End Game").onClick.AddListener(() => controller.confirmEndGame(2));
-        Build.Button("Cancel", controller.endGameDialog.dialogTransform, "Cancel").onClick.AddListener(controller.cancelEndGame);
+        Build.Button("Cancel", controller.endGameDialog.dialogTransform, controller.cancelEndGame);
     }
 
     // ---- Chess Blitz ----
@@ -150,14 +143,13 @@ public static class ChessScenes
         controller.timerView = timer;
 
         ChessBlitz.TurnIndicator turn = Build.Ui("Turn", canvas, typeof(ChessBlitz.TurnIndicator)).GetComponent<ChessBlitz.TurnIndicator>();
-        turn.TurnValueLabel = Tmp("TurnValue", turn.transform);
+        turn.TurnValueLabel = Build.Tmp("TurnValue", turn.transform);
         turn.PlayerColor = Colors.white();
         turn.ComputerColor = Colors.black();
         turn.ActionPointPips = new[] { Build.Image("Pip1", turn.transform), Build.Image("Pip2", turn.transform), Build.Image("Pip3", turn.transform) };
 
-        controller.undoButton = Build.Button("Undo", canvas, "Undo");
-        controller.undoButton.onClick.AddListener(controller.UndoLastMove);
-        Build.Button("Pause", canvas, "Pause").onClick.AddListener(controller.requestPauseGame);
+        controller.undoButton = Build.Button("Undo", canvas, controller.UndoLastMove);
+        Build.Button("Pause", canvas, controller.requestPauseGame);
         SignalButton("End", canvas, "RequestEndGameSignal");
 
         controller.scoreSummaryView = Summary(canvas);
@@ -174,19 +166,13 @@ public static class ChessScenes
     // scene's transition wipe, and the piece spawner with the piece prefab.
     static Transform Common(out GameObject game, out BackgammonAudioModel audio, out ChessPieceSpawner spawner)
     {
-        GameObject camera = Build.Go("Main Camera", null, typeof(Camera));
-        camera.tag = "MainCamera";
-        camera.GetComponent<Camera>().orthographic = true;
-        camera.transform.position = new Vector3(0, 0, -10);
-        Build.Go("EventSystem", null, typeof(EventSystem));
+        Build.MainCamera(new Vector3(0, 0, -10));
         Build.Go("GlobalContext", null, typeof(GlobalContext));
 
         game = Build.Go("Game");
         audio = Build.Go("Audio", null, typeof(BackgammonAudioModel)).GetComponent<BackgammonAudioModel>();
         Transform canvas = Build.Canvas("Canvas").transform;
-        GameObject wipe = Build.Ui("Transition", canvas, typeof(CanvasGroup), typeof(Image), typeof(TransitionView));
-        wipe.GetComponent<TransitionView>().canvasGroup = wipe.GetComponent<CanvasGroup>();
-        wipe.GetComponent<TransitionView>().image = wipe.GetComponent<Image>();
+        Build.Wipe(canvas, false);
 
         spawner = Build.Go("PieceSpawner", null, typeof(ChessPieceSpawner)).GetComponent<ChessPieceSpawner>();
         GameObject piece = Build.Prefab("ChessPiece", typeof(RectTransform), typeof(CanvasGroup), typeof(Image), typeof(ChessPiece));
@@ -243,7 +229,7 @@ public static class ChessScenes
             glows[i].NoMoveImage = Build.Image("NoMove", glows[i].transform);
             glows[i].Icons = Sprites("icon");
             counts[i] = Build.Ui("Count" + i, cellParent, typeof(SelectionCountView)).GetComponent<SelectionCountView>();
-            counts[i].CountLabel = Tmp("Label", counts[i].transform);
+            counts[i].CountLabel = Build.Tmp("Label", counts[i].transform);
         }
         return cellParent;
     }
@@ -292,22 +278,17 @@ public static class ChessScenes
         view.highScoreLabel = Build.Text("HighScoreLabel", w, "High Score");
         view.highScoreValue = Build.Text("HighScoreValue", w);
         view.highScoreNew = Build.Text("HighScoreNew", w, "New");
-        view.submitBtn = Build.Button("Submit", w, "Submit");
-        view.submitBtn.onClick.AddListener(view.saveGame);
+        view.submitBtn = Build.Button("Submit", w, view.saveGame);
         view.restartBtn = Build.Button("Restart", w, "Play Again");
         view.restartBtn.onClick.AddListener(view.newGame);
-        view.quitBtn = Build.Button("Quit", w, "Quit");
-        view.quitBtn.onClick.AddListener(view.exitGame);
+        view.quitBtn = Build.Button("Quit", w, view.exitGame);
         return view;
     }
 
     static PauseAlertDialog Dialog(string name, Transform canvas)
     {
-        GameObject go = Build.Ui(name, canvas, typeof(CanvasGroup), typeof(PauseAlertDialog));
-        PauseAlertDialog dialog = go.GetComponent<PauseAlertDialog>();
-        dialog.canvasGroup = go.GetComponent<CanvasGroup>();
-        dialog.dialogTransform = Build.Ui("Dialog", go.transform).transform;
-        go.SetActive(false);
+        PauseAlertDialog dialog = Build.Dialog(name, canvas, "Dialog");
+        dialog.gameObject.SetActive(false);
         return dialog;
     }
 
@@ -333,10 +314,5 @@ public static class ChessScenes
     static void SignalButton(string name, Transform parent, string signal)
     {
         Build.Button(name, parent, name).gameObject.AddComponent<SignalButton>().InvokeOnClick = signal;
-    }
-
-    static TMP_Text Tmp(string name, Transform parent)
-    {
-        return Build.Ui(name, parent, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
     }
 }

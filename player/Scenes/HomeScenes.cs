@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static class HomeScenes
@@ -45,11 +44,7 @@ public static class HomeScenes
     // below the settings panel, the wipe and the loading overlay.
     static Transform Boot(out HomeAudioModel audioModel, out AudioPanel audioPanel)
     {
-        GameObject camera = Build.Go("Main Camera", null, typeof(Camera));
-        camera.tag = "MainCamera";
-        camera.GetComponent<Camera>().orthographic = true;
-        camera.transform.position = new Vector3(0, 0, -10);
-        Build.Go("EventSystem", null, typeof(EventSystem));
+        Build.MainCamera(new Vector3(0, 0, -10));
         Build.Go("SkillzDelegate", null, typeof(TetherSkillzDelegateCommon));
         Build.Go("GlobalContext", null, typeof(GlobalContext));
 
@@ -66,21 +61,17 @@ public static class HomeScenes
         audioModel.timeOfDayNight = Build.Audio(audio, "timeOfDayNight");
 
         Canvas canvas = Build.Canvas("Canvas");
-        Transform home = Stretch(Build.Ui("Home", canvas.transform).transform);
+        Transform home = Build.Stretch(Build.Ui("Home", canvas.transform).transform);
         audioPanel = SoundPanel(canvas.transform, audioModel);
         Button sound = Build.Button("Sound", home, "Sound");
         AudioPanel panel = audioPanel;
         panel.panelToggleBtn = sound;
         sound.onClick.AddListener(panel.show);
 
-        GameObject wipe = Build.Ui("Transition", canvas.transform, typeof(CanvasGroup), typeof(Image), typeof(TransitionView));
-        Stretch(wipe.transform);
-        TransitionView transition = wipe.GetComponent<TransitionView>();
-        transition.canvasGroup = wipe.GetComponent<CanvasGroup>();
-        transition.image = wipe.GetComponent<Image>();
+        Build.Wipe(canvas.transform);
 
         GameObject loading = Build.Ui("Loading", canvas.transform, typeof(CanvasGroup), typeof(LoadingScreenView));
-        Stretch(loading.transform);
+        Build.Stretch(loading.transform);
         LoadingScreenView loadingView = loading.GetComponent<LoadingScreenView>();
         loadingView.canvasGroup = loading.GetComponent<CanvasGroup>();
         loadingView.label = Build.Text("Label", loading.transform);
@@ -92,7 +83,7 @@ public static class HomeScenes
     public static AudioPanel SoundPanel(Transform canvas, AudioModel musicModel)
     {
         GameObject go = Build.Ui("AudioPanel", canvas, typeof(AudioPanel));
-        Stretch(go.transform);
+        Build.Stretch(go.transform);
         AudioPanel panel = go.GetComponent<AudioPanel>();
         panel.musicAudioModel = musicModel;
         panel.panelWindow = Build.Ui("Window", go.transform, typeof(CanvasGroup));
@@ -115,13 +106,13 @@ public static class HomeScenes
         panel.musicSlider.onValueChanged.AddListener(panel.setVolumeMusic);
         panel.trackToggleBtn = Build.Button("TrackToggle", window);
         panel.trackToggleBtn.onClick.AddListener(panel.toggleMusicTrack);
-        panel.trackLabel = Build.Ui("TrackLabel", window, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+        panel.trackLabel = Build.Tmp("TrackLabel", window);
 
         panel.hapticToggleBtn = Build.Button("HapticToggle", window);
         panel.hapticToggleBtn.onClick.AddListener(panel.toggleHaptic);
         panel.hapticOn = Build.Ui("HapticOn", panel.hapticToggleBtn.transform, typeof(Image));
         panel.hapticOff = Build.Ui("HapticOff", panel.hapticToggleBtn.transform, typeof(Image));
-        panel.tm_hapticLabel = Build.Ui("HapticLabel", window, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+        panel.tm_hapticLabel = Build.Tmp("HapticLabel", window);
 
         Build.Button("Close", window, "Close").onClick.AddListener(panel.hide);
         go.SetActive(false);
@@ -134,16 +125,6 @@ public static class HomeScenes
         background = Build.Image("Background", slider.transform);
         fill = Build.Image("Fill", slider.transform);
         return slider;
-    }
-
-    public static Transform Stretch(Transform t)
-    {
-        RectTransform rt = (RectTransform)t;
-        rt.anchorMin = Vector2.zero;
-        rt.anchorMax = Vector2.one;
-        rt.sizeDelta = Vector2.zero;
-        rt.anchoredPosition = Vector2.zero;
-        return t;
     }
 
     // The title's name as the home screen shows it, fading in over a backdrop.
@@ -212,7 +193,7 @@ public static class HomeScenes
                 .GetComponent<HomeBubble>().colorTrail = s_BubbleCube.GetComponentInChildren<TrailRenderer>(true);
         }
         GameObject flyBy = Build.Ui("FlyBy", home, typeof(HomeBubbleAnimator), typeof(ImageSorter));
-        Stretch(flyBy.transform);
+        Build.Stretch(flyBy.transform);
         HomeBubbleAnimator animator = flyBy.GetComponent<HomeBubbleAnimator>();
         animator.cubePrefabList = new GameObject[] { s_BubbleCube };
         animator.cubeChannel = flyBy.transform;
@@ -232,7 +213,7 @@ public static class HomeScenes
             numbers.faceLabel = Build.Text("Face", s_NumberCube.transform);
         }
         GameObject flyBy = Build.Ui("FlyBy", home, typeof(HomeCubeAnimator), typeof(ImageSorter));
-        Stretch(flyBy.transform);
+        Build.Stretch(flyBy.transform);
         HomeCubeAnimator animator = flyBy.GetComponent<HomeCubeAnimator>();
         animator.cubePrefab = s_NumberCube;
         animator.cubeChannel = flyBy.transform;

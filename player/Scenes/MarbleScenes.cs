@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using LanveZo.WordGames;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static class MarbleScenes
@@ -26,11 +25,7 @@ public static class MarbleScenes
 
     static void Game()
     {
-        GameObject camera = Build.Go("Main Camera", null, typeof(Camera));
-        camera.tag = "MainCamera";
-        camera.GetComponent<Camera>().orthographic = true;
-        camera.transform.position = new Vector3(0, 0, -10);
-        Build.Go("EventSystem", null, typeof(EventSystem));
+        Build.MainCamera(new Vector3(0, 0, -10));
 
         Prefabs();
         Canvas canvas = Build.Canvas("Canvas");
@@ -47,7 +42,7 @@ public static class MarbleScenes
         };
 
         GameObject game = Build.Ui("Game", canvas.transform, typeof(Image), typeof(MarbleGameController));
-        Stretch(game.transform);
+        Build.Stretch(game.transform);
         MarbleGameController controller = game.GetComponent<MarbleGameController>();
         controller.transitionColor = Colors.black();
         controller.audioModel = Build.Add<BackgammonAudioModel>(game);
@@ -70,22 +65,17 @@ public static class MarbleScenes
         fx.gapShotFxPrefab = s_GapShot;
 
         controller.timerView = TimerView(canvas.transform);
-        Build.Button("Pause", canvas.transform, "Pause").onClick.AddListener(controller.RequestPauseGame);
-        Build.Button("End", canvas.transform, "End").onClick.AddListener(controller.RequestEndGame);
+        Build.Button("Pause", canvas.transform, controller.RequestPauseGame);
+        Build.Button("End", canvas.transform, controller.RequestEndGame);
 
         controller.endGameDialog = Dialog("EndDialog", canvas.transform, "End the game?");
         Build.Button("Confirm", controller.endGameDialog.dialogTransform, "End Game").onClick.AddListener(() => controller.ConfirmEndGame());
-        Build.Button("Cancel", controller.endGameDialog.dialogTransform, "Cancel").onClick.AddListener(controller.CancelEndGame);
+        Build.Button("Cancel", controller.endGameDialog.dialogTransform, controller.CancelEndGame);
         controller.pauseGameDialog = Dialog("PauseDialog", canvas.transform, "Game Paused");
-        Build.Button("Resume", controller.pauseGameDialog.dialogTransform, "Resume").onClick.AddListener(controller.RequestUnpauseGame);
+        Build.Button("Resume", controller.pauseGameDialog.dialogTransform, controller.RequestUnpauseGame);
 
         controller.scoreSummaryView = Summary(canvas.transform);
-
-        GameObject wipe = Build.Ui("Transition", canvas.transform, typeof(CanvasGroup), typeof(Image), typeof(TransitionView));
-        Stretch(wipe.transform);
-        TransitionView transition = wipe.GetComponent<TransitionView>();
-        transition.canvasGroup = wipe.GetComponent<CanvasGroup>();
-        transition.image = wipe.GetComponent<Image>();
+        Build.Wipe(canvas.transform);
     }
 
     // The path: its spline (held by the scene, so Reset can read it before MovePath.Start) and the
@@ -129,7 +119,7 @@ public static class MarbleScenes
     static MarbleTimerView TimerView(Transform canvas)
     {
         GameObject go = Build.Ui("TimerView", canvas, typeof(MarbleTimerView));
-        Stretch(go.transform);
+        Build.Stretch(go.transform);
         MarbleTimerView view = go.GetComponent<MarbleTimerView>();
         view.score = Build.Text("Score", go.transform, "0");
         ((RectTransform)view.score.transform).anchoredPosition = new Vector2(-300, 880);
@@ -150,20 +140,18 @@ public static class MarbleScenes
 
     static PauseAlertDialog Dialog(string name, Transform canvas, string title)
     {
-        GameObject go = Build.Ui(name, canvas, typeof(CanvasGroup), typeof(PauseAlertDialog));
-        Stretch(go.transform);
-        PauseAlertDialog dialog = go.GetComponent<PauseAlertDialog>();
-        dialog.canvasGroup = go.GetComponent<CanvasGroup>();
-        dialog.dialogTransform = Build.Image("Window", go.transform).transform;
+        PauseAlertDialog dialog = Build.Dialog(name, canvas, "Window");
+        Build.Stretch(dialog.transform);
+        Build.Add<Image>(dialog.dialogTransform.gameObject);
         dialog.title = Build.Text("Title", dialog.dialogTransform, title);
-        go.SetActive(false);
+        dialog.gameObject.SetActive(false);
         return dialog;
     }
 
     static MarbleScoreSummaryView Summary(Transform canvas)
     {
         GameObject go = Build.Ui("ScoreSummary", canvas, typeof(SummaryAudioModel), typeof(MarbleScoreSummaryView));
-        Stretch(go.transform);
+        Build.Stretch(go.transform);
         MarbleScoreSummaryView view = go.GetComponent<MarbleScoreSummaryView>();
         view.audioModel = go.GetComponent<SummaryAudioModel>();
         view.background = Build.Image("Background", go.transform).gameObject;
@@ -206,8 +194,8 @@ public static class MarbleScenes
     static GameObject Stat(Transform parent, string name, string label, out TMP_Text value)
     {
         GameObject row = Build.Ui(name, parent, typeof(CanvasGroup));
-        Build.Ui("Label", row.transform, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>().text = label;
-        value = Build.Ui("Value", row.transform, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+        Build.Tmp("Label", row.transform).text = label;
+        value = Build.Tmp("Value", row.transform);
         return row;
     }
 
@@ -235,20 +223,6 @@ public static class MarbleScenes
         s_ChainBroken = Build.Prefab("ChainBroken", typeof(RectTransform), typeof(Image));
         Build.Text("Label", s_ChainBroken.transform, "CHAIN BROKEN");
 
-        s_Bonus = Build.Prefab("Bonus", typeof(RectTransform), typeof(BackgammonStreakView));
-        BackgammonStreakView bonus = s_Bonus.GetComponent<BackgammonStreakView>();
-        bonus.streakLabel = Build.Ui("Streak", s_Bonus.transform, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
-        bonus.subtextLabel = Build.Ui("Subtext", s_Bonus.transform, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
-        bonus.valueLabel = Build.Ui("Value", s_Bonus.transform, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
-    }
-
-    static Transform Stretch(Transform t)
-    {
-        RectTransform rt = (RectTransform)t;
-        rt.anchorMin = Vector2.zero;
-        rt.anchorMax = Vector2.one;
-        rt.sizeDelta = Vector2.zero;
-        rt.anchoredPosition = Vector2.zero;
-        return t;
+        s_Bonus = Build.StreakPrefab("Bonus").gameObject;
     }
 }

@@ -11,7 +11,6 @@ using LanveZo.BoardGames;
 using LanveZo.WordGames;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static class MatchScenes
@@ -58,15 +57,6 @@ public static class MatchScenes
     static AnimationCurve Bump(float ends, float peak)
     {
         return new AnimationCurve(new Keyframe(0, ends), new Keyframe(0.5f, peak), new Keyframe(1, ends));
-    }
-
-    static Transform Stretch(Transform t)
-    {
-        RectTransform rt = (RectTransform)t;
-        rt.anchorMin = Vector2.zero;
-        rt.anchorMax = Vector2.one;
-        rt.sizeDelta = Vector2.zero;
-        return t;
     }
 
     static GameObject TextPrefab(string name, params Type[] more)
@@ -129,12 +119,7 @@ public static class MatchScenes
     static void Game(Type controllerType)
     {
         Prefabs();
-        GameObject camera = Build.Go("Main Camera", null, typeof(Camera));
-        camera.tag = "MainCamera";
-        Camera cam = camera.GetComponent<Camera>();
-        cam.orthographic = true;
-        camera.transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, -10);
-        Build.Go("EventSystem", null, typeof(EventSystem));
+        Camera cam = Build.MainCamera(new Vector3(Screen.width / 2f, Screen.height / 2f, -10));
 
         GameObject audio = Build.Go("MatchAudio");
         MatchAudioModel audioModel = Sounds<MatchAudioModel>(audio);
@@ -222,7 +207,7 @@ public static class MatchScenes
 
         // the pregame goal cards, over the board
         GameObject pregameGo = Build.Ui("Pregame", root, typeof(CanvasGroup), typeof(MatchPregameGoalView));
-        Stretch(pregameGo.transform);
+        Build.Stretch(pregameGo.transform);
         MatchPregameGoalView pregame = pregameGo.GetComponent<MatchPregameGoalView>();
         pregame.animParent = pregameGo.transform;
         pregame.cardParents = new GameObject[3];
@@ -248,7 +233,7 @@ public static class MatchScenes
         goalView.pregameView = pregame;
         pregame.mainGoalView = goalView;
         Leaves(goalView, "parentMoves", "animParent");
-        goalView.labelMoves = Build.Ui("Moves", goalView.parentMoves.transform, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+        goalView.labelMoves = Build.Tmp("Moves", goalView.parentMoves.transform);
         goalView.prefabTileCollected = s_TileCollected;
         goalView.subgoalViews = new MatchSubgoalView[3];
         for (int i = 0; i < 3; i++)
@@ -277,7 +262,7 @@ public static class MatchScenes
         controller.boardCatalog = Resources.Load<MatchGameBoardLayoutCatalog>("Match/MatchBoardCatalog");
         controller.easyCatalog = controller.boardCatalog;
         controller.tourneyCatalog = controller.boardCatalog;
-        controller.inputStyleLabel = Build.Ui("InputStyle", controllerGo.transform, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+        controller.inputStyleLabel = Build.Tmp("InputStyle", controllerGo.transform);
         Build.Button("Pause", controllerGo.transform, "Pause").onClick.AddListener(() => controller.requestPauseGame());
         Build.Button("End", controllerGo.transform, "End").onClick.AddListener(() => controller.requestEndGame());
         Build.Button("Help", controllerGo.transform, "Help").onClick.AddListener(() => controller.viewHelp(false));
@@ -291,17 +276,13 @@ public static class MatchScenes
         controller.scoreSummaryView = Summary(root);
 
         // the wipe to and from the home scene, over everything
-        GameObject wipe = Build.Ui("Transition", root, typeof(CanvasGroup), typeof(Image), typeof(TransitionView));
-        Stretch(wipe.transform);
-        TransitionView transition = wipe.GetComponent<TransitionView>();
-        transition.canvasGroup = wipe.GetComponent<CanvasGroup>();
-        transition.image = wipe.GetComponent<Image>();
+        Build.Wipe(root);
     }
 
     static InstructionsView Help(Transform root, GameObject audio)
     {
         GameObject go = Build.Ui("Help", root, typeof(CanvasGroup), typeof(InstructionsView));
-        Stretch(go.transform);
+        Build.Stretch(go.transform);
         InstructionsView help = go.GetComponent<InstructionsView>();
         help.audioModel = Sounds<FTUEAudioModel>(Build.Go("HelpAudio", go.transform));
         help.scrollView = Build.Ui("Pages", go.transform, typeof(PagedScrollView)).GetComponent<PagedScrollView>();
@@ -319,11 +300,8 @@ public static class MatchScenes
 
     static PauseAlertDialog Dialog(Transform root, string name, string ok, Action onOk, string cancel, Action onCancel)
     {
-        GameObject go = Build.Ui(name, root, typeof(CanvasGroup), typeof(PauseAlertDialog));
-        Stretch(go.transform);
-        PauseAlertDialog dialog = go.GetComponent<PauseAlertDialog>();
-        dialog.canvasGroup = go.GetComponent<CanvasGroup>();
-        dialog.dialogTransform = Build.Ui("Window", go.transform).transform;
+        PauseAlertDialog dialog = Build.Dialog(name, root, "Window");
+        Build.Stretch(dialog.transform);
         dialog.title = Build.Text("Title", dialog.dialogTransform, name == "EndDialog" ? "End the game?" : "Game Paused");
         Build.Button(ok.Replace(" ", ""), dialog.dialogTransform, ok).onClick.AddListener(() => onOk());
         if (cancel != null)
@@ -336,7 +314,7 @@ public static class MatchScenes
     static MatchScoreSummaryView Summary(Transform root)
     {
         GameObject go = Build.Ui("Summary", root, typeof(MatchScoreSummaryView));
-        Stretch(go.transform);
+        Build.Stretch(go.transform);
         MatchScoreSummaryView summary = go.GetComponent<MatchScoreSummaryView>();
         summary.audioModel = Sounds<SummaryAudioModel>(Build.Go("SummaryAudio", go.transform));
         Leaves(summary, "background", "mainWindow", "windowTitleParent");
@@ -349,7 +327,7 @@ public static class MatchScenes
         {
             faded.AddComponent<CanvasGroup>();
         }
-        summary.windowTitle = Build.Ui("Title", summary.windowTitleParent.transform, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+        summary.windowTitle = Build.Tmp("Title", summary.windowTitleParent.transform);
 
         GameObject bonusGo = Build.Ui("Bonus", summary.popupWindow.transform, typeof(MatchScoreSummaryBonusView));
         MatchScoreSummaryBonusView bonus = bonusGo.GetComponent<MatchScoreSummaryBonusView>();

@@ -7,7 +7,6 @@ using System;
 using System.Reflection;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using LanveZo.WordGames;
 
@@ -83,13 +82,6 @@ public static class PipeScenes
         return c;
     }
 
-    static Button Button(string name, Transform parent, UnityEngine.Events.UnityAction onClick)
-    {
-        Button b = Build.Button(name, parent, name);
-        b.onClick.AddListener(onClick);
-        return b;
-    }
-
     static RectTransform Rect(GameObject go, Vector2 size, Vector2 pos)
     {
         RectTransform rt = (RectTransform)go.transform;
@@ -98,34 +90,11 @@ public static class PipeScenes
         return rt;
     }
 
-    static Transform Stretch(GameObject go)
-    {
-        RectTransform rt = (RectTransform)go.transform;
-        rt.anchorMin = Vector2.zero;
-        rt.anchorMax = Vector2.one;
-        rt.sizeDelta = Vector2.zero;
-        return rt;
-    }
-
     // Camera, event system and a canvas with the transition wipe last on top.
     static Transform Canvas(out Camera camera)
     {
-        GameObject cam = Build.Go("Main Camera", null, typeof(Camera));
-        cam.tag = "MainCamera";
-        camera = cam.GetComponent<Camera>();
-        camera.orthographic = true;
-        cam.transform.position = new Vector3(0, 0, -10);
-        Build.Go("EventSystem", null, typeof(EventSystem));
+        camera = Build.MainCamera(new Vector3(0, 0, -10));
         return Build.Canvas("Canvas").transform;
-    }
-
-    static void Transition(Transform canvas)
-    {
-        GameObject wipe = Build.Ui("Transition", canvas, typeof(CanvasGroup), typeof(Image), typeof(TransitionView));
-        Stretch(wipe);
-        TransitionView transition = wipe.GetComponent<TransitionView>();
-        transition.canvasGroup = wipe.GetComponent<CanvasGroup>();
-        transition.image = wipe.GetComponent<Image>();
     }
 
     static PipeAudioModel Audio()
@@ -224,13 +193,13 @@ public static class PipeScenes
             Data<PipeTrainingModel>("PipeTrainingModel");
         }
         PipeAudioModel audio = Audio();
-        Transform game = Stretch(Build.Ui("Game", canvas));
+        Transform game = Build.Stretch(Build.Ui("Game", canvas).transform);
         Image background = Build.Image("Background", game);
-        Stretch(background.gameObject);
+        Build.Stretch(background.transform);
 
         PipeGameGrid grid = Grid(game, new Vector2(0, 150), out PipeFillImage fill);
         Spawner(game, -700);
-        Transform inPlay = Stretch(Build.Ui("InPlay", game));
+        Transform inPlay = Build.Stretch(Build.Ui("InPlay", game).transform);
         PipeFX fx = Build.Ui("FX", game, typeof(PipeFX)).GetComponent<PipeFX>();
         fx.fxParent = fx.transform;
 
@@ -249,12 +218,12 @@ public static class PipeScenes
         controller.inPlayPanel = inPlay;
         controller.mainCam = camera;
         controller.imageBG = background;
-        controller.buttonSpeedFast = Button("Fast", hud.transform, controller.requestFastForward).gameObject;
-        controller.buttonSpeedNormal = Button("Normal", hud.transform, controller.requestFastForward).gameObject;
+        controller.buttonSpeedFast = Build.Button("Fast", hud.transform, controller.requestFastForward).gameObject;
+        controller.buttonSpeedNormal = Build.Button("Normal", hud.transform, controller.requestFastForward).gameObject;
         controller.buttonSpeedNormal.SetActive(false);
         controller.fastButtonBG = controller.buttonSpeedFast.GetComponent<Image>();
         controller.fastButtonHighlight = Build.Ui("FastHighlight", controller.buttonSpeedFast.transform, typeof(Image));
-        Button("End", hud.transform, controller.requestEndGame);
+        Build.Button("End", hud.transform, controller.requestEndGame);
         controller.borderPulse = Build.Ui("Border", game, typeof(SpinPulse)).GetComponent<SpinPulse>();
         controller.borderPulse.scaleActive = false;
         controller.borderPulse.spinActive = false;
@@ -278,7 +247,7 @@ public static class PipeScenes
             GameObject introGo = Build.Ui("TrainingIntro", canvas, typeof(PipeTrainingIntro));
             PipeTrainingIntro intro = Wire(introGo.GetComponent<PipeTrainingIntro>(), "inputParent");
             intro.inputParent = Build.Ui("Input", introGo.transform, typeof(CanvasGroup));
-            Button("Start", intro.inputParent.transform, () => intro.hide(true));
+            Build.Button("Start", intro.inputParent.transform, () => intro.hide(true));
             intro.goalRowParents = new GameObject[5];
             for (int i = 0; i < intro.goalRowParents.Length; i++)
             {
@@ -291,10 +260,10 @@ public static class PipeScenes
             PipeTrainingSummary summary = summaryGo.GetComponent<PipeTrainingSummary>();
             summary.audioModel = Wire(summaryGo.AddComponent<SummaryAudioModel>());
             summary.inputRow = Build.Ui("Input", summaryGo.transform, typeof(CanvasGroup));
-            summary.quitBtn = Button("Quit", summary.inputRow.transform, summary.exitGame).gameObject;
-            summary.restartBtn = Button("Restart", summary.inputRow.transform, summary.newGame).gameObject;
-            summary.nextBtn = Button("Next", summary.inputRow.transform, summary.saveGame).gameObject;
-            summary.doneBtn = Button("Done", summary.inputRow.transform, summary.saveGame).gameObject;
+            summary.quitBtn = Build.Button("Quit", summary.inputRow.transform, summary.exitGame).gameObject;
+            summary.restartBtn = Build.Button("Restart", summary.inputRow.transform, summary.newGame).gameObject;
+            summary.nextBtn = Build.Button("Next", summary.inputRow.transform, summary.saveGame).gameObject;
+            summary.doneBtn = Build.Button("Done", summary.inputRow.transform, summary.saveGame).gameObject;
             Wire(summary);
             summaryGo.SetActive(false);
             controller.trainingSummaryView = summary;
@@ -304,30 +273,30 @@ public static class PipeScenes
             GameObject introGo = Build.Ui("RoundIntro", canvas, typeof(PipeRoundIntro));
             PipeRoundIntro intro = Wire(introGo.GetComponent<PipeRoundIntro>(), "inputParent", "titleGlow");
             intro.inputParent = Build.Ui("Input", introGo.transform, typeof(CanvasGroup));
-            Button("Start", intro.inputParent.transform, () => intro.hide(true));
+            Build.Button("Start", intro.inputParent.transform, () => intro.hide(true));
             controller.roundIntroView = intro;
 
             GameObject summaryGo = Build.Ui("ScoreSummary", canvas, typeof(ScoreSummaryView));
             ScoreSummaryView summary = summaryGo.GetComponent<ScoreSummaryView>();
             summary.audioModel = Wire(summaryGo.AddComponent<SummaryAudioModel>());
-            summary.submitBtn = Button("Submit", summaryGo.transform, summary.saveGame);
-            summary.restartBtn = Button("Restart", summaryGo.transform, summary.newGame);
-            summary.quitBtn = Button("Quit", summaryGo.transform, summary.exitGame);
+            summary.submitBtn = Build.Button("Submit", summaryGo.transform, summary.saveGame);
+            summary.restartBtn = Build.Button("Restart", summaryGo.transform, summary.newGame);
+            summary.quitBtn = Build.Button("Quit", summaryGo.transform, summary.exitGame);
             Wire(summary, "tm_windowTitle");
             summaryGo.SetActive(false);
             controller.scoreSummaryView = summary;
         }
 
         controller.endGameDialog = Dialog("EndGameDialog", canvas);
-        Button("Quit", controller.endGameDialog.dialogTransform, () => controller.confirmEndGame(2));
-        Button("Cancel", controller.endGameDialog.dialogTransform, controller.cancelEndGame);
+        Build.Button("Quit", controller.endGameDialog.dialogTransform, () => controller.confirmEndGame(2));
+        Build.Button("Cancel", controller.endGameDialog.dialogTransform, controller.cancelEndGame);
         controller.pauseGameDialog = Dialog("PauseDialog", canvas);
-        Button("Resume", controller.pauseGameDialog.dialogTransform, controller.requestUnpauseGame);
+        Build.Button("Resume", controller.pauseGameDialog.dialogTransform, controller.requestUnpauseGame);
 
         controller.audioPanel = Wire(Build.Ui("AudioPanel", canvas, typeof(AudioPanel)).GetComponent<AudioPanel>(), "musicAudioModel");
         controller.audioPanel.musicAudioModel = audio;
         controller.audioPanel.gameObject.SetActive(false);
-        Transition(canvas);
+        Build.Wipe(canvas);
     }
 
     static PauseAlertDialog Dialog(string name, Transform canvas)
@@ -356,17 +325,17 @@ public static class PipeScenes
             Rect(rowGo, new Vector2(900, 150), new Vector2(0, 600 - 200 * i));
             PipeTrainingStatusRow row = controller.rows[i] = rowGo.GetComponent<PipeTrainingStatusRow>();
             int level = i;
-            row.primaryButton = Button("Play", rowGo.transform, () => controller.loadTraining(level));
+            row.primaryButton = Build.Button("Play", rowGo.transform, () => controller.loadTraining(level));
             row.colorImages = new[] { row.primaryButton.image };
             row.colorReady = Colors.white();
             row.colorNotReady = Colors.gray();
             Wire(row, "titleLabel", "subtitleLabel");
         }
         controller.finalRow = Build.Ui("FinalRow", menu.transform);
-        Button("Multiplayer", controller.finalRow.transform, controller.playMultiplayer);
-        Button("Reset", menu.transform, controller.resetTraining);
-        Button("Exit", menu.transform, controller.exit);
-        Transition(canvas);
+        Build.Button("Multiplayer", controller.finalRow.transform, controller.playMultiplayer);
+        Build.Button("Reset", menu.transform, controller.resetTraining);
+        Build.Button("Exit", menu.transform, controller.exit);
+        Build.Wipe(canvas);
     }
 
     // ---- pipeCubeIntroScene ----
@@ -392,11 +361,11 @@ public static class PipeScenes
     static T Page<T>(Transform parent, PipeIntroController controller, int index) where T : InstructionAnimView
     {
         GameObject go = Build.Ui("Page" + (index + 1), parent, typeof(CanvasGroup), typeof(T));
-        Stretch(go);
+        Build.Stretch(go.transform);
         T page = go.GetComponent<T>();
         if (index < 6)
         {
-            page.skipBtn = Button("Skip", go.transform, controller.nextStage).gameObject;
+            page.skipBtn = Build.Button("Skip", go.transform, controller.nextStage).gameObject;
         }
         controller.pages[index] = page;
         return page;
@@ -410,13 +379,13 @@ public static class PipeScenes
         Transform canvas = Canvas(out Camera camera);
         Data<PipeColorModel>("PipeColorModel");
         GameObject root = Build.Ui("Intro", canvas, typeof(PipeIntroController));
-        Stretch(root);
+        Build.Stretch(root.transform);
         PipeIntroController controller = root.GetComponent<PipeIntroController>();
         controller.mainCam = camera;
         controller.gradientBG = Build.Image("Gradient", root.transform);
         controller.transitionColor = Colors.black();
         controller.pages = new InstructionAnimView[7];
-        Transform pages = Stretch(Build.Ui("Pages", root.transform));
+        Transform pages = Build.Stretch(Build.Ui("Pages", root.transform).transform);
 
         InstructionAnimViewPipe1 p1 = Page<InstructionAnimViewPipe1>(pages, controller, 0);
         p1.textPhase1 = Texts(p1.transform, "Drag pipes onto the board");
@@ -458,7 +427,7 @@ public static class PipeScenes
         p5.phase2Text = Texts(p5.transform, "Tap fast-forward to speed it up");
         p5.allPipes = Pipes(p5.transform, PipeShape.ShapeType.StartR, PipeShape.ShapeType.Horizontal, PipeShape.ShapeType.EndL);
         p5.allPipesDir = new[] { Anims.SlideDir.None, Anims.SlideDir.Left, Anims.SlideDir.Left };
-        p5.speedFastButton = Button("Speed", p5.transform, p5.toggleSpeed).image;
+        p5.speedFastButton = Build.Button("Speed", p5.transform, p5.toggleSpeed).image;
         p5.speedFastColor = Colors.orange();
         Wire(p5);
 
@@ -480,7 +449,7 @@ public static class PipeScenes
         p6.fillController.speedNormal = 1f;
         p6.fillController.speedBase = 1f;
         p6.fillController.timeDelay = 2f;
-        p6.inPlayPanel = Stretch(Build.Ui("InPlay", p6.transform));
+        p6.inPlayPanel = Build.Stretch(Build.Ui("InPlay", p6.transform).transform);
         p6.allPipes = Pipes(p6.inPlayPanel, PipeShape.ShapeType.StartR, PipeShape.ShapeType.Vertical, PipeShape.ShapeType.Horizontal,
             PipeShape.ShapeType.EndL, PipeShape.ShapeType.Horizontal);
         p6.pipeStarts = new[] { new Vector3(-150, 50, 0), new Vector3(-50, 50, 0), new Vector3(50, 50, 0), new Vector3(150, 50, 0), new Vector3(-50, -50, 0) };
@@ -495,10 +464,10 @@ public static class PipeScenes
 
         Transform keys = Build.Ui("Keys", root.transform, typeof(CanvasGroup)).transform;
         controller.pageKeys = Texts(keys, "1", "2", "3", "4", "5", "6", "7");
-        Button("Back", root.transform, controller.prevStage);
-        Button("Next", root.transform, controller.nextStage);
-        Button("Restart", root.transform, controller.restart);
-        controller.homeLabel = Button("Exit", root.transform, controller.exitGame).GetComponentInChildren<Text>();
-        Transition(canvas);
+        Build.Button("Back", root.transform, controller.prevStage);
+        Build.Button("Next", root.transform, controller.nextStage);
+        Build.Button("Restart", root.transform, controller.restart);
+        controller.homeLabel = Build.Button("Exit", root.transform, controller.exitGame).GetComponentInChildren<Text>();
+        Build.Wipe(canvas);
     }
 }

@@ -8,7 +8,6 @@ using LanveZo.WordGames;
 using SimpleSignals;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
@@ -24,10 +23,7 @@ public static class SweeperScenes
 
     static void Game()
     {
-        GameObject camera = Build.Go("Main Camera", null, typeof(Camera));
-        camera.tag = "MainCamera";
-        camera.GetComponent<Camera>().orthographic = true;
-        Build.Go("EventSystem", null, typeof(EventSystem));
+        Build.MainCamera(Vector3.zero);
         Build.Go("GlobalContext", null, typeof(GlobalContext));
         Prefabs();
         SweeperTileSpawner spawner = Build.Go("TileSpawner", null, typeof(SweeperTileSpawner)).GetComponent<SweeperTileSpawner>();
@@ -35,7 +31,7 @@ public static class SweeperScenes
 
         Canvas canvas = Build.Canvas("Canvas");
         GameObject game = Build.Ui("Game", canvas.transform, typeof(SignalManager), typeof(SweeperGameController));
-        Stretch(game.transform);
+        Build.Stretch(game.transform);
         SweeperGameController controller = game.GetComponent<SweeperGameController>();
         controller.audioModel = Audio(game);
 
@@ -43,19 +39,14 @@ public static class SweeperScenes
         spawner.poolTransform = grid.tileParent;
         controller.gameGrid = grid;
         controller.timerView = Hud(game.transform);
-        Build.Button("Pause", game.transform, "Pause").onClick.AddListener(controller.requestPauseGame);
-        Build.Button("End", game.transform, "End").onClick.AddListener(controller.requestEndGame);
+        Build.Button("Pause", game.transform, controller.requestPauseGame);
+        Build.Button("End", game.transform, controller.requestEndGame);
 
         controller.pauseGameDialog = Dialog("PauseDialog", canvas.transform, ("Resume", controller.requestUnpauseGame));
         controller.endGameDialog = Dialog("EndDialog", canvas.transform, ("Confirm", () => controller.confirmEndGame(2)),
             ("Cancel", controller.cancelEndGame));
         controller.scoreSummaryView = Summary(canvas.transform);
-
-        GameObject wipe = Build.Ui("Transition", canvas.transform, typeof(CanvasGroup), typeof(Image), typeof(TransitionView));
-        Stretch(wipe.transform);
-        TransitionView transition = wipe.GetComponent<TransitionView>();
-        transition.canvasGroup = wipe.GetComponent<CanvasGroup>();
-        transition.image = wipe.GetComponent<Image>();
+        Build.Wipe(canvas.transform);
     }
 
     // The tile (tile image, number, bomb and flag, all 96 px) and the score delta label.
@@ -68,7 +59,7 @@ public static class SweeperScenes
             tile.defaultImage = Build.BlankSprite("tile");
             tile.pressedImage = Build.BlankSprite("tilePressed");
             tile.tileImage = Build.Image("Tile", s_Tile.transform);
-            tile.numberLabel = Build.Ui("Number", s_Tile.transform, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+            tile.numberLabel = Build.Tmp("Number", s_Tile.transform);
             tile.bombImage = Build.Image("Bomb", s_Tile.transform);
             tile.flagImage = Build.Image("Flag", s_Tile.transform);
             foreach (RectTransform rt in new[] { (RectTransform)s_Tile.transform, tile.tileImage.rectTransform })
@@ -111,7 +102,7 @@ public static class SweeperScenes
         grid.cellImage = Build.BlankSprite("cell");
         grid.darkColor = Colors.grayVeryLight(1);
         grid.lightColor = Colors.white();
-        grid.gridFitParent = Stretch(Build.Ui("GridFit", go.transform).transform) as RectTransform;
+        grid.gridFitParent = Build.Stretch(Build.Ui("GridFit", go.transform).transform) as RectTransform;
         grid.backgroundSz = new Vector2(800, 1000);
         grid.background = Build.Image("Background", go.transform).transform;
         ((RectTransform)grid.background).sizeDelta = grid.backgroundSz;
@@ -144,7 +135,7 @@ public static class SweeperScenes
         view.timer = Build.Text("Timer", go.transform);
         view.fxParent = Build.Ui("FX", go.transform).transform;
         view.scoreAddPrefab = s_ScoreAdd;
-        view.bombsLabel = Build.Ui("Bombs", go.transform, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+        view.bombsLabel = Build.Tmp("Bombs", go.transform);
         view.strikeImages = new GameObject[3];
         for (int i = 0; i < view.strikeImages.Length; i++)
         {
@@ -156,25 +147,22 @@ public static class SweeperScenes
     // A closed dialog (CanvasGroup, "Dialog" window) with its buttons.
     static PauseAlertDialog Dialog(string name, Transform canvas, params (string name, UnityAction action)[] buttons)
     {
-        GameObject go = Build.Ui(name, canvas, typeof(CanvasGroup), typeof(PauseAlertDialog));
-        Stretch(go.transform);
-        PauseAlertDialog dialog = go.GetComponent<PauseAlertDialog>();
-        dialog.canvasGroup = go.GetComponent<CanvasGroup>();
+        PauseAlertDialog dialog = Build.Dialog(name, canvas, "Dialog");
+        Build.Stretch(dialog.transform);
         dialog.canvasGroup.alpha = 0;
-        dialog.dialogTransform = Build.Ui("Dialog", go.transform).transform;
         dialog.title = Build.Text("Title", dialog.dialogTransform, name == "PauseDialog" ? "Paused" : "End game?");
         foreach (var button in buttons)
         {
-            Build.Button(button.name, dialog.dialogTransform, button.name).onClick.AddListener(button.action);
+            Build.Button(button.name, dialog.dialogTransform, button.action);
         }
-        go.SetActive(false);
+        dialog.gameObject.SetActive(false);
         return dialog;
     }
 
     static SweeperScoreSummaryView Summary(Transform canvas)
     {
         GameObject go = Build.Ui("Summary", canvas, typeof(SweeperScoreSummaryView), typeof(SummaryAudioModel));
-        Stretch(go.transform);
+        Build.Stretch(go.transform);
         SweeperScoreSummaryView view = go.GetComponent<SweeperScoreSummaryView>();
         view.audioModel = go.GetComponent<SummaryAudioModel>();
         view.background = Build.Image("Background", go.transform).gameObject;
@@ -199,23 +187,11 @@ public static class SweeperScenes
         view.revealedTilesLabel = Build.Text("Revealed", w);
         view.bombedTilesLabel = Build.Text("Bombed", w);
         view.possibleTilesLabel = Build.Text("Possible", w);
-        view.submitBtn = Build.Button("Submit", w, "Submit");
-        view.submitBtn.onClick.AddListener(view.saveGame);
+        view.submitBtn = Build.Button("Submit", w, view.saveGame);
         view.restartBtn = Build.Button("Restart", w, "Next board");
         view.restartBtn.onClick.AddListener(view.newGame);
-        view.quitBtn = Build.Button("Quit", w, "Quit");
-        view.quitBtn.onClick.AddListener(view.exitGame);
+        view.quitBtn = Build.Button("Quit", w, view.exitGame);
         go.SetActive(false);
         return view;
-    }
-
-    static Transform Stretch(Transform t)
-    {
-        RectTransform rt = (RectTransform)t;
-        rt.anchorMin = Vector2.zero;
-        rt.anchorMax = Vector2.one;
-        rt.sizeDelta = Vector2.zero;
-        rt.anchoredPosition = Vector2.zero;
-        return t;
     }
 }
