@@ -65,16 +65,14 @@ public static class BlockScenes
         CubeCubeTimerView timer = TimerView<CubeCubeTimerView>(game.transform);
         controller.cubeTimerView = timer;
         controller.timerView = timer;
-        Build.Button("Pause", game.transform, "Pause").onClick.AddListener(controller.requestPauseGame);
-        Build.Button("End", game.transform, "End").onClick.AddListener(controller.requestEndGame);
-        Build.Button("Help", game.transform, "Help").onClick.AddListener(() => controller.viewHelp());
+        Build.Button("Pause", game.transform, controller.requestPauseGame);
+        Build.Button("End", game.transform, controller.requestEndGame);
+        Build.Button("Help", game.transform, () => controller.viewHelp());
 
         controller.pauseGameDialog = Dialog("PauseDialog", canvas, "Resume", controller.requestUnpauseGame);
         controller.endGameDialog = Dialog("EndDialog", canvas, "Cancel", controller.cancelEndGame);
         Build.Button("Confirm", controller.endGameDialog.dialogTransform, "End game").onClick.AddListener(() => controller.confirmEndGame(2));
-        GameObject summary = Build.Ui("Summary", canvas, typeof(CubeScoreSummaryView));
-        CubeScoreSummaryView summaryView = summary.GetComponent<CubeScoreSummaryView>();
-        summaryView.audioModel = Sounds(summary.AddComponent<SummaryAudioModel>());
+        CubeScoreSummaryView summaryView = Build.Ui("Summary", canvas, typeof(CubeScoreSummaryView)).GetComponent<CubeScoreSummaryView>();
         SummaryButtons(summaryView, summaryView.saveGame, summaryView.exitGame, summaryView.newGame);
         controller.scoreSummaryView = summaryView;
         controller.helpView = Help(canvas);
@@ -128,17 +126,15 @@ public static class BlockScenes
         controller.scorePanel = (RectTransform)Build.Ui("ScorePanel", game.transform).transform;
         controller.timerView = TimerView<GameTimerView>(game.transform);
         Component c = (Component)controller;
-        Build.Button("Pause", game.transform, "Pause").onClick.AddListener(() => ((dynamic)c).requestPauseGame());
-        Build.Button("End", game.transform, "End").onClick.AddListener(() => ((dynamic)c).requestEndGame());
-        Build.Button("Help", game.transform, "Help").onClick.AddListener(() => ((dynamic)c).viewHelp(false));
+        Build.Button("Pause", game.transform, () => ((dynamic)c).requestPauseGame());
+        Build.Button("End", game.transform, () => ((dynamic)c).requestEndGame());
+        Build.Button("Help", game.transform, () => ((dynamic)c).viewHelp(false));
 
         controller.pauseGameDialog = Dialog("PauseDialog", canvas, "Resume", () => ((dynamic)c).requestUnpauseGame());
         AlertDialog end = Dialog("EndDialog", canvas, "Cancel", () => ((dynamic)c).cancelEndGame());
         Build.Button("Confirm", end.dialogTransform, "End game").onClick.AddListener(() => ((dynamic)c).confirmEndGame(2));
         controller.endGameDialog = end;
-        GameObject summary = Build.Ui("Summary", canvas, typeof(ScoreSummaryView));
-        ScoreSummaryView summaryView = summary.GetComponent<ScoreSummaryView>();
-        summaryView.audioModel = Sounds(summary.AddComponent<SummaryAudioModel>());
+        ScoreSummaryView summaryView = Build.Ui("Summary", canvas, typeof(ScoreSummaryView)).GetComponent<ScoreSummaryView>();
         SummaryButtons(summaryView, summaryView.saveGame, summaryView.exitGame, summaryView.newGame);
         controller.scoreSummaryView = summaryView;
         controller.helpView = Help(canvas);
@@ -201,10 +197,12 @@ public static class BlockScenes
         return dialog;
     }
 
-    // A summary's Submit, Quit and Restart buttons on its window; the summary starts closed.
+    // A summary's audio model and its Submit, Quit and Restart buttons on its window; the summary
+    // starts closed.
     static void SummaryButtons(Component view, UnityEngine.Events.UnityAction save, UnityEngine.Events.UnityAction exit, UnityEngine.Events.UnityAction restart)
     {
         dynamic summary = view;
+        summary.audioModel = Sounds(view.gameObject.AddComponent<SummaryAudioModel>());
         summary.popupWindow = Build.Ui("Window", view.transform, typeof(CanvasGroup));
         Transform window = summary.popupWindow.transform;
         summary.submitBtn = Build.Button("Submit", window, "Submit");

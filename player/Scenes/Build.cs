@@ -187,6 +187,14 @@ public static class Build
         return t;
     }
 
+    // A summary row under parent: its label (name + "Label", showing caption) and its value (name +
+    // valueSuffix), which it returns.
+    public static Text SummaryRow(Transform parent, string name, string caption, out Text label, string valueSuffix = "Value")
+    {
+        label = Text(name + "Label", parent, caption);
+        return Text(name + valueSuffix, parent);
+    }
+
     public static Image Image(string name, Transform parent)
     {
         return Ui(name, parent, typeof(Image)).GetComponent<Image>();

@@ -27,15 +27,7 @@ public static class ChessScenes
         controller.audioModel = audio;
 
         Chessy.ChessyGameGrid grid = Build.Ui("Board", canvas, typeof(Chessy.ChessyGameGrid)).GetComponent<Chessy.ChessyGameGrid>();
-        Transform cellParent = Board(grid.transform, out grid.background, out grid.backgroundFrame, out grid.backgroundCells, out grid.glows, out grid.glowCounts);
-        grid.backgroundSz = new Vector2(CellSize * 8, CellSize * 8);
-        grid.gridFitParent = (RectTransform)grid.transform;
-        spawner.poolTransform = grid.tileParent = Build.Ui("Pieces", cellParent).transform;
-        grid.gameController = controller;
-        grid.audioModel = audio;
-        grid.cellImage = Build.BlankSprite("cell");
-        grid.darkColor = Colors.black();
-        grid.lightColor = Colors.white();
+        Transform cellParent = Board(grid, controller, audio, spawner);
         grid.spline = Build.Ui("Path", cellParent, typeof(BezierSpline)).GetComponent<BezierSpline>();
         grid.emptyPathCanvasMesh = PathMesh("EmptyPath", grid.spline.transform);
         grid.filledPathCanvasMesh = PathMesh("FilledPath", grid.spline.transform);
@@ -127,15 +119,7 @@ public static class ChessScenes
         controller.audioModel = audio;
 
         ChessBlitz.ChessBlitzGameGrid grid = Build.Ui("Board", canvas, typeof(ChessBlitz.ChessBlitzGameGrid)).GetComponent<ChessBlitz.ChessBlitzGameGrid>();
-        Transform cellParent = Board(grid.transform, out grid.background, out grid.backgroundFrame, out grid.backgroundCells, out grid.glows, out grid.glowCounts);
-        grid.backgroundSz = new Vector2(CellSize * 8, CellSize * 8);
-        grid.gridFitParent = (RectTransform)grid.transform;
-        spawner.poolTransform = grid.tileParent = Build.Ui("Pieces", cellParent).transform;
-        grid.gameController = controller;
-        grid.audioModel = audio;
-        grid.cellImage = Build.BlankSprite("cell");
-        grid.darkColor = Colors.black();
-        grid.lightColor = Colors.white();
+        Board(grid, controller, audio, spawner);
         controller.gameGrid = grid;
 
         GameTimerView timer = Build.Ui("Timer", canvas, typeof(GameTimerView)).GetComponent<GameTimerView>();
@@ -203,25 +187,27 @@ public static class ChessScenes
     }
 
     // The board under the grid object (1000 x 1000 in the canvas centre): the frame, the background
-    // (8 cells of 100 wide, as backgroundSz says) and under it the 64 cells, three glows and counts.
-    // Returns the cells' parent, which the grid measures touches in.
-    static Transform Board(Transform grid, out Transform background, out Transform frame, out Image[] cells,
-        out SelectionGlowView[] glows, out SelectionCountView[] counts)
+    // (8 cells of 100 wide, as backgroundSz says) and under it the 64 cells, three glows and counts and
+    // the pieces' parent, wired into either game's grid (both name these fields alike). Returns the
+    // cells' parent, which the grid measures touches in.
+    static Transform Board(dynamic grid, MonoBehaviour controller, BackgammonAudioModel audio, ChessPieceSpawner spawner)
     {
-        ((RectTransform)grid).sizeDelta = new Vector2(1000, 1000);
-        Build.Add<Image>(grid.gameObject);
-        frame = Build.Image("Frame", grid).transform;
-        background = Build.Ui("Background", grid).transform;
+        RectTransform rt = (RectTransform)((MonoBehaviour)grid).transform;
+        rt.sizeDelta = new Vector2(1000, 1000);
+        Build.Add<Image>(rt.gameObject);
+        grid.backgroundFrame = Build.Image("Frame", rt).transform;
+        Transform background = Build.Ui("Background", rt).transform;
         ((RectTransform)background).sizeDelta = new Vector2(CellSize * 8, CellSize * 8);
+        grid.background = background;
         Transform cellParent = Build.Ui("Cells", background).transform;
-        cells = new Image[64];
+        Image[] cells = new Image[64];
         for (int i = 0; i < cells.Length; i++)
         {
             cells[i] = Build.Image("Cell" + i, cellParent);
             cells[i].rectTransform.sizeDelta = new Vector2(CellSize, CellSize);
         }
-        glows = new SelectionGlowView[3];
-        counts = new SelectionCountView[3];
+        SelectionGlowView[] glows = new SelectionGlowView[3];
+        SelectionCountView[] counts = new SelectionCountView[3];
         for (int i = 0; i < glows.Length; i++)
         {
             glows[i] = Build.Ui("Glow" + i, cellParent, typeof(SelectionGlowView)).GetComponent<SelectionGlowView>();
@@ -231,6 +217,19 @@ public static class ChessScenes
             counts[i] = Build.Ui("Count" + i, cellParent, typeof(SelectionCountView)).GetComponent<SelectionCountView>();
             counts[i].CountLabel = Build.Tmp("Label", counts[i].transform);
         }
+        grid.backgroundCells = cells;
+        grid.glows = glows;
+        grid.glowCounts = counts;
+        grid.backgroundSz = new Vector2(CellSize * 8, CellSize * 8);
+        grid.gridFitParent = rt;
+        Transform pieces = Build.Ui("Pieces", cellParent).transform;
+        spawner.poolTransform = pieces;
+        grid.tileParent = pieces;
+        grid.gameController = (dynamic)controller;
+        grid.audioModel = audio;
+        grid.cellImage = Build.BlankSprite("cell");
+        grid.darkColor = Colors.black();
+        grid.lightColor = Colors.white();
         return cellParent;
     }
 
@@ -261,22 +260,16 @@ public static class ChessScenes
         view.popupWindow = Build.Ui("Window", go.transform, typeof(CanvasGroup), typeof(Image));
         Transform w = view.popupWindow.transform;
         view.windowTitle = Build.Text("Title", w);
-        view.scoreLabel = Build.Text("ScoreLabel", w, "Score");
-        view.scoreValue = Build.Text("ScoreValue", w);
-        view.timeLabel = Build.Text("TimeLabel", w, "Time Bonus");
-        view.timeValue = Build.Text("TimeValue", w);
+        view.scoreValue = Build.SummaryRow(w, "Score", "Score", out view.scoreLabel);
+        view.timeValue = Build.SummaryRow(w, "Time", "Time Bonus", out view.timeLabel);
         view.timeSubtext = Build.Text("TimeSubtext", w);
-        view.moveLabel = Build.Text("MoveLabel", w, "Moves Bonus");
-        view.moveValue = Build.Text("MoveValue", w);
+        view.moveValue = Build.SummaryRow(w, "Move", "Moves Bonus", out view.moveLabel);
         view.finalSeparator = Build.Image("FinalSeparator", w);
-        view.finalLabel = Build.Text("FinalLabel", w, "Final Score");
-        view.finalValue = Build.Text("FinalValue", w);
+        view.finalValue = Build.SummaryRow(w, "Final", "Final Score", out view.finalLabel);
         view.finalSubtext = Build.Text("FinalSubtext", w);
-        view.dayScoreLabel = Build.Text("DayScoreLabel", w, "Today's Best");
-        view.dayScoreValue = Build.Text("DayScoreValue", w);
+        view.dayScoreValue = Build.SummaryRow(w, "DayScore", "Today's Best", out view.dayScoreLabel);
         view.dayScoreNew = Build.Text("DayScoreNew", w, "New");
-        view.highScoreLabel = Build.Text("HighScoreLabel", w, "High Score");
-        view.highScoreValue = Build.Text("HighScoreValue", w);
+        view.highScoreValue = Build.SummaryRow(w, "HighScore", "High Score", out view.highScoreLabel);
         view.highScoreNew = Build.Text("HighScoreNew", w, "New");
         view.submitBtn = Build.Button("Submit", w, view.saveGame);
         view.restartBtn = Build.Button("Restart", w, "Play Again");

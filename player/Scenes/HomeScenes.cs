@@ -114,7 +114,7 @@ public static class HomeScenes
         panel.hapticOff = Build.Ui("HapticOff", panel.hapticToggleBtn.transform, typeof(Image));
         panel.tm_hapticLabel = Build.Tmp("HapticLabel", window);
 
-        Build.Button("Close", window, "Close").onClick.AddListener(panel.hide);
+        Build.Button("Close", window, panel.hide);
         go.SetActive(false);
         return panel;
     }
@@ -171,7 +171,7 @@ public static class HomeScenes
         controller.colorBubbleTransition = Colors.blue();
         controller.soloPanel = Build.Ui("SoloPanel", home);
         controller.multiplayerPanel = Build.Ui("MultiplayerPanel", home);
-        Build.Button("Practice", controller.multiplayerPanel.transform, "Practice").onClick.AddListener(controller.PlayGame);
+        Build.Button("Practice", controller.multiplayerPanel.transform, controller.PlayGame);
         Build.Button("Multiplayer", controller.multiplayerPanel.transform, "Play").onClick.AddListener(controller.PlayMultiplayer);
 
         controller.panelBubble = Build.Ui("PanelBubble", home, typeof(HomeBubbleSpinner));
@@ -260,7 +260,7 @@ public static class HomeScenes
             selector.ballSelections[i] = ball.transform;
         }
         selector.selectIcon = Build.Image("SelectIcon", selectorGo.transform).transform;
-        Build.Button("Balls", home, "Balls").onClick.AddListener(() => selector.togglePanel(true));
+        Build.Button("Balls", home, () => selector.togglePanel(true));
         NameIntro(home);
     }
 

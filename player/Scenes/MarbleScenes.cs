@@ -167,26 +167,20 @@ public static class MarbleScenes
 
         view.scoreWindow = Build.Ui("Scores", window, typeof(CanvasGroup));
         Transform scores = view.scoreWindow.transform;
-        view.scoreLabel = Build.Text("ScoreLabel", scores, "Score");
-        view.scoreValue = Build.Text("ScoreValue", scores);
-        view.timeLabel = Build.Text("BonusLabel", scores, "Bonus");
-        view.timeValue = Build.Text("BonusValue", scores);
+        view.scoreValue = Build.SummaryRow(scores, "Score", "Score", out view.scoreLabel);
+        view.timeValue = Build.SummaryRow(scores, "Bonus", "Bonus", out view.timeLabel);
         view.finalSeparator = Build.Image("Separator", scores);
-        view.finalLabel = Build.Text("FinalLabel", scores, "Final Score");
-        view.finalValue = Build.Text("FinalValue", scores);
-        view.dayScoreLabel = Build.Text("DayLabel", scores, "Today's Best");
-        view.dayScoreValue = Build.Text("DayValue", scores);
+        view.finalValue = Build.SummaryRow(scores, "Final", "Final Score", out view.finalLabel);
+        view.dayScoreValue = Build.SummaryRow(scores, "Day", "Today's Best", out view.dayScoreLabel);
         view.dayScoreNew = Build.Text("DayNew", scores, "New!");
-        view.highScoreLabel = Build.Text("HighLabel", scores, "High Score");
-        view.highScoreValue = Build.Text("HighValue", scores);
+        view.highScoreValue = Build.SummaryRow(scores, "High", "High Score", out view.highScoreLabel);
         view.highScoreNew = Build.Text("HighNew", scores, "New!");
 
         view.submitBtn = Build.Button("Submit", window, "Submit Score");
         view.submitBtn.onClick.AddListener(view.saveGame);
         view.restartBtn = Build.Button("NewGame", window, "New Game");
         view.restartBtn.onClick.AddListener(view.newGame);
-        view.quitBtn = Build.Button("Exit", window, "Exit");
-        view.quitBtn.onClick.AddListener(view.exitGame);
+        view.quitBtn = Build.Button("Exit", window, view.exitGame);
         go.SetActive(false);
         return view;
     }

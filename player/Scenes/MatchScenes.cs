@@ -222,9 +222,8 @@ public static class MatchScenes
         }
         GameObject explainerGo = Build.Ui("Explainer", pregameGo.transform, typeof(MatchPregameMechanicExplainerView));
         pregame.explainerView = explainerGo.GetComponent<MatchPregameMechanicExplainerView>();
-        pregame.explainerView.closeButton = Build.Button("Close", explainerGo.transform, "Close");
-        pregame.explainerView.closeButton.onClick.AddListener(pregame.explainerView.skip);
-        Build.Button("Skip", pregameGo.transform, "Skip").onClick.AddListener(pregame.skip);
+        pregame.explainerView.closeButton = Build.Button("Close", explainerGo.transform, pregame.explainerView.skip);
+        Build.Button("Skip", pregameGo.transform, pregame.skip);
 
         // the goal HUD
         GameObject goalGo = Build.Ui("Goal", root, typeof(MatchGoalView));
@@ -263,9 +262,9 @@ public static class MatchScenes
         controller.easyCatalog = controller.boardCatalog;
         controller.tourneyCatalog = controller.boardCatalog;
         controller.inputStyleLabel = Build.Tmp("InputStyle", controllerGo.transform);
-        Build.Button("Pause", controllerGo.transform, "Pause").onClick.AddListener(() => controller.requestPauseGame());
-        Build.Button("End", controllerGo.transform, "End").onClick.AddListener(() => controller.requestEndGame());
-        Build.Button("Help", controllerGo.transform, "Help").onClick.AddListener(() => controller.viewHelp(false));
+        Build.Button("Pause", controllerGo.transform, () => controller.requestPauseGame());
+        Build.Button("End", controllerGo.transform, () => controller.requestEndGame());
+        Build.Button("Help", controllerGo.transform, () => controller.viewHelp(false));
 
         controller.helpView = Help(root, audio);
         controller.pauseGameDialog = Dialog(root, "PauseDialog", "Resume", () => controller.requestUnpauseGame(), null, null);
@@ -347,8 +346,7 @@ public static class MatchScenes
         summary.submitBtn.onClick.AddListener(summary.saveGame);
         summary.restartBtn = Build.Button("Restart", summary.popupWindow.transform, "Play Again");
         summary.restartBtn.onClick.AddListener(summary.newGame);
-        summary.quitBtn = Build.Button("Quit", summary.popupWindow.transform, "Quit");
-        summary.quitBtn.onClick.AddListener(summary.exitGame);
+        summary.quitBtn = Build.Button("Quit", summary.popupWindow.transform, summary.exitGame);
         foreach (Button b in new[] { summary.submitBtn, summary.restartBtn, summary.quitBtn })
         {
             b.gameObject.AddComponent<CanvasGroup>();
