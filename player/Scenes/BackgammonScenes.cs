@@ -84,7 +84,8 @@ public static class BackgammonScenes
         controller.endGameDialog = Dialog("EndDialog", root, "End", () => controller.confirmEndGame(GameSession.REASON_MANUAL),
             "Cancel", controller.cancelEndGame);
         controller.scoreSummaryView = Summary(root, audio.GetComponent<SummaryAudioModel>(), controller.backgammonScoreView);
-        controller.helpView = Help(root, audio.GetComponent<FTUEAudioModel>());
+        controller.helpView = Build.Help(root, audio.GetComponent<FTUEAudioModel>(), "How to play",
+            "Roll, then move your checkers by the dice into the goal.", "Got it");
         controller.audioPanel = HomeScenes.SoundPanel(root, audioModel);
         Build.Wipe(root, false);
     }
@@ -348,22 +349,5 @@ public static class BackgammonScenes
         view.restartBtn.onClick.AddListener(view.newGame);
         go.SetActive(false);
         return view;
-    }
-
-    static InstructionsView Help(Transform root, FTUEAudioModel audioModel)
-    {
-        GameObject go = Build.Ui("Help", root, typeof(CanvasGroup), typeof(InstructionsView));
-        InstructionsView help = go.GetComponent<InstructionsView>();
-        help.audioModel = audioModel;
-        help.scrollView = Build.Ui("Pages", go.transform, typeof(PagedScrollView)).GetComponent<PagedScrollView>();
-        help.scrollView.content = Build.Ui("Content", help.scrollView.transform).GetComponent<RectTransform>();
-        InstructionPage page = Build.Ui("Page", help.scrollView.content, typeof(InstructionPage)).GetComponent<InstructionPage>();
-        page.title = Build.Text("Title", page.transform, "How to play");
-        page.body = Build.Text("Body", page.transform, "Roll, then move your checkers by the dice into the goal.");
-        page.button = Build.Button("Done", page.transform, "Got it");
-        page.button.gameObject.AddComponent<CanvasGroup>();
-        page.button.onClick.AddListener(help.hideInstructions);
-        help.pages = new InstructionPage[] { page };
-        return help;
     }
 }

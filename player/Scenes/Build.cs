@@ -225,6 +225,25 @@ public static class Build
         return go;
     }
 
+    // A one-page help overlay (an InstructionsView over a paged scroll view): the page's title, body and
+    // button, which hides the help.
+    public static InstructionsView Help(Transform parent, FTUEAudioModel audioModel, string title, string body, string button)
+    {
+        GameObject go = Ui("Help", parent, typeof(CanvasGroup), typeof(InstructionsView));
+        InstructionsView help = go.GetComponent<InstructionsView>();
+        help.audioModel = audioModel;
+        help.scrollView = Ui("Pages", go.transform, typeof(PagedScrollView)).GetComponent<PagedScrollView>();
+        help.scrollView.content = (RectTransform)Ui("Content", help.scrollView.transform).transform;
+        InstructionPage page = Ui("Page", help.scrollView.content, typeof(InstructionPage)).GetComponent<InstructionPage>();
+        page.title = Text("Title", page.transform, title);
+        page.body = Text("Body", page.transform, body);
+        page.button = Button("Done", page.transform, button);
+        page.button.gameObject.AddComponent<CanvasGroup>();
+        page.button.onClick.AddListener(help.hideInstructions);
+        help.pages = new InstructionPage[] { page };
+        return help;
+    }
+
     // A prefab of the streak pop-up (BackgammonStreakView) with its streak, subtext and value labels.
     public static BackgammonStreakView StreakPrefab(string name)
     {

@@ -266,7 +266,7 @@ public static class MatchScenes
         Build.Button("End", controllerGo.transform, () => controller.requestEndGame());
         Build.Button("Help", controllerGo.transform, () => controller.viewHelp(false));
 
-        controller.helpView = Help(root, audio);
+        controller.helpView = Help(root);
         controller.pauseGameDialog = Dialog(root, "PauseDialog", "Resume", () => controller.requestUnpauseGame(), null, null);
         int manual = controllerType == typeof(MergeGameController) ? (int)GameSession.EndGameReason.Manual : 2;
         controller.endGameDialog = Dialog(root, "EndDialog", "End Game", () => controller.confirmEndGame(manual),
@@ -278,22 +278,12 @@ public static class MatchScenes
         Build.Wipe(root);
     }
 
-    static InstructionsView Help(Transform root, GameObject audio)
+    static InstructionsView Help(Transform root)
     {
-        GameObject go = Build.Ui("Help", root, typeof(CanvasGroup), typeof(InstructionsView));
-        Build.Stretch(go.transform);
-        InstructionsView help = go.GetComponent<InstructionsView>();
-        help.audioModel = Sounds<FTUEAudioModel>(Build.Go("HelpAudio", go.transform));
-        help.scrollView = Build.Ui("Pages", go.transform, typeof(PagedScrollView)).GetComponent<PagedScrollView>();
+        InstructionsView help = Build.Help(root, null, "How to Play", "Swap two tiles to make a row of three or more of a kind.", "Got It");
+        Build.Stretch(help.transform);
+        help.audioModel = Sounds<FTUEAudioModel>(Build.Go("HelpAudio", help.transform));
         help.scrollView.maxPages = 1;
-        help.scrollView.content = (RectTransform)Build.Ui("Content", help.scrollView.transform).transform;
-        InstructionPage page = Build.Ui("Page", help.scrollView.content, typeof(InstructionPage)).GetComponent<InstructionPage>();
-        page.title = Build.Text("Title", page.transform, "How to Play");
-        page.body = Build.Text("Body", page.transform, "Swap two tiles to make a row of three or more of a kind.");
-        page.button = Build.Button("Done", page.transform, "Got It");
-        page.button.gameObject.AddComponent<CanvasGroup>();
-        page.button.onClick.AddListener(help.hideInstructions);
-        help.pages = new InstructionPage[] { page };
         return help;
     }
 
