@@ -96,11 +96,7 @@ public static class Build
     public static Canvas Canvas(string name)
     {
         GameObject go = Ui(name, null, typeof(Canvas), typeof(CanvasScaler), typeof(GraphicRaycaster));
-        RectTransform rt = (RectTransform)go.transform;
-        rt.anchorMin = Vector2.zero;
-        rt.anchorMax = Vector2.one;
-        rt.sizeDelta = Vector2.zero;
-        rt.anchoredPosition = Vector2.zero;
+        Stretch(go.transform);
         Canvas canvas = go.GetComponent<Canvas>();
         canvas.renderMode = RenderMode.ScreenSpaceOverlay;
         return canvas;

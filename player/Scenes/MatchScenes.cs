@@ -295,7 +295,7 @@ public static class MatchScenes
         Build.Button(ok.Replace(" ", ""), dialog.dialogTransform, ok).onClick.AddListener(() => onOk());
         if (cancel != null)
         {
-            Build.Button(cancel, dialog.dialogTransform, cancel).onClick.AddListener(() => onCancel());
+            Build.Button(cancel, dialog.dialogTransform, () => onCancel());
         }
         return dialog;
     }
