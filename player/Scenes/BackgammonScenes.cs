@@ -3,7 +3,6 @@
 // the bars and goals, dice, score, timer, tip, dialogs, summary, help and the wipe, the checker and path prefabs
 // and the FX spawners, wired as the scene holds them. Art is blank.
 using System;
-using TMPro;
 using UnityEngine;
 using LanveZo.WordGames;
 using UnityEngine.UI;

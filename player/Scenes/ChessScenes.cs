@@ -4,7 +4,6 @@
 // use 36 or 64 of them) under a scaled background, selection glows and counts, the piece spawner with
 // its piece prefab, the clock and score, the summary, the dialogs and the transition wipe. Art is blank.
 using System;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -4,7 +4,6 @@
 // src has them. Scene names come from AppModel's tables (index 0 of a title's scene list). Art is blank.
 using System;
 using System.Collections.Generic;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 

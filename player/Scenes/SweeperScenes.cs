@@ -6,7 +6,6 @@
 using System;
 using LanveZo.WordGames;
 using SimpleSignals;
-using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
