@@ -5,7 +5,10 @@
 // one hidden DontDestroyOnLoad root named "Prefabs", like assets that live for the whole run.
 using System;
 using System.Collections.Generic;
+using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -93,14 +96,58 @@ public static class Build
     public static Canvas Canvas(string name)
     {
         GameObject go = Ui(name, null, typeof(Canvas), typeof(CanvasScaler), typeof(GraphicRaycaster));
-        RectTransform rt = (RectTransform)go.transform;
+        Stretch(go.transform);
+        Canvas canvas = go.GetComponent<Canvas>();
+        canvas.renderMode = RenderMode.ScreenSpaceOverlay;
+        return canvas;
+    }
+
+    // The orthographic main camera at that position and the event system, as every scene holds them.
+    public static Camera MainCamera(Vector3 position)
+    {
+        GameObject go = Go("Main Camera", null, typeof(Camera));
+        go.tag = "MainCamera";
+        Camera camera = go.GetComponent<Camera>();
+        camera.orthographic = true;
+        go.transform.position = position;
+        Go("EventSystem", null, typeof(EventSystem));
+        return camera;
+    }
+
+    // Anchors a UI object to fill its parent.
+    public static Transform Stretch(Transform t)
+    {
+        RectTransform rt = (RectTransform)t;
         rt.anchorMin = Vector2.zero;
         rt.anchorMax = Vector2.one;
         rt.sizeDelta = Vector2.zero;
         rt.anchoredPosition = Vector2.zero;
-        Canvas canvas = go.GetComponent<Canvas>();
-        canvas.renderMode = RenderMode.ScreenSpaceOverlay;
-        return canvas;
+        return t;
+    }
+
+    // The scene's transition wipe under the canvas (filling it when stretch is set): a TransitionView
+    // fading its CanvasGroup and colouring its Image.
+    public static TransitionView Wipe(Transform canvas, bool stretch = true)
+    {
+        GameObject go = Ui("Transition", canvas, typeof(CanvasGroup), typeof(Image), typeof(TransitionView));
+        if (stretch)
+        {
+            Stretch(go.transform);
+        }
+        TransitionView transition = go.GetComponent<TransitionView>();
+        transition.canvasGroup = go.GetComponent<CanvasGroup>();
+        transition.image = go.GetComponent<Image>();
+        return transition;
+    }
+
+    // A PauseAlertDialog on its own CanvasGroup, its window (a child of that name) as dialogTransform.
+    public static PauseAlertDialog Dialog(string name, Transform parent, string window)
+    {
+        GameObject go = Ui(name, parent, typeof(CanvasGroup), typeof(PauseAlertDialog));
+        PauseAlertDialog dialog = go.GetComponent<PauseAlertDialog>();
+        dialog.canvasGroup = go.GetComponent<CanvasGroup>();
+        dialog.dialogTransform = Ui(window, go.transform).transform;
+        return dialog;
     }
 
     // Image + Button (the image as its target graphic) and, with a label, a child "Text".
@@ -116,11 +163,32 @@ public static class Build
         return button;
     }
 
+    // A button captioned with its name that runs onClick.
+    public static Button Button(string name, Transform parent, UnityAction onClick)
+    {
+        Button button = Button(name, parent, name);
+        button.onClick.AddListener(onClick);
+        return button;
+    }
+
+    public static TextMeshProUGUI Tmp(string name, Transform parent)
+    {
+        return Ui(name, parent, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+    }
+
     public static Text Text(string name, Transform parent, string text = "")
     {
         Text t = Ui(name, parent, typeof(Text)).GetComponent<Text>();
         t.text = text;
         return t;
+    }
+
+    // A summary row under parent: its label (name + "Label", showing caption) and its value (name +
+    // valueSuffix), which it returns.
+    public static Text SummaryRow(Transform parent, string name, string caption, out Text label, string valueSuffix = "Value")
+    {
+        label = Text(name + "Label", parent, caption);
+        return Text(name + valueSuffix, parent);
     }
 
     public static Image Image(string name, Transform parent)
@@ -151,6 +219,35 @@ public static class Build
         }
         AddAll(go, components);
         return go;
+    }
+
+    // A one-page help overlay (an InstructionsView over a paged scroll view): the page's title, body and
+    // button, which hides the help.
+    public static InstructionsView Help(Transform parent, FTUEAudioModel audioModel, string title, string body, string button)
+    {
+        GameObject go = Ui("Help", parent, typeof(CanvasGroup), typeof(InstructionsView));
+        InstructionsView help = go.GetComponent<InstructionsView>();
+        help.audioModel = audioModel;
+        help.scrollView = Ui("Pages", go.transform, typeof(PagedScrollView)).GetComponent<PagedScrollView>();
+        help.scrollView.content = (RectTransform)Ui("Content", help.scrollView.transform).transform;
+        InstructionPage page = Ui("Page", help.scrollView.content, typeof(InstructionPage)).GetComponent<InstructionPage>();
+        page.title = Text("Title", page.transform, title);
+        page.body = Text("Body", page.transform, body);
+        page.button = Button("Done", page.transform, button);
+        page.button.gameObject.AddComponent<CanvasGroup>();
+        page.button.onClick.AddListener(help.hideInstructions);
+        help.pages = new InstructionPage[] { page };
+        return help;
+    }
+
+    // A prefab of the streak pop-up (BackgammonStreakView) with its streak, subtext and value labels.
+    public static BackgammonStreakView StreakPrefab(string name)
+    {
+        BackgammonStreakView streak = Prefab(name, typeof(RectTransform), typeof(BackgammonStreakView)).GetComponent<BackgammonStreakView>();
+        streak.streakLabel = Tmp("Streak", streak.transform);
+        streak.subtextLabel = Tmp("Subtext", streak.transform);
+        streak.valueLabel = Tmp("Value", streak.transform);
+        return streak;
     }
 
     public static Sprite BlankSprite(string name)

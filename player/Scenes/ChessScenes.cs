@@ -4,9 +4,7 @@
 // use 36 or 64 of them) under a scaled background, selection glows and counts, the piece spawner with
 // its piece prefab, the clock and score, the summary, the dialogs and the transition wipe. Art is blank.
 using System;
-using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static class ChessScenes
@@ -28,19 +26,11 @@ public static class ChessScenes
         controller.audioModel = audio;
 
         Chessy.ChessyGameGrid grid = Build.Ui("Board", canvas, typeof(Chessy.ChessyGameGrid)).GetComponent<Chessy.ChessyGameGrid>();
-        Transform cellParent = Board(grid.transform, out grid.background, out grid.backgroundFrame, out grid.backgroundCells, out grid.glows, out grid.glowCounts);
-        grid.backgroundSz = new Vector2(CellSize * 8, CellSize * 8);
-        grid.gridFitParent = (RectTransform)grid.transform;
-        spawner.poolTransform = grid.tileParent = Build.Ui("Pieces", cellParent).transform;
-        grid.gameController = controller;
-        grid.audioModel = audio;
-        grid.cellImage = Build.BlankSprite("cell");
-        grid.darkColor = Colors.black();
-        grid.lightColor = Colors.white();
+        Transform cellParent = Board(grid, controller, audio, spawner);
         grid.spline = Build.Ui("Path", cellParent, typeof(BezierSpline)).GetComponent<BezierSpline>();
         grid.emptyPathCanvasMesh = PathMesh("EmptyPath", grid.spline.transform);
         grid.filledPathCanvasMesh = PathMesh("FilledPath", grid.spline.transform);
-        grid.pathLengthLabel = Tmp("PathLength", canvas);
+        grid.pathLengthLabel = Build.Tmp("PathLength", canvas);
         grid.pathLengthSlider = Build.Ui("PathLengthSlider", canvas, typeof(Slider)).GetComponent<Slider>();
         grid.nextBoardButton = Build.Button("NextBoard", canvas, "Next Board");
         grid.nextBoardButton.onClick.AddListener(controller.NextBoard);
@@ -48,13 +38,8 @@ public static class ChessScenes
 
         Chessy.ChessTimerView timer = Build.Ui("Timer", canvas, typeof(Chessy.ChessTimerView)).GetComponent<Chessy.ChessTimerView>();
         TimerView(timer);
-        timer.movesValue = Tmp("Moves", timer.transform);
-        GameObject streak = Build.Prefab("StreakBonus", typeof(RectTransform), typeof(BackgammonStreakView));
-        BackgammonStreakView streakView = streak.GetComponent<BackgammonStreakView>();
-        streakView.streakLabel = Tmp("Streak", streak.transform);
-        streakView.subtextLabel = Tmp("Subtext", streak.transform);
-        streakView.valueLabel = Tmp("Value", streak.transform);
-        timer.bonusPrefabText = streakView;
+        timer.movesValue = Build.Tmp("Moves", timer.transform);
+        timer.bonusPrefabText = Build.StreakPrefab("StreakBonus");
         timer.bonusTextColors = new[] { Colors.green(), Colors.yellowLt(1f), Colors.orangeLt(), Colors.white() };
         timer.bonusTextStrings = new[] { "PERFECT", "GREAT", "GOOD", "OK" };
         controller.timerView = timer;
@@ -62,13 +47,13 @@ public static class ChessScenes
         Chessy.MovesBarView movesBar = Build.Ui("MovesBar", canvas, typeof(Chessy.MovesBarView)).GetComponent<Chessy.MovesBarView>();
         movesBar.moveBarFillParent = Build.Image("FillParent", movesBar.transform);
         movesBar.moveBarFill = Build.Image("Fill", movesBar.moveBarFillParent.transform);
-        movesBar.moveBarMedal1 = Tmp("Medal1", movesBar.transform);
-        movesBar.moveBarMedal2 = Tmp("Medal2", movesBar.transform);
-        movesBar.moveBarMedal3 = Tmp("Medal3", movesBar.transform);
-        movesBar.moveBarMedal4 = Tmp("Medal4", movesBar.transform);
+        movesBar.moveBarMedal1 = Build.Tmp("Medal1", movesBar.transform);
+        movesBar.moveBarMedal2 = Build.Tmp("Medal2", movesBar.transform);
+        movesBar.moveBarMedal3 = Build.Tmp("Medal3", movesBar.transform);
+        movesBar.moveBarMedal4 = Build.Tmp("Medal4", movesBar.transform);
         movesBar.colorTiers = new[] { Colors.green(), Colors.yellowLt(1f), Colors.orangeLt() };
-        movesBar.labelTotalMoves = Tmp("TotalMoves", movesBar.transform);
-        movesBar.labelNextBonusThreshold = Tmp("NextBonus", movesBar.transform);
+        movesBar.labelTotalMoves = Build.Tmp("TotalMoves", movesBar.transform);
+        movesBar.labelNextBonusThreshold = Build.Tmp("NextBonus", movesBar.transform);
         movesBar.separatorNextBonusThreshold = Build.Image("Separator", movesBar.transform);
         controller.movesBarView = movesBar;
 
@@ -76,10 +61,10 @@ public static class ChessScenes
         GameObject king = Build.Ui("King", pathBonus.transform, typeof(CanvasGroup), typeof(Image), typeof(ChessPiece));
         PieceParts(king);
         pathBonus.KingPiece = king.GetComponent<ChessPiece>();
-        pathBonus.BonusValueLabel = Tmp("BonusValue", pathBonus.transform);
-        pathBonus.MoveCountValueLabel = Tmp("MoveCountValue", pathBonus.transform);
-        pathBonus.PenaltyLabel = Tmp("Penalty", pathBonus.transform);
-        pathBonus.PenaltyValueLabel = Tmp("PenaltyValue", pathBonus.transform);
+        pathBonus.BonusValueLabel = Build.Tmp("BonusValue", pathBonus.transform);
+        pathBonus.MoveCountValueLabel = Build.Tmp("MoveCountValue", pathBonus.transform);
+        pathBonus.PenaltyLabel = Build.Tmp("Penalty", pathBonus.transform);
+        pathBonus.PenaltyValueLabel = Build.Tmp("PenaltyValue", pathBonus.transform);
         pathBonus.MoveCountCircle = Build.Image("MoveCountCircle", pathBonus.transform);
         pathBonus.MoveCountCircleFill = Build.Image("MoveCountCircleFill", pathBonus.transform);
         pathBonus.ChessTimerView = timer;
@@ -94,26 +79,34 @@ public static class ChessScenes
         indicator.CircleFillCanvasGroup = Build.Ui("Fill", indicator.transform, typeof(CanvasGroup)).GetComponent<CanvasGroup>();
         indicator.MoveCountCircleFill = Build.Image("Fill", indicator.CircleFillCanvasGroup.transform);
         indicator.MoveColors = new[] { Colors.green(), Colors.yellowLt(1f), Colors.orangeLt() };
-        indicator.PenaltyValueLabel = Tmp("PenaltyValue", indicator.transform);
+        indicator.PenaltyValueLabel = Build.Tmp("PenaltyValue", indicator.transform);
 
         GameObject penaltyGo = Build.Ui("PenaltyCallout", canvas, typeof(CanvasGroup), typeof(Chessy.PenaltyCalloutView));
         Chessy.PenaltyCalloutView penalty = penaltyGo.GetComponent<Chessy.PenaltyCalloutView>();
         penalty.CanvasGroup = penaltyGo.GetComponent<CanvasGroup>();
-        penalty.FlavorLabel = Tmp("Flavor", penalty.transform);
+        penalty.FlavorLabel = Build.Tmp("Flavor", penalty.transform);
         penalty.PenaltyTextColors = new[] { Colors.orangeLt() };
         penalty.PenaltyTextStrings = new[] { "PENALTY" };
 
-        controller.undoButton = Build.Button("Undo", canvas, "Undo");
-        controller.undoButton.onClick.AddListener(controller.UndoLastMove);
-        Build.Button("Pause", canvas, "Pause").onClick.AddListener(controller.requestPauseGame);
-        Build.Button("End", canvas, "End").onClick.AddListener(controller.requestEndGame);
+        // One string and colour per king-move bonus tier (six after InitializeMoveTiers).
+        GameObject calloutGo = Build.Ui("MoveCallout", canvas, typeof(CanvasGroup), typeof(MoveCalloutView));
+        MoveCalloutView callout = calloutGo.GetComponent<MoveCalloutView>();
+        callout.CanvasGroup = calloutGo.GetComponent<CanvasGroup>();
+        callout.MoveLabel = Build.Tmp("Move", callout.transform);
+        callout.FlavorLabel = Build.Tmp("Flavor", callout.transform);
+        callout.MoveTextColors = new[] { Colors.green(), Colors.green(), Colors.yellowLt(1f), Colors.yellowLt(1f), Colors.orangeLt(), Colors.orangeLt() };
+        callout.MoveTextStrings = new[] { "PERFECT", "AMAZING", "GREAT", "GOOD", "NICE", "OK" };
+
+        controller.undoButton = Build.Button("Undo", canvas, controller.UndoLastMove);
+        Build.Button("Pause", canvas, controller.requestPauseGame);
+        Build.Button("End", canvas, controller.requestEndGame);
 
         controller.scoreSummaryView = Summary(canvas);
         controller.pauseGameDialog = Dialog("PauseDialog", canvas);
-        Build.Button("Resume", controller.pauseGameDialog.dialogTransform, "Resume").onClick.AddListener(controller.requestUnpauseGame);
+        Build.Button("Resume", controller.pauseGameDialog.dialogTransform, controller.requestUnpauseGame);
         controller.endGameDialog = Dialog("EndDialog", canvas);
         Build.Button("Confirm", controller.endGameDialog.dialogTransform, "End Game").onClick.AddListener(() => controller.confirmEndGame(2));
-        Build.Button("Cancel", controller.endGameDialog.dialogTransform, "Cancel").onClick.AddListener(controller.cancelEndGame);
+        Build.Button("Cancel", controller.endGameDialog.dialogTransform, controller.cancelEndGame);
     }
 
     // ---- Chess Blitz ----
@@ -125,15 +118,7 @@ public static class ChessScenes
         controller.audioModel = audio;
 
         ChessBlitz.ChessBlitzGameGrid grid = Build.Ui("Board", canvas, typeof(ChessBlitz.ChessBlitzGameGrid)).GetComponent<ChessBlitz.ChessBlitzGameGrid>();
-        Transform cellParent = Board(grid.transform, out grid.background, out grid.backgroundFrame, out grid.backgroundCells, out grid.glows, out grid.glowCounts);
-        grid.backgroundSz = new Vector2(CellSize * 8, CellSize * 8);
-        grid.gridFitParent = (RectTransform)grid.transform;
-        spawner.poolTransform = grid.tileParent = Build.Ui("Pieces", cellParent).transform;
-        grid.gameController = controller;
-        grid.audioModel = audio;
-        grid.cellImage = Build.BlankSprite("cell");
-        grid.darkColor = Colors.black();
-        grid.lightColor = Colors.white();
+        Board(grid, controller, audio, spawner);
         controller.gameGrid = grid;
 
         GameTimerView timer = Build.Ui("Timer", canvas, typeof(GameTimerView)).GetComponent<GameTimerView>();
@@ -141,14 +126,13 @@ public static class ChessScenes
         controller.timerView = timer;
 
         ChessBlitz.TurnIndicator turn = Build.Ui("Turn", canvas, typeof(ChessBlitz.TurnIndicator)).GetComponent<ChessBlitz.TurnIndicator>();
-        turn.TurnValueLabel = Tmp("TurnValue", turn.transform);
+        turn.TurnValueLabel = Build.Tmp("TurnValue", turn.transform);
         turn.PlayerColor = Colors.white();
         turn.ComputerColor = Colors.black();
         turn.ActionPointPips = new[] { Build.Image("Pip1", turn.transform), Build.Image("Pip2", turn.transform), Build.Image("Pip3", turn.transform) };
 
-        controller.undoButton = Build.Button("Undo", canvas, "Undo");
-        controller.undoButton.onClick.AddListener(controller.UndoLastMove);
-        Build.Button("Pause", canvas, "Pause").onClick.AddListener(controller.requestPauseGame);
+        controller.undoButton = Build.Button("Undo", canvas, controller.UndoLastMove);
+        Build.Button("Pause", canvas, controller.requestPauseGame);
         SignalButton("End", canvas, "RequestEndGameSignal");
 
         controller.scoreSummaryView = Summary(canvas);
@@ -165,19 +149,13 @@ public static class ChessScenes
     // scene's transition wipe, and the piece spawner with the piece prefab.
     static Transform Common(out GameObject game, out BackgammonAudioModel audio, out ChessPieceSpawner spawner)
     {
-        GameObject camera = Build.Go("Main Camera", null, typeof(Camera));
-        camera.tag = "MainCamera";
-        camera.GetComponent<Camera>().orthographic = true;
-        camera.transform.position = new Vector3(0, 0, -10);
-        Build.Go("EventSystem", null, typeof(EventSystem));
+        Build.MainCamera(new Vector3(0, 0, -10));
         Build.Go("GlobalContext", null, typeof(GlobalContext));
 
         game = Build.Go("Game");
         audio = Build.Go("Audio", null, typeof(BackgammonAudioModel)).GetComponent<BackgammonAudioModel>();
         Transform canvas = Build.Canvas("Canvas").transform;
-        GameObject wipe = Build.Ui("Transition", canvas, typeof(CanvasGroup), typeof(Image), typeof(TransitionView));
-        wipe.GetComponent<TransitionView>().canvasGroup = wipe.GetComponent<CanvasGroup>();
-        wipe.GetComponent<TransitionView>().image = wipe.GetComponent<Image>();
+        Build.Wipe(canvas, false);
 
         spawner = Build.Go("PieceSpawner", null, typeof(ChessPieceSpawner)).GetComponent<ChessPieceSpawner>();
         GameObject piece = Build.Prefab("ChessPiece", typeof(RectTransform), typeof(CanvasGroup), typeof(Image), typeof(ChessPiece));
@@ -208,25 +186,27 @@ public static class ChessScenes
     }
 
     // The board under the grid object (1000 x 1000 in the canvas centre): the frame, the background
-    // (8 cells of 100 wide, as backgroundSz says) and under it the 64 cells, three glows and counts.
-    // Returns the cells' parent, which the grid measures touches in.
-    static Transform Board(Transform grid, out Transform background, out Transform frame, out Image[] cells,
-        out SelectionGlowView[] glows, out SelectionCountView[] counts)
+    // (8 cells of 100 wide, as backgroundSz says) and under it the 64 cells, three glows and counts and
+    // the pieces' parent, wired into either game's grid (both name these fields alike). Returns the
+    // cells' parent, which the grid measures touches in.
+    static Transform Board(dynamic grid, MonoBehaviour controller, BackgammonAudioModel audio, ChessPieceSpawner spawner)
     {
-        ((RectTransform)grid).sizeDelta = new Vector2(1000, 1000);
-        Build.Add<Image>(grid.gameObject);
-        frame = Build.Image("Frame", grid).transform;
-        background = Build.Ui("Background", grid).transform;
+        RectTransform rt = (RectTransform)((MonoBehaviour)grid).transform;
+        rt.sizeDelta = new Vector2(1000, 1000);
+        Build.Add<Image>(rt.gameObject);
+        grid.backgroundFrame = Build.Image("Frame", rt).transform;
+        Transform background = Build.Ui("Background", rt).transform;
         ((RectTransform)background).sizeDelta = new Vector2(CellSize * 8, CellSize * 8);
+        grid.background = background;
         Transform cellParent = Build.Ui("Cells", background).transform;
-        cells = new Image[64];
+        Image[] cells = new Image[64];
         for (int i = 0; i < cells.Length; i++)
         {
             cells[i] = Build.Image("Cell" + i, cellParent);
             cells[i].rectTransform.sizeDelta = new Vector2(CellSize, CellSize);
         }
-        glows = new SelectionGlowView[3];
-        counts = new SelectionCountView[3];
+        SelectionGlowView[] glows = new SelectionGlowView[3];
+        SelectionCountView[] counts = new SelectionCountView[3];
         for (int i = 0; i < glows.Length; i++)
         {
             glows[i] = Build.Ui("Glow" + i, cellParent, typeof(SelectionGlowView)).GetComponent<SelectionGlowView>();
@@ -234,8 +214,21 @@ public static class ChessScenes
             glows[i].NoMoveImage = Build.Image("NoMove", glows[i].transform);
             glows[i].Icons = Sprites("icon");
             counts[i] = Build.Ui("Count" + i, cellParent, typeof(SelectionCountView)).GetComponent<SelectionCountView>();
-            counts[i].CountLabel = Tmp("Label", counts[i].transform);
+            counts[i].CountLabel = Build.Tmp("Label", counts[i].transform);
         }
+        grid.backgroundCells = cells;
+        grid.glows = glows;
+        grid.glowCounts = counts;
+        grid.backgroundSz = new Vector2(CellSize * 8, CellSize * 8);
+        grid.gridFitParent = rt;
+        Transform pieces = Build.Ui("Pieces", cellParent).transform;
+        spawner.poolTransform = pieces;
+        grid.tileParent = pieces;
+        grid.gameController = (dynamic)controller;
+        grid.audioModel = audio;
+        grid.cellImage = Build.BlankSprite("cell");
+        grid.darkColor = Colors.black();
+        grid.lightColor = Colors.white();
         return cellParent;
     }
 
@@ -266,39 +259,28 @@ public static class ChessScenes
         view.popupWindow = Build.Ui("Window", go.transform, typeof(CanvasGroup), typeof(Image));
         Transform w = view.popupWindow.transform;
         view.windowTitle = Build.Text("Title", w);
-        view.scoreLabel = Build.Text("ScoreLabel", w, "Score");
-        view.scoreValue = Build.Text("ScoreValue", w);
-        view.timeLabel = Build.Text("TimeLabel", w, "Time Bonus");
-        view.timeValue = Build.Text("TimeValue", w);
+        view.scoreValue = Build.SummaryRow(w, "Score", "Score", out view.scoreLabel);
+        view.timeValue = Build.SummaryRow(w, "Time", "Time Bonus", out view.timeLabel);
         view.timeSubtext = Build.Text("TimeSubtext", w);
-        view.moveLabel = Build.Text("MoveLabel", w, "Moves Bonus");
-        view.moveValue = Build.Text("MoveValue", w);
+        view.moveValue = Build.SummaryRow(w, "Move", "Moves Bonus", out view.moveLabel);
         view.finalSeparator = Build.Image("FinalSeparator", w);
-        view.finalLabel = Build.Text("FinalLabel", w, "Final Score");
-        view.finalValue = Build.Text("FinalValue", w);
+        view.finalValue = Build.SummaryRow(w, "Final", "Final Score", out view.finalLabel);
         view.finalSubtext = Build.Text("FinalSubtext", w);
-        view.dayScoreLabel = Build.Text("DayScoreLabel", w, "Today's Best");
-        view.dayScoreValue = Build.Text("DayScoreValue", w);
+        view.dayScoreValue = Build.SummaryRow(w, "DayScore", "Today's Best", out view.dayScoreLabel);
         view.dayScoreNew = Build.Text("DayScoreNew", w, "New");
-        view.highScoreLabel = Build.Text("HighScoreLabel", w, "High Score");
-        view.highScoreValue = Build.Text("HighScoreValue", w);
+        view.highScoreValue = Build.SummaryRow(w, "HighScore", "High Score", out view.highScoreLabel);
         view.highScoreNew = Build.Text("HighScoreNew", w, "New");
-        view.submitBtn = Build.Button("Submit", w, "Submit");
-        view.submitBtn.onClick.AddListener(view.saveGame);
+        view.submitBtn = Build.Button("Submit", w, view.saveGame);
         view.restartBtn = Build.Button("Restart", w, "Play Again");
         view.restartBtn.onClick.AddListener(view.newGame);
-        view.quitBtn = Build.Button("Quit", w, "Quit");
-        view.quitBtn.onClick.AddListener(view.exitGame);
+        view.quitBtn = Build.Button("Quit", w, view.exitGame);
         return view;
     }
 
     static PauseAlertDialog Dialog(string name, Transform canvas)
     {
-        GameObject go = Build.Ui(name, canvas, typeof(CanvasGroup), typeof(PauseAlertDialog));
-        PauseAlertDialog dialog = go.GetComponent<PauseAlertDialog>();
-        dialog.canvasGroup = go.GetComponent<CanvasGroup>();
-        dialog.dialogTransform = Build.Ui("Dialog", go.transform).transform;
-        go.SetActive(false);
+        PauseAlertDialog dialog = Build.Dialog(name, canvas, "Dialog");
+        dialog.gameObject.SetActive(false);
         return dialog;
     }
 
@@ -324,10 +306,5 @@ public static class ChessScenes
     static void SignalButton(string name, Transform parent, string signal)
     {
         Build.Button(name, parent, name).gameObject.AddComponent<SignalButton>().InvokeOnClick = signal;
-    }
-
-    static TMP_Text Tmp(string name, Transform parent)
-    {
-        return Build.Ui(name, parent, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
     }
 }

@@ -11,7 +11,6 @@ using LanveZo.BoardGames;
 using LanveZo.WordGames;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static class MatchScenes
@@ -58,15 +57,6 @@ public static class MatchScenes
     static AnimationCurve Bump(float ends, float peak)
     {
         return new AnimationCurve(new Keyframe(0, ends), new Keyframe(0.5f, peak), new Keyframe(1, ends));
-    }
-
-    static Transform Stretch(Transform t)
-    {
-        RectTransform rt = (RectTransform)t;
-        rt.anchorMin = Vector2.zero;
-        rt.anchorMax = Vector2.one;
-        rt.sizeDelta = Vector2.zero;
-        return t;
     }
 
     static GameObject TextPrefab(string name, params Type[] more)
@@ -129,12 +119,7 @@ public static class MatchScenes
     static void Game(Type controllerType)
     {
         Prefabs();
-        GameObject camera = Build.Go("Main Camera", null, typeof(Camera));
-        camera.tag = "MainCamera";
-        Camera cam = camera.GetComponent<Camera>();
-        cam.orthographic = true;
-        camera.transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, -10);
-        Build.Go("EventSystem", null, typeof(EventSystem));
+        Camera cam = Build.MainCamera(new Vector3(Screen.width / 2f, Screen.height / 2f, -10));
 
         GameObject audio = Build.Go("MatchAudio");
         MatchAudioModel audioModel = Sounds<MatchAudioModel>(audio);
@@ -222,7 +207,7 @@ public static class MatchScenes
 
         // the pregame goal cards, over the board
         GameObject pregameGo = Build.Ui("Pregame", root, typeof(CanvasGroup), typeof(MatchPregameGoalView));
-        Stretch(pregameGo.transform);
+        Build.Stretch(pregameGo.transform);
         MatchPregameGoalView pregame = pregameGo.GetComponent<MatchPregameGoalView>();
         pregame.animParent = pregameGo.transform;
         pregame.cardParents = new GameObject[3];
@@ -237,9 +222,8 @@ public static class MatchScenes
         }
         GameObject explainerGo = Build.Ui("Explainer", pregameGo.transform, typeof(MatchPregameMechanicExplainerView));
         pregame.explainerView = explainerGo.GetComponent<MatchPregameMechanicExplainerView>();
-        pregame.explainerView.closeButton = Build.Button("Close", explainerGo.transform, "Close");
-        pregame.explainerView.closeButton.onClick.AddListener(pregame.explainerView.skip);
-        Build.Button("Skip", pregameGo.transform, "Skip").onClick.AddListener(pregame.skip);
+        pregame.explainerView.closeButton = Build.Button("Close", explainerGo.transform, pregame.explainerView.skip);
+        Build.Button("Skip", pregameGo.transform, pregame.skip);
 
         // the goal HUD
         GameObject goalGo = Build.Ui("Goal", root, typeof(MatchGoalView));
@@ -248,7 +232,7 @@ public static class MatchScenes
         goalView.pregameView = pregame;
         pregame.mainGoalView = goalView;
         Leaves(goalView, "parentMoves", "animParent");
-        goalView.labelMoves = Build.Ui("Moves", goalView.parentMoves.transform, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+        goalView.labelMoves = Build.Tmp("Moves", goalView.parentMoves.transform);
         goalView.prefabTileCollected = s_TileCollected;
         goalView.subgoalViews = new MatchSubgoalView[3];
         for (int i = 0; i < 3; i++)
@@ -277,12 +261,12 @@ public static class MatchScenes
         controller.boardCatalog = Resources.Load<MatchGameBoardLayoutCatalog>("Match/MatchBoardCatalog");
         controller.easyCatalog = controller.boardCatalog;
         controller.tourneyCatalog = controller.boardCatalog;
-        controller.inputStyleLabel = Build.Ui("InputStyle", controllerGo.transform, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
-        Build.Button("Pause", controllerGo.transform, "Pause").onClick.AddListener(() => controller.requestPauseGame());
-        Build.Button("End", controllerGo.transform, "End").onClick.AddListener(() => controller.requestEndGame());
-        Build.Button("Help", controllerGo.transform, "Help").onClick.AddListener(() => controller.viewHelp(false));
+        controller.inputStyleLabel = Build.Tmp("InputStyle", controllerGo.transform);
+        Build.Button("Pause", controllerGo.transform, () => controller.requestPauseGame());
+        Build.Button("End", controllerGo.transform, () => controller.requestEndGame());
+        Build.Button("Help", controllerGo.transform, () => controller.viewHelp(false));
 
-        controller.helpView = Help(root, audio);
+        controller.helpView = Help(root);
         controller.pauseGameDialog = Dialog(root, "PauseDialog", "Resume", () => controller.requestUnpauseGame(), null, null);
         int manual = controllerType == typeof(MergeGameController) ? (int)GameSession.EndGameReason.Manual : 2;
         controller.endGameDialog = Dialog(root, "EndDialog", "End Game", () => controller.confirmEndGame(manual),
@@ -291,44 +275,27 @@ public static class MatchScenes
         controller.scoreSummaryView = Summary(root);
 
         // the wipe to and from the home scene, over everything
-        GameObject wipe = Build.Ui("Transition", root, typeof(CanvasGroup), typeof(Image), typeof(TransitionView));
-        Stretch(wipe.transform);
-        TransitionView transition = wipe.GetComponent<TransitionView>();
-        transition.canvasGroup = wipe.GetComponent<CanvasGroup>();
-        transition.image = wipe.GetComponent<Image>();
+        Build.Wipe(root);
     }
 
-    static InstructionsView Help(Transform root, GameObject audio)
+    static InstructionsView Help(Transform root)
     {
-        GameObject go = Build.Ui("Help", root, typeof(CanvasGroup), typeof(InstructionsView));
-        Stretch(go.transform);
-        InstructionsView help = go.GetComponent<InstructionsView>();
-        help.audioModel = Sounds<FTUEAudioModel>(Build.Go("HelpAudio", go.transform));
-        help.scrollView = Build.Ui("Pages", go.transform, typeof(PagedScrollView)).GetComponent<PagedScrollView>();
+        InstructionsView help = Build.Help(root, null, "How to Play", "Swap two tiles to make a row of three or more of a kind.", "Got It");
+        Build.Stretch(help.transform);
+        help.audioModel = Sounds<FTUEAudioModel>(Build.Go("HelpAudio", help.transform));
         help.scrollView.maxPages = 1;
-        help.scrollView.content = (RectTransform)Build.Ui("Content", help.scrollView.transform).transform;
-        InstructionPage page = Build.Ui("Page", help.scrollView.content, typeof(InstructionPage)).GetComponent<InstructionPage>();
-        page.title = Build.Text("Title", page.transform, "How to Play");
-        page.body = Build.Text("Body", page.transform, "Swap two tiles to make a row of three or more of a kind.");
-        page.button = Build.Button("Done", page.transform, "Got It");
-        page.button.gameObject.AddComponent<CanvasGroup>();
-        page.button.onClick.AddListener(help.hideInstructions);
-        help.pages = new InstructionPage[] { page };
         return help;
     }
 
     static PauseAlertDialog Dialog(Transform root, string name, string ok, Action onOk, string cancel, Action onCancel)
     {
-        GameObject go = Build.Ui(name, root, typeof(CanvasGroup), typeof(PauseAlertDialog));
-        Stretch(go.transform);
-        PauseAlertDialog dialog = go.GetComponent<PauseAlertDialog>();
-        dialog.canvasGroup = go.GetComponent<CanvasGroup>();
-        dialog.dialogTransform = Build.Ui("Window", go.transform).transform;
+        PauseAlertDialog dialog = Build.Dialog(name, root, "Window");
+        Build.Stretch(dialog.transform);
         dialog.title = Build.Text("Title", dialog.dialogTransform, name == "EndDialog" ? "End the game?" : "Game Paused");
         Build.Button(ok.Replace(" ", ""), dialog.dialogTransform, ok).onClick.AddListener(() => onOk());
         if (cancel != null)
         {
-            Build.Button(cancel, dialog.dialogTransform, cancel).onClick.AddListener(() => onCancel());
+            Build.Button(cancel, dialog.dialogTransform, () => onCancel());
         }
         return dialog;
     }
@@ -336,7 +303,7 @@ public static class MatchScenes
     static MatchScoreSummaryView Summary(Transform root)
     {
         GameObject go = Build.Ui("Summary", root, typeof(MatchScoreSummaryView));
-        Stretch(go.transform);
+        Build.Stretch(go.transform);
         MatchScoreSummaryView summary = go.GetComponent<MatchScoreSummaryView>();
         summary.audioModel = Sounds<SummaryAudioModel>(Build.Go("SummaryAudio", go.transform));
         Leaves(summary, "background", "mainWindow", "windowTitleParent");
@@ -349,7 +316,7 @@ public static class MatchScenes
         {
             faded.AddComponent<CanvasGroup>();
         }
-        summary.windowTitle = Build.Ui("Title", summary.windowTitleParent.transform, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+        summary.windowTitle = Build.Tmp("Title", summary.windowTitleParent.transform);
 
         GameObject bonusGo = Build.Ui("Bonus", summary.popupWindow.transform, typeof(MatchScoreSummaryBonusView));
         MatchScoreSummaryBonusView bonus = bonusGo.GetComponent<MatchScoreSummaryBonusView>();
@@ -369,8 +336,7 @@ public static class MatchScenes
         summary.submitBtn.onClick.AddListener(summary.saveGame);
         summary.restartBtn = Build.Button("Restart", summary.popupWindow.transform, "Play Again");
         summary.restartBtn.onClick.AddListener(summary.newGame);
-        summary.quitBtn = Build.Button("Quit", summary.popupWindow.transform, "Quit");
-        summary.quitBtn.onClick.AddListener(summary.exitGame);
+        summary.quitBtn = Build.Button("Quit", summary.popupWindow.transform, summary.exitGame);
         foreach (Button b in new[] { summary.submitBtn, summary.restartBtn, summary.quitBtn })
         {
             b.gameObject.AddComponent<CanvasGroup>();

@@ -16,10 +16,10 @@ public class ChessTests : EngineTest
     Image[] cells;
     int cols;
 
-    void Start(AppModel.GameConfig title)
+    void Start(AppModel.GameConfig title, string command = "play")
     {
         Program.Boot(title);
-        Commands.Run("play");
+        Commands.Run(command);
         Engine.RunSeconds(2f);
         if (title == AppModel.GameConfig.Chessy)
         {
@@ -203,6 +203,20 @@ public class ChessTests : EngineTest
     }
 
     [Fact]
+    public void ChessBlitzSecondRoundAfterQuittingHomeShowsWhoseTurnItIs()
+    {
+        Start(AppModel.GameConfig.ChessBlitz);
+        Commands.Run("press Canvas/End");
+        Commands.Run("press Canvas/EndDialog/Dialog/Confirm");
+        Engine.RunSeconds(3f);
+        Commands.Run("press Canvas/Summary/Window/Quit");
+        Engine.RunSeconds(3f);
+        Commands.Run("play");
+        Engine.RunSeconds(2f);
+        Assert.Equal("PLAYER", Object.FindObjectOfType<TurnIndicator>().TurnValueLabel.text);
+    }
+
+    [Fact]
     public void BothRoundsEndOnTimeOutWithTheSummary()
     {
         foreach (AppModel.GameConfig title in new[] { AppModel.GameConfig.Chessy, AppModel.GameConfig.ChessBlitz })
@@ -244,7 +258,9 @@ public class ChessTests : EngineTest
     [Fact]
     public void ChessyKingWalksOnlyAlongThePath()
     {
-        Start(AppModel.GameConfig.Chessy);
+        // The callouts stay bound only in this game type.
+        SkillzCrossPlatform.Rules["gameType"] = "NoMoveBonus";
+        Start(AppModel.GameConfig.Chessy, "multiplayer");
         List<GridPosition> path = ChessyGameGrid.Instance.pathPositions;
         ChessPiece king = pieces[path[0].col, path[0].row];
         Clear(king, pieces[path[20].col, path[20].row]);
@@ -270,6 +286,11 @@ public class ChessTests : EngineTest
         Assert.True(Move(path[1], path[0]));
         Assert.True(Move(path[0], path[2]));
         Assert.Equal(2, ChessyGameGrid.Instance.kingsPathIndex);
+
+        // A king move straight after one that earned 300 (its first step counted as a move) is called
+        // out with the third tier's text.
+        Assert.True(Move(path[2], path[3]));
+        Assert.Equal("GREAT", Commands.Find("Canvas/MoveCallout/Flavor").GetComponent<TMPro.TMP_Text>().text);
     }
 
     [Fact]
