@@ -111,7 +111,7 @@ public static class BubbleScenes
         controller.pauseGameDialog = Dialog(ui, "PauseDialog", "Resume", controller.requestUnpauseGame, "End", () => controller.confirmEndGame(2));
         controller.endGameDialog = Dialog(ui, "EndDialog", "End", () => controller.confirmEndGame(2), "Cancel", controller.cancelEndGame);
         controller.scoreSummaryView = Summary(ui, summaryAudio);
-        controller.audioPanel = SoundPanel(ui, audioModel);
+        controller.audioPanel = HomeScenes.SoundPanel(ui, audioModel);
         Shell(ui);
     }
 
@@ -314,24 +314,10 @@ public static class BubbleScenes
         return summary;
     }
 
-    internal static AudioPanel SoundPanel(Transform ui, AudioModel musicModel)
-    {
-        GameObject go = Build.Ui("AudioPanel", ui, typeof(AudioPanel));
-        AudioPanel panel = go.GetComponent<AudioPanel>();
-        Fill(panel, go.transform);
-        panel.musicAudioModel = musicModel;
-        panel.panelToggleBtn.onClick.AddListener(panel.show);
-        go.SetActive(false);
-        return panel;
-    }
-
     // The transition wipe and the loading overlay every scene holds.
     internal static void Shell(Transform ui)
     {
-        GameObject wipe = Build.Ui("Transition", ui, typeof(CanvasGroup), typeof(Image), typeof(TransitionView));
-        TransitionView transition = wipe.GetComponent<TransitionView>();
-        transition.canvasGroup = wipe.GetComponent<CanvasGroup>();
-        transition.image = wipe.GetComponent<Image>();
+        Build.Wipe(ui, false);
         GameObject loading = Build.Ui("Loading", ui, typeof(CanvasGroup), typeof(LoadingScreenView));
         LoadingScreenView loadingView = loading.GetComponent<LoadingScreenView>();
         loadingView.canvasGroup = loading.GetComponent<CanvasGroup>();

@@ -112,7 +112,7 @@ public static class GolfScenes
         summaryGo.SetActive(false);
         controller.scoreSummaryView = summary;
 
-        controller.audioPanel = BubbleScenes.SoundPanel(ui, audioModel);
+        controller.audioPanel = HomeScenes.SoundPanel(ui, audioModel);
         BubbleScenes.Shell(ui);
     }
 
