@@ -631,7 +631,7 @@ public class BubbleGameGrid : MonoBehaviour {
         checkImage.transform.localPosition = spawnPos;
         Vector3 startPos = spawnPos;
         
-        StartCoroutine( Anims.scale(bubbleImage.transform, 1f, 1.5f, 0.3f, 0f, Anims.Modes.Linear) );
+        StartCoroutine( Anims.scale(bubbleImage.transform, 1f, 1.5f, 0.3f) );
         yield return new WaitForSeconds(0.3f);
 
         checkImage.transform.localScale = new Vector3(9,9,1);
