@@ -257,6 +257,7 @@ public class PipeGameController : TimedGameController,
 		this.stopBorderPulse();
 		this.audioModel.Play(audioModel.timesUp, 0);
 		this.setSpeedFast();
+		this.spillSafe = false;
 	}
 
 	protected override void appPaused()

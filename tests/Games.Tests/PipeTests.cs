@@ -344,4 +344,23 @@ public class PipeTests : EngineTest
         Engine.RunSeconds(1);
         Assert.True(SceneRequested("homeScenePipeTraining"));
     }
+
+    [Fact]
+    public void ATimeOutInTheSpillSafeFirstRoundEndsTheGame()
+    {
+        SkillzCrossPlatform.Rules["RoundTime"] = "5";
+        Program.Boot(AppModel.GameConfig.Pipe);
+        Commands.Run("multiplayer");
+        Engine.RunSeconds(1);
+        StartRound("RoundIntro");
+        PipeGameGrid grid = PipeGameGrid.instance;
+        PipeShape start = grid.slots[grid.startSlot].shape;
+        Anims.SlideDir exit = start.getExitDirection(Anims.SlideDir.None);
+        Vector3 step = Anims.toVector(exit);
+        Vector2 cell = grid.getPosForSlot(grid.startSlot) + new Vector2(step.x, -step.y);
+        DragTo(PipeShapeSpawnerView.instance.shapes.Find(s => s.canEnter(Anims.flip(exit))), grid, (int)cell.x, (int)cell.y);
+        Assert.True(PipeGameController.instance.spillSafe);
+        Engine.RunSeconds(30);
+        Assert.True(Commands.Find("Canvas/ScoreSummary").activeSelf);
+    }
 }
