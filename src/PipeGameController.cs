@@ -422,10 +422,10 @@ public class PipeGameController : TimedGameController,
 		this.fastButtonHighlight.Deactivate();
 		this.setSpeedNormal();
 		this.fillController.reset();
+		this.setTuningParams(0);
 
 		if (this.isTrainingLevel)
 		{
-			this.setTuningParams(0);
 			this.trainingIntroView.gameObject.Activate();
 			this.trainingIntroView.showBackground();
 		}

@@ -363,4 +363,34 @@ public class PipeTests : EngineTest
         Engine.RunSeconds(30);
         Assert.True(Commands.Find("Canvas/ScoreSummary").activeSelf);
     }
+
+    [Fact]
+    public void RestartAfterAClearedStageStartsAgainAtTheFirstStagesSpeed()
+    {
+        Program.Boot(AppModel.GameConfig.Pipe);
+        Commands.Run("play");
+        Engine.RunSeconds(1);
+        StartRound("RoundIntro");
+        // The seeded first stage: start (2,3) facing right, end (2,6) open to the left.
+        Put(PipeShape.ShapeType.CornerBL, 3, 3);
+        Put(PipeShape.ShapeType.CornerTL, 3, 4);
+        Put(PipeShape.ShapeType.Horizontal, 2, 4);
+        Put(PipeShape.ShapeType.CornerBR, 1, 4);
+        Put(PipeShape.ShapeType.Vertical, 1, 5);
+        Put(PipeShape.ShapeType.CornerTR, 1, 6);
+        Commands.Run("press Canvas/Game/HUD/Fast");
+        Engine.RunSeconds(20);
+        Assert.Equal(1, PipeGameController.instance.game.stage);
+        Assert.Equal(1.5f, PipeGameController.instance.fillController.speedBase);
+
+        Commands.Run("press Canvas/RoundIntro/Input/Start");
+        Engine.RunSeconds(3);
+        Commands.Run("press Canvas/Game/HUD/End");
+        Commands.Run("press Canvas/EndGameDialog/Dialog/Quit");
+        Engine.RunSeconds(3);
+        Commands.Run("press Canvas/ScoreSummary/Restart");
+        Engine.RunSeconds(1);
+        Assert.Equal("Normal", Commands.Find("Canvas/RoundIntro/speedValue").GetComponent<Text>().text);
+        Assert.Equal(1f, PipeGameController.instance.fillController.speedBase);
+    }
 }
