@@ -363,7 +363,7 @@ public class SlidingGameGrid : MonoBehaviour, IBeginDragHandler, IDragHandler, I
                 if (slot.state == GridState.Open)
                     ++numOpen;
 
-            int pick = MultiplayerModel.Random.Range(0, numOpen - 1);
+            int pick = MultiplayerModel.Random.Range(0, numOpen);
             int i = 0;
             for (int row = 0; row < rows; ++row)
                 for (int col = 0; col < cols; ++col)

@@ -237,6 +237,26 @@ public class BlockTests : EngineTest
     }
 
     [Fact]
+    public void ANewTileCanLandOnTheLastOpenCell()
+    {
+        Start(AppModel.GameConfig.TwoSQ, "FTUE_seen_countingcube");
+        SlidingGameGrid grid = TwoSquareGameController.instance.gameGrid;
+        bool lastFilled = false;
+        for (int i = 0; i < 10 && !lastFilled; i++)
+        {
+            foreach (SlidingGridSlot slot in grid.slots)
+            {
+                slot.setFilled(SlidingShape.spawnShape(grid.cellSize, grid.cellSpacing, 0), false);
+            }
+            grid.slots[0].setOpen(true);
+            grid.slots[15].setOpen(true);
+            grid.addShape(SlidingShape.spawnShape(grid.cellSize, grid.cellSpacing, 0), true);
+            lastFilled = grid.slots[15].state == SlidingGameGrid.GridState.Filled;
+        }
+        Assert.True(lastFilled);
+    }
+
+    [Fact]
     public void SlidingMergesOnePlusTwoOrEqualsInThreeSquareAndOnlyEqualsInTwoSquare()
     {
         Start(AppModel.GameConfig.ThreeSQ, "FTUE_seen_countingcube");
