@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
 using System.Text;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -16,7 +17,7 @@ using UnityEngine.UI;
 public static class Commands
 {
     const string Usage = "Commands: play | multiplayer | down|up|click <path> <x> <y> | drag <path> <x1> <y1> <x2> <y2> | "
-        + "press <path> | wait <seconds> | load <scene> | show [path] | quit";
+        + "press <path> | type <path> <text> | wait <seconds> | load <scene> | show [path] | quit";
     const int DragSteps = 8;
 
     // The pointer held down by `down` (or a drag), until it is released.
@@ -49,6 +50,9 @@ public static class Commands
                     break;
                 case "press":
                     Press(rest);
+                    break;
+                case "type":
+                    TypeText(rest);
                     break;
                 case "wait":
                     Wait(rest);
@@ -115,6 +119,33 @@ public static class Commands
         else
         {
             button.onClick.Invoke();
+        }
+        Engine.Step();
+    }
+
+    // Types text into a TMP_InputField as a player would: the field takes the text (onValueChanged), then
+    // the editing ends (onEndEdit).
+    static void TypeText(string rest)
+    {
+        int space = rest.IndexOf(' ');
+        GameObject go = Resolve(space < 0 ? rest : rest.Substring(0, space));
+        if (go == null)
+        {
+            return;
+        }
+        TMP_InputField field = go.GetComponent<TMP_InputField>();
+        if (field == null)
+        {
+            Debug.LogError("type: no TMP_InputField on " + go.name);
+        }
+        else if (!field.IsActive() || !field.IsInteractable())
+        {
+            Debug.LogError("type: the TMP_InputField on " + go.name + " is not active and interactable");
+        }
+        else
+        {
+            field.text = space < 0 ? "" : rest.Substring(space + 1);
+            field.onEndEdit.Invoke(field.text);
         }
         Engine.Step();
     }
