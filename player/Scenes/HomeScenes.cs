@@ -1,9 +1,10 @@
 // Home scene builders: the boot objects every home scene holds (main camera, event system, the Skillz
-// delegate, GlobalContext, a canvas with the home panel, the sound settings panel and its audio model,
-// the transition wipe and the loading overlay) plus the title's home controller and decorations where
+// delegate, GlobalContext, a canvas with the home panel, the promo panel, the sound settings panel and its
+// audio model, the transition wipe and the loading overlay) plus the title's home controller and decorations where
 // src has them. Scene names come from AppModel's tables (index 0 of a title's scene list). Art is blank.
 using System;
 using System.Collections.Generic;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -61,6 +62,7 @@ public static class HomeScenes
 
         Canvas canvas = Build.Canvas("Canvas");
         Transform home = Build.Stretch(Build.Ui("Home", canvas.transform).transform);
+        Promo(canvas.transform);
         audioPanel = SoundPanel(canvas.transform, audioModel);
         Button sound = Build.Button("Sound", home, "Sound");
         AudioPanel panel = audioPanel;
@@ -76,6 +78,40 @@ public static class HomeScenes
         loadingView.label = Build.Text("Label", loading.transform);
         loadingView.icon = Build.Image("Icon", loading.transform);
         return home;
+    }
+
+    // The cross-promotion panel (the lobby): a background and a main panel holding a tile per title of
+    // AppModel's table, which the selector picks from when first shown, and the newsletter signup. The show
+    // button toggles the panel and activates the selector, as the scene's button does.
+    static void Promo(Transform canvas)
+    {
+        GameObject go = Build.Ui("Promo", canvas, typeof(PromoFullPagePanel));
+        Build.Stretch(go.transform);
+        PromoFullPagePanel panel = go.GetComponent<PromoFullPagePanel>();
+        panel.background = Build.Ui("Background", go.transform, typeof(CanvasGroup), typeof(Image));
+        Build.Stretch(panel.background.transform);
+        panel.mainPanel = (RectTransform)Build.Ui("Panel", go.transform).transform;
+
+        GameObject selector = Build.Ui("Promos", panel.mainPanel, typeof(PromoSelector));
+        foreach (string title in AppModel.GetAppTitles())
+        {
+            Button tile = Build.Button(title, selector.transform, title);
+            PromoUnit unit = tile.gameObject.AddComponent<PromoUnit>();
+            unit.appTitle = title;
+            tile.onClick.AddListener(unit.loadApp);
+        }
+
+        panel.newsletter = Build.Ui("Newsletter", panel.mainPanel, typeof(Animator));
+        panel.emailInputField = Build.Ui("Email", panel.newsletter.transform, typeof(TMP_InputField)).GetComponent<TMP_InputField>();
+        Build.Button("Send", panel.newsletter.transform, panel.signupForNewsletter);
+        panel.emailResponseLabel = Build.Tmp("Response", panel.newsletter.transform);
+        panel.emailColorError = Colors.red();
+        panel.emailColorGood = Colors.green();
+
+        Button show = Build.Button("Show", go.transform, "More Games");
+        panel.showBtnTransform = (RectTransform)show.transform;
+        show.onClick.AddListener(panel.togglePanel);
+        show.onClick.AddListener(() => selector.SetActive(true));
     }
 
     // The sound settings panel, closed, with its buttons and sliders wired to AudioPanel's actions.

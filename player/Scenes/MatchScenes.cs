@@ -4,7 +4,7 @@
 // tile, hint, powerup and rocket prefabs, the board (an 8x8 grid of 100-pixel cells centred on the
 // screen: cell (c, r) is at x = 190 + 100c, y = 610 + 100r), the timer and score HUD, the goal HUD,
 // the pregame goal cards, the help pages, the pause and end dialogs, the sound panel and the score
-// summary. Shapes, goal, board and catalog come from Resources/Match. Art is blank.
+// summary with its rating form. Shapes, goal, board and catalog come from Resources/Match. Art is blank.
 using System;
 using System.Reflection;
 using LanveZo.BoardGames;
@@ -341,6 +341,60 @@ public static class MatchScenes
         {
             b.gameObject.AddComponent<CanvasGroup>();
         }
+        summary.ratingView = Rating(summary);
         return summary;
+    }
+
+    // The rating form in the summary window, closed until its Rate button shows it: thumbs up and down,
+    // then in the details the feel 1-5, the categories, the note field and Send, each button wired to its
+    // method and its image as its graphic.
+    static MatchScoreSummaryRatingView Rating(MatchScoreSummaryView summary)
+    {
+        GameObject go = Build.Ui("Rating", summary.popupWindow.transform, typeof(MatchScoreSummaryRatingView));
+        MatchScoreSummaryRatingView rating = go.GetComponent<MatchScoreSummaryRatingView>();
+        rating.summaryParent = summary;
+        rating.windowTransform = (RectTransform)go.transform;
+        rating.boardName = Build.Tmp("Board", go.transform);
+        rating.goalName = Build.Tmp("Goal", go.transform);
+        rating.graphicThumbUp = Graphics(Build.Button("ThumbUp", go.transform, () => rating.rateUpDown(true)));
+        rating.graphicThumbDown = Graphics(Build.Button("ThumbDown", go.transform, () => rating.rateUpDown(false)));
+
+        rating.parentDetail = Build.Ui("Detail", go.transform);
+        Transform detail = rating.parentDetail.transform;
+        Graphic[][] feel = new Graphic[5][];
+        for (int i = 0; i < feel.Length; i++)
+        {
+            int value = i + 1;
+            feel[i] = Graphics(Build.Button("Feel" + value, detail, () => rating.setFeelRating(value)));
+        }
+        rating.graphicBtnRate1 = feel[0];
+        rating.graphicBtnRate2 = feel[1];
+        rating.graphicBtnRate3 = feel[2];
+        rating.graphicBtnRate4 = feel[3];
+        rating.graphicBtnRate5 = feel[4];
+        Graphic[][] notes = new Graphic[5][];
+        string[] names = { "Bug", "TooHard", "TooEasy", "NotFun", "VeryFun" };
+        for (int i = 0; i < notes.Length; i++)
+        {
+            int which = i;
+            notes[i] = Graphics(Build.Button(names[i], detail, () => rating.toggleNoteBtn(which)));
+        }
+        rating.graphicBtnBug = notes[0];
+        rating.graphicBtnHard = notes[1];
+        rating.graphicBtnEasy = notes[2];
+        rating.graphicBtnNotFun = notes[3];
+        rating.graphicBtnVeryFun = notes[4];
+        rating.noteField = Build.Ui("Note", detail, typeof(TMP_InputField)).GetComponent<TMP_InputField>();
+        rating.noteField.onValueChanged.AddListener(rating.notesUpdated);
+        Build.Button("Send", detail, rating.submitRatings);
+        go.SetActive(false);
+
+        Build.Button("Rate", summary.popupWindow.transform, rating.show);
+        return rating;
+    }
+
+    static Graphic[] Graphics(Button button)
+    {
+        return new Graphic[] { button.targetGraphic };
     }
 }

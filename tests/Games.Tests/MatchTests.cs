@@ -2,6 +2,7 @@
 // pointer commands on the grid (cell (c, r) is at x = 190 + 100c, y = 610 + 100r); then the rules the
 // rounds rest on. Boards are repainted in place (tile models swapped) to set up a position.
 using System;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -253,6 +254,30 @@ public class MatchTests : EngineTest
         Engine.RunSeconds(2);
         Assert.Equal(score, SkillzCrossPlatform.FinalScore);
         Assert.False(MultiplayerModel.IsMatchInProgress());
+    }
+
+    [Fact]
+    public void TheSummarysRatingFormSendsTheRoundsFeedback()
+    {
+        StringWriter server = StartBackend();
+        StartRound();
+        Commands.Run("press Canvas/Game/End");
+        Commands.Run("press Canvas/EndDialog/Window/EndGame");
+        Engine.RunSeconds(6);
+        const string Form = "Canvas/Summary/mainWindow/Popup/Rating/";
+        Commands.Run("press Canvas/Summary/mainWindow/Popup/Rate");
+        Commands.Run("press " + Form + "ThumbUp");
+        Engine.RunSeconds(1);
+        Commands.Run("press " + Form + "Detail/Feel4");
+        Commands.Run("press " + Form + "Detail/TooEasy");
+        Commands.Run("type " + Form + "Detail/Note too short");
+        Commands.Run("press " + Form + "Detail/Send");
+
+        Assert.Contains("Recorded feedback, good", Debug.Lines);
+        Assert.Contains("notes=too short board=" + Board.boardLayout.name + " goal=" + Match.currentGoal.model.name
+            + " score=" + Mathf.RoundToInt(Match.game.score) + " moves=" + (Match.game.stageMax - Match.game.movesRemain)
+            + " goalComplete=", server.ToString());
+        Assert.Contains("thumbsUp=1 feel=4 tooEasy=1", server.ToString());
     }
 
     [Fact]

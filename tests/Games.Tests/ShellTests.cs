@@ -2,6 +2,7 @@
 // sound panel, the pause and end-game dialogs and the timed controller.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -68,6 +69,47 @@ public class ShellTests : EngineTest
         Program.Boot(AppModel.GameConfig.Golf);
         Commands.Run("multiplayer");
         Assert.Equal(draws, new[] { MultiplayerModel.Random.Value(), MultiplayerModel.Random.Value(), MultiplayerModel.Random.Range(0, 1000) });
+    }
+
+    [Fact]
+    public void PromoPanelShowsOtherTitlesAndATapOpensThatTitlesLink()
+    {
+        Program.Boot(AppModel.GameConfig.Golf);
+        PromoFullPagePanel panel = UnityEngine.Object.FindObjectOfType<PromoFullPagePanel>();
+        Commands.Run("press Canvas/Promo/Show");
+        Engine.RunSeconds(1);
+        Assert.True(panel.background.activeSelf);
+        List<PromoUnit> shown = new List<PromoUnit>(panel.GetComponentsInChildren<PromoUnit>());
+        Assert.Equal(3, shown.Count);
+        Assert.DoesNotContain(shown, u => u.appTitle == "Golf");
+
+        Commands.Run("press Canvas/Promo/Panel/Promos/" + shown[0].appTitle);
+        string link = AppModel.AppTrackingLink(AppModel.GetGameConfigForAppTitle(shown[0].appTitle), false);
+        Assert.Contains("OpenURL " + link, Debug.Lines);
+        Commands.Run("press Canvas/Promo/Show");
+        Engine.RunSeconds(1);
+        Assert.False(panel.background.activeSelf);
+    }
+
+    [Fact]
+    public void NewsletterSignupShowsTheServersAnswerAndLogsWhenNoneComes()
+    {
+        StringWriter server = StartBackend();
+        Program.Boot(AppModel.GameConfig.Pipe);
+        const string Form = "Canvas/Promo/Panel/Newsletter/";
+        TMP_Text response = Commands.Find(Form + "Response").GetComponent<TMP_Text>();
+        Commands.Run("type " + Form + "Email player@mail.example");
+        Commands.Run("press " + Form + "Send");
+        Assert.Equal("Thank you!", response.text);
+        Commands.Run("type " + Form + "Email nobody");
+        Commands.Run("press " + Form + "Send");
+        Assert.Equal("Please enter a valid email address", response.text);
+        Assert.Contains("signup 200 email_address=player@mail.example", server.ToString());
+        Assert.Contains("signup 400 email_address=nobody", server.ToString());
+
+        Environment.SetEnvironmentVariable("GAMES_SERVER_URL", null);
+        Commands.Run("press " + Form + "Send");
+        Assert.Contains("Error: The http form request failed", Debug.Lines);
     }
 
     [Fact]
