@@ -17,7 +17,7 @@ public static class HomeScenes
         { AppModel.GameConfig.CubeCube, Cube },
         { AppModel.GameConfig.CubeArena, Plain },
         { AppModel.GameConfig.Golf, Golf },
-        { AppModel.GameConfig.Pipe, Plain },
+        { AppModel.GameConfig.Pipe, Pipe },
         { AppModel.GameConfig.ThreeSQ, Plain },
         { AppModel.GameConfig.TwoSQ, Plain },
         { AppModel.GameConfig.Backgammon, Backgammon },
@@ -154,6 +154,16 @@ public static class HomeScenes
     static void Plain()
     {
         Transform home = Boot(out HomeAudioModel audioModel, out AudioPanel audioPanel);
+        NameIntro(home);
+    }
+
+    // The plain home with Pipe's ways to its training menu and its tutorial (scene list 3 and 2).
+    static void Pipe()
+    {
+        Transform home = Boot(out HomeAudioModel audioModel, out AudioPanel audioPanel);
+        string[] scenes = AppModel.SceneList(AppModel.GameConfig.Pipe);
+        Build.Button("Training", home, () => TransitionView.LoadScene(true, scenes[3]));
+        Build.Button("Tutorial", home, () => TransitionView.LoadScene(true, scenes[2]));
         NameIntro(home);
     }
 

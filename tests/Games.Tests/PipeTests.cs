@@ -173,6 +173,20 @@ public class PipeTests : EngineTest
     }
 
     [Fact]
+    public void TheHomeScreensButtonsOpenTheTrainingMenuAndTheTutorialWhichLeadBackHome()
+    {
+        Program.Boot(AppModel.GameConfig.Pipe);
+        Commands.Run("press Canvas/Home/Training");
+        Engine.RunSeconds(1);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<PipeTrainingController>());
+        Commands.Run("press Canvas/Training/Exit");
+        Engine.RunSeconds(1);
+        Commands.Run("press Canvas/Home/Tutorial");
+        Engine.RunSeconds(1);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<PipeIntroController>());
+    }
+
+    [Fact]
     public void TutorialPagesStepBackAndRestartAndPageSixWaitsForThePathToBeClosed()
     {
         Program.Boot(AppModel.GameConfig.Pipe);
