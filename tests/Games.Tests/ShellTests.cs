@@ -129,6 +129,22 @@ public class ShellTests : EngineTest
     }
 
     [Fact]
+    public void EveryHomeScreenShowsTheSavedSoundSettings()
+    {
+        foreach (AppModel.GameConfig title in new[] { AppModel.GameConfig.Golf, AppModel.GameConfig.CubeCube,
+            AppModel.GameConfig.Backgammon, AppModel.GameConfig.MatchGame, AppModel.GameConfig.Pipe, AppModel.GameConfig.Sweeper })
+        {
+            Engine.Reset();
+            AudioModel.enableAudio(true);
+            PlayerPrefs.SetInt("AudioEnabled", 0);
+            Program.Boot(title);
+            Commands.Run("press Canvas/Home/Sound");
+            Assert.True(Commands.Find("Canvas/AudioPanel").GetComponent<AudioPanel>().audioOffImage.enabled, title + " shows sound on");
+        }
+        AudioModel.enableAudio(true);
+    }
+
+    [Fact]
     public void PauseAndEndGameDialogsFollowTheSignalButtons()
     {
         Program.Boot(AppModel.GameConfig.Sweeper);
