@@ -104,10 +104,15 @@ public static class Extensions
 
     /// <summary>
     /// The screen-space rectangle (pixels) covered by a RectTransform's corners, as seen by cam.
-    /// A null camera means a screen-space overlay canvas, where world and screen coincide.
+    /// On a screen-space overlay canvas world and screen coincide, so cam is not used there.
     /// </summary>
     public static Rect screenRect(this Transform xform, Camera cam)
     {
+        Canvas canvas = xform.GetComponentInParent<Canvas>();
+        if (canvas != null && canvas.renderMode == RenderMode.ScreenSpaceOverlay)
+        {
+            cam = null;
+        }
         RectTransform rt = xform as RectTransform;
         Vector3[] corners = new Vector3[4];
         if (rt != null)

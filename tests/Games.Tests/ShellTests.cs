@@ -145,6 +145,26 @@ public class ShellTests : EngineTest
     }
 
     [Fact]
+    public void HomeFlyByCubesCrossTheScreenAndDiePastItsEdge()
+    {
+        foreach (AppModel.GameConfig title in new[] { AppModel.GameConfig.CubeCube, AppModel.GameConfig.Bubble })
+        {
+            Engine.Reset();
+            Program.Boot(title);
+            Engine.RunSeconds(2.5f);
+            HomeCubeMover cube = UnityEngine.Object.FindObjectOfType<HomeCubeMover>();
+            Assert.True(cube != null, title + " has no cube in flight");
+            float x = cube.transform.position.x;
+            for (int i = 0; i < 60 * 20 && cube != null; i++)
+            {
+                x = cube.transform.position.x;
+                Engine.Step();
+            }
+            Assert.True(cube == null && x > Screen.width, title + " cube died at x " + x);
+        }
+    }
+
+    [Fact]
     public void PauseAndEndGameDialogsFollowTheSignalButtons()
     {
         Program.Boot(AppModel.GameConfig.Sweeper);
