@@ -195,6 +195,10 @@ public static class HomeScenes
         GameObject welcome = Build.Ui("BubbleWelcome", home, typeof(Animator), typeof(BubbleWelcomeView));
         controller.bubbleWelcome = welcome.GetComponent<BubbleWelcomeView>();
         controller.bubbleWelcome.animator = welcome.GetComponent<Animator>();
+        controller.bubbleWelcome.animator.AddParameter("Step1");   // the steps' triggers, fired in order by Next
+        controller.bubbleWelcome.animator.AddParameter("Step2");
+        Build.Button("Next", welcome.transform, controller.bubbleWelcome.NextButtonClicked);
+        Build.Button("Hide", welcome.transform, controller.bubbleWelcome.Hide);
         welcome.SetActive(false);
 
         if (s_BubbleCube == null)

@@ -120,6 +120,22 @@ public class BubbleTests : EngineTest
     }
 
     [Fact]
+    public void TheHomeWelcomeForPowerupPlayersStepsWithNextAndClosesWithHide()
+    {
+        PlayerPrefs.SetInt("BubbleCube_powerup_seen1", 1);
+        Program.Boot(AppModel.GameConfig.Bubble);
+        Engine.RunSeconds(6);
+        BubbleWelcomeView welcome = Commands.Find("Canvas/Home/BubbleWelcome").GetComponent<BubbleWelcomeView>();
+        Assert.True(welcome.gameObject.activeSelf);
+
+        Commands.Run("press Canvas/Home/BubbleWelcome/Next");
+        Assert.Equal(1, welcome.triggerIndex);
+        Commands.Run("press Canvas/Home/BubbleWelcome/Hide");
+        Assert.False(welcome.gameObject.activeSelf);
+        Assert.Equal(0, welcome.triggerIndex);
+    }
+
+    [Fact]
     public void CombinationsMatchThreeTakeRainbowsAndChainBombs()
     {
         BubbleCubeGameController game = StartRound();
