@@ -19,8 +19,9 @@ public static class Commands
         + "press <path> | wait <seconds> | load <scene> | show [path] | quit";
     const int DragSteps = 8;
 
-    // The pointer held down by `down` (or a drag), until it is released.
-    static PointerEventData s_Pointer;
+    // The pointers held down by `down` (or a drag), each until its own release; a `down` while one is
+    // held adds another finger. The last one held is the one that moves.
+    static readonly List<PointerEventData> s_Held = new List<PointerEventData>();
 
     // True once `quit` ran.
     public static bool Stopped;
@@ -192,11 +193,9 @@ public static class Commands
 
     public static void Down(GameObject target, Vector2 position)
     {
-        if (s_Pointer != null)
-        {
-            Release(s_Pointer.pointerEnter, s_Pointer.position);
-        }
+        s_Held.RemoveAll(p => p.pointerEnter == null);   // fingers on objects of an unloaded scene
         PointerEventData data = new PointerEventData(EventSystem.current);
+        data.pointerId = s_Held.Count > 0 ? s_Held[s_Held.Count - 1].pointerId + 1 : -1;
         data.button = PointerEventData.InputButton.Left;
         data.position = position;
         data.pressPosition = position;
@@ -223,14 +222,14 @@ public static class Commands
         {
             ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.initializePotentialDrag);
         }
-        s_Pointer = data;
+        s_Held.Add(data);
         Engine.Step();
     }
 
     // The held pointer moves: drag begins once it is past the drag threshold, then each move drags.
     public static void Move(Vector2 position)
     {
-        PointerEventData data = s_Pointer;
+        PointerEventData data = s_Held.Count > 0 ? s_Held[s_Held.Count - 1] : null;
         if (data == null)
         {
             Input.SetMouse(position, false);
@@ -263,8 +262,8 @@ public static class Commands
         Engine.Step();
     }
 
-    // Release over target: up to the pressed object, click when it is also the click handler under the
-    // pointer, end drag, exit.
+    // Release over target (of the pointer held on it, else of the last one held): up to the pressed
+    // object, click when it is also the click handler under the pointer, end drag, exit.
     public static void Up(GameObject target, Vector2 position)
     {
         Release(target, position);
@@ -273,8 +272,8 @@ public static class Commands
 
     static void Release(GameObject target, Vector2 position)
     {
-        PointerEventData data = s_Pointer;
-        s_Pointer = null;
+        PointerEventData data = s_Held.FindLast(p => p.pointerEnter == target) ?? (s_Held.Count > 0 ? s_Held[s_Held.Count - 1] : null);
+        s_Held.Remove(data);
         if (data == null)
         {
             data = new PointerEventData(EventSystem.current);

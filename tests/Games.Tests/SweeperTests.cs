@@ -209,11 +209,11 @@ public class SweeperTests : EngineTest
         Assert.False(tile.IsRevealed);
         Assert.Equal("16", Bombs());
 
-        var held = new UnityEngine.EventSystems.PointerEventData(null) { pointerId = 1, position = new Vector2(540, 150) };
-        controller.OnPointerDown(held);
+        Commands.Run("down Canvas/Game/FlagButton 540 150");
         Assert.True(grid.isFlagPressed);
         Tap(tile);
-        controller.OnPointerUp(held);
+        Assert.True(grid.isFlagPressed);
+        Commands.Run("up Canvas/Game/FlagButton 540 150");
         Assert.False(grid.isFlagPressed);
         Assert.True(tile.IsFlagged);
         Assert.False(tile.IsRevealed);
