@@ -42,6 +42,9 @@ public static class Commands
                 case "multiplayer":
                     Multiplayer();
                     break;
+                case "exit":
+                    SkillzCrossPlatform.ExitSkillz();
+                    break;
                 case "down":
                 case "up":
                 case "click":

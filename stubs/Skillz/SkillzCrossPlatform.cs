@@ -2,7 +2,8 @@
 // tournament service stand-in. LaunchSkillz starts one match at once, with the rules the player program
 // put in Rules (from its --rule Key=Value options), and hands it to the match delegate; the match is in
 // progress until ReportFinalScore or AbortMatch, which log the result and end it. Random is seeded from
-// the match id, so a match replays the same draws. Sign-in, opponents and payments are not rebuilt:
+// the match id, so a match replays the same draws. ExitSkillz is the player leaving the service between
+// matches: the launching delegate's skillzWillExit runs. Sign-in, opponents and payments are not rebuilt:
 // every match is a free (non-cash) one.
 using System.Collections;
 using System.Collections.Generic;
@@ -38,6 +39,7 @@ public static class SkillzCrossPlatform
     public static float MusicVolume { get; private set; } = 1f;
 
     private static bool inProgress;
+    private static SkillzMatchDelegate launchedDelegate;
 
     public static void LaunchSkillz(SkillzMatchDelegate matchDelegate)
     {
@@ -62,7 +64,7 @@ public static class SkillzCrossPlatform
         Random.Seed(match.ID);
         Debug.Log("Skillz match " + match.ID + " begins");
 
-        SkillzMatchDelegate target = matchDelegate ?? SkillzDelegate.MatchDelegate;
+        SkillzMatchDelegate target = launchedDelegate = matchDelegate ?? SkillzDelegate.MatchDelegate;
         if (target == null)
         {
             Debug.LogWarning("Skillz LaunchSkillz: no match delegate to start the match");
@@ -137,6 +139,21 @@ public static class SkillzCrossPlatform
         Debug.Log("Skillz AbortMatch");
     }
 
+    /// <summary>
+    /// Stand-in: the player leaves the service, which is open once launched and while no match is in
+    /// progress; the delegate's skillzWillExit runs.
+    /// </summary>
+    public static void ExitSkillz()
+    {
+        if (launchedDelegate == null || inProgress)
+        {
+            Debug.LogWarning("Skillz ExitSkillz ignored: " + (inProgress ? "a match is in progress" : "Skillz was not launched"));
+            return;
+        }
+        Debug.Log("Skillz exits");
+        launchedDelegate.skillzWillExit();
+    }
+
     public static void setSFXVolume(float volume)
     {
         SFXVolume = volume;
@@ -157,6 +174,7 @@ public static class SkillzCrossPlatform
         NextMatchId = 1;
         CurrentMatch = null;
         inProgress = false;
+        launchedDelegate = null;
         FinalScore = null;
         Aborted = false;
         CurrentScore = 0f;

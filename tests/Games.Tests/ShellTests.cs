@@ -165,6 +165,23 @@ public class ShellTests : EngineTest
     }
 
     [Fact]
+    public void LeavingTheTournamentServiceAfterAMatchGoesHomeAndQuits()
+    {
+        Program.Boot(AppModel.GameConfig.Golf);
+        Commands.Run("multiplayer");
+        Commands.Run("exit");
+        Assert.False(Application.QuitRequested);
+
+        MultiplayerModel.ReportScore(42);
+        Debug.Lines.Clear();
+        Commands.Run("exit");
+        Assert.True(Application.QuitRequested);
+        Assert.Null(TetherSkillzDelegateCommon.lastMatchInfo);
+        Assert.True(SceneRequested(AppModel.HomeScene));
+        Application.QuitRequested = false;
+    }
+
+    [Fact]
     public void PauseAndEndGameDialogsFollowTheSignalButtons()
     {
         Program.Boot(AppModel.GameConfig.Sweeper);
