@@ -18,7 +18,7 @@ public static class HomeScenes
         { AppModel.GameConfig.CubeCube, Cube },
         { AppModel.GameConfig.CubeArena, Plain },
         { AppModel.GameConfig.Golf, Golf },
-        { AppModel.GameConfig.Pipe, Plain },
+        { AppModel.GameConfig.Pipe, Pipe },
         { AppModel.GameConfig.ThreeSQ, Plain },
         { AppModel.GameConfig.TwoSQ, Plain },
         { AppModel.GameConfig.Backgammon, Backgammon },
@@ -190,6 +190,18 @@ public static class HomeScenes
     static void Plain()
     {
         Transform home = Boot(out HomeAudioModel audioModel, out AudioPanel audioPanel);
+        AudioModel.loadSettings();   // the saved sound settings, as a home controller loads them (Bubble's does)
+        NameIntro(home);
+    }
+
+    // The plain home with Pipe's ways to its training menu and its tutorial (scene list 3 and 2).
+    static void Pipe()
+    {
+        Transform home = Boot(out HomeAudioModel audioModel, out AudioPanel audioPanel);
+        AudioModel.loadSettings();
+        string[] scenes = AppModel.SceneList(AppModel.GameConfig.Pipe);
+        Build.Button("Training", home, () => TransitionView.LoadScene(true, scenes[3]));
+        Build.Button("Tutorial", home, () => TransitionView.LoadScene(true, scenes[2]));
         NameIntro(home);
     }
 
@@ -219,6 +231,10 @@ public static class HomeScenes
         GameObject welcome = Build.Ui("BubbleWelcome", home, typeof(Animator), typeof(BubbleWelcomeView));
         controller.bubbleWelcome = welcome.GetComponent<BubbleWelcomeView>();
         controller.bubbleWelcome.animator = welcome.GetComponent<Animator>();
+        controller.bubbleWelcome.animator.AddParameter("Step1");   // the steps' triggers, fired in order by Next
+        controller.bubbleWelcome.animator.AddParameter("Step2");
+        Build.Button("Next", welcome.transform, controller.bubbleWelcome.NextButtonClicked);
+        Build.Button("Hide", welcome.transform, controller.bubbleWelcome.Hide);
         welcome.SetActive(false);
 
         if (s_BubbleCube == null)
@@ -240,6 +256,7 @@ public static class HomeScenes
     static void Cube()
     {
         Transform home = Boot(out HomeAudioModel audioModel, out AudioPanel audioPanel);
+        AudioModel.loadSettings();
         if (s_NumberCube == null)
         {
             s_NumberCube = FlyingCube("HomeNumberCube");
@@ -260,6 +277,7 @@ public static class HomeScenes
     static void Golf()
     {
         Transform home = Boot(out HomeAudioModel audioModel, out AudioPanel audioPanel);
+        AudioModel.loadSettings();
         if (s_GolfBall == null)
         {
             s_GolfBall = Build.Prefab("HomeGolfBall", typeof(SpriteRenderer), typeof(CircleCollider2D), typeof(Rigidbody2D));
@@ -305,6 +323,7 @@ public static class HomeScenes
     static void Backgammon()
     {
         Transform home = Boot(out HomeAudioModel audioModel, out AudioPanel audioPanel);
+        AudioModel.loadSettings();
         GameObject intro = Build.Ui("CheckerIntro", home, typeof(HomeBackgammonAnimator));
         HomeBackgammonAnimator animator = intro.GetComponent<HomeBackgammonAnimator>();
         animator.checkR = Build.Image("CheckR", intro.transform);
@@ -317,6 +336,7 @@ public static class HomeScenes
     static void Match()
     {
         Transform home = Boot(out HomeAudioModel audioModel, out AudioPanel audioPanel);
+        AudioModel.loadSettings();
         GameObject tile = Build.Ui("BouncyTile", home, typeof(Image), typeof(MatchHomeBouncyMover));
         MatchHomeBouncyMover mover = tile.GetComponent<MatchHomeBouncyMover>();
         mover.gravity = -600f;

@@ -171,6 +171,59 @@ public class ShellTests : EngineTest
     }
 
     [Fact]
+    public void EveryHomeScreenShowsTheSavedSoundSettings()
+    {
+        foreach (AppModel.GameConfig title in new[] { AppModel.GameConfig.Golf, AppModel.GameConfig.CubeCube,
+            AppModel.GameConfig.Backgammon, AppModel.GameConfig.MatchGame, AppModel.GameConfig.Pipe, AppModel.GameConfig.Sweeper })
+        {
+            Engine.Reset();
+            AudioModel.enableAudio(true);
+            PlayerPrefs.SetInt("AudioEnabled", 0);
+            Program.Boot(title);
+            Commands.Run("press Canvas/Home/Sound");
+            Assert.True(Commands.Find("Canvas/AudioPanel").GetComponent<AudioPanel>().audioOffImage.enabled, title + " shows sound on");
+        }
+        AudioModel.enableAudio(true);
+    }
+
+    [Fact]
+    public void HomeFlyByCubesCrossTheScreenAndDiePastItsEdge()
+    {
+        foreach (AppModel.GameConfig title in new[] { AppModel.GameConfig.CubeCube, AppModel.GameConfig.Bubble })
+        {
+            Engine.Reset();
+            Program.Boot(title);
+            Engine.RunSeconds(2.5f);
+            HomeCubeMover cube = UnityEngine.Object.FindObjectOfType<HomeCubeMover>();
+            Assert.True(cube != null, title + " has no cube in flight");
+            float x = cube.transform.position.x;
+            for (int i = 0; i < 60 * 20 && cube != null; i++)
+            {
+                x = cube.transform.position.x;
+                Engine.Step();
+            }
+            Assert.True(cube == null && x > Screen.width, title + " cube died at x " + x);
+        }
+    }
+
+    [Fact]
+    public void LeavingTheTournamentServiceAfterAMatchGoesHomeAndQuits()
+    {
+        Program.Boot(AppModel.GameConfig.Golf);
+        Commands.Run("multiplayer");
+        Commands.Run("exit");
+        Assert.False(Application.QuitRequested);
+
+        MultiplayerModel.ReportScore(42);
+        Debug.Lines.Clear();
+        Commands.Run("exit");
+        Assert.True(Application.QuitRequested);
+        Assert.Null(TetherSkillzDelegateCommon.lastMatchInfo);
+        Assert.True(SceneRequested(AppModel.HomeScene));
+        Application.QuitRequested = false;
+    }
+
+    [Fact]
     public void PauseAndEndGameDialogsFollowTheSignalButtons()
     {
         Program.Boot(AppModel.GameConfig.Sweeper);
