@@ -16,7 +16,7 @@ using UnityEngine.UI;
 
 public static class Commands
 {
-    const string Usage = "Commands: play | multiplayer | down|up|click <path> <x> <y> | drag <path> <x1> <y1> <x2> <y2> | "
+    const string Usage = "Commands: play | multiplayer | exit | down|up|click <path> <x> <y> | drag <path> <x1> <y1> <x2> <y2> | "
         + "press <path> | type <path> <text> | wait <seconds> | load <scene> | show [path] | quit";
     const int DragSteps = 8;
 

@@ -44,6 +44,7 @@ public static class HomeScenes
     // below the settings panel, the wipe and the loading overlay.
     static Transform Boot(out HomeAudioModel audioModel, out AudioPanel audioPanel)
     {
+        AudioModel.loadSettings();   // the saved sound settings, as a home controller loads them (Bubble's does too)
         Build.MainCamera(new Vector3(0, 0, -10));
         Build.Go("SkillzDelegate", null, typeof(TetherSkillzDelegateCommon));
         Build.Go("GlobalContext", null, typeof(GlobalContext));
@@ -190,7 +191,6 @@ public static class HomeScenes
     static void Plain()
     {
         Transform home = Boot(out HomeAudioModel audioModel, out AudioPanel audioPanel);
-        AudioModel.loadSettings();   // the saved sound settings, as a home controller loads them (Bubble's does)
         NameIntro(home);
     }
 
@@ -198,7 +198,6 @@ public static class HomeScenes
     static void Pipe()
     {
         Transform home = Boot(out HomeAudioModel audioModel, out AudioPanel audioPanel);
-        AudioModel.loadSettings();
         string[] scenes = AppModel.SceneList(AppModel.GameConfig.Pipe);
         Build.Button("Training", home, () => TransitionView.LoadScene(true, scenes[3]));
         Build.Button("Tutorial", home, () => TransitionView.LoadScene(true, scenes[2]));
@@ -256,7 +255,6 @@ public static class HomeScenes
     static void Cube()
     {
         Transform home = Boot(out HomeAudioModel audioModel, out AudioPanel audioPanel);
-        AudioModel.loadSettings();
         if (s_NumberCube == null)
         {
             s_NumberCube = FlyingCube("HomeNumberCube");
@@ -277,7 +275,6 @@ public static class HomeScenes
     static void Golf()
     {
         Transform home = Boot(out HomeAudioModel audioModel, out AudioPanel audioPanel);
-        AudioModel.loadSettings();
         if (s_GolfBall == null)
         {
             s_GolfBall = Build.Prefab("HomeGolfBall", typeof(SpriteRenderer), typeof(CircleCollider2D), typeof(Rigidbody2D));
@@ -323,7 +320,6 @@ public static class HomeScenes
     static void Backgammon()
     {
         Transform home = Boot(out HomeAudioModel audioModel, out AudioPanel audioPanel);
-        AudioModel.loadSettings();
         GameObject intro = Build.Ui("CheckerIntro", home, typeof(HomeBackgammonAnimator));
         HomeBackgammonAnimator animator = intro.GetComponent<HomeBackgammonAnimator>();
         animator.checkR = Build.Image("CheckR", intro.transform);
@@ -336,7 +332,6 @@ public static class HomeScenes
     static void Match()
     {
         Transform home = Boot(out HomeAudioModel audioModel, out AudioPanel audioPanel);
-        AudioModel.loadSettings();
         GameObject tile = Build.Ui("BouncyTile", home, typeof(Image), typeof(MatchHomeBouncyMover));
         MatchHomeBouncyMover mover = tile.GetComponent<MatchHomeBouncyMover>();
         mover.gravity = -600f;
