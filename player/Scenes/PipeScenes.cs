@@ -211,6 +211,8 @@ public static class PipeScenes
         GameObject controllerGo = Build.Ui("Controller", game, typeof(PipeGameController));
         PipeGameController controller = controllerGo.GetComponent<PipeGameController>();
         controller.isTrainingLevel = training;
+        controller.allowBoardPickup = true;
+        controller.allowReplace = true;
         controller.audioModel = audio;
         controller.timerView = timer;
         controller.gameGrid = grid;

@@ -279,6 +279,7 @@ public class PipeTests : EngineTest
         Assert.True(grid.canPlaceShape(hand, new Vector2(1, 2), true));
         Assert.False(grid.canPlaceShape(hand, new Vector2(0, 2), true));
 
+        grid.getShapeAtPos(new Vector2(1, 2)).setState(PipeShape.ShapeState.BoardStatic);
         DragTo(Hand(1), grid, 1, 2);
         Assert.NotSame(Hand(1), grid.getShapeAtPos(new Vector2(1, 2)));
         Assert.Equal(PipeShape.ShapeType.Vertical, grid.getShapeAtPos(new Vector2(1, 2)).shapeType);
@@ -362,6 +363,28 @@ public class PipeTests : EngineTest
         Assert.True(PipeGameController.instance.spillSafe);
         Engine.RunSeconds(30);
         Assert.True(Commands.Find("Canvas/ScoreSummary").activeSelf);
+    }
+
+    [Fact]
+    public void APipeOnTheBoardCanBeMovedAndAHandPipeDroppedOnItReplacesIt()
+    {
+        Program.Boot(AppModel.GameConfig.Pipe);
+        Commands.Run("multiplayer");
+        Engine.RunSeconds(1);
+        StartRound("RoundIntro");
+        // The seeded first stage: start (3,2) facing right; the hand holds a horizontal and a vertical.
+        PipeGameGrid grid = PipeGameGrid.instance;
+        PipeShape vertical = PipeShapeSpawnerView.instance.shapes.Find(s => s.shapeType == PipeShape.ShapeType.Vertical);
+        PipeShape horizontal = PipeShapeSpawnerView.instance.shapes.Find(s => s.shapeType == PipeShape.ShapeType.Horizontal);
+        DragTo(vertical, grid, 4, 2);
+        DragTo(vertical, grid, 4, 4);
+        Assert.Same(vertical, grid.getShapeAtPos(new Vector2(4, 4)));
+        Assert.Null(grid.getShapeAtPos(new Vector2(4, 2)));
+
+        DragTo(horizontal, grid, 4, 4);
+        Engine.RunSeconds(1);
+        Assert.Same(horizontal, grid.getShapeAtPos(new Vector2(4, 4)));
+        Assert.False(vertical.gameObject.activeSelf);
     }
 
     [Fact]
