@@ -321,6 +321,29 @@ public class MatchTests : EngineTest
         Assert.NotSame(bomb, Board.tiles[4, 4].decal.sprite);
     }
 
+    [Fact]
+    public void MergeTilesOutsideAGroupShowNoPowerupDecal()
+    {
+        StartRound(AppModel.GameConfig.MergeGame);
+        foreach (int col in new[] { 2, 0, 2 })
+        {
+            Tap(col, 4);
+            Engine.RunSeconds(3);
+        }
+        int stale = 0;
+        for (int c = 0; c < Board.cols; c++)
+        {
+            for (int r = 0; r < Board.rows; r++)
+            {
+                MatchTile tile = Board.tiles[c, r];
+                bool lone = Array.TrueForAll(new[] { (c - 1, r), (c + 1, r), (c, r - 1), (c, r + 1) }, n => !Board.indexInRange(new Vector2Int(n.Item1, n.Item2))
+                    || Board.tiles[n.Item1, n.Item2].model != tile.model);
+                stale += lone && tile.decal.sprite != tile.model.decalSprite ? 1 : 0;
+            }
+        }
+        Assert.Equal(0, stale);
+    }
+
     // ---- the rules ----
 
     [Fact]
