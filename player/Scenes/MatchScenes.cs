@@ -71,6 +71,7 @@ public static class MatchScenes
 
     static GameObject s_Tile, s_Hint, s_Rocket, s_RocketBlank, s_TileCollected, s_ScoreAdd, s_ScoreCombo, s_Locked, s_Warn, s_Bonus;
     static GameObject[] s_Powerups;
+    static readonly GameObject[] s_Tips = new GameObject[19];
 
     // The prefabs, built once for the run, like the assets of the project.
     static void Prefabs()
@@ -220,9 +221,21 @@ public static class MatchScenes
             Leaves(card, "parentBack", "parentFront", "image", "labelTitle", "labelBody", "labelCount", "labelType");
             pregame.cardViews[i] = card;
         }
-        GameObject explainerGo = Build.Ui("Explainer", pregameGo.transform, typeof(MatchPregameMechanicExplainerView));
+        GameObject explainerGo = Build.Ui("Explainer", pregameGo.transform, typeof(CanvasGroup), typeof(MatchPregameMechanicExplainerView));
+        explainerGo.GetComponent<CanvasGroup>().ignoreParentGroups = true;   // seen while the goal cards' group is faded out
         pregame.explainerView = explainerGo.GetComponent<MatchPregameMechanicExplainerView>();
         pregame.explainerView.closeButton = Build.Button("Close", explainerGo.transform, pregame.explainerView.skip);
+        FieldInfo[] tips = Array.FindAll(typeof(MatchPregameMechanicExplainerView).GetFields(), f => f.FieldType == typeof(GameObject));
+        for (int i = 0; i < tips.Length; i++)
+        {
+            // a tip view per mechanic (prefabMatch3 ... prefabAtomAtom), built once: it fades in, its button closes it
+            if (s_Tips[i] == null)
+            {
+                s_Tips[i] = Build.Prefab("Tip" + tips[i].Name.Substring(6), typeof(RectTransform), typeof(CanvasGroup));
+                Build.Button("Close", s_Tips[i].transform);
+            }
+            tips[i].SetValue(pregame.explainerView, s_Tips[i]);
+        }
         Build.Button("Skip", pregameGo.transform, pregame.skip);
 
         // the goal HUD

@@ -303,6 +303,20 @@ public class MatchTests : EngineTest
     }
 
     [Fact]
+    public void TheGoalsTipShowsTheRoundsMechanicUntilClosed()
+    {
+        StartRound();
+        Engine.RunSeconds(3);
+        Commands.Run("press Canvas/Goal/Tip");
+        Engine.RunSeconds(15);
+        Assert.True(Commands.Find("Canvas/Pregame").activeSelf);
+        Assert.True(Commands.Find("Canvas/Pregame/Explainer/TipMatch3(Clone)").activeSelf);
+        Commands.Run("press Canvas/Pregame/Explainer/TipMatch3(Clone)/Close");
+        Engine.RunSeconds(1);
+        Assert.False(Commands.Find("Canvas/Pregame").activeSelf);
+    }
+
+    [Fact]
     public void MergeTapsAndMarksTheComingPowerupOnBigGroups()
     {
         StartRound(AppModel.GameConfig.MergeGame);
