@@ -260,6 +260,19 @@ public static class MatchScenes
         goalView.subgoalView1Combo = goalView.subgoalViews[0];
         goalView.subgoalView1Pupop = goalView.subgoalViews[0];
         Build.Button("Tip", goalGo.transform, "?").onClick.AddListener(goalView.showTip);
+
+        // the round's callouts: a moment's text where it happened, fading (none for an empty text)
+        MatchGameFlavorView flavor = Build.Ui("Flavor", root, typeof(CanvasGroup), typeof(MatchGameFlavorView)).GetComponent<MatchGameFlavorView>();
+        flavor.CanvasGroup = flavor.GetComponent<CanvasGroup>();
+        flavor.FlavorLabel = Build.Tmp("FlavorLabel", flavor.transform);
+        flavor.EventTextStrings = new[] { "Time's Up!", "Goal Complete!", "", "Cascade!", "Nice!", "All Goals Complete!", "Out of Moves!",
+            "Shuffle!", "Rocket!", "Bomb!", "Spinner!", "Spin Combo!", "", "" };
+        flavor.EventTextColors = new[] { Colors.red(), Colors.green(), Colors.white(), Colors.yellowLt(), Colors.white(), Colors.green(),
+            Colors.red(), Colors.orangeLt(), Colors.blue(), Colors.orange(), Colors.purple() };
+        flavor.PowerupTextStrings = new[] { "", "Zap!", "Zap!", "Double Zap!", "Zap Bomb!", "Boom!", "Double Boom!", "Spin!", "Spin Bomb!",
+            "Spin Zap!", "Double Spin!" };
+        flavor.PowerupTextColors = new[] { Colors.white(), Colors.blue(), Colors.blue(), Colors.blue(), Colors.orange(), Colors.orange(),
+            Colors.orange(), Colors.purple() };
         pregameGo.transform.SetAsLastSibling();
 
         // the controller and its buttons

@@ -19,6 +19,12 @@ public class MatchTests : EngineTest
         get { return MatchGameController.instance; }
     }
 
+    // The text the round's callout showed last.
+    static string Callout
+    {
+        get { return Commands.Find("Canvas/Flavor").GetComponent<MatchGameFlavorView>().FlavorLabel.text; }
+    }
+
     // The input style is static and Merge leaves it at FillStyle; a fresh app starts in SwapStyle.
     public MatchTests()
     {
@@ -113,7 +119,6 @@ public class MatchTests : EngineTest
 
         Assert.Equal(1, Match.game.stage);
         Assert.Equal(10f, Match.game.scoreFromClear);
-        Assert.Contains(MatchGameFlavorView.Event.Match3, MatchGameFlavorView.events);
         Assert.True(Board.isGridStable());
         for (int c = 0; c < 8; c++)
         {
@@ -121,6 +126,25 @@ public class MatchTests : EngineTest
         }
         Assert.Equal("29", Match.goalView.labelMoves.text);
         Assert.True(Match.isMatchInputActive());
+    }
+
+    [Fact]
+    public void TheFlavorCalloutShowsAMomentsTextWhereItHappenedThenFades()
+    {
+        StartRound();
+        MatchGameFlavorView flavor = Commands.Find("Canvas/Flavor").GetComponent<MatchGameFlavorView>();
+        Paint("2,0=5", "3,0=5", "4,1=5");
+        Swap(4, 1, 4, 0);
+        Engine.RunSeconds(0.5f);
+        Assert.Equal("Nice!", flavor.FlavorLabel.text);
+        Assert.Equal(1f, flavor.CanvasGroup.alpha);
+        Assert.Equal(Board.worldPosition(4, 0), flavor.transform.position);
+
+        Engine.RunSeconds(3);
+        Assert.Equal(0f, flavor.CanvasGroup.alpha);
+        Commands.Run("press Canvas/Goal/Tip");
+        Engine.RunSeconds(0.5f);
+        Assert.Equal(0f, flavor.CanvasGroup.alpha);
     }
 
     [Fact]
@@ -171,7 +195,7 @@ public class MatchTests : EngineTest
         Tap(3, 3);
         Engine.RunSeconds(4);
 
-        Assert.Contains(MatchShapeModel.PowerupType.RocketX, MatchGameFlavorView.powerups);
+        Assert.Equal("Zap!", Callout);
         Assert.Equal(50f, Match.game.scoreFromPups);
         Assert.Equal(1, Match.game.stage);
         Assert.NotEqual(MatchShapeModel.PowerupType.RocketX, PowerupAt(3, 3));
@@ -214,7 +238,7 @@ public class MatchTests : EngineTest
         Paint();
         Engine.RunSeconds(5);
 
-        Assert.Contains(MatchGameFlavorView.Event.BoardLocked, MatchGameFlavorView.events);
+        Assert.Equal("Shuffle!", Callout);
         MatchGameRunSolver solver = new MatchGameRunSolver();
         solver.setupGrid(Match, Board);
         Assert.False(solver.checkBoardLocked());
@@ -237,7 +261,7 @@ public class MatchTests : EngineTest
         Engine.RunSeconds(12);
 
         Assert.True(goal.isComplete(Match.game.stage));
-        Assert.Contains(MatchGameFlavorView.Event.GameCompleted, MatchGameFlavorView.events);
+        Assert.Equal("All Goals Complete!", Callout);
         MatchScoreSummaryView summary = Match.scoreSummaryView;
         Assert.True(summary.gameObject.activeSelf);
         Assert.Equal("Game Complete", summary.windowTitle.text);
@@ -263,7 +287,7 @@ public class MatchTests : EngineTest
         Paint("2,0=5", "3,0=5", "4,1=5");
         Swap(4, 1, 4, 0);
         Engine.RunSeconds(8);
-        Assert.Contains(MatchGameFlavorView.Event.OutOfMoves, MatchGameFlavorView.events);
+        Assert.Equal("Out of Moves!", Callout);
         Assert.Equal("Out of Moves", Match.scoreSummaryView.windowTitle.text);
         Assert.False(Match.isMatchInputActive());
     }
@@ -388,7 +412,7 @@ public class MatchTests : EngineTest
         Paint("3,3=X", "4,3=B");
         Swap(3, 3, 4, 3);
         Engine.RunSeconds(5);
-        Assert.Contains(MatchShapeModel.PowerupType.RocketTriple, MatchGameFlavorView.powerups);
+        Assert.Equal("Zap Bomb!", Callout);
         Assert.Equal(500f, Match.game.scoreFromComboPups);
     }
 
@@ -411,7 +435,7 @@ public class MatchTests : EngineTest
         Paint("2,4=B", "3,4=B");
         Tap(2, 4);
         Engine.RunSeconds(5);
-        Assert.Contains(MatchShapeModel.PowerupType.DoubleBomb, MatchGameFlavorView.powerups);
+        Assert.Equal("Double Boom!", Callout);
     }
 
     [Fact]
