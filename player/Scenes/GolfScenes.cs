@@ -160,15 +160,17 @@ public static class GolfScenes
         hole.flagNumber = Build.Text("FlagNumber", hole.flagWaveTransform);
         hole.distanceNumber = Build.Text("DistanceNumber", hole.transform);
         hole.distanceLabel = Build.Text("DistanceLabel", hole.transform);
-        // The cup in metres: its trigger near the bottom, and the tee that fills it from below, leaving
-        // room for the trigger when lowered and lifting the ball clear of it when raised.
+        // The cup in metres (2.5 wide, its floor 2.5 down): its trigger a slab across the floor reaching
+        // just above the lowered tee, so a ball resting anywhere on that tee is in, one dropped onto the
+        // rising tee (a skip) stays above it; and the tee that fills it from below, lifting the ball
+        // clear of the trigger when raised.
         Transform cupFrame = Build.Go("CupFrame", hole.transform).transform;
         cupFrame.localScale = new Vector3(1f / HoleSize, 1f / HoleSize, 1);
-        GameObject cup = Build.Go("Cup", cupFrame, typeof(CircleCollider2D), typeof(GolfTriggerHole));
+        GameObject cup = Build.Go("Cup", cupFrame, typeof(PolygonCollider2D), typeof(GolfTriggerHole));
         cup.layer = (int)LayerModel.Presets.IgnoreRaycast;
-        cup.transform.localPosition = new Vector3(0, -1.9f, 0);
-        CircleCollider2D cupTrigger = cup.GetComponent<CircleCollider2D>();
-        cupTrigger.radius = 0.2f;
+        cup.transform.localPosition = new Vector3(0, -2.5f, 0);
+        PolygonCollider2D cupTrigger = cup.GetComponent<PolygonCollider2D>();
+        cupTrigger.SetPath(0, new[] { new Vector2(-1.25f, 0), new Vector2(1.25f, 0), new Vector2(1.25f, 0.7f), new Vector2(-1.25f, 0.7f) });
         cupTrigger.isTrigger = true;
         hole.holeTrigger = cup.GetComponent<GolfTriggerHole>();
 

@@ -100,6 +100,15 @@ public class GolfTests : EngineTest
     }
 
     [Fact]
+    public void ABallComingToRestOffCentreInTheCupScoresTheHole()
+    {
+        GolfGameController game = StartRound("multiplayer");
+        game.golfBall.teleport(game.currentFlag.transform.position + new Vector3(0.7f, 1, 0));
+        Engine.RunSeconds(3);
+        Assert.Equal(1, game.game.stage);
+    }
+
+    [Fact]
     public void SkipOutOfBoundsPauseEndAndANewGame()
     {
         GolfGameController game = StartRound();
