@@ -175,6 +175,7 @@ public static class GolfScenes
         hole.holeTrigger = cup.GetComponent<GolfTriggerHole>();
 
         GolfHoleTee holeTee = Build.Go("HoleTee", cupFrame, typeof(PolygonCollider2D), typeof(GolfHoleTee)).GetComponent<GolfHoleTee>();
+        holeTee.positionRaised = new Vector3(0, 1.5f, -0.01f);   // its top level with the grass
         holeTee.transform.localPosition = holeTee.positionLowered;
         holeTee.GetComponent<PolygonCollider2D>().SetPath(0, new[] { new Vector2(-1.15f, -3f), new Vector2(1.15f, -3f), new Vector2(1.15f, -1.5f), new Vector2(-1.15f, -1.5f) });
         holeTee.ballSpawnTransform = Build.Go("BallSpawn", holeTee.transform).transform;

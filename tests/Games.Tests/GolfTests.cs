@@ -109,6 +109,19 @@ public class GolfTests : EngineTest
     }
 
     [Fact]
+    public void AfterASinkTheRaisedTeeIsLevelWithTheGrassAndTheNextShotFliesOn()
+    {
+        GolfGameController game = StartRound();
+        Commands.Run("drag Canvas 540 960 138 387");
+        Engine.RunSeconds(12);
+        Assert.Equal(1, game.game.stage);
+        Assert.Equal(game.prevFlag.transform.position.y + 0.5f, game.golfBall.transform.position.y, 1);
+        Commands.Run("drag Canvas 540 960 138 387");
+        Engine.RunSeconds(4);
+        Assert.True(game.golfBall.transform.position.x > game.prevFlag.transform.position.x + 20);
+    }
+
+    [Fact]
     public void SkipOutOfBoundsPauseEndAndANewGame()
     {
         GolfGameController game = StartRound();
