@@ -19,6 +19,10 @@ public static class GolfScenes
 
     const float HoleSize = 100f;
 
+    // The ball colours by picker index, for the round's ball and the home screen's decoys alike; the round
+    // makes index 6 (past GolfBall.GolfBallColorMax) its white default ball, so it is white here too.
+    public static readonly Color[] BallColors = { Colors.white(), Colors.yellowLt(), Colors.red(), Colors.blue(), Colors.green(), Colors.purple(), Colors.white() };
+
     static void Game()
     {
         GameObject cameraGo = Build.Go("Main Camera", null, typeof(Camera), typeof(GolfCamera));
@@ -134,7 +138,7 @@ public static class GolfScenes
         ball.shadowAlphaHeight = new Vector2(0.2f, 0.8f);
         ball.linearDragAir = 0.05f;
         ball.linearDragGround = 1f;
-        ball.ballColors = new[] { Colors.white(), Colors.yellowLt(), Colors.red(), Colors.blue(), Colors.green(), Colors.purple() };
+        ball.ballColors = BallColors;
         ball.allTrails = new TrailRenderer[ball.ballColors.Length];
         for (int i = 0; i < ball.allTrails.Length; i++)
         {

@@ -229,7 +229,7 @@ public static class HomeScenes
             s_GolfBall = Build.Prefab("HomeGolfBall", typeof(SpriteRenderer), typeof(CircleCollider2D), typeof(Rigidbody2D));
             GolfBallDecoy decoy = s_GolfBall.AddComponent<GolfBallDecoy>();
             decoy.sprite = s_GolfBall.GetComponent<SpriteRenderer>();
-            decoy.colors = new Color[] { Colors.white(), Colors.yellowLt(), Colors.red(), Colors.blue(), Colors.green(), Colors.orange(), Colors.purple() };
+            decoy.colors = GolfScenes.BallColors;
             decoy.trails = new GameObject[decoy.colors.Length];
             for (int i = 0; i < decoy.trails.Length; i++)
             {

@@ -162,10 +162,10 @@ public class GolfTests : EngineTest
     {
         Program.Boot(AppModel.GameConfig.Golf);
         Commands.Run("press Canvas/Home/Balls");
-        Commands.Run("press Canvas/Home/BallSelector/Ball2");
-        Assert.Equal(2, PlayerPrefs.GetInt("GOLF_custom_ball_index"));
+        Commands.Run("press Canvas/Home/BallSelector/Ball5");
+        Assert.Equal(5, PlayerPrefs.GetInt("GOLF_custom_ball_index"));
         Engine.RunSeconds(2.2f);
-        GolfBallDecoy decoy = System.Array.Find(Object.FindObjectsOfType<GolfBallDecoy>(), d => d.sprite.color == d.colors[2]);
+        GolfBallDecoy decoy = System.Array.Find(Object.FindObjectsOfType<GolfBallDecoy>(), d => d.sprite.color == d.colors[5]);
         Assert.NotNull(decoy);
         Engine.RunSeconds(0.3f);
         Assert.True(decoy.GetComponent<Rigidbody2D>().velocity.magnitude > 1);
@@ -175,8 +175,8 @@ public class GolfTests : EngineTest
         Commands.Run("play");
         Engine.RunSeconds(4);
         GolfBall ball = GolfGameController.instance.golfBall;
-        Assert.Equal(2, ball.ballColorIndex);
-        Assert.Equal(ball.ballColors[2], ball.image.color);
+        Assert.Equal(5, ball.ballColorIndex);
+        Assert.Equal(decoy.sprite.color, ball.image.color);
     }
 
     [Fact]
