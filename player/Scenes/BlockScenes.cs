@@ -108,6 +108,7 @@ public static class BlockScenes
         ((RectTransform)gridGo.transform).sizeDelta = new Vector2(1000, 1000);
         SlidingGameGrid grid = gridGo.GetComponent<SlidingGameGrid>();
         grid.audioModel = audio;
+        grid.slideOneSlot = triple;   // ThreeSquare steps a slot a swipe; TwoSquare slides all the way
         int rows = controller.gridRows, cols = controller.gridCols;
         grid.slots = new SlidingGridSlot[rows * cols];
         for (int i = 0; i < grid.slots.Length; i++)

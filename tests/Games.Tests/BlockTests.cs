@@ -275,6 +275,23 @@ public class BlockTests : EngineTest
     }
 
     [Fact]
+    public void ATwoSquareSwipeSlidesTilesAllTheWayAndMergesEqualOnes()
+    {
+        Start(AppModel.GameConfig.TwoSQ, "FTUE_seen_countingcube");
+        SlidingGameGrid grid = TwoSquareGameController.instance.gameGrid;
+        foreach (SlidingGridSlot slot in grid.slots)
+        {
+            slot.setOpen(true);
+        }
+        // column 0, top to bottom: . 2 . 2
+        grid.slots[4].setFilled(SlidingShape.spawnShape(grid.cellSize, grid.cellSpacing, SlidingShape.GetStepForValue(2)), false);
+        grid.slots[12].setFilled(SlidingShape.spawnShape(grid.cellSize, grid.cellSpacing, SlidingShape.GetStepForValue(2)), false);
+        Commands.Run("drag Canvas/Game/Grid 500 900 500 600");
+        Engine.RunSeconds(1);
+        Assert.Equal(4, Value(grid, 3, 0));
+    }
+
+    [Fact]
     public void SessionScoreTables()
     {
         CubeCubeGameSession cube = new CubeCubeGameSession();
