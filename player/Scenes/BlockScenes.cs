@@ -75,7 +75,8 @@ public static class BlockScenes
         CubeScoreSummaryView summaryView = Build.Ui("Summary", canvas, typeof(CubeScoreSummaryView)).GetComponent<CubeScoreSummaryView>();
         SummaryButtons(summaryView, summaryView.saveGame, summaryView.exitGame, summaryView.newGame);
         controller.scoreSummaryView = summaryView;
-        controller.helpView = Help(canvas);
+        controller.helpView = Help(canvas, "Drag the pieces from your hand onto the board.",
+            "Fill a row or a column to clear it; clear several at once for a combo.", "The round ends when no piece fits or the time runs out.");
         controller.audioPanel = HomeScenes.SoundPanel(canvas, controller.audioModel);
         Overlays(canvas);
     }
@@ -138,7 +139,11 @@ public static class BlockScenes
         ScoreSummaryView summaryView = Build.Ui("Summary", canvas, typeof(ScoreSummaryView)).GetComponent<ScoreSummaryView>();
         SummaryButtons(summaryView, summaryView.saveGame, summaryView.exitGame, summaryView.newGame);
         controller.scoreSummaryView = summaryView;
-        controller.helpView = Help(canvas);
+        controller.helpView = triple
+            ? Help(canvas, "Swipe to move every tile one space; the next tile slides in.", "1 and 2 make 3; from 3 up, equal tiles merge into double.",
+                "Bigger tiles score more; play until no swipe moves or the time runs out.")
+            : Help(canvas, "Swipe to slide every tile as far as it goes; a new tile comes in.", "Two equal tiles that meet merge into one tile of their sum.",
+                "Build the biggest tile you can before the board locks or the time runs out.");
         if (controller is ThreeSquareGameController three)
         {
             three.audioModel = audio;
@@ -216,8 +221,9 @@ public static class BlockScenes
         view.gameObject.SetActive(false);
     }
 
-    // The help overlay: an intro page and two rule pages in a paged scroll view, and a Done button.
-    static InstructionsView Help(Transform canvas)
+    // The help overlay: an intro page and two rule pages in a paged scroll view, each titled with one of
+    // the lines and with a Done button.
+    static InstructionsView Help(Transform canvas, params string[] lines)
     {
         GameObject go = Build.Stretch(Build.Ui("Help", canvas, typeof(CanvasGroup), typeof(InstructionsView)).transform).gameObject;
         InstructionsView help = go.GetComponent<InstructionsView>();
@@ -231,6 +237,7 @@ public static class BlockScenes
             GameObject page = Build.Ui("Page" + i, help.scrollView.content, i == 0 ? typeof(InstructionPageIntro) : typeof(InstructionPage));
             ((RectTransform)page.transform).anchoredPosition = new Vector2(i * Screen.width, 0);
             help.pages[i] = Refs(page.GetComponent<InstructionPage>());
+            help.pages[i].title.text = lines[i];
             help.pages[i].button.gameObject.AddComponent<CanvasGroup>();
             help.pages[i].button.onClick.AddListener(help.hideInstructions);
             if (page.GetComponent<InstructionPageIntro>() is InstructionPageIntro intro)

@@ -103,6 +103,20 @@ public class BlockTests : EngineTest
         Assert.DoesNotContain(Debug.Lines, l => l.StartsWith("Error"));
     }
 
+    [Fact]
+    public void EachHelpPageSaysHowItsGamePlays()
+    {
+        foreach (AppModel.GameConfig title in new[] { AppModel.GameConfig.CubeCube, AppModel.GameConfig.ThreeSQ, AppModel.GameConfig.TwoSQ })
+        {
+            Engine.Reset();
+            Start(title, null);
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.NotEqual("", Commands.Find("Canvas/Help/Pages/Content/Page" + i + "/title").GetComponent<UnityEngine.UI.Text>().text);
+            }
+        }
+    }
+
     static SlidingShape[] Tiles(SlidingGameGrid grid)
     {
         return grid.slots.Select(s => s.heldShape).Where(t => t != null).ToArray();
