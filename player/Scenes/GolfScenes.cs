@@ -19,6 +19,10 @@ public static class GolfScenes
 
     const float HoleSize = 100f;
 
+    // The ball colours by picker index, for the round's ball and the home screen's decoys alike; the round
+    // makes index 6 (past GolfBall.GolfBallColorMax) its white default ball, so it is white here too.
+    public static readonly Color[] BallColors = { Colors.white(), Colors.yellowLt(), Colors.red(), Colors.blue(), Colors.green(), Colors.purple(), Colors.white() };
+
     static void Game()
     {
         GameObject cameraGo = Build.Go("Main Camera", null, typeof(Camera), typeof(GolfCamera));
@@ -134,7 +138,7 @@ public static class GolfScenes
         ball.shadowAlphaHeight = new Vector2(0.2f, 0.8f);
         ball.linearDragAir = 0.05f;
         ball.linearDragGround = 1f;
-        ball.ballColors = new[] { Colors.white(), Colors.yellowLt(), Colors.red(), Colors.blue(), Colors.green(), Colors.purple() };
+        ball.ballColors = BallColors;
         ball.allTrails = new TrailRenderer[ball.ballColors.Length];
         for (int i = 0; i < ball.allTrails.Length; i++)
         {
@@ -160,19 +164,22 @@ public static class GolfScenes
         hole.flagNumber = Build.Text("FlagNumber", hole.flagWaveTransform);
         hole.distanceNumber = Build.Text("DistanceNumber", hole.transform);
         hole.distanceLabel = Build.Text("DistanceLabel", hole.transform);
-        // The cup in metres: its trigger near the bottom, and the tee that fills it from below, leaving
-        // room for the trigger when lowered and lifting the ball clear of it when raised.
+        // The cup in metres (2.5 wide, its floor 2.5 down): its trigger a slab across the floor reaching
+        // just above the lowered tee, so a ball resting anywhere on that tee is in, one dropped onto the
+        // rising tee (a skip) stays above it; and the tee that fills it from below, lifting the ball
+        // clear of the trigger when raised.
         Transform cupFrame = Build.Go("CupFrame", hole.transform).transform;
         cupFrame.localScale = new Vector3(1f / HoleSize, 1f / HoleSize, 1);
-        GameObject cup = Build.Go("Cup", cupFrame, typeof(CircleCollider2D), typeof(GolfTriggerHole));
+        GameObject cup = Build.Go("Cup", cupFrame, typeof(PolygonCollider2D), typeof(GolfTriggerHole));
         cup.layer = (int)LayerModel.Presets.IgnoreRaycast;
-        cup.transform.localPosition = new Vector3(0, -1.9f, 0);
-        CircleCollider2D cupTrigger = cup.GetComponent<CircleCollider2D>();
-        cupTrigger.radius = 0.2f;
+        cup.transform.localPosition = new Vector3(0, -2.5f, 0);
+        PolygonCollider2D cupTrigger = cup.GetComponent<PolygonCollider2D>();
+        cupTrigger.SetPath(0, new[] { new Vector2(-1.25f, 0), new Vector2(1.25f, 0), new Vector2(1.25f, 0.7f), new Vector2(-1.25f, 0.7f) });
         cupTrigger.isTrigger = true;
         hole.holeTrigger = cup.GetComponent<GolfTriggerHole>();
 
         GolfHoleTee holeTee = Build.Go("HoleTee", cupFrame, typeof(PolygonCollider2D), typeof(GolfHoleTee)).GetComponent<GolfHoleTee>();
+        holeTee.positionRaised = new Vector3(0, 1.5f, -0.01f);   // its top level with the grass
         holeTee.transform.localPosition = holeTee.positionLowered;
         holeTee.GetComponent<PolygonCollider2D>().SetPath(0, new[] { new Vector2(-1.15f, -3f), new Vector2(1.15f, -3f), new Vector2(1.15f, -1.5f), new Vector2(-1.15f, -1.5f) });
         holeTee.ballSpawnTransform = Build.Go("BallSpawn", holeTee.transform).transform;

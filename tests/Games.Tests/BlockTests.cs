@@ -103,6 +103,20 @@ public class BlockTests : EngineTest
         Assert.DoesNotContain(Debug.Lines, l => l.StartsWith("Error"));
     }
 
+    [Fact]
+    public void EachHelpPageSaysHowItsGamePlays()
+    {
+        foreach (AppModel.GameConfig title in new[] { AppModel.GameConfig.CubeCube, AppModel.GameConfig.ThreeSQ, AppModel.GameConfig.TwoSQ })
+        {
+            Engine.Reset();
+            Start(title, null);
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.NotEqual("", Commands.Find("Canvas/Help/Pages/Content/Page" + i + "/title").GetComponent<UnityEngine.UI.Text>().text);
+            }
+        }
+    }
+
     static SlidingShape[] Tiles(SlidingGameGrid grid)
     {
         return grid.slots.Select(s => s.heldShape).Where(t => t != null).ToArray();
@@ -272,6 +286,23 @@ public class BlockTests : EngineTest
         Assert.Equal(new[] { 4, 4, 8, 8 }, new[] { Value(grid, 0, 3), Value(grid, 1, 3), Value(grid, 2, 3), Value(grid, 3, 3) });
         Assert.Equal(2, Value(grid, 1, 2));
         Assert.Equal(8, grid.maxValue);
+    }
+
+    [Fact]
+    public void ATwoSquareSwipeSlidesTilesAllTheWayAndMergesEqualOnes()
+    {
+        Start(AppModel.GameConfig.TwoSQ, "FTUE_seen_countingcube");
+        SlidingGameGrid grid = TwoSquareGameController.instance.gameGrid;
+        foreach (SlidingGridSlot slot in grid.slots)
+        {
+            slot.setOpen(true);
+        }
+        // column 0, top to bottom: . 2 . 2
+        grid.slots[4].setFilled(SlidingShape.spawnShape(grid.cellSize, grid.cellSpacing, SlidingShape.GetStepForValue(2)), false);
+        grid.slots[12].setFilled(SlidingShape.spawnShape(grid.cellSize, grid.cellSpacing, SlidingShape.GetStepForValue(2)), false);
+        Commands.Run("drag Canvas/Game/Grid 500 900 500 600");
+        Engine.RunSeconds(1);
+        Assert.Equal(4, Value(grid, 3, 0));
     }
 
     [Fact]

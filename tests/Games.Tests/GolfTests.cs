@@ -100,6 +100,28 @@ public class GolfTests : EngineTest
     }
 
     [Fact]
+    public void ABallComingToRestOffCentreInTheCupScoresTheHole()
+    {
+        GolfGameController game = StartRound("multiplayer");
+        game.golfBall.teleport(game.currentFlag.transform.position + new Vector3(0.7f, 1, 0));
+        Engine.RunSeconds(3);
+        Assert.Equal(1, game.game.stage);
+    }
+
+    [Fact]
+    public void AfterASinkTheRaisedTeeIsLevelWithTheGrassAndTheNextShotFliesOn()
+    {
+        GolfGameController game = StartRound();
+        Commands.Run("drag Canvas 540 960 138 387");
+        Engine.RunSeconds(12);
+        Assert.Equal(1, game.game.stage);
+        Assert.Equal(game.prevFlag.transform.position.y + 0.5f, game.golfBall.transform.position.y, 1);
+        Commands.Run("drag Canvas 540 960 138 387");
+        Engine.RunSeconds(4);
+        Assert.True(game.golfBall.transform.position.x > game.prevFlag.transform.position.x + 20);
+    }
+
+    [Fact]
     public void SkipOutOfBoundsPauseEndAndANewGame()
     {
         GolfGameController game = StartRound();
@@ -140,10 +162,10 @@ public class GolfTests : EngineTest
     {
         Program.Boot(AppModel.GameConfig.Golf);
         Commands.Run("press Canvas/Home/Balls");
-        Commands.Run("press Canvas/Home/BallSelector/Ball2");
-        Assert.Equal(2, PlayerPrefs.GetInt("GOLF_custom_ball_index"));
+        Commands.Run("press Canvas/Home/BallSelector/Ball5");
+        Assert.Equal(5, PlayerPrefs.GetInt("GOLF_custom_ball_index"));
         Engine.RunSeconds(2.2f);
-        GolfBallDecoy decoy = System.Array.Find(Object.FindObjectsOfType<GolfBallDecoy>(), d => d.sprite.color == d.colors[2]);
+        GolfBallDecoy decoy = System.Array.Find(Object.FindObjectsOfType<GolfBallDecoy>(), d => d.sprite.color == d.colors[5]);
         Assert.NotNull(decoy);
         Engine.RunSeconds(0.3f);
         Assert.True(decoy.GetComponent<Rigidbody2D>().velocity.magnitude > 1);
@@ -153,8 +175,8 @@ public class GolfTests : EngineTest
         Commands.Run("play");
         Engine.RunSeconds(4);
         GolfBall ball = GolfGameController.instance.golfBall;
-        Assert.Equal(2, ball.ballColorIndex);
-        Assert.Equal(ball.ballColors[2], ball.image.color);
+        Assert.Equal(5, ball.ballColorIndex);
+        Assert.Equal(decoy.sprite.color, ball.image.color);
     }
 
     [Fact]

@@ -20,6 +20,12 @@ public class MatchTests : EngineTest
         get { return MatchGameController.instance; }
     }
 
+    // The text the round's callout showed last.
+    static string Callout
+    {
+        get { return Commands.Find("Canvas/Flavor").GetComponent<MatchGameFlavorView>().FlavorLabel.text; }
+    }
+
     // The input style is static and Merge leaves it at FillStyle; a fresh app starts in SwapStyle.
     public MatchTests()
     {
@@ -114,7 +120,6 @@ public class MatchTests : EngineTest
 
         Assert.Equal(1, Match.game.stage);
         Assert.Equal(10f, Match.game.scoreFromClear);
-        Assert.Contains(MatchGameFlavorView.Event.Match3, MatchGameFlavorView.events);
         Assert.True(Board.isGridStable());
         for (int c = 0; c < 8; c++)
         {
@@ -122,6 +127,25 @@ public class MatchTests : EngineTest
         }
         Assert.Equal("29", Match.goalView.labelMoves.text);
         Assert.True(Match.isMatchInputActive());
+    }
+
+    [Fact]
+    public void TheFlavorCalloutShowsAMomentsTextWhereItHappenedThenFades()
+    {
+        StartRound();
+        MatchGameFlavorView flavor = Commands.Find("Canvas/Flavor").GetComponent<MatchGameFlavorView>();
+        Paint("2,0=5", "3,0=5", "4,1=5");
+        Swap(4, 1, 4, 0);
+        Engine.RunSeconds(0.5f);
+        Assert.Equal("Nice!", flavor.FlavorLabel.text);
+        Assert.Equal(1f, flavor.CanvasGroup.alpha);
+        Assert.Equal(Board.worldPosition(4, 0), flavor.transform.position);
+
+        Engine.RunSeconds(3);
+        Assert.Equal(0f, flavor.CanvasGroup.alpha);
+        Commands.Run("press Canvas/Goal/Tip");
+        Engine.RunSeconds(0.5f);
+        Assert.Equal(0f, flavor.CanvasGroup.alpha);
     }
 
     [Fact]
@@ -172,7 +196,7 @@ public class MatchTests : EngineTest
         Tap(3, 3);
         Engine.RunSeconds(4);
 
-        Assert.Contains(MatchShapeModel.PowerupType.RocketX, MatchGameFlavorView.powerups);
+        Assert.Equal("Zap!", Callout);
         Assert.Equal(50f, Match.game.scoreFromPups);
         Assert.Equal(1, Match.game.stage);
         Assert.NotEqual(MatchShapeModel.PowerupType.RocketX, PowerupAt(3, 3));
@@ -215,7 +239,7 @@ public class MatchTests : EngineTest
         Paint();
         Engine.RunSeconds(5);
 
-        Assert.Contains(MatchGameFlavorView.Event.BoardLocked, MatchGameFlavorView.events);
+        Assert.Equal("Shuffle!", Callout);
         MatchGameRunSolver solver = new MatchGameRunSolver();
         solver.setupGrid(Match, Board);
         Assert.False(solver.checkBoardLocked());
@@ -238,7 +262,7 @@ public class MatchTests : EngineTest
         Engine.RunSeconds(12);
 
         Assert.True(goal.isComplete(Match.game.stage));
-        Assert.Contains(MatchGameFlavorView.Event.GameCompleted, MatchGameFlavorView.events);
+        Assert.Equal("All Goals Complete!", Callout);
         MatchScoreSummaryView summary = Match.scoreSummaryView;
         Assert.True(summary.gameObject.activeSelf);
         Assert.Equal("Game Complete", summary.windowTitle.text);
@@ -288,7 +312,7 @@ public class MatchTests : EngineTest
         Paint("2,0=5", "3,0=5", "4,1=5");
         Swap(4, 1, 4, 0);
         Engine.RunSeconds(8);
-        Assert.Contains(MatchGameFlavorView.Event.OutOfMoves, MatchGameFlavorView.events);
+        Assert.Equal("Out of Moves!", Callout);
         Assert.Equal("Out of Moves", Match.scoreSummaryView.windowTitle.text);
         Assert.False(Match.isMatchInputActive());
     }
@@ -328,6 +352,20 @@ public class MatchTests : EngineTest
     }
 
     [Fact]
+    public void TheGoalsTipShowsTheRoundsMechanicUntilClosed()
+    {
+        StartRound();
+        Engine.RunSeconds(3);
+        Commands.Run("press Canvas/Goal/Tip");
+        Engine.RunSeconds(15);
+        Assert.True(Commands.Find("Canvas/Pregame").activeSelf);
+        Assert.True(Commands.Find("Canvas/Pregame/Explainer/TipMatch3(Clone)").activeSelf);
+        Commands.Run("press Canvas/Pregame/Explainer/TipMatch3(Clone)/Close");
+        Engine.RunSeconds(1);
+        Assert.False(Commands.Find("Canvas/Pregame").activeSelf);
+    }
+
+    [Fact]
     public void MergeTapsAndMarksTheComingPowerupOnBigGroups()
     {
         StartRound(AppModel.GameConfig.MergeGame);
@@ -344,6 +382,29 @@ public class MatchTests : EngineTest
         Assert.Same(bomb, Board.tiles[6, 6].decal.sprite);
         Assert.Same(bomb, Board.tiles[5, 7].decal.sprite);
         Assert.NotSame(bomb, Board.tiles[4, 4].decal.sprite);
+    }
+
+    [Fact]
+    public void MergeTilesOutsideAGroupShowNoPowerupDecal()
+    {
+        StartRound(AppModel.GameConfig.MergeGame);
+        foreach (int col in new[] { 2, 0, 2 })
+        {
+            Tap(col, 4);
+            Engine.RunSeconds(3);
+        }
+        int stale = 0;
+        for (int c = 0; c < Board.cols; c++)
+        {
+            for (int r = 0; r < Board.rows; r++)
+            {
+                MatchTile tile = Board.tiles[c, r];
+                bool lone = Array.TrueForAll(new[] { (c - 1, r), (c + 1, r), (c, r - 1), (c, r + 1) }, n => !Board.indexInRange(new Vector2Int(n.Item1, n.Item2))
+                    || Board.tiles[n.Item1, n.Item2].model != tile.model);
+                stale += lone && tile.decal.sprite != tile.model.decalSprite ? 1 : 0;
+            }
+        }
+        Assert.Equal(0, stale);
     }
 
     // ---- the rules ----
@@ -376,7 +437,7 @@ public class MatchTests : EngineTest
         Paint("3,3=X", "4,3=B");
         Swap(3, 3, 4, 3);
         Engine.RunSeconds(5);
-        Assert.Contains(MatchShapeModel.PowerupType.RocketTriple, MatchGameFlavorView.powerups);
+        Assert.Equal("Zap Bomb!", Callout);
         Assert.Equal(500f, Match.game.scoreFromComboPups);
     }
 
@@ -399,7 +460,7 @@ public class MatchTests : EngineTest
         Paint("2,4=B", "3,4=B");
         Tap(2, 4);
         Engine.RunSeconds(5);
-        Assert.Contains(MatchShapeModel.PowerupType.DoubleBomb, MatchGameFlavorView.powerups);
+        Assert.Equal("Double Boom!", Callout);
     }
 
     [Fact]
