@@ -387,29 +387,16 @@ public static class MatchScenes
 
         rating.parentDetail = Build.Ui("Detail", go.transform);
         Transform detail = rating.parentDetail.transform;
-        Graphic[][] feel = new Graphic[5][];
-        for (int i = 0; i < feel.Length; i++)
-        {
-            int value = i + 1;
-            feel[i] = Graphics(Build.Button("Feel" + value, detail, () => rating.setFeelRating(value)));
-        }
-        rating.graphicBtnRate1 = feel[0];
-        rating.graphicBtnRate2 = feel[1];
-        rating.graphicBtnRate3 = feel[2];
-        rating.graphicBtnRate4 = feel[3];
-        rating.graphicBtnRate5 = feel[4];
-        Graphic[][] notes = new Graphic[5][];
-        string[] names = { "Bug", "TooHard", "TooEasy", "NotFun", "VeryFun" };
-        for (int i = 0; i < notes.Length; i++)
-        {
-            int which = i;
-            notes[i] = Graphics(Build.Button(names[i], detail, () => rating.toggleNoteBtn(which)));
-        }
-        rating.graphicBtnBug = notes[0];
-        rating.graphicBtnHard = notes[1];
-        rating.graphicBtnEasy = notes[2];
-        rating.graphicBtnNotFun = notes[3];
-        rating.graphicBtnVeryFun = notes[4];
+        rating.graphicBtnRate1 = Graphics(Build.Button("Feel1", detail, () => rating.setFeelRating(1)));
+        rating.graphicBtnRate2 = Graphics(Build.Button("Feel2", detail, () => rating.setFeelRating(2)));
+        rating.graphicBtnRate3 = Graphics(Build.Button("Feel3", detail, () => rating.setFeelRating(3)));
+        rating.graphicBtnRate4 = Graphics(Build.Button("Feel4", detail, () => rating.setFeelRating(4)));
+        rating.graphicBtnRate5 = Graphics(Build.Button("Feel5", detail, () => rating.setFeelRating(5)));
+        rating.graphicBtnBug = Graphics(Build.Button("Bug", detail, () => rating.toggleNoteBtn(0)));
+        rating.graphicBtnHard = Graphics(Build.Button("TooHard", detail, () => rating.toggleNoteBtn(1)));
+        rating.graphicBtnEasy = Graphics(Build.Button("TooEasy", detail, () => rating.toggleNoteBtn(2)));
+        rating.graphicBtnNotFun = Graphics(Build.Button("NotFun", detail, () => rating.toggleNoteBtn(3)));
+        rating.graphicBtnVeryFun = Graphics(Build.Button("VeryFun", detail, () => rating.toggleNoteBtn(4)));
         rating.noteField = Build.Ui("Note", detail, typeof(TMP_InputField)).GetComponent<TMP_InputField>();
         rating.noteField.onValueChanged.AddListener(rating.notesUpdated);
         Build.Button("Send", detail, rating.submitRatings);
