@@ -24,6 +24,8 @@ public class ActionSheet : MonoBehaviour
 
   // void vars
   bool shown;
+  Coroutine hideRoutine;
+  Vector3 hideStart;
   
   // ---------------------------------------------------------------------------
   // LIFECYCLE
@@ -75,6 +77,13 @@ public class ActionSheet : MonoBehaviour
     if (shown) return;
     shown = true;
 
+    if (hideRoutine != null)
+    {
+      StopCoroutine(hideRoutine);
+      hideRoutine = null;
+      dialogTransform.position = hideStart;
+    }
+
     if (animated)
     {
       Vector3 start = dialogTransform.position + new Vector3(0, -100, 0);
@@ -98,7 +107,8 @@ public class ActionSheet : MonoBehaviour
     {
       Vector3 start = dialogTransform.position;
       Vector3 end = dialogTransform.position + new Vector3(0, -100, 0);
-      StartCoroutine(Anims.interp(animSpeedOut, 0, Anims.Modes.EaseIn, delegate(float pct) {
+      hideStart = start;
+      hideRoutine = StartCoroutine(Anims.interp(animSpeedOut, 0, Anims.Modes.EaseIn, delegate(float pct) {
         if (canvasGroup != null)
         {
           canvasGroup.alpha = 1-pct;
@@ -108,6 +118,7 @@ public class ActionSheet : MonoBehaviour
       null,
       // finished
       delegate {
+        hideRoutine = null;
         dialogTransform.position = start;
         gameObject.SetActive(false);
       }));
