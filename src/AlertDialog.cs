@@ -81,6 +81,7 @@ public class AlertDialog : MonoBehaviour
 
     if (animated)
     {
+      StopAllCoroutines();
       StartCoroutine(Anims.interp(animSpeed, 0, Anims.Modes.EaseOut, delegate(float pct) {
         if (canvasGroup != null)
         {
@@ -94,7 +95,11 @@ public class AlertDialog : MonoBehaviour
       // Stops any fade still running, so a closing animation cannot dim or deactivate the dialog
       // after this immediate show.
       StopAllCoroutines();
-      canvasGroup.alpha = 1;
+      if (canvasGroup != null)
+      {
+        canvasGroup.alpha = 1;
+      }
+      dialogTransform.localScale = Vector3.one;
     }
 
     // buttons
@@ -121,8 +126,7 @@ public class AlertDialog : MonoBehaviour
       null,
       // finished
       delegate {
-        // Puts the scale back to full after the shrink; a non-animated show leaves scale alone and
-        // would otherwise appear at 90%.
+        // Puts the scale back to full after the shrink.
         dialogTransform.localScale = Vector3.one;
         gameObject.SetActive(false);
       }));
