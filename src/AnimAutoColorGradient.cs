@@ -79,18 +79,22 @@ public class AnimAutoColorGradient : AnimAutoBase {
 
     private void setOffsetColors(float pct) {
 
-        int total = graphics.Length + sprites.Length;
+        int total = (graphics != null ? graphics.Length : 0) + (sprites != null ? sprites.Length : 0);
         float segment = Mathf.Clamp01(fitOffsetsToPercent) / total;
 
-        int count = graphics.Length;
+        int count = graphics != null ? graphics.Length : 0;
         for (int i = 0; i < count; i++) {
-            graphics[i].color = gradient.Evaluate(pct);
+            if (graphics[i] != null) {
+                graphics[i].color = useAlphaOverride ? Colors.alpha(gradient.Evaluate(pct), forceAlpha) : gradient.Evaluate(pct);
+            }
             pct = (pct + segment) % 1;
         }
 
-        count = sprites.Length;
+        count = sprites != null ? sprites.Length : 0;
         for (int i = 0; i < count; i++) {
-            sprites[i].color = gradient.Evaluate(pct);
+            if (sprites[i] != null) {
+                sprites[i].color = useAlphaOverride ? Colors.alpha(gradient.Evaluate(pct), forceAlpha) : gradient.Evaluate(pct);
+            }
             pct = (pct + segment) % 1;
         }
 
@@ -99,7 +103,7 @@ public class AnimAutoColorGradient : AnimAutoBase {
     public void setAlpha(float newAlpha) {
         useAlphaOverride = true;
         forceAlpha = newAlpha;
-        setAllColors(lastColor);
+        updateColor();
     }
 
 }
