@@ -60,7 +60,7 @@ public class AnimSequence : MonoBehaviour, IAnimSeq {
   public float duration () {
     float dur = 0.0f;
     for (int i = 0; i < elements.Length; i++) {
-      dur += elements [i].duration ();
+      dur += elements [i].duration (animSpeed);
     }
     return dur;
   }
