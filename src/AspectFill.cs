@@ -21,8 +21,8 @@ public class AspectFill:MonoBehaviour
         RectTransform myRT = (RectTransform)transform;
         Rect myRect = transform.worldRect();
         Rect parentRect = transform.parent.worldRect();
-        int fwidth = img.sprite.texture.width;
-        int fheight = img.sprite.texture.height;
+        float fwidth = img.sprite.rect.width;
+        float fheight = img.sprite.rect.height;
         float aspect = (float)fwidth / (float)fheight;
 
         // myRect scaled to image aspect

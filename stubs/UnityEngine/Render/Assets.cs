@@ -145,6 +145,11 @@ namespace UnityEngine
             get { return m_Texture; }
         }
 
+        public Rect rect
+        {
+            get { return m_Rect; }
+        }
+
         // Local bounds in world units around the pivot.
         public Bounds bounds
         {
