@@ -558,11 +558,11 @@ public class AudioModel : MonoBehaviour {
     public bool PauseMusic(bool animated = false) {
         if (activeMusic != null) {
             if (animated) {
-                // The callback reads activeMusic when the fade ends, so it pauses whichever track
-                // is active at that point.
-                StartCoroutine(Anims.fadeOut(activeMusic, musicFadeOut, 0, Anims.Modes.EaseIn,
+                // The callback pauses the track that was active when the fade began.
+                AudioSource faded = activeMusic;
+                StartCoroutine(Anims.fadeOut(faded, musicFadeOut, 0, Anims.Modes.EaseIn,
                     () => {
-                        activeMusic.Pause();
+                        faded.Pause();
                     }));
             } else {
                 // An immediate pause also sets the volume to zero; ResumeMusic restores it through
