@@ -43,7 +43,7 @@ public class AutoAnimObjectSwitcher : MonoBehaviour {
             localTime += Time.deltaTime;
             if (localTime >= animPeriod) {
                 if (animReflected) {
-                    localTime = animPeriod - localTime;
+                    localTime = animPeriod - (localTime - animPeriod);
                     animReverse = true;
                 }
             }
