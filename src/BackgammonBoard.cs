@@ -693,9 +693,9 @@ public class BackgammonBoard : MonoBehaviour {
                             return gameCtrl.dice[1];
                         }
                     } else {
-                        if (first < stacks.Length && second > stacks.Length) {
+                        if (first < stacks.Length && second >= stacks.Length) {
                             return gameCtrl.dice[0];
-                        } else if (second < stacks.Length && first > stacks.Length) {
+                        } else if (second < stacks.Length && first >= stacks.Length) {
                             return gameCtrl.dice[1];
                         }
                     }
