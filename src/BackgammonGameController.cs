@@ -225,7 +225,7 @@ public class BackgammonGameController : TimedGameController, IGameControllerDele
 
         endGameDialog.hide ();
         StartCoroutine (Anims.delay (gameEndDelay, () => {
-            confirmEndGame (GameSession.REASON_COMPLETE);
+            confirmEndGame (GameSession.REASON_TIMEOUT);
         }));
     }
 
@@ -679,7 +679,7 @@ public class BackgammonGameController : TimedGameController, IGameControllerDele
             // capture on Far end so animate that first
             setMoveTaken (0);
             countTotalMoves (checker);
-            undoTrackMove (checker, toStack, 0);
+            undoTrackMove (checker, stackB, 0);
             yield return animateCheckerOneStack (checker, stackB, false);
 
             setMoveTaken (1);
@@ -691,7 +691,7 @@ public class BackgammonGameController : TimedGameController, IGameControllerDele
             // capture on close end so animate that first or 
             setMoveTaken (0);
             countTotalMoves (checker);
-            undoTrackMove (checker, toStack, 0);
+            undoTrackMove (checker, stackA, 0);
             yield return animateCheckerOneStack (checker, stackA, false);
 
             setMoveTaken (1);
