@@ -239,6 +239,12 @@ public class BackgammonGameSession : GameSession
     public void undoMove(float prevScore, int prevCaps, int prevPlayerGoals)
     {
         totalMoves--;
+        float undoneCaps = 0;
+        for (int i = prevCaps + 1; i <= capStreak; i++) {
+            undoneCaps += scorePtsCapture * i;
+            playerCaps--;
+        }
+        scoreFromCaps -= undoneCaps;
         capStreak = prevCaps;
         score = prevScore;
         playerGoals = prevPlayerGoals;
