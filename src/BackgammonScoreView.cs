@@ -100,6 +100,9 @@ public class BackgammonScoreView : MonoBehaviour {
 			for (int i = activeChildrenCount - 1; i >= num; i--) {
 				parentCapPlayer.GetChild (i).gameObject.Deactivate ();
 			}
+			for (int i = 0; i < num; i++) {
+				parentCapPlayer.GetChild (i).gameObject.Activate ();
+			}
 		} else {
 			for (int i = 0; i < activeChildrenCount; i++) {
 				parentCapPlayer.GetChild (i).gameObject.Activate ();
