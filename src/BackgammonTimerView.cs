@@ -61,8 +61,8 @@ public class BackgammonTimerView : GameTimerView
 		int numColors = bonusTextColors.Length;
 		float lerp = 1.0f / numColors;
 		for (int i = 1; i < numColors; i++) {
-			bonusTextColors [i] = currColor;
 			currColor = Colors.next (currColor, lerp);
+			bonusTextColors [i] = currColor;
 		}
 	}
 
@@ -124,7 +124,7 @@ public class BackgammonTimerView : GameTimerView
 		StartCoroutine (Anims.scale (tf, 0.0f, bonusScaleMax, bonusScaleTime, 0.0f, bonusScaleMode));
 		StartCoroutine (Anims.move (tf, target1, target2, bonusMoveTime, 0.0f, bonusMoveMode, () => {
 			DeviceMonitor.highFPS ();
-			StartCoroutine (Anims.fadeOut (go, fadeOutDelay, fadeOutTime));
+			StartCoroutine (Anims.fadeOut (go, fadeOutTime, fadeOutDelay));
 			float f = 0.4f;
 			StartCoroutine (Anims.scale (tf, bonusScaleMax, 0.0f, f, fadeOutDelay, Anims.Modes.EaseIn, () => {
 				Extensions.Deactivate (go);
