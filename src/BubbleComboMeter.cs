@@ -191,6 +191,8 @@ public class BubbleComboMeter : MonoBehaviour
 		}
 		else
 		{
+			StopAllCoroutines();
+
 			for (int i = 0; i < slotBGs.Length; i++)
 			{
 				if (i >= slotNum)
