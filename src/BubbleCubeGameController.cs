@@ -565,6 +565,7 @@ public class BubbleCubeGameController : TimedGameController
 
     public void bubbleCollided(BubbleShape shape, BubbleShape otherShape, Vector3 moveDelta) {
         BubbleShape fromShape = shape;
+        bool gameComplete = false;
 
         if (shape.powerupType == BubbleShape.PowerupType.Rainbow && otherShape != null && otherShape.powerupType != BubbleShape.PowerupType.Rainbow) {
             shape.colorIndex = otherShape.colorIndex;
@@ -600,6 +601,7 @@ public class BubbleCubeGameController : TimedGameController
             gameGrid.updateGridColors();
 
             if (solver.checkGameComplete()) {
+                gameComplete = true;
                 bubbleTimerView.spawnGameComplete();
                 StartCoroutine(delayedEndGame(3, gameEndDelay));
             }
@@ -614,7 +616,7 @@ public class BubbleCubeGameController : TimedGameController
             bubbleTimerView.setBonus(0, true);
         }
 
-        if (!gameEnded) {   // not canceled due to game completion
+        if (!gameEnded && !gameComplete) {   // not canceled due to game completion
             if (advanceStageCounter()) {
                 audioModel.Play(audioModel.loadCannonHopper);
 
