@@ -67,8 +67,8 @@ public class BubbleGameGrid : MonoBehaviour {
         this.cols = cols;
         this.rows = rows;
         if (gridShapes != null && gridShapes.Length > 0) {
-            for (int r = 0; r < rows; r++) {
-                for (int c = 0; c < cols; c++) {
+            for (int r = 0; r < gridShapes.GetLength(0); r++) {
+                for (int c = 0; c < gridShapes.GetLength(1); c++) {
                     if (gridShapes[r, c] != null) {
                         gridShapes[r, c].deactivate();
                     }
@@ -82,6 +82,10 @@ public class BubbleGameGrid : MonoBehaviour {
                 for (int i = 0; i < shapes.Length; i++) {
                     shapes[i].deactivate();
                 }
+            }
+            if (gridShapes.GetLength(0) != rows || gridShapes.GetLength(1) != cols) {
+                gridShapes = new BubbleShape[rows, cols];
+                gridSupports = new SupportDir[rows, cols];
             }
         }
         else {
@@ -305,6 +309,11 @@ public class BubbleGameGrid : MonoBehaviour {
                 int hitRow = (int) hitPos.y;
                 Dictionary<BubbleShape, Vector3> scoreShapes = null;
                 if (checkCombinations(hitCol, hitRow, 2, out scoreShapes, shape)) {
+                    foreach (var kV in scoreShapes) {
+                        if (kV.Key != shape) {
+                            removeShape(kV.Key, (int) kV.Value.x, (int) kV.Value.y);
+                        }
+                    }
                     processCombinations(scoreShapes);
                     // Nudge existing shapes
                     nudgeGrid(offsetCol, offsetRow, 2, shape.mTransform.position);
