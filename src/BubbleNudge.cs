@@ -27,12 +27,12 @@ internal struct BubbleNudge {
 		}
 
 		if ( nudgeDelay > 0f ) {
-			nudgeDelay -= Time.deltaTime;
+			nudgeDelay -= deltaTime;
 			if ( nudgeDelay < 0f ) {
 				nudgeTime += -nudgeDelay;
 			}
 		} else {
-			nudgeTime += Time.deltaTime;
+			nudgeTime += deltaTime;
 		}
 
 		return nudgeTime >= maxTime;
