@@ -384,7 +384,7 @@ public class BubbleShape : MonoBehaviour
                 break;
             case MoveState.Nudging:
                 //stop the active nudge if were not going back to a nudge state
-                if (toState != MoveState.MoveShift && toState != MoveState.MoveToGrid && toState != MoveState.Popping)
+                if (toState != MoveState.Nudging && toState != MoveState.MoveShift && toState != MoveState.MoveToGrid && toState != MoveState.Popping)
                 {
                     stopNudge();
                 }
@@ -799,6 +799,7 @@ public class BubbleShape : MonoBehaviour
                 // Hit something!
                 Vector3 priorPos = mTransform.position;
                 var priorDist = fireDist;
+                bool continueCast = false;
 
                 foreach (var hit in hits)
                 {
@@ -820,7 +821,7 @@ public class BubbleShape : MonoBehaviour
                         fireDist = priorDist;
                     }
 
-                    bool continueCast = true;
+                    continueCast = true;
                     // Bubble collision
                     var otherShape = hit.collider.gameObject.GetComponent<BubbleShape>();
                     if (otherShape != null)
@@ -861,6 +862,12 @@ public class BubbleShape : MonoBehaviour
                     }
                     if (continueCast)
                         break;
+                }
+
+                if (!continueCast)
+                {
+                    mTransform.position = priorPos + fireVel * priorDist;
+                    fireDist = 0f;
                 }
             }
         } while (fireDist > 0f);
