@@ -84,6 +84,7 @@ public class BubbleThemedAlertDialogView : MonoBehaviour
 
         if (animated)
         {
+            StopAllCoroutines();
             StartCoroutine(Anims.interp(this.animSpeed, 0f, Anims.Modes.EaseOut, delegate (float pct)
             {
                 if (this.canvasGroup != null)
@@ -99,6 +100,7 @@ public class BubbleThemedAlertDialogView : MonoBehaviour
             // to 1.
             StopAllCoroutines();
             canvasGroup.alpha = 1f;
+            dialogTransform.localScale = Vector3.one;
         }
 
         startFuses();
