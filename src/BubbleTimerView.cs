@@ -93,7 +93,7 @@ public class BubbleTimerView : GameTimerView
         base.warmup();
         prefabPool.warmup(multiplierAddPrefab, poolSizeMultiplier);
         prefabPool.warmup(streakBonusPrefab, 10);
-        prefabPool.warmup(streakBonusPrefab, 1);
+        prefabPool.warmup(streakBrokenPrefab, 1);
     }
 
     void Update()
@@ -120,11 +120,11 @@ public class BubbleTimerView : GameTimerView
 
         float delay = 0f;
         float diff = Time.timeSinceLevelLoad - lastInfoEffectTime;
-        lastInfoEffectTime = Time.timeSinceLevelLoad;
         if (GameTimerView.minInfoEffectTime > diff)
         {
             delay = GameTimerView.minInfoEffectTime - diff;
         }
+        lastInfoEffectTime = Time.timeSinceLevelLoad + delay;
 
         GameObject go = spawnScoreAdd();
         Transform transform = go.transform;
@@ -165,7 +165,7 @@ public class BubbleTimerView : GameTimerView
     public void setBonus(int bonus, bool animated)
     {
         bonusValue = bonus;
-        lastMultiplier = bonus;
+        if (bonus > 1) lastMultiplier = bonus;
         this.bonusPanel.StopAllCoroutines();
 
         if (bonusValue > 1)
