@@ -59,6 +59,8 @@ public class ChessBlitzGameController : TimedGameController, IGameControllerDele
 
     private Stack<ChessBlitzGameController.ChessMove> UndoMoves = new Stack<ChessMove>(10);
 
+    private bool moveCaptured;
+
     //---------------------------------------------------
     // Structs & Enums
     //---------------------------------------------------
@@ -202,12 +204,21 @@ public class ChessBlitzGameController : TimedGameController, IGameControllerDele
     {
         AudioModel.TriggerImpact (AudioModel.Impact.Light);
         audioModel.Play (audioModel.playerCheckPlaced);
+        if (moveCaptured) {
+            moveCaptured = false;
+            UndoMoves.Clear();
+            undoButton.interactable = false;
+        } else {
+            UndoMoves.Push(new ChessMove { Piece = piece, PreviousPosition = previousGridPosition });
+            undoButton.interactable = true;
+        }
         GlobalContext.Invoke<ConsumeTurnActionSignal>(1);
     }
 
     [ListenTo(typeof(ChessPieceCapturedSignal), ListenerType.Every)]
     public void OnChessPieceCapturedSignal(ChessPiece piece, ChessPiece capturedByPiece) 
     {
+        moveCaptured = true;
         piece.mTransform.SetAsLastSibling();
         StartCoroutine (FadeOutCanvasGroup (piece.canvasGroup, 0.49f));
         StartCoroutine (Anims.move (
@@ -258,6 +269,12 @@ public class ChessBlitzGameController : TimedGameController, IGameControllerDele
     public void UndoLastMove() {
         if (UndoMoves.Count > 0) {
             var chessyMove = UndoMoves.Pop();
+            if (session.currentTurnTeam != chessyMove.Piece.Team) {
+                session.currentTurnTeam = chessyMove.Piece.Team;
+                session.currentTurnNumActions = 0;
+                GlobalContext.Invoke<StartTurnSignal>(session.currentTurnTeam);
+            }
+            session.currentTurnNumActions++;
 
             StartCoroutine(UndoMoveAnim(chessyMove));
        

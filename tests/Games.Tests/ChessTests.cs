@@ -294,6 +294,24 @@ public class ChessTests : EngineTest
     }
 
     [Fact]
+    public void ChessBlitzUndoGivesTheMoveBack()
+    {
+        Start(AppModel.GameConfig.ChessBlitz);
+        ChessBlitzGameController game = Object.FindObjectOfType<ChessBlitzGameController>();
+        TMPro.TMP_Text turn = Object.FindObjectOfType<TurnIndicator>().TurnValueLabel;
+        ChessPiece pawn = pieces[4, 1];
+        Assert.True(Move(P(4, 1), P(4, 3)));
+        Assert.True(game.undoButton.interactable);
+        Commands.Run("press Canvas/Undo");
+        Engine.RunSeconds(0.8f);
+        Assert.Same(pawn, pieces[4, 1]);
+        Assert.Equal("PLAYER", turn.text);
+        Assert.False(game.undoButton.interactable);
+        Assert.True(Move(P(4, 1), P(4, 2)));
+        Assert.Equal("COMPUTER", turn.text);
+    }
+
+    [Fact]
     public void ChessBlitzPiecesMoveAndCaptureByChessRules()
     {
         Start(AppModel.GameConfig.ChessBlitz);
