@@ -148,11 +148,13 @@ public class ChessBlitzGameGrid : MonoBehaviour,
 	}
 
 	public GridPosition GetPositionOfEmptyIn(int col) {
-        var empty = pieces[col, MultiplayerModel.Random.Range(0, rows)];
-        while (empty.Type == ChessPieceEnum.Goal || empty.Type == ChessPieceEnum.King) {
-            empty = pieces[col, MultiplayerModel.Random.Range(0, rows)];
+        var row = MultiplayerModel.Random.Range(0, rows);
+        var empty = pieces[col, row];
+        while (empty != null && (empty.Type == ChessPieceEnum.Goal || empty.Type == ChessPieceEnum.King)) {
+            row = MultiplayerModel.Random.Range(0, rows);
+            empty = pieces[col, row];
         }
-        return empty.gridPosition;
+        return new GridPosition{ col = col, row = row };
     }
 
 	IEnumerator FadeInCanvasGroup(CanvasGroup cg, float duration) {
@@ -427,11 +429,14 @@ public class ChessBlitzGameGrid : MonoBehaviour,
 		if (Mathf.Abs(xdiff) > 1) {
 			return false;
 		} else if (Mathf.Abs(xdiff) == 1) {
-			if (dest == null || piece.Team == dest.Team) {
+			if (dest == null || piece.Team == dest.Team || Mathf.Abs(ydiff) == 2) {
 				return false;
 			}
 		} else if (xdiff == 0) {
 			if (dest != null) {
+				return false;
+			}
+			if (Mathf.Abs(ydiff) == 2 && !IsCellEmpty(oldPos.col, oldPos.row + ydiff / 2)) {
 				return false;
 			}
 		}
@@ -746,7 +751,7 @@ public class ChessBlitzGameGrid : MonoBehaviour,
 
 		// Check if this matches a currently selected piece
 		var piece = GetPieceAt(eventData);
-		if (piece != null) {
+		if (piece != null && (selectedPiece == null || piece.Team == session.currentTurnTeam)) {
 			if (piece.Team != session.currentTurnTeam) {
 				return;
 			}
@@ -769,14 +774,16 @@ public class ChessBlitzGameGrid : MonoBehaviour,
 				if (CanMoveToCell(selectedPiece, gridPos, ref movePositions)) {
 					{
 						var movePiece = selectedPiece;
+						var moveCount = movePositions.Count;
 						for (int m = 0; m < movePositions.Count; m++) {
 							var pos = movePositions[m];
+							var step = m;
 							StartCoroutine(MoveToGridPos(
 								selectedPiece, 
 								pos, 
 								delaySeconds: m * 0.2f,
 								onDone: (prevPos) => {
-									GlobalContext.Invoke<ChessPieceSignals.ChessPieceMovedSignal>(movePiece, prevPos, m, movePositions.Count);
+									GlobalContext.Invoke<ChessPieceSignals.ChessPieceMovedSignal>(movePiece, prevPos, step, moveCount);
 								}));
 						}
 					}
@@ -800,14 +807,16 @@ public class ChessBlitzGameGrid : MonoBehaviour,
 			if (CanMoveToCell(selectedPiece, emptyCellPos, ref movePositions)) {
 				{
 					var movePiece = selectedPiece;
+					var moveCount = movePositions.Count;
 					for (int m = 0; m < movePositions.Count; m++) {
 						var pos = movePositions[m];
+						var step = m;
 						StartCoroutine(MoveToGridPos(
 							selectedPiece, 
 							pos, 
 							delaySeconds: m * 0.2f,
 							onDone: (prevPos) => {
-								GlobalContext.Invoke<ChessPieceSignals.ChessPieceMovedSignal>(movePiece, prevPos, m, movePositions.Count);
+								GlobalContext.Invoke<ChessPieceSignals.ChessPieceMovedSignal>(movePiece, prevPos, step, moveCount);
 							}));
 					}
 				}
