@@ -1085,9 +1085,11 @@ namespace Chessy
                         for (int i = 0; i < movePositions.Count; i++)
                         {
                             GridPosition gridPos = movePositions[i];
+                            int stepIndex = i;
+                            int stepCount = movePositions.Count;
                             StartCoroutine(MoveToGridPos(selectedPiece, gridPos, i * 0.2f, (prevPos) =>
                             {
-                                GlobalContext.Invoke<ChessPieceSignals.ChessPieceMovedSignal>(new object[] {movePiece, prevPos, i, movePositions.Count});
+                                GlobalContext.Invoke<ChessPieceSignals.ChessPieceMovedSignal>(new object[] {movePiece, prevPos, stepIndex, stepCount});
 
                                 if (movePiece.Type == ChessPieceEnum.King)
                                 {
@@ -1124,9 +1126,11 @@ namespace Chessy
                     for (int i = 0; i < movePositions.Count; i ++)
                     {
                         GridPosition gridPos = movePositions[i];
+                        int stepIndex = i;
+                        int stepCount = movePositions.Count;
                         StartCoroutine(MoveToGridPos(selectedPiece, gridPos, i * 0.2f, (prevPos) =>
                         {
-                            GlobalContext.Invoke<ChessPieceSignals.ChessPieceMovedSignal>(new object[] {movePiece, prevPos, i, movePositions.Count});
+                            GlobalContext.Invoke<ChessPieceSignals.ChessPieceMovedSignal>(new object[] {movePiece, prevPos, stepIndex, stepCount});
 
                             if (movePiece.Type == ChessPieceEnum.King)
                             {
