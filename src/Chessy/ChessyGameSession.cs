@@ -49,7 +49,7 @@ public class ChessyGameSession : GameSession
 	
 	public void InitializeMoveTiers(ChessyGameController.GameTypeEnum gameType)
 	{
-		kingMovesBonus = new int[]{800,500,300,200,100,50};
+		kingMovesBonus = new int[]{800,500,300,200,100,-50,-100};
 	}
 	
 	public void countMoves(int num = 1)

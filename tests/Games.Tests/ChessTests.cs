@@ -377,19 +377,21 @@ public class ChessTests : EngineTest
         ChessyGameSession session = new ChessyGameSession();
         session.InitializeMoveTiers(ChessyGameController.GameTypeEnum.Default);
         List<int> bonuses = new List<int>();
+        List<int> penalties = new List<int>();
         for (int moves = 0; moves < 8; moves++)
         {
             session.countMoves(moves);
-            Assert.Equal(0, session.ScorePieceMoved());
+            penalties.Add(session.ScorePieceMoved());
             bonuses.Add(session.ScoreKingAdvanced());
         }
-        Assert.Equal(new[] { 800, 500, 300, 200, 100, 50, 50, 50 }, bonuses);
-        Assert.Equal(2050f, session.score);
+        Assert.Equal(new[] { 0, 0, 0, 0, 0, -50, -100, -100 }, penalties);
+        Assert.Equal(new[] { 800, 500, 300, 200, 100, -50, -100, -100 }, bonuses);
+        Assert.Equal(1650f, session.score);
 
         session.ScoreTimeBonus(10f);
         session.ScoreMovesBonus(7);
         Assert.Equal(150f, session.timeBonus);
         Assert.Equal(700f, session.movesBonus);
-        Assert.Equal(2900f, session.score);
+        Assert.Equal(2500f, session.score);
     }
 }
