@@ -61,6 +61,7 @@ public class CommonPauseGameDialog : MonoBehaviour {
 		else {
 			StopAllCoroutines();
             this.CanvasGroup.alpha = 1f;
+            this.DialogTransform.localScale = Vector3.one;
 		}
 	}
 
@@ -83,8 +84,8 @@ public class CommonPauseGameDialog : MonoBehaviour {
 					},
 					null,
 					() => {
-						// Resets the scale after the fade, since the non-animated Show leaves the
-						// scale as it is.
+						// Resets the scale after the fade, so the dialog is at full size when
+						// shown again.
 						this.DialogTransform.localScale = Vector3.one;
 					}
 				)
