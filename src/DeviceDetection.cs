@@ -35,7 +35,8 @@ public class DeviceDetection : MonoBehaviour {
     public static bool CanOpenAndroidApp(string bundleID)
     {
         // fetch the "player activity" from which the app was started
-        AndroidJavaObject currentActivity = new AndroidJavaClass("com.unity3d.player.UnityPlayer")
+        AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+        AndroidJavaObject currentActivity = unityPlayer
             .GetStatic<AndroidJavaObject>("currentActivity");
 
         // fetch the package manager
@@ -53,9 +54,13 @@ public class DeviceDetection : MonoBehaviour {
         {
             Debug.Log("exception" + e.Message);
         }
+        packageManager.Dispose();
+        currentActivity.Dispose();
+        unityPlayer.Dispose();
         if (launchIntent == null)
             return false;
 
+        launchIntent.Dispose();
         return true;
     }
 }
