@@ -165,12 +165,12 @@ public class DraggableShape : GameShape, IBeginDragHandler, IDragHandler, IEndDr
 		Vector2 vecRes = new Vector2 (pr.width / Screen.width, pr.height / Screen.height);
 
 		float r = rt.anchorMax.x - rt.anchorMin.x;
-		if (r >= 0f) {
+		if (r > 0f) {
 			vecRes.x = vecRes.x / r;
 		}
 
 		r = rt.anchorMax.y - rt.anchorMin.y;
-		if (r >= 0f) {
+		if (r > 0f) {
 			vecRes.y = vecRes.y / r;
 		}
 
@@ -405,6 +405,13 @@ public class DraggableShape : GameShape, IBeginDragHandler, IDragHandler, IEndDr
 				transform.SetParent (startParent, true);
 			}
 			transform.position = startPos;
+
+			scaleToSize (targetSize * restingScale, false);
+
+			LayoutElement le = GetComponent<LayoutElement> ();
+			if (le != null) {
+				le.ignoreLayout = false;
+			}
 		}
 
 		allowRaycasts (true);
