@@ -14,7 +14,7 @@ using UnityEngine.Networking;
 class EasyRequest {
     public static IEnumerator Post (string action, WWWForm formData, Action<Dictionary<string,object>> onDone = null, Action<UnityWebRequest> onError = null) {
         string url = NetworkModel.Instance.getEndpoint(action);
-        var req = UnityWebRequest.Post(url, formData);
+        using (var req = UnityWebRequest.Post(url, formData)) {
 
         yield return req.SendWebRequest();
 
@@ -35,10 +35,11 @@ class EasyRequest {
                 onDone(data);
             }
         }
+        }
     }
 
     public static IEnumerator PostHttp (string action, WWWForm formData, Action<UnityWebRequest> onDone = null, Action<UnityWebRequest> onError = null) {
-        var req = UnityWebRequest.Post(action, formData);
+        using (var req = UnityWebRequest.Post(action, formData)) {
 
         yield return req.SendWebRequest();
 
@@ -49,6 +50,7 @@ class EasyRequest {
             }
         } else if (onDone != null) {
             onDone(req);
+        }
         }
     }
 
