@@ -38,11 +38,11 @@ public class FX : MonoBehaviour {
     }
 
     /// <summary>
-    /// Returns null for a non-positive size instead of an empty list.
+    /// Returns an empty list for a non-positive size.
     /// </summary>
     protected List<GameObject> warmup(GameObject prefab, int poolSize) {
         if (poolSize <= 0)
-            return null;
+            return new List<GameObject>();
 
         List<GameObject> newPool = new List<GameObject>(poolSize);
         for (int i=0; i < poolSize; i++) {
