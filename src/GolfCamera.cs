@@ -80,6 +80,7 @@ public class GolfCamera : MonoBehaviour {
         // never change the depth.
         float depth = getDepthToFrameHole(hole_width);
         toPos.z = -depth;
+        StopAllCoroutines();
 
         if(animated == true) {
             StartCoroutine(Anims.move(transform, campos, toPos, transitionTime, 0, Anims.Modes.EaseInOut));
@@ -108,6 +109,7 @@ public class GolfCamera : MonoBehaviour {
         float hole_width = holeObjectBorder + Mathf.Abs(holePos.x - teePos.x);
         float depth = getDepthToFrameHole(hole_width);
         toPos.z = -depth;
+        StopAllCoroutines();
 
         if(animated == true) {
             StartCoroutine(Anims.move(transform, campos, toPos, transitionTime, 0, Anims.Modes.EaseInOut));
