@@ -40,7 +40,7 @@ public class GolfDifficultyView : MonoBehaviour
     // The float is shifted down by 0.1, clamped to 0..1, scaled by the tier count and floored.
     // With 4 tiers, difficulty 0.6 gives 0.5 * 4 = 2, so tier 2; any difficulty at or below 0.1
     // gives tier 0.
-    show(Mathf.FloorToInt(Mathf.Clamp01(difficulty - 0.1f) * tiers.Length), animated);
+    show(Mathf.Min(Mathf.FloorToInt(Mathf.Clamp01(difficulty - 0.1f) * tiers.Length), tiers.Length - 1), animated);
   }
 
   public void show(int which, bool animated)
@@ -65,6 +65,8 @@ public class GolfDifficultyView : MonoBehaviour
     rankValue.text = rankTextDefault + tier.tierRankNumber;
 
     rankNumber.text = tier.tierRankNumber;
+
+    StopAllCoroutines();
 
     introPanel.Activate();
 
