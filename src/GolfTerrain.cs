@@ -572,7 +572,7 @@ public class GolfTerrain : MonoBehaviour
 
 	Vector2 addFeaturePointMid(Vector2 startPos, Vector2 limMin, Vector2 limMax)
 	{
-		startPos.x += getFeatureLead(TerrainFeatures.GapSM);
+		startPos.x += getFeatureLead(TerrainFeatures.PointMid);
 
 		float xOffset = MultiplayerModel.Random.SeededRange(limMin.x, limMax.x);
 		startPos.x += xOffset*0.5f;
@@ -1065,7 +1065,7 @@ public class GolfTerrain : MonoBehaviour
 			float seg = Mathf.Clamp01(((float)i)/div);
 
 			pos.x = startX + seg * cosWidth;
-			pos.y = startY + height * -0.5f + 0.5f * height * Mathf.Cos(seg * Mathf.PI * 1f);
+			pos.y = startY + height * 0.5f - 0.5f * height * Mathf.Cos(seg * Mathf.PI * 1f);
 
 			var diff = pos - last;
 

@@ -215,4 +215,20 @@ public class GolfTests : EngineTest
         Assert.Equal(2, session.stage);
         Assert.Equal(13, session.allStrokes);
     }
+
+    [Fact]
+    public void TerrainStaysWithinItsHeightLimits()
+    {
+        GolfGameController game = StartRound();
+        GolfTerrain terrain = game.terrainSpawner.getTerrainObject(0).GetComponent<GolfTerrain>();
+        for (int stage = 0; stage < 10; stage++)
+        {
+            terrain.generateTerrain(stage, game.game.difficulty);
+            Vector3 min, max;
+            terrain.getWorldLimits(out min, out max);
+            min = terrain.transform.InverseTransformPoint(min);
+            max = terrain.transform.InverseTransformPoint(max);
+            Assert.True(min.y >= terrain.limitMin.y - 0.001f && max.y <= terrain.limitMax.y + 0.001f, "stage " + stage + ": " + min.y + ".." + max.y);
+        }
+    }
 }
