@@ -53,8 +53,8 @@ public class GolfTimerView : GameTimerView
 
   /// <summary>
   /// Spacing example: with minInfoEffectTime of 0.5 and the previous popup 0.2 s ago, startTime
-  /// becomes 0.25 + 0.3 = 0.55. lastInfoEffectTime is set to the current time whether or not a
-  /// delay was added.
+  /// becomes 0.25 + 0.3 = 0.55. lastInfoEffectTime is set to the current time plus any spacing
+  /// delay that was added.
   /// </summary>
   public void spawnShotBonusEffect(float delta, Vector3 startPos, int bonusIndex, bool combo, float extraScale, Action<Vector3> onDone)
   {
@@ -75,6 +75,8 @@ public class GolfTimerView : GameTimerView
       // add the difference to enforce the delay between score animations
       startTime += (minInfoEffectTime - timeElapse);
     }
+    // shift the record by any spacing delay added, so the next popup is spaced from this start
+    lastInfoEffectTime += startTime - shotBonusDelayMin;
 
 
     // A pooled instance can keep its scale and position from an earlier use, so it is reparented
