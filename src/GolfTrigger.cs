@@ -21,6 +21,7 @@ public class GolfTrigger : MonoBehaviour {
 		if(hitMax < 0 || hitCount < hitMax){
 			GolfBall ball = other.gameObject.GetComponent<GolfBall>();
 			if(ball!=null){
+				hitCount++;
 				doAction(ball);
 			}
 		}
