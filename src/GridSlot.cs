@@ -143,10 +143,12 @@ public class GridSlot : MonoBehaviour {
 		if(sprite!=null) sprite.color = color;
 	
 		prevOverlay = overlay;
-		Transform xform = overlay.transform;
-		xform.SetParent(transform, true);
-		xform.localPosition = Vector3.zero;
-		xform.localScale = Vector3.one * baseSize;	// clears any overshoot of previous animation (scale from 0)
+		Transform xform = (overlay != null) ? overlay.transform : null;
+		if(xform != null) {
+			xform.SetParent(transform, true);
+			xform.localPosition = Vector3.zero;
+			xform.localScale = Vector3.one * baseSize;	// clears any overshoot of previous animation (scale from 0)
+		}
 		overlay = null;
 		
 		if(prevOverlay != null) {
