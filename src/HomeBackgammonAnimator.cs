@@ -55,10 +55,10 @@ public class HomeBackgammonAnimator : MonoBehaviour
 
     // create the offsets for the checks
     Vector3 introOffsetR = Vector3.right * Screen.width * moveDist;
-    // The red offset is moveDist screen widths and the blue offset is one. With a 1080-pixel
-    // screen and moveDist 2, red starts 2160 local units to the right and blue 1080 to the left.
-    // Both reach zero in moveTime, so red moves faster.
-    Vector3 introOffsetB = Vector3.left * Screen.width;
+    // Both offsets are moveDist screen widths. With a 1080-pixel
+    // screen and moveDist 2, red starts 2160 local units to the right and blue 2160 to the left.
+    // Both reach zero in moveTime, so they move at the same speed.
+    Vector3 introOffsetB = Vector3.left * Screen.width * moveDist;
 
     // animate the local position from the offsets to zero
     StartCoroutine(Anims.localMove(checkR.transform, introOffsetR, Vector3.zero, moveTime, 0, moveMode));
