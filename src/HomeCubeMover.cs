@@ -45,7 +45,7 @@ public class HomeCubeMover : MonoBehaviour
         speed = Mathf.Lerp(speedMin, speedMax, Random.value) * screenArea.width;
         vel = Vector3.right * speed;
 
-        if(vertMin != 0 && vertMax != 0)
+        if(vertMin != 0 || vertMax != 0)
         {
             float vert = Mathf.Lerp(vertMin, vertMax, Random.value) * screenArea.height;
             vel += Vector3.up * vert;
