@@ -115,5 +115,6 @@ public class ImageModel {
 		} else {
 			Debug.LogFormat("Error: failed to load an image from fname[{0}] and cacheName[{1}]", filename, cacheName);
 		}
+		req.Dispose();
 	}
 }
