@@ -42,7 +42,7 @@ public class InstructionAnimViewPipe1 : InstructionAnimView
 		{
 			Tools.Hide(textField);
 		}
-		moveShape.position = moveStart;
+		moveShape.localPosition = moveStart;
 		Tools.Hide(moveHighlight);
 		Tools.Hide(movePointer);
 
@@ -151,6 +151,7 @@ public class InstructionAnimViewPipe1 : InstructionAnimView
 		
 		// Flow!!!
 		flowShape = 0;
+		flowTime = 0;
 		
 		// Fills pieces one at a time in array order, each over flowTimeMax seconds. Example: with
 		// flowTimeMax = 2, a piece is half full after 1 s. flowTime returns to 0 as each piece
