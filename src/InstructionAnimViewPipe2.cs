@@ -129,6 +129,7 @@ public class InstructionAnimViewPipe2 : InstructionAnimView
 		totalScore.text = "0";
 
 		flowShape = 0;
+		flowTime = 0;
 		while (flowShape < shapes.Length)
 		{
 			if (flowTime <= 0)

@@ -430,4 +430,22 @@ public class PipeTests : EngineTest
         Assert.Equal("Normal", Commands.Find("Canvas/RoundIntro/speedValue").GetComponent<Text>().text);
         Assert.Equal(1f, PipeGameController.instance.fillController.speedBase);
     }
+
+    [Fact]
+    public void TheScorePageCountsEveryPipeWhenShownAgainAfterBeingLeftMidFlow()
+    {
+        Program.Boot(AppModel.GameConfig.Pipe);
+        Commands.Run("load pipeCubeIntroScene");
+        Engine.RunSeconds(2.5f);
+        Commands.Run("press Canvas/Intro/Next");
+        Engine.RunSeconds(4);
+        Commands.Run("press Canvas/Intro/Back");
+        Engine.RunSeconds(2.5f);
+        Commands.Run("press Canvas/Intro/Next");
+        Engine.RunSeconds(7);
+        InstructionAnimViewPipe2 page = (InstructionAnimViewPipe2)PipeIntroController.instance.pages[1];
+        Assert.True(Commands.Find("Canvas/Intro/Pages/Page2").activeSelf);
+        Assert.Equal("60", page.totalScore.text);
+        Assert.True(page.scoreTexts[0].color.a > 0);
+    }
 }
