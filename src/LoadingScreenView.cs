@@ -34,6 +34,8 @@ public class LoadingScreenView : MonoBehaviour {
 
 	private float timeActivated;
 	private bool activated;
+	private Coroutine exitRoutine;
+	private Vector3? exitStartPos;
 
 	void Awake () {
 		Instance = this;
@@ -58,6 +60,8 @@ public class LoadingScreenView : MonoBehaviour {
 		if (activated) {
 			return;
 		}
+		if (exitRoutine != null) { StopCoroutine(exitRoutine); exitRoutine = null; }
+		if (exitStartPos.HasValue) { this.transform.position = exitStartPos.Value; exitStartPos = null; }
 		this.gameObject.SetActive(true);
 		Instance.label.text = text;
 
@@ -94,7 +98,7 @@ public class LoadingScreenView : MonoBehaviour {
 		timeSoFar = Mathf.Max(0f, dt);
 
 		switch (exitStyle) {
-			case EntryStyle.Fade: StartCoroutine(Anims.fadeOut(this.gameObject, exitSpeed, timeSoFar, Anims.Modes.Linear, () => { this.gameObject.SetActive(false); })); break;
+			case EntryStyle.Fade: exitRoutine = StartCoroutine(Anims.fadeOut(this.gameObject, exitSpeed, timeSoFar, Anims.Modes.Linear, () => { this.gameObject.SetActive(false); })); break;
 			case EntryStyle.Slide:
 				// Slides right by the overlay's own world width, and the completion puts it back
 				// at startPos so later slides begin from the same place.
@@ -102,9 +106,11 @@ public class LoadingScreenView : MonoBehaviour {
 				var endPos = startPos;
 				var worldRect = this.transform.worldRect();
 				endPos.x += worldRect.width;
-				StartCoroutine(Anims.move(this.transform, startPos, endPos, exitSpeed, timeSoFar, Anims.Modes.EaseIn, () => {
+				exitStartPos = startPos;
+				exitRoutine = StartCoroutine(Anims.move(this.transform, startPos, endPos, exitSpeed, timeSoFar, Anims.Modes.EaseIn, () => {
 					canvasGroup.alpha = 0;
 					this.transform.position = startPos;
+					exitStartPos = null;
 					this.gameObject.SetActive(false);
 				}));
 				break;
