@@ -73,7 +73,7 @@ public class MarbleBlock {
 
         for(int i = 0; i < blockElements.Count; i++){
             PathElement element = blockElements[i];
-            if(element.namedColor.name != prevColor){
+            if(i == 0 || element.namedColor.name != prevColor){
                 prevColor = element.namedColor.name;
                 streak = 1;
                 if(setInfo.ContainsKey(prevColor)){
