@@ -65,11 +65,12 @@ public class MarbleGameController : TimedGameController, IPointerClickHandler, I
     }
 
     private IEnumerator Start() {
-        colorSetInfo = new Dictionary<MarbleColor, SetInfo>( MarbleSpawner.instance.namedColors.Length);
-        
         while ( MarbleSpawner.instance == null) {
             yield return 0;
         }
+        spawner      = MarbleSpawner.instance;
+        colorSetInfo = new Dictionary<MarbleColor, SetInfo>( MarbleSpawner.instance.namedColors.Length);
+        
         ResetAndBegin();
         timerView.warmup();
         timerView.setDelegate( this);
