@@ -74,8 +74,8 @@ public class MarbleGameSession : GameSession{
             var maxEdgeDistance = 10;
             var bonus = 10f;
             var marbleSize = MarbleSpawner.instance.marbleSize;
-            var tooCloseThreshold = shortestGapLength - (minEdgeDistance * marbleSize);
-            if( tooCloseThreshold < 0){
+            var tooCloseThreshold = shortestGapLength;
+            if( tooCloseThreshold < minEdgeDistance * marbleSize){
                 bonus = 500;
             }else if(tooCloseThreshold < marbleSize * maxEdgeDistance){
                 tooCloseThreshold -= marbleSize * minEdgeDistance;

@@ -279,7 +279,7 @@ public class MarbleTests : EngineTest
         Assert.Equal(1000f, session.playerGapShotBonus);
         session.resetScore();
         session.TryScoreGapBonus(1, 300f);
-        Assert.Equal(375f, session.score);
+        Assert.Equal(250f, session.score);
         session.resetScore();
         session.TryScoreGapBonus(1, 2000f);
         Assert.Equal(10f, session.score);
