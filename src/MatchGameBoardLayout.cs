@@ -75,6 +75,9 @@ public class MatchGameBoardLayout : ScriptableObject
 	{
 		other.width = width;
 		other.height = height;
+		other.adjustTilesSwap = adjustTilesSwap;
+		other.adjustTilesTap = adjustTilesTap;
+		other.allowEasyMode = allowEasyMode;
 		other.goals = new MatchGoalModel[goals.Length];
 		goals.CopyTo(other.goals, 0);
 		other.goalSet = goalSet;
@@ -107,6 +110,10 @@ public class MatchGameBoardLayout : ScriptableObject
 			return goalSet.randomGoal(isMultiEntry, isEasyMode);
 		}
 		int maxExclusive = goals.Length;
+		if (maxExclusive == 0)
+		{
+			return null;
+		}
 		int num = MultiplayerModel.Random.Range(0, maxExclusive);
 		return goals[num];
 	}
