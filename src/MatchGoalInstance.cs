@@ -112,6 +112,9 @@ public class MatchGoalInstance {
                 subgoalActiveSum++;
                 MatchGoalModel.SubGoal subgoal = model.subgoals[i];
                 int countLimit = subgoal.getCount();
+                if (subgoal.type == MatchGoalModel.Type.BreakAny) {
+                    objIndex++;
+                }
                 if (countLimit >= 0) {
                     subgoalCounts[i] = countLimit;
                 } else {
@@ -449,11 +452,14 @@ public class MatchGoalInstance {
                             subgoalProgress[i] = 0;
                             subgoalCounts[i] = grid.countAllCreepers(objectiveCounts[typIndx]);
                             objectiveCounts[typIndx] = subgoalCounts[i];
+                            audioModel.PlayButNotTooMuch(audioModel.objectiveCreeperCreep, true);
+                            scoreDelegate.scoreObjective(i, -1, Vector3.zero,
+                                model.subgoals[i].scoreType);
                         }
-                        audioModel.PlayButNotTooMuch(audioModel.objectiveCreeperCreep, true);
-                        scoreDelegate.scoreObjective(i, -1, Vector3.zero,
-                            model.subgoals[i].scoreType);
-                        typIndx++;
+                        if (model.subgoals[i].type == MatchGoalModel.Type.BreakAny
+                            || model.subgoals[i].tileType == MatchShapeModel.Type.ObjectiveBlock) {
+                            typIndx++;
+                        }
                     }
                     break;
                 default: {
