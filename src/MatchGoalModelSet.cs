@@ -48,6 +48,7 @@ public class MatchGoalModelSet : ScriptableObject
 				}
 			}
 		}
+		if( count == 0 ) return null;
 		ri = MultiplayerModel.Random.Range( 0, count );
 		return goals[ri];
 	}
