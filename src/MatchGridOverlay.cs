@@ -33,7 +33,7 @@ public class MatchGridOverlay : MonoBehaviour
 	{
 		targetSize = newTargetSize;
 		targetScale = new Vector3( targetSize.x / baseSize.x, targetSize.y / baseSize.y, 1 );
-		mTransform.localScale = targetScale;
+		mTransform.localScale = new Vector3( targetScale.x, targetScale.y, 1 );
 	}
 
 	void Awake()
