@@ -27,6 +27,7 @@ public class MatchHomeBouncyMover : MonoBehaviour
 
 	void Start()
 	{
+		vel.y = startVel;
 		StartCoroutine( updateAnimation() );
 	}
 
