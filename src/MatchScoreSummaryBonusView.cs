@@ -228,7 +228,7 @@ public class MatchScoreSummaryBonusView : MonoBehaviour
 		// Shrink moves label.
 		StartCoroutine(Anims.scale(labelMoves.transform, 1f, 0f, animSpeedFast, 0f, Anims.Modes.EaseIn));
 		StartCoroutine(Anims.scale(labelMoveBonus.transform, 0f, 1f, scoreScaleTime, moveScoreScaleDelay, scoreScaleMode));
-		audioModel.Play(audioModel.baseScoreRow);
+		audioModel.Play(audioModel.bonusRow);
 		yield return new WaitForSeconds(moveScoreScaleWait);
 		
 		yield return Anims.fadeIn(parentGroupGoal, animSpeedFast);
