@@ -221,6 +221,7 @@ public class MatchScoreSummaryRatingView : MonoBehaviour
     {
         if (!this.detailShown)
         {
+            this.detailShown = true;
             StartCoroutine(this.showDetails());
             this.summaryParent.stopFuses();
         }
