@@ -201,6 +201,7 @@ public class MatchScoreSummaryStatView : MonoBehaviour
         yield return Anims.fadeIn(statsWindow, animSpeed);
 
         // Scores
+        yield return Anims.fadeIn(parentStatTitleBase, animSpeedScores);
         audioModel.Play(audioModel.baseScoreRow);
         yield return Anims.fadeIn(parentStatComboPups, animSpeedScores);
         audioModel.Play(audioModel.baseScoreRow);
@@ -209,6 +210,7 @@ public class MatchScoreSummaryStatView : MonoBehaviour
         yield return Anims.fadeIn(parentStatBase, animSpeedScores);
 
         // Moves
+        yield return Anims.fadeIn(parentStatTitleBonus, animSpeedScores);
         audioModel.Play(audioModel.baseScoreRow);
         yield return Anims.fadeIn(parentStatMoves, animSpeed);
         yield return Anims.fadeIn(parentMoveRemain, animSpeedFast);
