@@ -40,6 +40,12 @@ public class MatchSubgoalView : MonoBehaviour
 	public AnimationCurve bumpAnimCurve;	
 	private float bumpAnimTime = -1;
 	private Coroutine bumpAnimCO;
+	private Coroutine countOutCO;
+
+	void OnDisable()
+	{
+		bumpAnimCO = null;
+	}
 
 	public void hide()
 	{
@@ -123,6 +129,12 @@ public class MatchSubgoalView : MonoBehaviour
 		else
 		{
 			doneParent.Deactivate();
+			if (countOutCO != null)
+			{
+				StopCoroutine(countOutCO);
+				countOutCO = null;
+			}
+			countLabel.transform.localScale = Vector3.one;
 			countLabel.gameObject.Activate();
 		}
 	}
@@ -137,7 +149,7 @@ public class MatchSubgoalView : MonoBehaviour
 		doneParent.Activate();
 
 		StartCoroutine (Anims.scale(doneParent.transform, 0, 1, timeOut, 0, modeOut));
-		StartCoroutine (Anims.scale(countLabel.transform, 1, 0, timeIn, 0, modeIn, () => countLabel.gameObject.Deactivate()));
+		countOutCO = StartCoroutine (Anims.scale(countLabel.transform, 1, 0, timeIn, 0, modeIn, () => countLabel.gameObject.Deactivate()));
 
 	}
 	
