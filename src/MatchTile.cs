@@ -426,7 +426,7 @@ public class MatchTile : MonoBehaviour
             // use optimized bounce to land
             if (grid.tileLandBounce)
             {
-                vel *= grid.tileBounceDampFrac;
+                vel *= -grid.tileBounceDampFrac;
 
                 if (vel.y > grid.tileBounceDampConst)
                 {
@@ -436,6 +436,8 @@ public class MatchTile : MonoBehaviour
                 {
                     vel = Vector3.zero;
                     setState(State.Ready);
+
+                    grid.tileLanded(this);
                 }
             }
             else
