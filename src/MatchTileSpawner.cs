@@ -178,7 +178,7 @@ public class MatchTileSpawner : MonoBehaviour
 
          case MatchShapeModel.PowerupType.RocketY:
          {
-            return shapeCommonRow;
+            return shapeCommonCol;
          }
       }
 
