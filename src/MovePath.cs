@@ -115,6 +115,7 @@ public class MovePath : MonoBehaviour {
                     if(gapCount >= gapDatas.Length){
                         Debug.LogError("Gap count exceeds the size of the gapDatas array, initialize a larger array to avoid this case");
                         Debug.Break();
+                        break;
                     }
                 }
             }
