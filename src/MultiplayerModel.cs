@@ -134,7 +134,7 @@ public class MultiplayerModel {
             if (AppModel.SkillzEnabled) {
                 return SkillzCrossPlatform.Random.InsideUnitCircle();
             } else {
-                float radius = 1.0f;
+                float radius = Mathf.Sqrt(Value());
                 float angle = Value() * 2 * Mathf.PI;
                 return new Vector2 {
                     x = radius * Mathf.Cos(angle),
@@ -213,7 +213,7 @@ public class MultiplayerModel {
             } else {
                 // The cast truncates toward zero, so min 2, max 5 and v 0.5 return 2 + (int) 1.5 =
                 // 3.
-                float v = Value();
+                float v = Value() % 1f;
                 return min + (int) (v * (max - min));
             }
         }
