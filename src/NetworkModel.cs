@@ -71,7 +71,6 @@ public class NetworkModel {
         if (Debug.isDebugBuild) {
             serverDev = true;
         }
-        serverDev = true;
 
         selectServer(serverDev);
     }
