@@ -182,11 +182,15 @@ public class PagedScrollView : MonoBehaviour,
 		}
 		var page = getPageForPosition(finalPos);
 		setPage(page, true);
+		dragVel = Vector3.zero;
 	}
 
 	int getPageForPosition(Vector3 pos) {
 		// Example: local x of -1400 with pageWidth 1000 gives 1.4, which rounds to page 1, then
 		// clamps to 0..maxPages-1.
+		if (!scrollHorizontal && scrollVertical) {
+			return Mathf.Clamp(Mathf.RoundToInt(-transform.InverseTransformPoint(pos).y / transform.worldRect().height), 0, maxPages-1);
+		}
 		return Mathf.Clamp(Mathf.RoundToInt(-transform.InverseTransformPoint(pos).x / pageWidth), 0, maxPages-1);
 	}
 
