@@ -153,7 +153,8 @@ public class PipeFillImage : MonoBehaviour
                 audioModel.Play(audioModel.flowBegins);
             delayActive = false;
 
-            curShape.hideDelayFill(true);
+            if (curShape != null)
+                curShape.hideDelayFill(true);
         }
     }
 
