@@ -1535,7 +1535,7 @@ public class PipeShape : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
         if (animated)
         {
             Vector3 dif = mTransform.localPosition - localPos;
-            float slideTime = slow ? 0.25f : 0.4f;
+            float slideTime = slow ? 0.4f : 0.25f;
 
             float pct = Anims.getPct( Mathf.Clamp01(dif.magnitude / Screen.width), 1f, Anims.Modes.Sqrt) * slideTime;
 
@@ -1599,7 +1599,7 @@ public class PipeShape : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
         {
             float pct = Mathf.Clamp01(elapsed / dragVertTime);
 
-            float scalePct = Mathf.Lerp(1f, restingScale, pct);
+            float scalePct = Mathf.Lerp(dragScale, restingScale, pct);
             scaleToSize(baseSize * scalePct);
         }
 
