@@ -46,16 +46,16 @@ public class PipeyTrail : MonoBehaviour {
 
         // Screen bounds
         if (pos.x > outerBounds.x) {
-            angle = Mathf.Rad2Deg * Mathf.Acos(Vector3.Dot(dir, new Vector3(-1, 0)));
+            angle = Vector3.SignedAngle(dir, new Vector3(-1, 0), Vector3.forward);
         }
         else if (pos.x < -outerBounds.x) {
-            angle = Mathf.Rad2Deg * Mathf.Acos(Vector3.Dot(dir, new Vector3(1, 0)));
+            angle = Vector3.SignedAngle(dir, new Vector3(1, 0), Vector3.forward);
         }
         else if (pos.y > outerBounds.y) {
-            angle = Mathf.Rad2Deg * Mathf.Acos(Vector3.Dot(dir, new Vector3(0, -1)));
+            angle = Vector3.SignedAngle(dir, new Vector3(0, -1), Vector3.forward);
         }
         else if (pos.y < -outerBounds.y) {
-            angle = Mathf.Rad2Deg * Mathf.Acos(Vector3.Dot(dir, new Vector3(0, 1)));
+            angle = Vector3.SignedAngle(dir, new Vector3(0, 1), Vector3.forward);
         } else {
             float absX = Mathf.Abs(pos.x);
             float absY = Mathf.Abs(pos.y);
@@ -66,15 +66,15 @@ public class PipeyTrail : MonoBehaviour {
                 float rightLimit = innerBounds.y - absY;
                 if (leftLimit < rightLimit) {
                     if (pos.x > 0) {
-                        angle = Mathf.Rad2Deg * Mathf.Acos(Vector3.Dot(dir, new Vector3(1, 0)));
+                        angle = Vector3.SignedAngle(dir, new Vector3(1, 0), Vector3.forward);
                     } else {
-                        angle = Mathf.Rad2Deg * Mathf.Acos(Vector3.Dot(dir, new Vector3(-1, 0)));
+                        angle = Vector3.SignedAngle(dir, new Vector3(-1, 0), Vector3.forward);
                     }
                 } else {
                     if (pos.y > 0) {
-                        angle = Mathf.Rad2Deg * Mathf.Acos(Vector3.Dot(dir, new Vector3(0, 1)));
+                        angle = Vector3.SignedAngle(dir, new Vector3(0, 1), Vector3.forward);
                     } else {
-                        angle = Mathf.Rad2Deg * Mathf.Acos(Vector3.Dot(dir, new Vector3(0, -1)));
+                        angle = Vector3.SignedAngle(dir, new Vector3(0, -1), Vector3.forward);
                     }
                 }
             }
