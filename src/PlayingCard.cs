@@ -159,7 +159,7 @@ public class PlayingCard : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
     if (animated) {
       float target = ccw ? -180f : 180f;
       Rect frontRect = front.transform.worldRect();
-      float posMax = yaxis ? frontRect.width : frontRect.height;   // max adjust for the 
+      float posMax = yaxis ? frontRect.height : frontRect.width;   // max adjust for the 
       StartCoroutine(Anims.interp(flipSpeed, delay, Anims.Modes.EaseOut, pct => {
         float rotPct = Mathf.Lerp(0f, target, pct);
         Vector3 axis = yaxis ? Vector3.right : Vector3.up;
@@ -364,7 +364,7 @@ public class PlayingCard : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
       Destroy(highlightObj);
       highlightObj = null;
     }
-    setMoveable(moveable);
+    front.color = moveable ? Colors.white() : new Color(0.9f, 0.95f, 1f);
   }
 
   public void setHighlight(float time=0f) {
