@@ -16,7 +16,7 @@ public class PrefabPool {
 
     public void warmup(GameObject prefab, int poolSize) {
         if(prefab==null || poolSize<=0) { return; }
-        poolDic[prefab] = new List<GameObject>(poolSize);
+        if(!poolDic.ContainsKey(prefab)) { poolDic[prefab] = new List<GameObject>(poolSize); }
         for(int i=0; i<poolSize; ++i) {
             GameObject instance = GameObject.Instantiate<GameObject>(prefab);
             instance.transform.SetParent(parent,false);
@@ -51,6 +51,7 @@ public class PrefabPool {
 
             GameObject newItem = GameObject.Instantiate<GameObject>(prefab);
             newItem.transform.SetParent(parent,false);
+            newItem.Activate();
             poolDic[prefab].Add(newItem);
             return newItem;
 
@@ -58,7 +59,7 @@ public class PrefabPool {
             List<GameObject> cur = poolDic[prefab];
 
             foreach(GameObject item in cur) {
-                if(!item.activeInHierarchy) {
+                if(!item.activeSelf) {
                     item.Activate();
                     return item;
                 }
