@@ -71,7 +71,7 @@ public class RadialGradientMesh : MonoBehaviour {
       step += radStep;
     }
 
-    for ( int n = 2; n < steps; ++n ) {
+    for ( int n = 2; n <= steps; ++n ) {
       vertList[radStepIndex] = new Vector3( Mathf.Sin( step ),
                                             Mathf.Cos( step ),
                                             0.0f );
