@@ -96,20 +96,20 @@ public class RollingTerrainMesh : MonoBehaviour {
 		int botMax = p.colorBotList.Length - 1;
 
 		// Center Mesh
-		for (int i = 1; i < p.steps; i++) {
+		for (int i = 1; i <= p.steps; i++) {
 			int idx = verts.Count;
 
 			y = 0.5f + Mathf.Sin(t *Mathf.PI * 2.0f)*p.vertScale;
 			verts.Add (new Vector3(x,y, 0));
 			verts.Add (new Vector3(x,-0.5f, 0));
 
-			// Gradient position: since i < steps, fi stays below 1, so index+1 never passes the
+			// Gradient position: fi reaches 1 on the last column, so the index is held below the
 			// last entry; e.g. 3 colours with i=18 of 36 gives lerpT 1.0, exactly the middle
 			// colour.
 			float fi = (float)i/(float)p.steps;
 			if(topMax > 0){
 				float lerpT = fi * topMax;
-				int topIndex = Mathf.FloorToInt(lerpT);
+				int topIndex = Mathf.Min(Mathf.FloorToInt(lerpT), topMax - 1);
 				float topLerpT = lerpT - topIndex;
 				colors.Add(Color.Lerp(p.colorTopList[topIndex],p.colorTopList[topIndex+1],topLerpT));
 			} else {
@@ -118,7 +118,7 @@ public class RollingTerrainMesh : MonoBehaviour {
 
 			if(botMax > 0){
 				float lerpT = fi * botMax;
-				int botIndex = Mathf.FloorToInt(lerpT);
+				int botIndex = Mathf.Min(Mathf.FloorToInt(lerpT), botMax - 1);
 				float botLerpT = lerpT - botIndex;
 				colors.Add(Color.Lerp(p.colorBotList[botIndex],p.colorBotList[botIndex+1],botLerpT));
 			} else {
