@@ -166,9 +166,9 @@ public class ScoreSummaryView : MonoBehaviour
             highScoreNewParent.Deactivate();
         }
 
-        Tools.setAlpha(submitBtn.gameObject,  0);
-        Tools.setAlpha(restartBtn.gameObject, 0);
-        Tools.setAlpha(quitBtn.gameObject,    0);
+        if (submitBtn != null)  Tools.setAlpha(submitBtn.gameObject,  0);
+        if (restartBtn != null) Tools.setAlpha(restartBtn.gameObject, 0);
+        if (quitBtn != null)    Tools.setAlpha(quitBtn.gameObject,    0);
     }
 
     protected IEnumerator showFull(int finalScore, int scoreFromStage, int stage = 0, int highScore = 0, int topScoreToday = 0)
@@ -407,7 +407,7 @@ public class ScoreSummaryView : MonoBehaviour
         {
             timeValue.color = colorText;
             timeLabel.color = colorText;
-            timeSubtext.color = colorText;
+            if (timeSubtext != null) timeSubtext.color = colorText;
         }
         if (cardsValue != null)
         {
