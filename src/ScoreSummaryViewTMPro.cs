@@ -185,9 +185,9 @@ public class ScoreSummaryViewTMPro : MonoBehaviour
         if (highScoreNewParent != null) highScoreNewParent.Deactivate();
 
         // buttons
-        Tools.setAlpha(submitBtn.gameObject, 0);
-        Tools.setAlpha(restartBtn.gameObject, 0);
-        Tools.setAlpha(quitBtn.gameObject, 0);
+        if (submitBtn != null) Tools.setAlpha(submitBtn.gameObject, 0);
+        if (restartBtn != null) Tools.setAlpha(restartBtn.gameObject, 0);
+        if (quitBtn != null) Tools.setAlpha(quitBtn.gameObject, 0);
     }
     protected IEnumerator showFull(int finalScore, int scoreFromStage, int stage=0, int highScore=0, int topScoreToday=0)
     {
