@@ -94,7 +94,9 @@ public class ScreenShakeUI : MonoBehaviour {
 
         while(shakeTime>0.0f) {
             float dt = Time.deltaTime;
-            shakeTime -= dt;
+            if(tf==shakeParents[0]) {
+                shakeTime -= dt;
+            }
 
             if(timeToNew<=0) {
                 timeToNew = UnityEngine.Random.Range(-currentShakeDelay,currentShakeDelay);
