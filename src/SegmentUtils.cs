@@ -59,21 +59,21 @@ public class SegmentUtils
           intersection.y = 0f;
           if (num < 0f)
           {
-              intersection.x = (num - offset) / denom;
+              intersection.x = num / denom;
           }
           else
           {
-              intersection.x = (num + offset) / denom;
+              intersection.x = num / denom;
           }
 
           num = a2 * c1 - a1 * c2;
           if (num < 0f)
           {
-              intersection.y = (num - offset) / denom;
+              intersection.y = num / denom;
           }
           else
           {
-              intersection.y = (num + offset) / denom;
+              intersection.y = num / denom;
           }
 
           return true;
