@@ -37,7 +37,7 @@ public class ShakeDetector : MonoBehaviour
             shakeTimer -= Time.deltaTime;
         else if (shakeDelegate != null)
         {
-            float delta = Mathf.Clamp(Time.deltaTime, sampleRateMin, sampleRateMax) / inputFilterWidthInSeconds;
+            float delta = Mathf.Clamp(Time.deltaTime, Mathf.Min(sampleRateMin, sampleRateMax), Mathf.Max(sampleRateMin, sampleRateMax)) / inputFilterWidthInSeconds;
 
             var cur = Input.acceleration;
             var diff = cur - lastAccel;
