@@ -38,8 +38,12 @@ public class SlidingControlPanel : MonoBehaviour {
 			hideImage.enabled = true;
 		}
 		var rect = GetComponent<RectTransform>().rect;
-		// Example: a 300-wide panel with slideDirectionAndroid (-1, 0) moves to local x -300.
-		var showPos = new Vector3(rect.width * slideDirectionAndroid.x, rect.height * slideDirectionAndroid.y, 0);
+		var dir = slideDirection;
+#if UNITY_ANDROID
+		dir = slideDirectionAndroid;
+#endif
+		// Example: a 300-wide panel with a slide direction of (-1, 0) moves to local x -300.
+		var showPos = new Vector3(rect.width * dir.x, rect.height * dir.y, 0);
 		if (animated) {
 			// Starts from the current local position, so toggling mid-slide continues from
 			// wherever the panel is.
