@@ -276,6 +276,7 @@ public class SlidingShape : MonoBehaviour
 		}
 		else
 		{
+			this.transform.position = dropTarget;
 			if ( null != onDone )
 			{
 				onDone();
@@ -292,6 +293,10 @@ public class SlidingShape : MonoBehaviour
 			return;
 		}
 		
+		if ( Time.deltaTime <= 0f )
+		{
+			return;
+		}
 		// Dividing by deltaTime and then multiplying by it cancel out. Starting from rest with an
 		// offset of 1 unit, velocity jumps to 12.
 		Vector3 stiffForce = (dropTarget-this.transform.position)*springStiffness/Time.deltaTime;
