@@ -318,7 +318,7 @@ public class SweeperGameController : TimedGameController, IPointerDownHandler, I
         endGameDialog.hide();
         StartCoroutine(Anims.delay(gameEndDelay, () =>
         {
-            confirmEndGame(3);
+            confirmEndGame(0);
         }));
     }
     #region App Focus Hanlders
