@@ -328,7 +328,7 @@ public class SweeperGameGrid : MonoBehaviour, IPointerDownHandler, IPointerUpHan
                 var index = col + (this.cols * row);
                 backgroundCells[index].sprite = cellImage;
 
-                var num = index;
+                var num = col;
                 num += row % 2;
                 backgroundCells[index].color = num % 2 == 1? darkColor : lightColor;
             }
