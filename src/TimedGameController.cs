@@ -74,7 +74,7 @@ public class TimedGameController : MonoBehaviour {
                     timerStart();
                 }
             }
-            else
+            else if (timeFlowing)
             {
                 float delta = Time.realtimeSinceStartup - lastPauseTime;
                 if (timeBuffer > 0)
