@@ -312,7 +312,7 @@ public static class Tools
         scale.x *= accelX;
         scale.y *= accelY;
 
-        Vector2 pos = new Vector2(inputPos.x-0.5f*parentWorldRect.width,inputPos.y-0.5f*parentWorldRect.height);
+        Vector2 pos = new Vector2(inputPos.x-0.5f*Screen.width,inputPos.y-0.5f*Screen.height);
         pos.x = pos.x*scale.x;
         pos.y = pos.y*scale.y;
 
