@@ -108,10 +108,12 @@ public class TransitionView : MonoBehaviour {
 		}
 		DeviceMonitor.highFPS();
 
+		if (!this.gameObject.activeSelf) {
+			image.color = Colors.black();
+		}
 		this.gameObject.SetActive(true);
 		canvasGroup.alpha = 1;
 		canvasGroup.blocksRaycasts = true;
-		image.color = Colors.black();
 
 		var show_x = Screen.width;
 		var show_pos = new Vector3(show_x, 0, 0);
