@@ -387,6 +387,11 @@ public class TwoSquareGameController : TimedGameController, IGameControllerDeleg
 
     // ISlidingGameDelegate
     public void dropGrid(SlidingGameGrid grid) {
+        if (!isInputActive()) {
+            grid.dragging = false;
+            return;
+        }
+
         // dropGrid() returns TRUE if we can spawn a new block
         if (gameGrid.dropGrid()) {
             spawnNextShape();
