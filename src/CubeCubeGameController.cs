@@ -233,7 +233,7 @@ public class CubeCubeGameController : TimedGameController, IGameControllerDelega
     /// <summary>
     /// Called when the round timer runs out. Input and timer stop, any shape in hand goes back to
     /// the spawner with its highlight cleared, and the times-up effect plays. After gameEndDelay
-    /// the round ends with reason code 3.
+    /// the round ends with reason code 0.
     /// </summary>
     protected override void timeout() {
         this.consumeTimeout();
@@ -255,7 +255,7 @@ public class CubeCubeGameController : TimedGameController, IGameControllerDelega
         this.endGameDialog.hide(true);
 
         StartCoroutine(Anims.delay(this.gameEndDelay, () => {
-            confirmEndGame(3);
+            confirmEndGame(0);
         }));
     }
 
