@@ -21,8 +21,8 @@ public class SweeperTimerView : GameTimerView {
         float segment = 1.0f / len;
 
         for (int i = 1; i < len; i++) {
-            bonusTextColors[i] = top;
             top = Colors.next(top, segment);
+            bonusTextColors[i] = top;
         }
     }
 

@@ -32,8 +32,8 @@ public class ChessTimerView : GameTimerView {
 		var amt = 1f /count;
 		for(var c=1; c<count; c++)
 		{
-			bonusTextColors[c] = from;
 			from = Colors.next(from, amt);
+			bonusTextColors[c] = from;
 		}
 	}
 	
