@@ -225,6 +225,32 @@ public class BackgammonTests : EngineTest
     }
 
     [Fact]
+    public void PausingAgainRightAfterResumingKeepsThePauseDialogUp()
+    {
+        Start();
+        Roll();
+        Commands.Run("press Canvas/Pause");
+        Engine.RunSeconds(1);
+        Commands.Run("press Canvas/PauseDialog/Window/Resume");
+        Engine.RunSeconds(0.1f);
+        Commands.Run("press Canvas/Pause");
+        Engine.RunSeconds(1);
+        Assert.True(game.pauseGameDialog.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void ARoundThatRunsOutOfTimeEndsAsTimesUp()
+    {
+        SkillzCrossPlatform.Rules["RoundTime"] = "5";
+        Start(true, "multiplayer");
+        Roll();
+        RunUntil(() => game.gameEnded, 20);
+        Engine.RunSeconds(8);
+        Assert.True(game.scoreSummaryView.gameObject.activeSelf);
+        Assert.Equal("Time's Up", game.scoreSummaryView.windowTitle.text);
+    }
+
+    [Fact]
     public void TheFirstRunShowsTheHelpThenTheTipHandUntilAStackIsTapped()
     {
         Start(false);
