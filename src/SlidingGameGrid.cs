@@ -116,10 +116,10 @@ public class SlidingGameGrid : MonoBehaviour, IBeginDragHandler, IDragHandler, I
         Rect selfRect = selfTransform.worldRect();
         Vector2 conversion = new Vector2(selfRect.width / Screen.width, selfRect.height / Screen.height);
         float numerator = selfTransform.anchorMax.x - selfTransform.anchorMin.x;
-        if (numerator >= 0.0f)
+        if (numerator > 0.0f)
             conversion.x /= numerator;
         numerator = selfTransform.anchorMax.y - selfTransform.anchorMin.y;
-        if (numerator >= 0.0f)
+        if (numerator > 0.0f)
             conversion.y /= numerator;
         conversion.x *= inputAccelX;
         conversion.y *= inputAccelY;
