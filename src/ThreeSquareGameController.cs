@@ -397,6 +397,11 @@ public class ThreeSquareGameController : TimedGameController, IGameControllerDel
 
     public void dropGrid(SlidingGameGrid grid)
     {
+        if (!isInputActive())
+        {
+            grid.dragging = false;
+            return;
+        }
         if(gameGrid.dropGrid())
         {
             //if true, a target was dropped, so spawn a new shape
