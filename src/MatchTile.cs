@@ -106,7 +106,7 @@ public class MatchTile : MonoBehaviour
     public bool powerupDefused;
 
     Vector2 targetSize;
-    Vector2 targetScale;
+    Vector3 targetScale;
 
     MatchGameGrid grid;
     GameObject highlightObj;
