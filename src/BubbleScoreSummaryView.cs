@@ -194,9 +194,9 @@ public class BubbleScoreSummaryView : ScoreSummaryViewTMPro {
 		Tools.setAlpha( highScoreLabel, 0f );
 		Tools.setAlpha( highScoreValue, 0f );
 
-		Tools.setAlpha( submitBtn.gameObject, 0f );
-		Tools.setAlpha( restartBtn.gameObject, 0f );
-		Tools.setAlpha( quitBtn.gameObject, 0f );
+		if ( submitBtn != null ) Tools.setAlpha( submitBtn.gameObject, 0f );
+		if ( restartBtn != null ) Tools.setAlpha( restartBtn.gameObject, 0f );
+		if ( quitBtn != null ) Tools.setAlpha( quitBtn.gameObject, 0f );
 	}
 
 	void setupView() {

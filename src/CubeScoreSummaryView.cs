@@ -185,9 +185,9 @@ public class CubeScoreSummaryView : MonoBehaviour
 		dayScoreNewFX.Deactivate();
 		highScoreNewParent.Deactivate();
 		highScoreNewFX.Deactivate();
-		Tools.setAlpha(submitBtn.gameObject, 0);
-		Tools.setAlpha(restartBtn.gameObject, 0);
-		Tools.setAlpha(quitBtn.gameObject, 0);
+		if (submitBtn != null) Tools.setAlpha(submitBtn.gameObject, 0);
+		if (restartBtn != null) Tools.setAlpha(restartBtn.gameObject, 0);
+		if (quitBtn != null) Tools.setAlpha(quitBtn.gameObject, 0);
 	}
 
 	/// <summary>

@@ -80,9 +80,9 @@ public class MatchScoreSummaryView : MonoBehaviour {
 		todayNewParent.Deactivate();
 		highNewParent.Deactivate();
 
-		Tools.setAlpha(submitBtn.gameObject, 0.0f);
-		Tools.setAlpha(restartBtn.gameObject, 0.0f);
-		Tools.setAlpha(quitBtn.gameObject, 0.0f);
+		if (submitBtn != null) Tools.setAlpha(submitBtn.gameObject, 0.0f);
+		if (restartBtn != null) Tools.setAlpha(restartBtn.gameObject, 0.0f);
+		if (quitBtn != null) Tools.setAlpha(quitBtn.gameObject, 0.0f);
 		
 	}
 	

@@ -399,7 +399,7 @@ public class ScoreSummaryViewTMPro : MonoBehaviour
         {
             timeValue.color = colorText;
             timeLabel.color = colorText;
-            timeSubtext.color = colorText;
+            if (timeSubtext != null) timeSubtext.color = colorText;
         }
         if (cardsValue != null)
         {
