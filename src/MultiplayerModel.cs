@@ -256,7 +256,7 @@ public class MultiplayerModel {
         }
         
         public static int SeededRange (int min, int max) {
-            float v = SeededValue();
+            float v = SeededValue() % 1f;
             return min + (int) (v * (max - min));
         }
     }
