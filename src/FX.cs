@@ -67,9 +67,7 @@ public class FX : MonoBehaviour {
 
         List<GameObject> prefabList = poolDic[prefab];
         foreach(GameObject prefabObject in prefabList) {
-            // activeInHierarchy also reports an instance as busy when one of its parents is
-            // inactive.
-            if (!prefabObject.activeInHierarchy) {
+            if (!prefabObject.activeSelf) {
                 prefabObject.SetActive(true);
                 return prefabObject;
             }
