@@ -1,0 +1,11 @@
+/*
+ * Declares path gap data.
+ */
+using UnityEngine;
+
+public struct GapData
+{
+    public Vector2 intersection;
+    public float pathPercnt;
+    public float gapLength;
+}
