@@ -45,36 +45,12 @@ public class SegmentUtils
               return false;
           }
 
-          float offset;
-          if (denom < 0f)
-          {
-              offset = -denom / 2f;
-          }
-          else
-          {
-              offset = denom / 2f;
-          }
-
           float num = b1 * c2 - b2 * c1;
           intersection.y = 0f;
-          if (num < 0f)
-          {
-              intersection.x = num / denom;
-          }
-          else
-          {
-              intersection.x = num / denom;
-          }
+          intersection.x = num / denom;
 
           num = a2 * c1 - a1 * c2;
-          if (num < 0f)
-          {
-              intersection.y = num / denom;
-          }
-          else
-          {
-              intersection.y = num / denom;
-          }
+          intersection.y = num / denom;
 
           return true;
       }
