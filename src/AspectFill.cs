@@ -23,7 +23,7 @@ public class AspectFill:MonoBehaviour
         Rect parentRect = transform.parent.worldRect();
         float fwidth = img.sprite.rect.width;
         float fheight = img.sprite.rect.height;
-        float aspect = (float)fwidth / (float)fheight;
+        float aspect = fwidth / fheight;
 
         // myRect scaled to image aspect
         if (myRect.height * aspect < parentRect.width)
