@@ -16,7 +16,7 @@ public class MatchGridOverlay : MonoBehaviour
 	public GameObject breakFX;
 
 	Vector2 targetSize;
-	Vector2 targetScale;
+	Vector3 targetScale;
 
 	[HideInInspector]
 	public Transform mTransform;
@@ -33,7 +33,7 @@ public class MatchGridOverlay : MonoBehaviour
 	{
 		targetSize = newTargetSize;
 		targetScale = new Vector3( targetSize.x / baseSize.x, targetSize.y / baseSize.y, 1 );
-		mTransform.localScale = new Vector3( targetScale.x, targetScale.y, 1 );
+		mTransform.localScale = targetScale;
 	}
 
 	void Awake()
