@@ -17,7 +17,7 @@ public class PrefabPool {
     public void warmup(GameObject prefab, int poolSize) {
         if(prefab==null || poolSize<=0) { return; }
         if(!poolDic.ContainsKey(prefab)) { poolDic[prefab] = new List<GameObject>(poolSize); }
-        for(int i=0; i<poolSize; ++i) {
+        for(int i=poolDic[prefab].Count; i<poolSize; ++i) {
             GameObject instance = GameObject.Instantiate<GameObject>(prefab);
             instance.transform.SetParent(parent,false);
             instance.Deactivate();
