@@ -546,7 +546,7 @@ public class SlidingGameGrid : MonoBehaviour, IBeginDragHandler, IDragHandler, I
     }
 
 
-    private void releaseGrid(bool animated)
+    public void releaseGrid(bool animated)
     {
         for (int row = 0; row < rows; ++row)
             for (int col = 0; col < cols; ++col)

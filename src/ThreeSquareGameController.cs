@@ -400,6 +400,7 @@ public class ThreeSquareGameController : TimedGameController, IGameControllerDel
         if (!isInputActive())
         {
             grid.dragging = false;
+            grid.releaseGrid(true);
             return;
         }
         if(gameGrid.dropGrid())

@@ -389,6 +389,7 @@ public class TwoSquareGameController : TimedGameController, IGameControllerDeleg
     public void dropGrid(SlidingGameGrid grid) {
         if (!isInputActive()) {
             grid.dragging = false;
+            grid.releaseGrid(true);
             return;
         }
 
