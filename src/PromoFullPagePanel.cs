@@ -58,7 +58,7 @@ public class PromoFullPagePanel : MonoBehaviour
         string email = emailInputField.text;
         Debug.LogFormat("Sort, Totally signed up: {0} for email", email);
 
-        string url = "https://cms.newsletter.example/emailsignup";
+        string url = "http://cms.newsletter.example/emailsignup";
 	    WWWForm form = new WWWForm();
 	    form.AddField("email_address", email);
 	    form.AddField("referrer", "app_xpromo_pulldown");
