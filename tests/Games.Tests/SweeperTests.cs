@@ -137,6 +137,16 @@ public class SweeperTests : EngineTest
     }
 
     [Fact]
+    public void ARoundThatRunsOutOfTimeEndsAsTimesUpWithNoTimeBonus()
+    {
+        Start();
+        Engine.RunSeconds(190f);
+        Assert.True(controller.scoreSummaryView.gameObject.activeSelf);
+        Assert.Equal("Time's Up", controller.scoreSummaryView.windowTitle.text);
+        Assert.Equal(0f, controller.session.timeBonus);
+    }
+
+    [Fact]
     public void BombsAndNeighbourCountsRepeatFromTheMatchSeed()
     {
         Start(true);
