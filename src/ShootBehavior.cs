@@ -82,24 +82,24 @@ public class ShootBehavior : MonoBehaviour
 		for (int i = 0; i < marbleGC.movePaths.Length; i++)
 		{
 			MovePath movePath = marbleGC.movePaths[i];
-			Vector3 zero = Vector3.zero;
-			float num = 0f;
+			Vector3 hitPos = Vector3.zero;
+			float closestHitDist = 0f;
 			PathElement hitElement = null;
 			movePath.GetPathElements(pathElements);
 			for (int j = 0; j < pathElements.Count; j++)
 			{
-				PathElement pathElement2 = pathElements[j];
+				PathElement candidate = pathElements[j];
 				Vector3 collisionPos = Vector3.zero;
-				if (TryToCollide(relativeVelocity, pathElement2, out collisionPos))
+				if (TryToCollide(relativeVelocity, candidate, out collisionPos))
 				{
-					float num2 = Vector3.Distance(collisionPos, mTransform.position);
-					if (!isCollided || num2 < num)
+					float hitDist = Vector3.Distance(collisionPos, mTransform.position);
+					if (!isCollided || hitDist < closestHitDist)
 					{
 						isCollided = true;
 						isShooting = false;
-						zero = collisionPos;
-						num = num2;
-						hitElement = pathElement2;
+						hitPos = collisionPos;
+						closestHitDist = hitDist;
+						hitElement = candidate;
 					}
 				}
 			}
@@ -107,21 +107,21 @@ public class ShootBehavior : MonoBehaviour
 			{
 				continue;
 			}
-			mTransform.position = zero;
-			float num3 = 0f;
-			if (movePath.spline.GetClosestPointOnPath(zero, hitElement.pathPosition) <= hitElement.pathPosition)
+			mTransform.position = hitPos;
+			float insertPathPos = 0f;
+			if (movePath.spline.GetClosestPointOnPath(hitPos, hitElement.pathPosition) <= hitElement.pathPosition)
 			{
-				num3 = hitElement.pathPosition - movePath.GetDistanceAsPercent(hitElement.radius);
+				insertPathPos = hitElement.pathPosition - movePath.GetDistanceAsPercent(hitElement.radius);
 			}
 			else
 			{
-				num3 = hitElement.pathPosition + movePath.GetDistanceAsPercent(hitElement.radius);
+				insertPathPos = hitElement.pathPosition + movePath.GetDistanceAsPercent(hitElement.radius);
 			}
 			MarbleBlock marbleBlockFor = movePath.GetMarbleBlockFor(hitElement);
-			int beamsCount = 0;
-			if (movePath.TryFindGapsInPath(startPos, mTransform.position, ref gaps, ref beamsCount))
+			int gapCount = 0;
+			if (movePath.TryFindGapsInPath(startPos, mTransform.position, ref gaps, ref gapCount))
 			{
-				for (int k = 0; k < beamsCount; k++)
+				for (int k = 0; k < gapCount; k++)
 				{
 					if (numGapsInShot == 0)
 					{
@@ -134,16 +134,15 @@ public class ShootBehavior : MonoBehaviour
 					numGapsInShot++;
 				}
 			}
-			if (instance.AddElementToPath(marbleBlockFor, num3, pathElement))
+			if (instance.AddElementToPath(marbleBlockFor, insertPathPos, pathElement))
 			{
 				drawingGizmoFrames = 30;
 			}
 			return;
 		}
-		RectTransform rectTransform = mTransform;
-		rectTransform.position += relativeVelocity;
-		Vector3 a = mTransform.position - velocity.normalized * 100f;
-		Vector3 point = marbleGC.mTransform.InverseTransformPoint(a);
+		mTransform.position += relativeVelocity;
+		Vector3 trailPoint = mTransform.position - velocity.normalized * 100f;
+		Vector3 point = marbleGC.mTransform.InverseTransformPoint(trailPoint);
 		if (!marbleGC.mTransform.rect.Contains(point))
 		{
 			isShooting = false;
@@ -162,29 +161,29 @@ public class ShootBehavior : MonoBehaviour
 		circleOffset = other.mTransform.position - mTransform.position;
 		float magnitude = relativeVelocity.magnitude;
 		Vector3 normalized = relativeVelocity.normalized;
-		float num = pathElement.worldRadius * 2f;
-		if (circleOffset.magnitude > magnitude + num)
+		float reach = pathElement.worldRadius * 2f;
+		if (circleOffset.magnitude > magnitude + reach)
 		{
 			collisionPos = Vector3.zero;
 			return false;
 		}
-		float d = Vector3.Dot(circleOffset, normalized);
-		Vector3 vector = mTransform.position + normalized * d;
-		Vector3 b = vector - other.mTransform.position;
-		float num2 = pathElement.worldRadius + other.worldRadius;
-		if (b.magnitude < num2)
+		float alongShot = Vector3.Dot(circleOffset, normalized);
+		Vector3 closestApproach = mTransform.position + normalized * alongShot;
+		Vector3 approachOffset = closestApproach - other.mTransform.position;
+		float radiusSum = pathElement.worldRadius + other.worldRadius;
+		if (approachOffset.magnitude < radiusSum)
 		{
-			float f = (float)System.Math.Sqrt(Mathf.Pow(num2, 2f) - Mathf.Pow(b.magnitude, 2f));
-			Vector3 a = vector - normalized * f;
-			if ((a - mTransform.position).magnitude > relativeVelocity.magnitude)
+			float backOff = (float)System.Math.Sqrt(Mathf.Pow(radiusSum, 2f) - Mathf.Pow(approachOffset.magnitude, 2f));
+			Vector3 contactPos = closestApproach - normalized * backOff;
+			if ((contactPos - mTransform.position).magnitude > relativeVelocity.magnitude)
 			{
 				collisionPos = Vector3.zero;
 				return false;
 			}
-			collisionPos = a;
+			collisionPos = contactPos;
 			debugOffsetPos = other.mTransform.position;
 			debugOffsetPos2 = mTransform.position;
-			debugOffset = b;
+			debugOffset = approachOffset;
 			debugCollisionPos = collisionPos;
 			return true;
 		}
