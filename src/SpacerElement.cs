@@ -60,15 +60,15 @@ public class SpacerElement : PathElement
 	{
 		spline.SetControlPoint(0, Vector3.zero);
 		spline.SetControlPoint(3, mTransform.InverseTransformPoint(targetElement.mTransform.position));
-		Vector3 vector = targetElement.mTransform.position - mTransform.position;
-		float num = Vector3.Dot(vector, direction.normalized);
-		num /= mTransform.lossyScale.x;
-		Vector3 vector2 = direction.normalized * num;
-		Vector3 vector3 = spline.GetControlPoint(3, local: true);
-		vector3 -= vector2;
-		spline.SetControlPoint(2, vector3, mirrored: false);
+		Vector3 toTarget = targetElement.mTransform.position - mTransform.position;
+		float alongDirection = Vector3.Dot(toTarget, direction.normalized);
+		alongDirection /= mTransform.lossyScale.x;
+		Vector3 directionOffset = direction.normalized * alongDirection;
+		Vector3 controlPoint = spline.GetControlPoint(3, local: true);
+		controlPoint -= directionOffset;
+		spline.SetControlPoint(2, controlPoint, mirrored: false);
 		spline.resampleCurve();
-		debugOffsetVector = vector;
+		debugOffsetVector = toTarget;
 	}
 
 	public void StepTargetTowardsSpacer()
@@ -82,15 +82,15 @@ public class SpacerElement : PathElement
 	{
 		if (targetElement != null)
 		{
-			Vector3 vector = Vector3.Cross(direction, new Vector3(0f, 0f, 1f));
-			vector *= 50f;
-			Vector3 vector2 = transform.position + direction * worldRadius - vector;
-			Vector3 to = transform.position + direction * worldRadius + vector;
+			Vector3 halfWidth = Vector3.Cross(direction, new Vector3(0f, 0f, 1f));
+			halfWidth *= 50f;
+			Vector3 from = transform.position + direction * worldRadius - halfWidth;
+			Vector3 to = transform.position + direction * worldRadius + halfWidth;
 			Gizmos.color = gizmoColor;
-			Gizmos.DrawLine(vector2, to);
-			vector2 = transform.position - direction * worldRadius - vector;
-			to = transform.position - direction * worldRadius + vector;
-			Gizmos.DrawLine(vector2, to);
+			Gizmos.DrawLine(from, to);
+			from = transform.position - direction * worldRadius - halfWidth;
+			to = transform.position - direction * worldRadius + halfWidth;
+			Gizmos.DrawLine(from, to);
 			Gizmos.color = Color.red;
 			Gizmos.DrawLine(mTransform.position, mTransform.position + debugOffsetVector);
 		}
