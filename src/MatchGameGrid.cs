@@ -1105,41 +1105,41 @@ public class MatchGameGrid : MonoBehaviour,
 
         Rect par = ((RectTransform)mTransform).rect;
 
-        float vtop = 95;
-        float htop = 95;
+        float heightPercent = 95;
+        float widthPercent = 95;
 
         // compute cell dims
-        float h = cols + 1;
-        float v = rows + 1;
+        float colSlots = cols + 1;
+        float rowSlots = rows + 1;
 
         // only take up X% of screen
         Rect fit = gridFitParent.rect;
         float sw = fit.width;
         float sh = fit.height;
-        sh = Mathf.Clamp01(vtop / 100) * fit.height;
-        sw = Mathf.Clamp01(htop / 100) * fit.width;
+        sh = Mathf.Clamp01(heightPercent / 100) * fit.height;
+        sw = Mathf.Clamp01(widthPercent / 100) * fit.width;
 
-        float tw = Mathf.Clamp01(htop / 100) * par.width;
-        float th = Mathf.Clamp01(vtop / 100) * par.height;
+        float maxWidth = Mathf.Clamp01(widthPercent / 100) * par.width;
+        float maxHeight = Mathf.Clamp01(heightPercent / 100) * par.height;
 
         // square box, use larger of the two as base size
-        float wd = tw / h;
-        float ht = th / v;
-        float wd2 = sw / h;
-        float ht2 = sh / v;
-        float dim = Mathf.Min(wd2, ht2);
-        if (wd > dim)
+        float cellWidth = maxWidth / colSlots;
+        float cellHeight = maxHeight / rowSlots;
+        float fitCellWidth = sw / colSlots;
+        float fitCellHeight = sh / rowSlots;
+        float dim = Mathf.Min(fitCellWidth, fitCellHeight);
+        if (cellWidth > dim)
         {
-            wd = Mathf.Floor(dim);
+            cellWidth = Mathf.Floor(dim);
         }
         else
         {
-            wd = Mathf.Min(wd, ht);
+            cellWidth = Mathf.Min(cellWidth, cellHeight);
         }
-        ht = wd;
+        cellHeight = cellWidth;
 
-        cellSize = new Vector2(wd, ht);
-        cellSpacing = new Vector2(wd + gapSz, ht + gapSz);
+        cellSize = new Vector2(cellWidth, cellHeight);
+        cellSpacing = new Vector2(cellWidth + gapSz, cellHeight + gapSz);
         basePos = new Vector3(
             cellSpacing.x * -((float)cols / 2.0f - 0.5f),
             cellSpacing.y * -((float)rows / 2.0f - 0.5f),
@@ -1383,16 +1383,16 @@ public class MatchGameGrid : MonoBehaviour,
         creeperTiles.Clear();
         gridPowerups.Clear();
 
-        int max1 = gridActors.Count;
-        for (int i = 0; i < max1; i++)
+        int count = gridActors.Count;
+        for (int i = 0; i < count; i++)
         {
             gridActors[i].deactivate(false);
         }
 
         gridActors.Clear();
 
-        max1 = offGridActors.Count;
-        for (int i = 0; i < max1; i++)
+        count = offGridActors.Count;
+        for (int i = 0; i < count; i++)
         {
             offGridActors[i].deactivate(false);
         }
@@ -2033,10 +2033,10 @@ public class MatchGameGrid : MonoBehaviour,
             return;
         }
 
-        bool gc = gridCell(eventData.position, out dragCell);
+        bool onGrid = gridCell(eventData.position, out dragCell);
         if (gameDelegate.useTileSwapInput())
         {
-            if (updateTapTime(gc, dragCell))
+            if (updateTapTime(onGrid, dragCell))
             {
                 gameDelegate.tapTile(dragCell);
             }
@@ -2046,7 +2046,7 @@ public class MatchGameGrid : MonoBehaviour,
             }
             dragging = true;
 
-            if (gc)
+            if (onGrid)
             {
                 // select
                 if (activeCell.x >= 0 && activeCell.y >= 0)
@@ -2070,7 +2070,7 @@ public class MatchGameGrid : MonoBehaviour,
         }
         else
         {
-            if (gc)
+            if (onGrid)
             {
                 gameDelegate.tapTile(dragCell);
             }
@@ -2108,8 +2108,8 @@ public class MatchGameGrid : MonoBehaviour,
             {
                 return;
             }
-            bool gc = gridCell(eventData.position, out dragCell, activeCell);
-            if (gc)
+            bool onGrid = gridCell(eventData.position, out dragCell, activeCell);
+            if (onGrid)
             {
                 if (dragCell != activeCell)
                 {
@@ -2279,10 +2279,10 @@ public class MatchGameGrid : MonoBehaviour,
             // decide if we should spawn another powerup - could cascade
             if (!tile.powerupDefused && tile.model.powerup != MatchShapeModel.PowerupType.None)
             {
-                GameObject pgou = MatchTileSpawner.instance.spawnPowerup(tile.model.powerup);
-                if (pgou != null)
+                GameObject powerupObject = MatchTileSpawner.instance.spawnPowerup(tile.model.powerup);
+                if (powerupObject != null)
                 {
-                    MatchPowerup p = pgou.GetComponentInChildren<MatchPowerup>();
+                    MatchPowerup p = powerupObject.GetComponentInChildren<MatchPowerup>();
 
                     Vector3 pos = worldPosition(cell.x, cell.y);
                     p.spawn(this, scoreDelegate, pos, cell, 
@@ -2909,12 +2909,12 @@ public class MatchGameGrid : MonoBehaviour,
 
         // spawn tiles where there are remaining refills at the top of the column, based
         // on the refills-per-column counter without refill yet
-        int rt0 = refillTiles;
-        int rt2 = 0;
+        int refillsAtStart = refillTiles;
+        int colRefillTotal = 0;
         for (int col = 0; col < cols; col++)
         {
             int topFilledY = 0;
-            rt2 += colRefills[col];
+            colRefillTotal += colRefills[col];
             float maxY = float.MinValue;
             for (int row = 0; row < rows; row++)
             {
@@ -2927,8 +2927,8 @@ public class MatchGameGrid : MonoBehaviour,
 
             Vector3 wp = worldPosition(col, 0);
             wp.y = maxY;
-            Vector2Int wp2 = gridCellUnbounded(wp);
-            wp2.y = Mathf.Max(wp2.y + 1, rows);
+            Vector2Int spawnCell = gridCellUnbounded(wp);
+            spawnCell.y = Mathf.Max(spawnCell.y + 1, rows);
             for (int i = colSpawns[col]; i > 0; i--)
             {
                 // find a cell that's open and ripe to spawn on
@@ -2956,21 +2956,21 @@ public class MatchGameGrid : MonoBehaviour,
                     tiles[col, spawnIndex] = tile;
                     refillTiles--;
 
-                    Vector3 oldPos = worldPosition(col, wp2.y);
+                    Vector3 oldPos = worldPosition(col, spawnCell.y);
                     Vector3 newPos = worldPosition(col, spawnIndex);
                     tile.scaleToSize(cellSize);
                     tile.addToGrid(this, mTransform, oldPos, newPos, new Vector2Int(col, spawnIndex));
-                    tile.setFallDelay(getTileFallDelay(wp2.y - rows));
+                    tile.setFallDelay(getTileFallDelay(spawnCell.y - rows));
                     activeTiles.Add(tile);
 
-                    wp2.y++;
+                    spawnCell.y++;
                 }
             }
         }
 
-        if (rt2 != rt0)
+        if (colRefillTotal != refillsAtStart)
         {
-            refillTiles = rt2;
+            refillTiles = colRefillTotal;
         }
     }
 

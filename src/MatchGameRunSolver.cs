@@ -918,29 +918,29 @@ public class MatchGameRunSolver : MatchGameSolver {
 	}
 
 	private MatchGameGrid.RefillLength getRowRefill(SolvedRun run) {
-		int ert = 0;
+		int maxRefill = 0;
 		for (int tiles = 0; tiles < run.len; tiles++) {
 			var tile = grid.getTile(new Vector2Int(run.x + tiles, run.y));
 			if (tile != null) {
 				//get max refill
-				ert = Mathf.Max((int)grid.getRefillForPowerup(tile.model.powerup), ert);
+				maxRefill = Mathf.Max((int)grid.getRefillForPowerup(tile.model.powerup), maxRefill);
 			}
 		}
 
-		return (MatchGameGrid.RefillLength)ert;
+		return (MatchGameGrid.RefillLength)maxRefill;
 	}
 
 	private MatchGameGrid.RefillLength getColRefill(SolvedRun run) {
-		int ert = 0;
+		int maxRefill = 0;
 		for (int tiles = 0; tiles < run.len; tiles++) {
 			var tile = grid.getTile(new Vector2Int(run.x, run.y + tiles));
 			if (tile != null) {
 				//get max refill
-				ert = Mathf.Max((int)grid.getRefillForPowerup(tile.model.powerup), ert);
+				maxRefill = Mathf.Max((int)grid.getRefillForPowerup(tile.model.powerup), maxRefill);
 			}
 		}
 
-		return (MatchGameGrid.RefillLength)ert;
+		return (MatchGameGrid.RefillLength)maxRefill;
 	}
 
 	private List<PowerupSpawnRecord> pupSpawnRecords = new List<PowerupSpawnRecord>(8);
