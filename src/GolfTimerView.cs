@@ -88,30 +88,30 @@ public class GolfTimerView : GameTimerView
     xform.localPosition = Vector3.zero;
 
     // setup respective texts
-    Text serviceUnitText = go.GetComponentInChildren<Text>();
-    if (serviceUnitText != null)
+    Text bonusLabel = go.GetComponentInChildren<Text>();
+    if (bonusLabel != null)
     {
       //let's do the calculation here.
       string scorestr = "+" + Formatter.commaSep(Mathf.RoundToInt(delta));
-      serviceUnitText.text = scorestr;
+      bonusLabel.text = scorestr;
 
       // make it a nice color
-      serviceUnitText.color = ColorController.textPrimary();
+      bonusLabel.color = ColorController.textPrimary();
     }
 
-    Image combostr = go.GetComponentInChildren<Image>();
+    Image bonusIcon = go.GetComponentInChildren<Image>();
 
     if (combo)
     {
       // The index is clamped so that values past the end reuse the last sprite; with 3 sprites,
       // index 7 uses sprite 2. combo chooses between the combo and streak sprite sets.
-      int vlmtComboCount = Mathf.Clamp(bonusIndex, 0, comboSprites.Length - 1);
-      combostr.sprite = comboSprites[vlmtComboCount];
+      int spriteIndex = Mathf.Clamp(bonusIndex, 0, comboSprites.Length - 1);
+      bonusIcon.sprite = comboSprites[spriteIndex];
     }
     else 
     {
-      int vlmtComboCount = Mathf.Clamp(bonusIndex, 0, streakSprites.Length - 1);
-      combostr.sprite = streakSprites[vlmtComboCount];
+      int spriteIndex = Mathf.Clamp(bonusIndex, 0, streakSprites.Length - 1);
+      bonusIcon.sprite = streakSprites[spriteIndex];
     }
 
     // Convert the combo location to camera position
@@ -150,7 +150,7 @@ public class GolfTimerView : GameTimerView
 
     // Bonus Animation
     // start at 0 scale, move up and fade away.
-    StartCoroutine(Anims.fadeIn(serviceUnitText, fadeInTime, startTime, Anims.Modes.EaseInOut));
+    StartCoroutine(Anims.fadeIn(bonusLabel, fadeInTime, startTime, Anims.Modes.EaseInOut));
     StartCoroutine(Anims.scale(xform, 0f, scaleMax, shotBonusScaleTime, startTime, shotBonusScaleMode));
     // The popup travels from bonusAddupAt to bonusAddupFloat, a rise of shotBonusMoveMax; it
     // starts after the same startTime as the fade-in and the scale-up.
@@ -162,12 +162,12 @@ public class GolfTimerView : GameTimerView
 
       // The text fade and the onDone call both wait fadeOutDelay (0.5 s), so the score-delta
       // effect starts where the popup's text sits at that moment.
-      StartCoroutine(Anims.fadeOut(serviceUnitText, fadeOutTime, fadeOutDelay, Anims.Modes.EaseInOut));
+      StartCoroutine(Anims.fadeOut(bonusLabel, fadeOutTime, fadeOutDelay, Anims.Modes.EaseInOut));
 
       if (onDone != null)
       {
         StartCoroutine(Anims.delay(fadeOutDelay, () => {
-          onDone(serviceUnitText.transform.position);
+          onDone(bonusLabel.transform.position);
         }));
       }
 

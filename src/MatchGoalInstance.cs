@@ -51,8 +51,8 @@ public class MatchGoalInstance {
         // pass the delegates to grab objective status
         objectiveCounts.Clear();
         objectiveCountTotal = 0;
-        int ob = newObjs.Count;
-        for (var i=0; i < ob; i++) {
+        int objectiveCount = newObjs.Count;
+        for (var i=0; i < objectiveCount; i++) {
             objectiveCounts.Add(newObjs[i]);
             objectiveCountTotal += newObjs[i];
         }
@@ -67,14 +67,14 @@ public class MatchGoalInstance {
                         subgoalTypes[i] = MatchTileSpawner.instance.getModel(randomTypes[i]);
                     } break;
                 case (MatchGoalModel.Type.BreakAny): {
-                        subgoalActive[i] = objIndex < ob;
+                        subgoalActive[i] = objIndex < objectiveCount;
                         subgoalTypes[i] = subgoalActive[i] ? newObjectiveModels[objIndex] : null;
                         objIndex++;
                     } break;
                 case (MatchGoalModel.Type.CollectSpecificTile):
                 case (MatchGoalModel.Type.AccumulateSpecificTile): {
                         if (model.subgoals[i].tileType == MatchShapeModel.Type.ObjectiveBlock) {
-                            if (objIndex < ob) {
+                            if (objIndex < objectiveCount) {
                                 subgoalTypes[i] = newObjectiveModels[objIndex];
                                 subgoalActive[i] = true;
                             } else {
