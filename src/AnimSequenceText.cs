@@ -40,13 +40,12 @@ public class AnimSequenceText : MonoBehaviour {
 			yield return label.fadeIn(0.3f, 0);
 
 			// Wait longer depending on how much message is displayed, factored by delayChar
-			const float a = 0; 
 			// The hold time grows with length: with displayTime 2 and delayChar 0.01, a
 			// 50-character message stays for 2 + 0.5 = 2.5 seconds.
-			float b = messages[i].Length * delayChar;
+			float lengthDelay = messages[i].Length * delayChar;
 
 			yield return new WaitForSeconds(
-				 displayTime + a + b);
+				 displayTime + lengthDelay);
 
 			yield return label.fadeOut(0.3f, 0);
 

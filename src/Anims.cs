@@ -48,18 +48,17 @@ public class Anims : MonoBehaviour {
   }
 
   private static float computeCubicBezier(float pct, float cp0, float cp1, float cp2, float cp3) {
-    float OneMinusPct = 1f - pct;
-    float a = OneMinusPct * OneMinusPct;
-    float b = OneMinusPct * OneMinusPct * OneMinusPct;
+    float oneMinusPct = 1f - pct;
+    float oneMinusPctSq = oneMinusPct * oneMinusPct;
+    float oneMinusPctCube = oneMinusPct * oneMinusPct * oneMinusPct;
 
-    float d = pct;
-    float e = pct * pct;
-    float f = pct * pct * pct;
+    float pctSq = pct * pct;
+    float pctCube = pct * pct * pct;
 
-    return cp0 * b 
-         + 3f * cp1 * a * d
-         + 3f * cp2 * OneMinusPct * e 
-         + cp3 * f;                        
+    return cp0 * oneMinusPctCube 
+         + 3f * cp1 * oneMinusPctSq * pct
+         + 3f * cp2 * oneMinusPct * pctSq 
+         + cp3 * pctCube;                        
   }
 
   private static float computeElastic (float pct, float falloff = 10f, int oscillations = 3, float preExponent = 1.0f) {
