@@ -378,21 +378,21 @@ public class SweeperGameGrid : MonoBehaviour, IPointerDownHandler, IPointerUpHan
         }
 
         var bgRect = mTransform.rect;
-        var x_pc = 95;
-        var y_pc = 95;
+        var heightPercent = 95;
+        var widthPercent = 95;
 
         var cellCountX = cols + 1;
         var cellCountY = rows + 1;
         var fitRect = gridFitParent.rect;
 
-        var gridHeight = Mathf.Clamp01(x_pc / 100.0f) * fitRect.height;
-        var gridWidth = Mathf.Clamp01(y_pc / 100.0f) * fitRect.width;
+        var gridHeight = Mathf.Clamp01(heightPercent / 100.0f) * fitRect.height;
+        var gridWidth = Mathf.Clamp01(widthPercent / 100.0f) * fitRect.width;
 
-        var h = Mathf.Clamp01(y_pc / 100.0f) * bgRect.width;
-        var hh = Mathf.Clamp01(x_pc / 100.0f) * bgRect.height;
+        var maxWidth = Mathf.Clamp01(widthPercent / 100.0f) * bgRect.width;
+        var maxHeight = Mathf.Clamp01(heightPercent / 100.0f) * bgRect.height;
 
-        var cellWidth = h / cellCountX;
-        var cellHeight = hh / cellCountY;
+        var cellWidth = maxWidth / cellCountX;
+        var cellHeight = maxHeight / cellCountY;
 
         var fitWidthCell = gridWidth / cellCountX;
         var fitHeightCell = gridHeight / cellCountY;
@@ -417,8 +417,8 @@ public class SweeperGameGrid : MonoBehaviour, IPointerDownHandler, IPointerUpHan
 
         var bgRef = background.transform as RectTransform;
 
-        var wexp = (cellSpacing.x * cols) / backgroundSz.x;
-        bgRef.transform.localScale = Vector3.one * wexp;
+        var bgScale = (cellSpacing.x * cols) / backgroundSz.x;
+        bgRef.transform.localScale = Vector3.one * bgScale;
         backgroundFrame.localScale = bgRef.transform.localScale;
     }
 
