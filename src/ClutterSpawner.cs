@@ -156,12 +156,12 @@ public class ClutterSpawner : MonoBehaviour {
         // The group is picked with the shared seeded generator, so the sequence of tints and
         // regions follows its current seed.
         int whichColor = MultiplayerModel.Random.SeededRange(0, clutterGroups.Length);
-        TextureGroup tinker = clutterGroups[whichColor];
+        TextureGroup group = clutterGroups[whichColor];
 
         int orderIndex = assignedQuads * 4;
         // Quad size is scale times the UV extent, which keeps the region's aspect: a 0.25 by 0.5
         // region with scale 40 by 20 gives a 10 by 10 quad.
-        Vector2 UVOffset = tinker.uvMax - tinker.uvMin;
+        Vector2 UVOffset = group.uvMax - group.uvMin;
     
         // Mesh vertices are local, so the world position is converted first; addLocalClutter takes
         // a local position and skips this step.
@@ -172,15 +172,15 @@ public class ClutterSpawner : MonoBehaviour {
         verts[orderIndex+2] = localPt + new Vector3(scale.x * UVOffset.x*-0.5f, scale.y * UVOffset.y*-0.5f, 0.0f);
         verts[orderIndex+3] = localPt + new Vector3(scale.x * UVOffset.x* 0.5f, scale.y * UVOffset.y*-0.5f, 0.0f);
 
-        uvs[orderIndex+0] = new Vector2(tinker.uvMin.x, tinker.uvMax.y);
-        uvs[orderIndex+1] = new Vector2(tinker.uvMax.x, tinker.uvMax.y);
-        uvs[orderIndex+2] = new Vector2(tinker.uvMin.x, tinker.uvMin.y);
-        uvs[orderIndex+3] = new Vector2(tinker.uvMax.x, tinker.uvMin.y);
+        uvs[orderIndex+0] = new Vector2(group.uvMin.x, group.uvMax.y);
+        uvs[orderIndex+1] = new Vector2(group.uvMax.x, group.uvMax.y);
+        uvs[orderIndex+2] = new Vector2(group.uvMin.x, group.uvMin.y);
+        uvs[orderIndex+3] = new Vector2(group.uvMax.x, group.uvMin.y);
 
-        colors[orderIndex+0] = tinker.color;
-        colors[orderIndex+1] = tinker.color;
-        colors[orderIndex+2] = tinker.color;
-        colors[orderIndex+3] = tinker.color;
+        colors[orderIndex+0] = group.color;
+        colors[orderIndex+1] = group.color;
+        colors[orderIndex+2] = group.color;
+        colors[orderIndex+3] = group.color;
 
         mMesh.SetVertices(verts);
         mMesh.SetUVs(0, uvs);

@@ -62,9 +62,9 @@ public class PipeyTrail : MonoBehaviour {
             
             if (absX < innerBounds.x && absY < innerBounds.y) {
                 // Make it move away
-                float leftLimit = innerBounds.x - absX;
-                float rightLimit = innerBounds.y - absY;
-                if (leftLimit < rightLimit) {
+                float xRoom = innerBounds.x - absX;
+                float yRoom = innerBounds.y - absY;
+                if (xRoom < yRoom) {
                     if (pos.x > 0) {
                         angle = Vector3.SignedAngle(dir, new Vector3(1, 0), Vector3.forward);
                     } else {
