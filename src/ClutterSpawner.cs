@@ -195,25 +195,25 @@ public class ClutterSpawner : MonoBehaviour {
             return false;
 
         int whichColor = MultiplayerModel.Random.SeededRange(0, clutterGroups.Length);
-        TextureGroup tinker = clutterGroups[whichColor];
+        TextureGroup group = clutterGroups[whichColor];
 
         int orderIndex = assignedQuads * 4;
-        Vector2 UVOffset = tinker.uvMax - tinker.uvMin;
+        Vector2 UVOffset = group.uvMax - group.uvMin;
     
         verts[orderIndex+0] = localPos + new Vector3(scale.x * UVOffset.x*-0.5f, scale.y * UVOffset.y * 0.5f, 0.0f);
         verts[orderIndex+1] = localPos + new Vector3(scale.x * UVOffset.x* 0.5f, scale.y * UVOffset.y * 0.5f, 0.0f);
         verts[orderIndex+2] = localPos + new Vector3(scale.x * UVOffset.x*-0.5f, scale.y * UVOffset.y*-0.5f, 0.0f);
         verts[orderIndex+3] = localPos + new Vector3(scale.x * UVOffset.x* 0.5f, scale.y * UVOffset.y*-0.5f, 0.0f);
 
-        uvs[orderIndex+0] = new Vector2(tinker.uvMin.x, tinker.uvMax.y);
-        uvs[orderIndex+1] = new Vector2(tinker.uvMax.x, tinker.uvMax.y);
-        uvs[orderIndex+2] = new Vector2(tinker.uvMin.x, tinker.uvMin.y);
-        uvs[orderIndex+3] = new Vector2(tinker.uvMax.x, tinker.uvMin.y);
+        uvs[orderIndex+0] = new Vector2(group.uvMin.x, group.uvMax.y);
+        uvs[orderIndex+1] = new Vector2(group.uvMax.x, group.uvMax.y);
+        uvs[orderIndex+2] = new Vector2(group.uvMin.x, group.uvMin.y);
+        uvs[orderIndex+3] = new Vector2(group.uvMax.x, group.uvMin.y);
 
-        colors[orderIndex+0] = tinker.color;
-        colors[orderIndex+1] = tinker.color;
-        colors[orderIndex+2] = tinker.color;
-        colors[orderIndex+3] = tinker.color;
+        colors[orderIndex+0] = group.color;
+        colors[orderIndex+1] = group.color;
+        colors[orderIndex+2] = group.color;
+        colors[orderIndex+3] = group.color;
 
         mMesh.SetVertices(verts);
         mMesh.SetUVs(0, uvs);
