@@ -6,6 +6,6 @@ using UnityEngine;
 public struct GapData
 {
     public Vector2 intersection;
-    public float pathPercnt;
+    public float pathPercent;
     public float gapLength;
 }

@@ -9,9 +9,9 @@ public class MatchGameFillSolver : MatchGameSolver
 	HashSet<Vector2Int> nodeSeen = new HashSet<Vector2Int>();
 	HashSet<Vector2Int> allSeen = new HashSet<Vector2Int>();
 
-	public static int fillsToPopwerupBolt = 5;
-	public static int fillsToPopwerupBomb = 7;
-	public static int fillsToPopwerupAtom = 9;
+	public static int fillsToPowerupBolt = 5;
+	public static int fillsToPowerupBomb = 7;
+	public static int fillsToPowerupAtom = 9;
 
 	int clearsThisFrame;
 	Vector2Int cellTapped;
@@ -192,15 +192,15 @@ public class MatchGameFillSolver : MatchGameSolver
 	{
 		var powerup = MatchShapeModel.PowerupType.None;
 		int fills = markedTiles.Count;
-		if (fills >= fillsToPopwerupAtom)
+		if (fills >= fillsToPowerupAtom)
 		{
 			powerup = MatchShapeModel.PowerupType.Spinner;
 		}
-		else if (fills >= fillsToPopwerupBomb)
+		else if (fills >= fillsToPowerupBomb)
 		{
 			powerup = MatchShapeModel.PowerupType.Bomb;
 		}
-		else if (fills >= fillsToPopwerupBolt)
+		else if (fills >= fillsToPowerupBolt)
 		{
 			powerup = MatchShapeModel.PowerupType.RocketX;
 		}
@@ -338,23 +338,23 @@ public class MatchGameFillSolver : MatchGameSolver
 
 		scoreDelegate.scoreFill(count, tile.model.type, tile.getPosition());
 
-		if (count >= fillsToPopwerupAtom || count >= fillsToPopwerupBomb || count >= fillsToPopwerupBolt)
+		if (count >= fillsToPowerupAtom || count >= fillsToPowerupBomb || count >= fillsToPowerupBolt)
 		{
 			for (int i = 0; i < count; ++i)
 			{
 				grid.collapseCells(markedTiles[i].gridPos, cellTapped, refill, true);
 			}
-			if (count >= fillsToPopwerupAtom)
+			if (count >= fillsToPowerupAtom)
 			{
 				yield return grid.spawnPowerupTile(cellTapped, tile.model.type, MatchShapeModel.PowerupType.Spinner);
 				yield break;
 			}
-			else if (count >= fillsToPopwerupBomb)
+			else if (count >= fillsToPowerupBomb)
 			{
 				yield return grid.spawnPowerupTile(cellTapped, tile.model.type, MatchShapeModel.PowerupType.Bomb);
 				yield break;
 			}
-			else if (count >= fillsToPopwerupBolt)
+			else if (count >= fillsToPowerupBolt)
 			{
 				if (MultiplayerModel.Random.Bool())
 				{

@@ -110,7 +110,7 @@ public class MovePath : MonoBehaviour {
                 float gapSize = 0;
                 if(TryGetGapSize(pathPercent, out gapSize)){
                     Debug.Log("GapSize:" + gapSize);
-                    gapDatas[gapCount] = new GapData{ intersection = worldIntersection, pathPercnt = pathPercent, gapLength = gapSize };
+                    gapDatas[gapCount] = new GapData{ intersection = worldIntersection, pathPercent = pathPercent, gapLength = gapSize };
                     gapCount ++;
                     if(gapCount >= gapDatas.Length){
                         Debug.LogError("Gap count exceeds the size of the gapDatas array, initialize a larger array to avoid this case");

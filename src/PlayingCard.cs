@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 
 public class PlayingCard : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerClickHandler {
 
-  public static float HighlightUpdateSetp = 0.2f;
+  public static float HighlightUpdateStep = 0.2f;
   public static float HighlightTimeDefault = 2f;
   public static float pickupTapTime = 0.3f;
   public static float dragVertical = -50f;
@@ -868,7 +868,7 @@ public class PlayingCard : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
   }
 
   private IEnumerator updateHighlight() {
-    WaitForSeconds waiter = new WaitForSeconds(HighlightUpdateSetp);
+    WaitForSeconds waiter = new WaitForSeconds(HighlightUpdateStep);
     do {
       if (!selected && Time.timeSinceLevelLoad > highlightTime) {
         highlightActive = false;

@@ -53,7 +53,7 @@ public class ChessBlitzGameGrid : MonoBehaviour,
 
 	private Vector3[] uniformPoints;
 	private ChessPiece selectedPiece;
-	private List<GridPosition> gridPosisions;
+	private List<GridPosition> gridPositions;
 	private GridPosition emptyCellPos;
 	private ChessBlitzGameSession session;
 	private List<GridPosition> movePositions = new List<GridPosition>(3);
@@ -73,7 +73,7 @@ public class ChessBlitzGameGrid : MonoBehaviour,
 	void Awake() {
 		Instance = this;
 		mTransform = (RectTransform) transform;
-		gridPosisions = new List<GridPosition>(8);
+		gridPositions = new List<GridPosition>(8);
 	}
 
 	void Start() {
@@ -231,25 +231,25 @@ public class ChessBlitzGameGrid : MonoBehaviour,
 	}
 
 	private void RemoveSpecificGridPosition(List<GridPosition> gridPositions, int col, int row) {
-		var temp = gridPosisions.ToList();
-		gridPosisions.Clear();
+		var temp = gridPositions.ToList();
+		gridPositions.Clear();
 		for (int i = 0; i < temp.Count; i++) {
 			if (temp[i].row != row || temp[i].col != col) {
-				gridPosisions.Add(temp[i]);
+				gridPositions.Add(temp[i]);
 			}
 		}
 	}
 
 	private void RemoveAdjacentGridPositions(List<GridPosition> gridPositions, GridPosition pos) {
-		var temp = gridPosisions.ToList();
-		gridPosisions.Clear();
+		var temp = gridPositions.ToList();
+		gridPositions.Clear();
 		for (int i = 0; i < temp.Count; i++) {
 			var xdiff = Mathf.Abs(temp[i].col - pos.col);
 			var ydiff = Mathf.Abs(temp[i].row - pos.row);
 			if (temp[i].col != pos.col || temp[i].row != pos.row) {
 				if (xdiff != 1 || ydiff != 0) {
 					if (xdiff != 0 || ydiff != 1) {
-						gridPosisions.Add(temp[i]);
+						gridPositions.Add(temp[i]);
 					}
 				}
 			}

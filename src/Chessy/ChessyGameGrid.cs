@@ -58,7 +58,7 @@ namespace Chessy
         public Vector2 cellSpacing;
         public int kingsPathIndex {get; private set; }
         public int pathLength { get; private set; }
-        List<GridPosition> gridPosisions;
+        List<GridPosition> gridPositions;
         List<GridPosition> movePositions = new List<GridPosition>(3);
 
         public Button nextBoardButton = null;
@@ -96,7 +96,7 @@ namespace Chessy
 
             mTransform = transform as RectTransform;
 
-            gridPosisions = new List<GridPosition>(8);
+            gridPositions = new List<GridPosition>(8);
             pathLength = 20;
         }
 
@@ -349,36 +349,36 @@ namespace Chessy
 
             pathPositions.Add(pos);
 
-            GetAvailableGridPositions(gridPosisions, kingPiece.gridPosition);
-            RemovePathPositions(gridPosisions);
+            GetAvailableGridPositions(gridPositions, kingPiece.gridPosition);
+            RemovePathPositions(gridPositions);
 
-            int randomIndex = MultiplayerModel.Random.Range(0, gridPosisions.Count);
-            nextPos = gridPosisions[randomIndex];
+            int randomIndex = MultiplayerModel.Random.Range(0, gridPositions.Count);
+            nextPos = gridPositions[randomIndex];
 
             pathPositions.Add(nextPos);
 
             for (int i = 1; i < pathLength; i ++)
             {
-                GetAvailableGridPositions(gridPosisions, nextPos);
-                RemoveAdjacentGridPositions(gridPosisions, lastPos);
-                RemovePathPositions(gridPosisions);
+                GetAvailableGridPositions(gridPositions, nextPos);
+                RemoveAdjacentGridPositions(gridPositions, lastPos);
+                RemovePathPositions(gridPositions);
 
-                if(gridPosisions.Count == 0)
+                if(gridPositions.Count == 0)
                 {
-                    GetAvailableGridPositions(gridPosisions, nextPos);
-                    RemovePathPositions(gridPosisions);
+                    GetAvailableGridPositions(gridPositions, nextPos);
+                    RemovePathPositions(gridPositions);
                 }
 
-                RemoveInvalidPositions(gridPosisions, nextPos);
+                RemoveInvalidPositions(gridPositions, nextPos);
 
-                if(gridPosisions.Count == 0)
+                if(gridPositions.Count == 0)
                 {
                     return false;
                 }
 
                 lastPos = nextPos;
-                randomIndex = MultiplayerModel.Random.Range(0, gridPosisions.Count);
-                nextPos = gridPosisions[randomIndex];
+                randomIndex = MultiplayerModel.Random.Range(0, gridPositions.Count);
+                nextPos = gridPositions[randomIndex];
                 pathPositions.Add(nextPos);
             }
 
@@ -442,20 +442,20 @@ namespace Chessy
 
         private void RemoveSpecificGridPosition(List<GridPosition> gridPositions, int col, int row)
         {
-            List<GridPosition> tempGridPositions = gridPosisions.ToList();
-            gridPosisions.Clear();
+            List<GridPosition> tempGridPositions = gridPositions.ToList();
+            gridPositions.Clear();
 
             for (int i = 0; i < tempGridPositions.Count; i ++ )
             {
                 if (tempGridPositions[i].row != row || tempGridPositions[i].col != col)
-                    gridPosisions.Add(tempGridPositions[i]);
+                    gridPositions.Add(tempGridPositions[i]);
             }
         }
 
         private void RemovePathPositions(List<GridPosition> gridPositions)
         {
-            List<GridPosition> tempGridPositions = gridPosisions.ToList();
-            gridPosisions.Clear();
+            List<GridPosition> tempGridPositions = gridPositions.ToList();
+            gridPositions.Clear();
 
             for (int i = 0; i < tempGridPositions.Count; i++)
             {
@@ -473,14 +473,14 @@ namespace Chessy
                 }
                 
                 if(found == false)
-                    gridPosisions.Add(tempGridPositions[i]);
+                    gridPositions.Add(tempGridPositions[i]);
             }
         }
 
         private void RemoveAdjacentGridPositions(List<GridPosition> gridPositions, GridPosition pos)
         {
-            List<GridPosition> tempGridPositions = gridPosisions.ToList();
-            gridPosisions.Clear();
+            List<GridPosition> tempGridPositions = gridPositions.ToList();
+            gridPositions.Clear();
 
             for (int i = 0; i < tempGridPositions.Count; i++)
             {
@@ -495,14 +495,14 @@ namespace Chessy
                 if (xDistance == 0 && yDistance == 1)
                     continue;
 
-                gridPosisions.Add(tempGridPositions[i]);
+                gridPositions.Add(tempGridPositions[i]);
             }
         }
 
         private void RemoveInvalidPositions(List<GridPosition> gridPositions, GridPosition current)
         {
-            List<GridPosition> tempGridPositions = gridPosisions.ToList();
-            gridPosisions.Clear();
+            List<GridPosition> tempGridPositions = gridPositions.ToList();
+            gridPositions.Clear();
 
             for (int i = 0; i < tempGridPositions.Count; i++)
             {
@@ -513,7 +513,7 @@ namespace Chessy
                     continue;
                 }
 
-                gridPosisions.Add(tempGridPositions[i]);
+                gridPositions.Add(tempGridPositions[i]);
             }
         }
 
