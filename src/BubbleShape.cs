@@ -537,7 +537,7 @@ public class BubbleShape : MonoBehaviour
             }
             else
             {
-                obj = FX.instance.spawnPopAnim((int)colorIndex);
+                obj = FX.instance.spawnPopAnim(colorIndex);
             }
         }
 

@@ -99,7 +99,7 @@ public class MarbleGameSession : GameSession{
     }
 
     public int scoreBonusTime(float timeRemaining, float timeMax){
-        scoreFromTime = Mathf.RoundToInt((float)timeRemaining/(float)timeMax*maxTimeBonus);
+        scoreFromTime = Mathf.RoundToInt(timeRemaining/timeMax*maxTimeBonus);
         score += scoreFromTime;
         return scoreFromTime;
     }

@@ -108,7 +108,7 @@ public class MatchTileSpawner : MonoBehaviour
       var newType = (MatchShapeModel.Type)randomTileIndex;
       randomTileIndex++;
       
-      if ((int)randomTileIndex >= count) { randomTileIndex = 0; }
+      if (randomTileIndex >= count) { randomTileIndex = 0; }
 
       return newType;
    }
@@ -188,7 +188,7 @@ public class MatchTileSpawner : MonoBehaviour
    public MatchShapeModel getModel(int typeIndex)
    {
       if (!shapesBase.isValidIndex(typeIndex)) { return null; }
-      return shapesBase[(int)typeIndex];
+      return shapesBase[typeIndex];
    }
 
    public MatchShapeModel getModel(MatchShapeModel.Type type)

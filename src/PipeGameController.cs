@@ -455,7 +455,7 @@ public class PipeGameController : TimedGameController,
 		this.timerReset();
 
 		this.game.resetScore();
-		this.timerView.setScore((float)this.game.score);
+		this.timerView.setScore(this.game.score);
 
 		if (this.game.stage <= 0)
 		{
@@ -602,7 +602,7 @@ public class PipeGameController : TimedGameController,
 						this.roundOutroView.addMiss(1, broken);
 						PipeFX.instance.spawnBombEffect(shape.mTransform.position, this.bombColor);
 						
-						this.timerView.setScore((float)this.game.score, true, shape.mTransform.position);
+						this.timerView.setScore(this.game.score, true, shape.mTransform.position);
 						this.gameGrid.clearSlot(new Vector2(col, row));
 
 						while (!GameSession.appInForeground || this.pauseGameDialog.gameObject.activeInHierarchy)
@@ -711,7 +711,7 @@ public class PipeGameController : TimedGameController,
 		this.audioModel.Play(this.audioModel.goalBonusCashIn);
 		this.roundOutroView.hideScore();
 		
-		this.timerView.setScore((float)this.game.score, true, this.roundOutroView.scoreValue.transform.position, GameTimerView.ScoreDeltaStyle.FlyToScore);
+		this.timerView.setScore(this.game.score, true, this.roundOutroView.scoreValue.transform.position, GameTimerView.ScoreDeltaStyle.FlyToScore);
 
 		yield return new WaitForSeconds(this.nextLevelClearDelay);
 
@@ -731,7 +731,7 @@ public class PipeGameController : TimedGameController,
 		this.game.scoreStreak();
 		this.game.scoreStageClear();
 		
-		this.timerView.setScore((float)this.game.score, true, this.endShape.mTransform.position);
+		this.timerView.setScore(this.game.score, true, this.endShape.mTransform.position);
 		
 		yield return this.fillController.fillShape(this.endShape, enterDir, true);
 
@@ -1390,7 +1390,7 @@ public class PipeGameController : TimedGameController,
 			if (cleared)
 			{
 				this.game.scoreDestroy();
-				this.timerView.setScore((float)this.game.score, true, shape.mTransform.position);
+				this.timerView.setScore(this.game.score, true, shape.mTransform.position);
 			}
 
 			PipeShapeSpawnerView.instance.placeShape(shape);
@@ -1541,7 +1541,7 @@ public class PipeGameController : TimedGameController,
 				this.game.advanceStreak();
 				this.game.scoreStreak();
 
-				this.timerView.setScore((float)this.game.score, true, nextShape.transform.position);
+				this.timerView.setScore(this.game.score, true, nextShape.transform.position);
 				return nextShape;
 			}
 		}

@@ -221,11 +221,11 @@ public class PipeRoundIntro : MonoBehaviour
         {
             if (secs >= 10f)
             {
-                timeValue.text = ((int)mins).ToString() + ":" + ((int)secs).ToString();
+                timeValue.text = mins.ToString() + ":" + ((int)secs).ToString();
             }
             else
             {
-                timeValue.text = ((int)mins).ToString() + ":0" + ((int)secs).ToString();
+                timeValue.text = mins.ToString() + ":0" + ((int)secs).ToString();
             }
         }
         else

@@ -158,7 +158,7 @@ public class SweeperGameController : TimedGameController, IPointerDownHandler, I
     private int RecordHiScore()
     {
         var hiscore = PlayerPrefs.GetInt("HIGHSCORE_sweeper", 0);
-        int score = (int)Mathf.RoundToInt(session.score);
+        int score = Mathf.RoundToInt(session.score);
         if (hiscore < score)
         {
             hiscore = score;
