@@ -215,7 +215,7 @@ public class BubbleCubeGameController : TimedGameController
         inputPause(true);
         timerPause();
         bubbleTimerView.spawnTimesUp();
-        StartCoroutine(delayedEndGame(0, gameEndDelay));
+        StartCoroutine(delayedEndGame(GameSession.REASON_TIMEOUT, gameEndDelay));
     }
 
     protected override void updateTimer () { 
@@ -460,7 +460,7 @@ public class BubbleCubeGameController : TimedGameController
                 timerPause();
 
                 bubbleTimerView.spawnGameComplete();
-                StartCoroutine(delayedEndGame(3, gameEndDelay));
+                StartCoroutine(delayedEndGame(GameSession.REASON_COMPLETE, gameEndDelay));
                 return false;
             }
 
@@ -603,7 +603,7 @@ public class BubbleCubeGameController : TimedGameController
             if (solver.checkGameComplete()) {
                 gameComplete = true;
                 bubbleTimerView.spawnGameComplete();
-                StartCoroutine(delayedEndGame(3, gameEndDelay));
+                StartCoroutine(delayedEndGame(GameSession.REASON_COMPLETE, gameEndDelay));
             }
         } else {
             if (game.streak > 1) {
@@ -659,7 +659,7 @@ public class BubbleCubeGameController : TimedGameController
             outOfMoves = true;
             audioModel.Play(audioModel.gridFull);
             bubbleTimerView.spawnOutOfMoves();
-            StartCoroutine(delayedEndGame(1, gameEndDelay));
+            StartCoroutine(delayedEndGame(GameSession.REASON_NO_MOVES, gameEndDelay));
         }
     }
 

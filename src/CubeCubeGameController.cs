@@ -255,7 +255,7 @@ public class CubeCubeGameController : TimedGameController, IGameControllerDelega
         this.endGameDialog.hide(true);
 
         StartCoroutine(Anims.delay(this.gameEndDelay, () => {
-            confirmEndGame(0);
+            confirmEndGame(GameSession.REASON_TIMEOUT);
         }));
     }
 
@@ -663,7 +663,7 @@ public class CubeCubeGameController : TimedGameController, IGameControllerDelega
             this.audioModel.Play(this.audioModel.cantPlace);
 
             StartCoroutine(Anims.delay(this.gameEndDelay, () => {
-                confirmEndGame(1);
+                confirmEndGame(GameSession.REASON_NO_MOVES);
             }));
         }
     }

@@ -186,7 +186,7 @@ public class GolfGameController : TimedGameController, IGameControllerDelegate, 
 		golfTimerView.spawnTimesUp(null);
 
 		StartCoroutine(Anims.delay(gameEndDelay, delegate () {
-			confirmEndGame(0);
+			confirmEndGame(GameSession.REASON_TIMEOUT);
 		}));
 	}
 	

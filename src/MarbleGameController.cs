@@ -261,7 +261,7 @@ public class MarbleGameController : TimedGameController, IPointerClickHandler, I
         timerPause();
         timerView.spawnTimesUp( null);
         endGameDialog.hide( true);
-        StartCoroutine( Anims.delay( gameEndDelay, () => ConfirmEndGame( 3)));
+        StartCoroutine( Anims.delay( gameEndDelay, () => ConfirmEndGame( GameSession.REASON_COMPLETE)));
     }
 
     protected override void appPaused()

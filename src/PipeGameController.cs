@@ -554,7 +554,7 @@ public class PipeGameController : TimedGameController,
 
 		yield return new WaitForSeconds(this.gameEndDelay);
 
-		this.confirmEndGame(1);
+		this.confirmEndGame(GameSession.REASON_NO_MOVES);
 
 		yield break;
 	}
@@ -747,11 +747,11 @@ public class PipeGameController : TimedGameController,
 
 		if (this.game.stage >= this.game.stageMax)
 		{
-			this.confirmEndGame(3);
+			this.confirmEndGame(GameSession.REASON_COMPLETE);
 		}
 		else if (this.timeNow <= 0f)
 		{
-			this.confirmEndGame(0);
+			this.confirmEndGame(GameSession.REASON_TIMEOUT);
 		}
 		else
 		{
@@ -1655,7 +1655,7 @@ public class PipeGameController : TimedGameController,
 
 			StartCoroutine(Anims.delay(this.gameEndDelay, delegate ()
 			{
-				this.confirmEndGame(1);
+				this.confirmEndGame(GameSession.REASON_NO_MOVES);
 			}));
 		}
 	}

@@ -205,7 +205,7 @@ public class SweeperGameController : TimedGameController, IPointerDownHandler, I
         }
         else
         {
-            confirmEndGame(1);
+            confirmEndGame(GameSession.REASON_NO_MOVES);
         }
         ++strikeCount;
 
@@ -218,7 +218,7 @@ public class SweeperGameController : TimedGameController, IPointerDownHandler, I
         session.ScoreTileRevealed(revealedBy);
         if (gameGrid.IsBoardSolved())
         {
-            confirmEndGame(3);
+            confirmEndGame(GameSession.REASON_COMPLETE);
             Debug.LogWarning("Board Solved!");
         }
 
@@ -318,7 +318,7 @@ public class SweeperGameController : TimedGameController, IPointerDownHandler, I
         endGameDialog.hide();
         StartCoroutine(Anims.delay(gameEndDelay, () =>
         {
-            confirmEndGame(0);
+            confirmEndGame(GameSession.REASON_TIMEOUT);
         }));
     }
     #region App Focus Hanlders

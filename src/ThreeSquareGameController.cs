@@ -157,7 +157,7 @@ public class ThreeSquareGameController : TimedGameController, IGameControllerDel
 
         StartCoroutine(Anims.delay(gameEndDelay, delegate ()
         {
-            confirmEndGame(3);
+            confirmEndGame(GameSession.REASON_COMPLETE);
         }));
     }
 
@@ -515,7 +515,7 @@ public class ThreeSquareGameController : TimedGameController, IGameControllerDel
             audioModel.Play(audioModel.cantPlace);
             StartCoroutine(Anims.delay(gameEndDelay, delegate ()
             {
-                confirmEndGame(1);
+                confirmEndGame(GameSession.REASON_NO_MOVES);
             }));
         }
     }

@@ -178,7 +178,7 @@ public class TwoSquareGameController : TimedGameController, IGameControllerDeleg
         gameGrid.setGridColor(SlidingGameGrid.GridColorState.Done);
 
         StartCoroutine(Anims.delay(gameEndDelay, delegate () {
-            confirmEndGame(0);
+            confirmEndGame(GameSession.REASON_TIMEOUT);
         }));
 
     }
@@ -510,7 +510,7 @@ public class TwoSquareGameController : TimedGameController, IGameControllerDeleg
             timerView.spawnInfoEffect("No Moves Left", 1);
 
             StartCoroutine(Anims.delay(gameEndDelay, delegate () {
-                confirmEndGame(1);
+                confirmEndGame(GameSession.REASON_NO_MOVES);
             }));
         }
     }

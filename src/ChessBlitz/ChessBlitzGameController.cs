@@ -189,7 +189,7 @@ public class ChessBlitzGameController : TimedGameController, IGameControllerDele
 
     [ListenTo(typeof(EndGameSignal), ListenerType.Every)]
     public void OnEndGameSignal() {
-        confirmEndGame(2);
+        confirmEndGame(GameSession.REASON_MANUAL);
     }
 
     [ListenTo(typeof(ChessPieceSelectedSignal), ListenerType.Every)]
@@ -263,7 +263,7 @@ public class ChessBlitzGameController : TimedGameController, IGameControllerDele
 
     public void OnPathCompleteSignal() {
         //delay so we can see it animate out
-        StartCoroutine(DelayedEndGame(3, 1f));
+        StartCoroutine(DelayedEndGame(GameSession.REASON_COMPLETE, 1f));
     }
 
     public void UndoLastMove() {
@@ -456,7 +456,7 @@ public class ChessBlitzGameController : TimedGameController, IGameControllerDele
 
         // give a little pause before game score shows up
         StartCoroutine(Anims.delay (gameEndDelay, ()=> {
-            confirmEndGame(0);
+            confirmEndGame(GameSession.REASON_TIMEOUT);
         })); 
     }
     #region --- Handle App Pause ------------------

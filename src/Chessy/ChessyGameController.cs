@@ -140,7 +140,7 @@ namespace Chessy
 		[ListenTo(typeof(PathCompletedSignal))]
 		public void OnPathCompleteSignal()
 		{
-			StartCoroutine(DelayedEndGame(3, 1f));
+			StartCoroutine(DelayedEndGame(GameSession.REASON_COMPLETE, 1f));
 		}
 
 		public void UndoLastMove()
@@ -404,7 +404,7 @@ namespace Chessy
 
 			StartCoroutine(Anims.delay(gameEndDelay, delegate
 			{
-				confirmEndGame(0);
+				confirmEndGame(GameSession.REASON_TIMEOUT);
 			}));
 		}
 
