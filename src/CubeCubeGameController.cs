@@ -769,22 +769,22 @@ public class CubeCubeGameController : TimedGameController, IGameControllerDelega
         // Codes 0 to 3 map to Timeout, NoMoves, Manual and Complete. Any other code is Unknown and
         // plays the manual sound.
         switch (reasonCode) {
-            case 0:
+            case GameSession.REASON_TIMEOUT:
                 this.audioModel.Play(this.audioModel.gameDoneTimeout);
                 reason = GameSession.EndGameReason.Timeout;
                 break;
 
-            case 1:
+            case GameSession.REASON_NO_MOVES:
                 this.audioModel.Play(this.audioModel.gameDoneNoMoves);
                 reason = GameSession.EndGameReason.NoMoves;
                 break;
 
-            case 2:
+            case GameSession.REASON_MANUAL:
                 this.audioModel.Play(this.audioModel.gameDoneManual);
                 reason = GameSession.EndGameReason.Manual;
                 break;
 
-            case 3:
+            case GameSession.REASON_COMPLETE:
                 this.audioModel.Play(this.audioModel.gameDoneComplete);
                 reason = GameSession.EndGameReason.Complete;
                 break;

@@ -739,19 +739,19 @@ public class GolfGameController : TimedGameController, IGameControllerDelegate, 
 		
 		GameSession.EndGameReason endGameReason;
 		switch (reasonCode) {
-		case 0:
+		case GameSession.REASON_TIMEOUT:
 			audioModel.Play(audioModel.gameDoneTimeout, 0);
 			endGameReason = GameSession.EndGameReason.Timeout;
 			break;
-		case 1:
+		case GameSession.REASON_NO_MOVES:
 			audioModel.Play(audioModel.gameDoneNoMoves, 0);
 			endGameReason = GameSession.EndGameReason.NoMoves;
 			break;
-		case 2:
+		case GameSession.REASON_MANUAL:
 			audioModel.Play(audioModel.gameDoneManual, 0);
 			endGameReason = GameSession.EndGameReason.Manual;
 			break;
-		case 3:
+		case GameSession.REASON_COMPLETE:
 			audioModel.Play(audioModel.gameDoneComplete, 0);
 			endGameReason = GameSession.EndGameReason.Complete;
 			break;

@@ -1759,17 +1759,17 @@ public class PipeGameController : TimedGameController,
 
 		switch (reasonCode)
 		{
-			case 0:
+			case GameSession.REASON_TIMEOUT:
 				this.audioModel.Play(this.audioModel.gameDoneTimeout);
 				reason = GameSession.EndGameReason.Timeout;
 				break;
 
-			case 1:
+			case GameSession.REASON_NO_MOVES:
 				this.audioModel.Play(this.audioModel.gameDoneNoMoves);
 				reason = GameSession.EndGameReason.NoMoves;
 				break;
 
-			case 2:
+			case GameSession.REASON_MANUAL:
 				this.audioModel.Play(this.audioModel.gameDoneManual);
 				reason = GameSession.EndGameReason.Manual;
 				break;

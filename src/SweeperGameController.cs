@@ -120,19 +120,19 @@ public class SweeperGameController : TimedGameController, IPointerDownHandler, I
         var whySheEnded = GameSession.EndGameReason.Unknown;
         switch (reasonCode)
         {
-            case 0:
+            case GameSession.REASON_TIMEOUT:
                 audioModel.Play(audioModel.gameDoneTimeout);
                 whySheEnded = GameSession.EndGameReason.Timeout;
                 break;
-            case 1:
+            case GameSession.REASON_NO_MOVES:
                 audioModel.Play(audioModel.gameDoneNoMoves);
                 whySheEnded = GameSession.EndGameReason.NoMoves;
                 break;
-            case 2:
+            case GameSession.REASON_MANUAL:
                 audioModel.Play(audioModel.gameDoneManual);
                 whySheEnded = GameSession.EndGameReason.Manual;
                 break;
-            case 3:
+            case GameSession.REASON_COMPLETE:
                 audioModel.Play(audioModel.gameDoneComplete);
                 whySheEnded = GameSession.EndGameReason.Complete;
                 break;

@@ -592,19 +592,19 @@ public class ThreeSquareGameController : TimedGameController, IGameControllerDel
         GameSession.EndGameReason reason = 0;
         switch (reasonCode)
         {
-            case 0:
+            case GameSession.REASON_TIMEOUT:
                 audioModel.Play(audioModel.gameDoneTimeout);
                 reason = GameSession.EndGameReason.Timeout;
                 break;
-            case 1:
+            case GameSession.REASON_NO_MOVES:
                 audioModel.Play(audioModel.gameDoneNoMoves);
                 reason = GameSession.EndGameReason.NoMoves;
                 break;
-            case 2:
+            case GameSession.REASON_MANUAL:
                 audioModel.Play(audioModel.gameDoneManual);
                 reason = GameSession.EndGameReason.Manual;
                 break;
-            case 3:
+            case GameSession.REASON_COMPLETE:
                 audioModel.Play(audioModel.gameDoneComplete);
                 reason = GameSession.EndGameReason.Complete;
                 break;

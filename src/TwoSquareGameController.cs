@@ -572,13 +572,13 @@ public class TwoSquareGameController : TimedGameController, IGameControllerDeleg
 
         GameSession.EndGameReason reason;
         switch (reasonCode) {
-            case 0:
+            case GameSession.REASON_TIMEOUT:
                 reason = GameSession.EndGameReason.Timeout;
                 break;
-            case 1:
+            case GameSession.REASON_NO_MOVES:
                 reason = GameSession.EndGameReason.NoMoves;
                 break;
-            case 2:
+            case GameSession.REASON_MANUAL:
                 reason = GameSession.EndGameReason.Manual;
                 break;
             default:

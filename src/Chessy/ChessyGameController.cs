@@ -285,19 +285,19 @@ namespace Chessy
 
 			switch (reasonCode)
 			{
-				case 0: // time out
+				case GameSession.REASON_TIMEOUT:
 					audioModel.Play(audioModel.gameDoneTimeout);
 					endReason = GameSession.EndGameReason.Timeout;
 					break;
-				case 1: // no moves
+				case GameSession.REASON_NO_MOVES:
 					audioModel.Play(audioModel.gameDoneNoMoves);
 					endReason = GameSession.EndGameReason.NoMoves;
 					break;
-				case 2: // manual_end
+				case GameSession.REASON_MANUAL:
 					audioModel.Play(audioModel.gameDoneManual);
 					endReason = GameSession.EndGameReason.Manual;
 					break;
-                case 3: // complete_end
+                case GameSession.REASON_COMPLETE:
                     audioModel.Play(audioModel.gameDoneComplete);
                     endReason = GameSession.EndGameReason.Complete;
                     break;
