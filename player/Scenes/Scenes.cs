@@ -1,4 +1,4 @@
-// The player's scene builders: one per scene name a title uses (see DESIGN.md, "Layout").
+// The player's scene builders: one per scene name a title uses (see the README, "Layout").
 
 public static class Scenes
 {
