@@ -875,10 +875,10 @@ public class BackgammonBoard : MonoBehaviour {
         possibleMoveList.Clear();
         possibleMoveDice.Clear();
         if (gameCtrl.dicePaired) {
-            int num = 0;
+            int movesLeft = 0;
             for (int i = 0; i < 4; i++) {
                 if (!gameCtrl.moveTaken[i]) {
-                    num++;
+                    movesLeft++;
                 }
             }
             if (singleStepOnly) {
@@ -886,7 +886,7 @@ public class BackgammonBoard : MonoBehaviour {
                 possibleMoveDice.Add(1);
             } else {
                 int key = 1;
-                for (int j = 1; j <= num; j++) {
+                for (int j = 1; j <= movesLeft; j++) {
                     possibleMoveList.Add(gameCtrl.dice[0] * j);
                     possibleMoveDice.Add(key);
                     key = (key << 1 | 1);

@@ -125,8 +125,8 @@ public class BackgammonTimerView : GameTimerView
 		StartCoroutine (Anims.move (tf, target1, target2, bonusMoveTime, 0.0f, bonusMoveMode, () => {
 			DeviceMonitor.highFPS ();
 			StartCoroutine (Anims.fadeOut (go, fadeOutTime, fadeOutDelay));
-			float f = 0.4f;
-			StartCoroutine (Anims.scale (tf, bonusScaleMax, 0.0f, f, fadeOutDelay, Anims.Modes.EaseIn, () => {
+			float shrinkTime = 0.4f;
+			StartCoroutine (Anims.scale (tf, bonusScaleMax, 0.0f, shrinkTime, fadeOutDelay, Anims.Modes.EaseIn, () => {
 				Extensions.Deactivate (go);
 			}));
 		}));

@@ -78,8 +78,8 @@ public class BackgammonTipView : MonoBehaviour {
 		StartCoroutine(Anims.fadeIn(handGraphic, .3f));
 		for (var i = 0; i < targets.Count; i++) {
 			// move hand to targets[i], simulate tap, pause
-			var d = (targets[i] - handGraphic.transform.parent.position).magnitude;
-			var duration = d / 300;
+			var distance = (targets[i] - handGraphic.transform.parent.position).magnitude;
+			var duration = distance / 300;
 
 			yield return StartCoroutine(MoveHandToAndTap(targets[i], duration));
 		}

@@ -114,8 +114,8 @@ public class MatchGameBoardLayout : ScriptableObject
 		{
 			return null;
 		}
-		int num = MultiplayerModel.Random.Range(0, maxExclusive);
-		return goals[num];
+		int goalIndex = MultiplayerModel.Random.Range(0, maxExclusive);
+		return goals[goalIndex];
 	}
 
 	public MatchGoalModel firstGoal()

@@ -16,20 +16,20 @@ public class MatchGameBoardLayoutCatalog : ScriptableObject
 		}
 		if (layouts.Length != 0)
 		{
-			int num = which;
-			if (num < 0)
+			int layoutIndex = which;
+			if (layoutIndex < 0)
 			{
-				num = MultiplayerModel.Random.Range(0, layouts.Length);
+				layoutIndex = MultiplayerModel.Random.Range(0, layouts.Length);
 			}
-			return layouts[num];
+			return layouts[layoutIndex];
 		}
 		return null;
 	}
 
 	public int getLayoutIndex(MatchGameBoardLayout layout)
 	{
-		int num = layouts.Length;
-		for (int i = 0; i < num; i++)
+		int count = layouts.Length;
+		for (int i = 0; i < count; i++)
 		{
 			if (layouts[i] == layout)
 			{

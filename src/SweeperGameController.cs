@@ -117,34 +117,34 @@ public class SweeperGameController : TimedGameController, IPointerDownHandler, I
         if (endGameDialog.gameObject.activeInHierarchy)
             endGameDialog.hide();
 
-        var whySheEnded = GameSession.EndGameReason.Unknown;
+        var endReason = GameSession.EndGameReason.Unknown;
         switch (reasonCode)
         {
             case GameSession.REASON_TIMEOUT:
                 audioModel.Play(audioModel.gameDoneTimeout);
-                whySheEnded = GameSession.EndGameReason.Timeout;
+                endReason = GameSession.EndGameReason.Timeout;
                 break;
             case GameSession.REASON_NO_MOVES:
                 audioModel.Play(audioModel.gameDoneNoMoves);
-                whySheEnded = GameSession.EndGameReason.NoMoves;
+                endReason = GameSession.EndGameReason.NoMoves;
                 break;
             case GameSession.REASON_MANUAL:
                 audioModel.Play(audioModel.gameDoneManual);
-                whySheEnded = GameSession.EndGameReason.Manual;
+                endReason = GameSession.EndGameReason.Manual;
                 break;
             case GameSession.REASON_COMPLETE:
                 audioModel.Play(audioModel.gameDoneComplete);
-                whySheEnded = GameSession.EndGameReason.Complete;
+                endReason = GameSession.EndGameReason.Complete;
                 break;
             default:
                 audioModel.Play(audioModel.gameDoneManual);
-                whySheEnded = GameSession.EndGameReason.Unknown;
+                endReason = GameSession.EndGameReason.Unknown;
                 break;
         }
 
         audioModel.PauseMusic(true);
 
-        if (whySheEnded == GameSession.EndGameReason.Complete)
+        if (endReason == GameSession.EndGameReason.Complete)
         {
             session.ScoreTimeBonus(timeNow);
         }
@@ -152,7 +152,7 @@ public class SweeperGameController : TimedGameController, IPointerDownHandler, I
         scoreSummaryView.gameObject.SetActive(true);
         scoreSummaryView.SetStatsLabels(session);
 
-        scoreSummaryView.Show(this, whySheEnded, Mathf.RoundToInt(session.score), Mathf.RoundToInt(session.timeBonus), RecordHiScore(), topScoreToday);
+        scoreSummaryView.Show(this, endReason, Mathf.RoundToInt(session.score), Mathf.RoundToInt(session.timeBonus), RecordHiScore(), topScoreToday);
     }
     
     private int RecordHiScore()

@@ -328,9 +328,9 @@ public class SweeperGameGrid : MonoBehaviour, IPointerDownHandler, IPointerUpHan
                 var index = col + (this.cols * row);
                 backgroundCells[index].sprite = cellImage;
 
-                var num = col;
-                num += row % 2;
-                backgroundCells[index].color = num % 2 == 1? darkColor : lightColor;
+                var parity = col;
+                parity += row % 2;
+                backgroundCells[index].color = parity % 2 == 1? darkColor : lightColor;
             }
         }
     }
