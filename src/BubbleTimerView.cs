@@ -118,13 +118,7 @@ public class BubbleTimerView : GameTimerView
     {
         DeviceMonitor.highFPS();
 
-        float delay = 0f;
-        float diff = Time.timeSinceLevelLoad - lastInfoEffectTime;
-        if (GameTimerView.minInfoEffectTime > diff)
-        {
-            delay = GameTimerView.minInfoEffectTime - diff;
-        }
-        lastInfoEffectTime = Time.timeSinceLevelLoad + delay;
+        float delay = spacedDelay(ref lastInfoEffectTime, GameTimerView.minInfoEffectTime);
 
         GameObject go = spawnScoreAdd();
         Transform transform = go.transform;

@@ -352,7 +352,7 @@ public class GameTimerView : MonoBehaviour
     /// Delay that keeps an effect at least minTime after the previous one of its kind; lastTime
     /// becomes the moment this one starts.
     /// </summary>
-    static float spacedDelay(ref float lastTime, float minTime)
+    protected static float spacedDelay(ref float lastTime, float minTime)
     {
         float delay = 0f;
         float elapsed = Time.timeSinceLevelLoad - lastTime;

@@ -61,22 +61,9 @@ public class GolfTimerView : GameTimerView
     // bump performance due to UI animation
     DeviceMonitor.highFPS();
 
-    // the time that this info effect starts on
-    // add a little delay if necessary
-    float startTime = shotBonusDelayMin;
-    // check how long we had until now
-    float timeElapse = Time.timeSinceLevelLoad - lastInfoEffectTime;
-    // record statrt time
-    lastInfoEffectTime = (Time.timeSinceLevelLoad);
-
-    // delay the beginning of this effect if we're necessary to avoid visual noise (pun intended)
-    if (minInfoEffectTime > timeElapse)
-    {
-      // add the difference to enforce the delay between score animations
-      startTime += (minInfoEffectTime - timeElapse);
-    }
-    // shift the record by any spacing delay added, so the next popup is spaced from this start
-    lastInfoEffectTime += startTime - shotBonusDelayMin;
+    // the time that this info effect starts on: a little delay, plus what keeps it spaced from
+    // the previous popup to avoid visual noise (pun intended)
+    float startTime = shotBonusDelayMin + spacedDelay(ref lastInfoEffectTime, minInfoEffectTime);
 
 
     // A pooled instance can keep its scale and position from an earlier use, so it is reparented
