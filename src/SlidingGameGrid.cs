@@ -548,6 +548,7 @@ public class SlidingGameGrid : MonoBehaviour, IBeginDragHandler, IDragHandler, I
 
     public void releaseGrid(bool animated)
     {
+        dragging = false;
         for (int row = 0; row < rows; ++row)
             for (int col = 0; col < cols; ++col)
             {

@@ -399,7 +399,6 @@ public class ThreeSquareGameController : TimedGameController, IGameControllerDel
     {
         if (!isInputActive())
         {
-            grid.dragging = false;
             grid.releaseGrid(true);
             return;
         }

@@ -388,7 +388,6 @@ public class TwoSquareGameController : TimedGameController, IGameControllerDeleg
     // ISlidingGameDelegate
     public void dropGrid(SlidingGameGrid grid) {
         if (!isInputActive()) {
-            grid.dragging = false;
             grid.releaseGrid(true);
             return;
         }
