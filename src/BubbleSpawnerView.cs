@@ -269,7 +269,7 @@ public class BubbleSpawnerView : MonoBehaviour
                 gameObj = prefabPool.getInstance(gameShapePrefab[colorIndex]);
                 pwObj = prefabPool.getInstance(powerupShapePrefab[pwIndex - 1]);
 
-                if (pwObj != null)
+                if (pwObj != null && gameObj != null)
                 {
                     pwObj.transform.SetParent(gameObj.transform);
                     // Centres the overlay on its parent bubble at unit scale, so it lines up

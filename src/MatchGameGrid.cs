@@ -2271,10 +2271,12 @@ public class MatchGameGrid : MonoBehaviour,
         }
 
         MatchTile tile = tiles[cell.x, cell.y];
+        bool overlayHit = false;
 
         if (tile != null)
         {
-            clearCell(cell, refill, applySplashDamage, isPowerupDamage);
+            // clearCell hits the overlay itself whenever it returns true here
+            overlayHit = clearCell(cell, refill, applySplashDamage, isPowerupDamage);
 
             // decide if we should spawn another powerup - could cascade
             if (!tile.powerupDefused && tile.model.powerup != MatchShapeModel.PowerupType.None)
@@ -2292,9 +2294,10 @@ public class MatchGameGrid : MonoBehaviour,
         }
 
         MatchGridOverlay over = overlays[cell.x, cell.y];
-        if (over != null)
+        if (!overlayHit && over != null && over.applyDamage(1, isPowerupDamage))
         {
-            over.applyDamage(1, isPowerupDamage);
+            over.collect();
+            overlays[cell.x, cell.y] = null;
         }
 
         return true;

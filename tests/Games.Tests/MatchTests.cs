@@ -130,6 +130,24 @@ public class MatchTests : EngineTest
     }
 
     [Fact]
+    public void AnOverlayUnderARunTakesOneHitPerClearAndGoesWhenBroken()
+    {
+        StartRound();
+        MatchGridOverlay overlay = new GameObject("overlay", typeof(UnityEngine.UI.Image), typeof(MatchGridOverlay)).GetComponent<MatchGridOverlay>();
+        overlay.hitsToBreak = 3;
+        Board.overlays[3, 0] = overlay;
+        for (int clear = 1; clear <= 3; clear++)
+        {
+            Assert.Same(overlay, Board.overlays[3, 0]);
+            Paint("2,0=5", "3,0=5", "4,1=5");
+            Swap(4, 1, 4, 0);
+            Engine.RunSeconds(3);
+        }
+        Assert.Null(Board.overlays[3, 0]);
+        Assert.False(overlay.gameObject.activeSelf);
+    }
+
+    [Fact]
     public void TheFlavorCalloutShowsAMomentsTextWhereItHappenedThenFades()
     {
         StartRound();
